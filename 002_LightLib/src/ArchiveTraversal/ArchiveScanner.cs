@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+
+namespace ArchiveTraversal {
+	class ArchiveScanner {
+		public ArchiveScanner(string lib, string path, Action<string, int> update) {
+			// Any path ending in the ignored name is skipped together with everything beneath it.
+			if (path.EndsWith(Path.DirectorySeparatorChar + LightLib.Param.ExtentionsIgnore))
+				return;
+			if (Path.GetExtension(path).ToLower() == LightLib.Param.Extentions3p) {
+				int count = 0;
+				try {
+					var zipSimple = Base.ZipSimple.Open(path, FileAccess.Read);
+					count = zipSimple.Entries.Count;
+					zipSimple.Close(false);
+				}
+				catch {
+				}
+				// Strips the separator after the root for archives directly in the root; deeper
+				// paths keep their leading separator.
+				var subPath = 1;
+				if (Path.GetDirectoryName(path).Length != lib.Length)
+					subPath = 0;
+				// Empty or unreadable archives are not reported.
+				if (count > 0) {
+					update(path.Substring(lib.Length + subPath), count);
+				}
+			}
+			else {
+				var folders = new System.Collections.Generic.List<string>();
+				var files = new System.Collections.Generic.List<string>();
+				System.Collections.Generic.IEnumerable<string> entries = null;
+				try {
+					entries = Directory.GetFileSystemEntries(path);
+				}
+				catch {
+					return;
+				}
+				// Entries with the archive extension are recursed into as archives; everything
+				// else, subfolders included, counts as a file.
+				foreach (var entrie in entries) {
+					if (Path.GetExtension(entrie).ToLower() == LightLib.Param.Extentions3p)
+						folders.Add(entrie);
+					else
+						files.Add(entrie);
+				}
+
+				if (files.Count > 0) {
+					if (path.Length == lib.Length) {
+						// Loose entries in the root itself are reported under a fixed label.
+						update(Path.DirectorySeparatorChar + "INPX", files.Count);
+					}
+					else {
+						update(path.Substring(lib.Length), files.Count);
+					}
+				}
+
+				foreach (var folder in folders) {
+					new ArchiveScanner(lib, folder, update);
+				}
+				try {
+					foreach (var folder in Directory.GetDirectories(path)) {
+						new ArchiveScanner(lib, folder, update);
+					}
+				}
+				catch { }
+			}
+		}
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Windows.Data;
+using static LightLib.LightTextbox;
+using System.Runtime.CompilerServices;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Input;
+
+namespace KeyGestureConverters
+{
+    /// <summary>
+    /// Renders a command's shortcuts as "first : second"; a second shortcut is shown only when the
+    /// first exists.
+    /// </summary>
+    internal class KeyGestureTextConverter : IValueConverter
+    {
+        public object Convert(object a, Type b, object c, CultureInfo e)
+        {
+            var lc = a as LightLib.LinkCommand;
+            if (lc == null)
+            {
+                return null;
+            }
+
+            var cs = "";
+            string mk = null;
+            // Only flag bits 2 and 4 of ModKey are tested; bit 4 appends "+" only when bit 2 is
+            // set.
+            if (((int)lc.ModKey & 2) > 0)
+            {
+                mk = "alt";
+
+                if (((int)lc.ModKey & 4) > 0)
+                {
+                    mk += "+";
+                }
+            }
+
+            if (mk != null)
+            {
+                mk += "+";
+            }
+
+            // With no modifier, mk is still null here, and appending the key name alone starts the
+            // string.
+            if (lc.Key != Key.None)
+            {
+                mk += lc.Key.ToString();
+            }
+
+            string mk2 = null;
+            if (((int)lc.ModKey2 & 2) > 0)
+            {
+                mk2 = "alt";
+
+                if (((int)lc.ModKey2 & 4) > 0)
+                {
+                    mk2 += "+";
+                }
+            }
+
+            if (mk2 != null)
+            {
+                mk2 += "+";
+            }
+
+            if (lc.Key2 != Key.None)
+            {
+                mk2 += lc.Key2.ToString();
+            }
+
+            if (mk != null)
+            {
+                cs = mk;
+                if (mk2 != null)
+                {
+                    cs += " : " + mk2;
+                }
+            }
+
+            return cs;
+        }
+
+        public object ConvertBack(object a, Type b, object c, CultureInfo e)
+        {
+            throw new NotImplementedException();
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Reflection.Emit;
+using System.Windows;
+using System.Windows.Controls;
+using Parsing;
+using LightLib;
+
+namespace Parsing.SecondSteps
+{
+	internal class SecondMatcher : Matcher
+	{
+		public override Matcher TryMatch(string text)
+		{
+			// Ordinal, exact comparison; null or any other text returns null.
+			if (string.Equals(text, "لي"))
+			{
+				SetMatchedText(text);
+				return this;
+			}
+			return null;
+		}
+	}
+}

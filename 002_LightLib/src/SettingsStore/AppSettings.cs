@@ -1,0 +1,874 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows;
+using System.Xml;
+
+namespace SettingsStore
+{
+    internal static class AppSettings
+    {
+        private static double space;
+        private static Action changedCallback;
+        private static string localConfigPath;
+        private static string userConfigPath;
+        private static string machineConfigPath;
+        private static string backupConfigPath;
+        private static int revision;
+        private static string configFilePath;
+        public static string BaseDirectory;
+        public static string ResourceDirectory;
+        public static string BaseDirectoryLocator;
+        public static string BackupDirectory;
+        public static string ThemeConfigFile;
+        public static string LayoutFile;
+        public static string ExtraConfigFile;
+        private static string profilePath;
+        private static string configDir;
+        public static string PathSeparator;
+        public static string FileExtension;
+        private static string settingsFolder;
+        public static bool IsEnabled;
+        private static bool isInitialized;
+        private static bool isUnsaved;
+        private static string accessMode;
+        private static XmlDocument document;
+        private static XmlElement rootElement;
+        public static SynchronizationContext UiContext;
+        private static ObservableCollection<object> converters;
+        private static ObservableCollection<object> converterCache;
+        public static double Space
+        {
+            get
+            {
+                return space;
+            }
+            set
+            {
+                space = value;
+            }
+        }
+        [SpecialName]
+        public static Action GetChangedCallback()
+        {
+            return changedCallback;
+        }
+        [SpecialName]
+        public static void SetChangedCallback(Action
+        callback)
+        {
+            changedCallback = callback;
+        }
+        [SpecialName]
+        public static string GetLocalConfigPath()
+        {
+            return localConfigPath;
+        }
+        [SpecialName]
+        public static void SetLocalConfigPath(string
+        path)
+        {
+            localConfigPath = path;
+        }
+        [SpecialName]
+        public static string GetUserConfigPath()
+        {
+            return userConfigPath;
+        }
+        [SpecialName]
+        public static void SetUserConfigPath(string
+        path)
+        {
+            userConfigPath = path;
+        }
+        [SpecialName]
+        public static string GetMachineConfigPath()
+        {
+            return machineConfigPath;
+        }
+        [SpecialName]
+        public static void SetMachineConfigPath(string
+        path)
+        {
+            machineConfigPath = path;
+        }
+        [SpecialName]
+        public static string GetBackupConfigPath()
+        {
+            return backupConfigPath;
+        }
+        [SpecialName]
+        public static void SetBackupConfigPath(string
+        path)
+        {
+            backupConfigPath = path;
+        }
+        public static bool IsShowCopies
+        {
+            get
+            {
+                return ReadBool(StringDecoder.StringTable.Decode(658157362 ^ 658157106), true).Value;
+            }
+            set
+            {
+                SetValue(StringDecoder.StringTable.Decode(-1172038139 ^ -1172037883), value);
+            }
+        }
+        [SpecialName]
+        public static int GetRevision()
+        {
+            return revision;
+        }
+        [SpecialName]
+        public static void SetRevision(int
+        value)
+        {
+            revision = value;
+        }
+        public static string configFile
+        {
+            get
+            {
+                return configFilePath;
+            }
+            set
+            {
+                configFilePath = value;
+            }
+        }
+        [SpecialName]
+        public static string ResolveConfigFile()
+        {
+            string path = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(~-441133307 ^ 441133524));
+            if (!Directory.Exists(path))
+            {
+                try
+                {
+                    Directory.CreateDirectory(path);
+                }
+                catch
+                {
+                    return null;
+                }
+            }
+            return path;
+        }
+        [SpecialName]
+        public static string GetProfilePath()
+        {
+            return profilePath;
+        }
+        [SpecialName]
+        public static void SetProfilePath(string
+        path)
+        {
+            profilePath = path;
+        }
+        public static string ConfigDir
+        {
+            get
+            {
+                return configDir;
+            }
+            set
+            {
+                configDir = value;
+            }
+        }
+        [SpecialName]
+        public static string GetSettingsFolder()
+        {
+            return settingsFolder;
+        }
+        [SpecialName]
+        public static void SetSettingsFolder(string
+        path)
+        {
+            settingsFolder = path;
+        }
+        [SpecialName]
+        public static bool GetIsInitialized()
+        {
+            return isInitialized;
+        }
+        [SpecialName]
+        public static void SetIsInitialized(bool
+        value)
+        {
+            isInitialized = value;
+        }
+        [SpecialName]
+        public static bool GetIsUnsaved()
+        {
+            return isUnsaved;
+        }
+        [SpecialName]
+        public static void SetIsUnsaved(bool
+        value)
+        {
+            isUnsaved = value;
+        }
+        public static string AccessMode
+        {
+            get
+            {
+                return accessMode;
+            }
+            set
+            {
+                accessMode = value;
+            }
+        }
+        public static string AccessModeString
+        {
+            get
+            {
+                if (!SingletonHolder055.Invoke(AccessMode, StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776990436), SingletonHolder055.Instance1))
+                {
+                    return StringDecoder.StringTable.Decode(1895002470 << 6 ^ 1021073602);
+                }
+                return StringDecoder.StringTable.Decode(680576775 ^ 25235327 ^ 689031464);
+            }
+        }
+        [SpecialName]
+        private static XmlElement GetRootElement()
+        {
+            return rootElement;
+        }
+        [SpecialName]
+        private static void SetRootElement(XmlElement
+        element)
+        {
+            rootElement = element;
+        }
+        public static ObservableCollection<object> converterList
+        {
+            get
+            {
+                return converters;
+            }
+            set
+            {
+                converters = value;
+            }
+        }
+        [SpecialName]
+        public static ObservableCollection<object> GetConverterCache()
+        {
+            return converterCache;
+        }
+        [SpecialName]
+        public static void SetConverterCache(ObservableCollection<object>
+        cache)
+        {
+            converterCache = cache;
+        }
+        static AppSettings()
+        {
+            PathSeparator = StringDecoder.StringTable.Decode(-223912704 ^ -223912866);
+            FileExtension = StringDecoder.StringTable.Decode(unchecked(-1763872540 - -713022478) ^ -1050849912);
+            IsEnabled = false;
+            document = new XmlDocument();
+        }
+        /// <summary>
+        /// Works out every path the store uses and loads the XML document. It must run before any
+        /// read or write, because configFile, ConfigDir and rootElement stay null until it does.
+        /// </summary>
+        public static void Initialize()
+        {
+            // Computed first, because the first attempt below resolves BaseDirectory from this
+            // value.
+            BaseDirectoryLocator = StateBox119.Invoke(StateBox119.Invoke(StateBox087.Invoke(StateBox087.Item1), StateBox119.Item7), StateBox119.Item3);
+            // Three attempts at BaseDirectory, each tried only if the one before throws. If all
+            // three fail, startup stops with an exception rather than running with no base folder.
+            try
+            {
+                BaseDirectory = ErrorTextHelper.Invoke(BaseDirectoryLocator, ErrorTextHelper.Instance);
+            }
+            catch
+            {
+                try
+                {
+                    BaseDirectory = ErrorTextHelper.Invoke(StateBox119.Invoke(ArgumentsProvider.Invoke(ArgumentsProvider.Instance)[0], StateBox119.Item3), ErrorTextHelper.Instance);
+                }
+                catch
+                {
+                    try
+                    {
+                        BaseDirectory = ErrorTextHelper.Invoke(StateBox119.Invoke(PathResolver.Invoke(StateBox087.Invoke(StateBox087.Item1), PathResolver.Instance), StateBox119.Item4), ErrorTextHelper.Instance);
+                    }
+                    catch
+                    {
+                        throw new Exception(StringDecoder.StringTable.Decode(unchecked(-(-1609289130)) ^ 1609288736));
+                    }
+                }
+            }
+            // A base folder that does not exist is fatal. One write is tried inside it first, then
+            // the method throws.
+            if (!Directory.Exists(BaseDirectory))
+            {
+                StringPairAction.Invoke(Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-426549981 ^ -426550045)), StringDecoder.StringTable.Decode(~-1603794856 ^ 1603794357), StringPairAction.Instance);
+                throw new Exception(StringDecoder.StringTable.Decode(1593992540 << 3 ^ -132962082));
+            }
+            ResourceDirectory = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(unchecked(1805532067 - -120563118) ^ 1926095871));
+            SetProfilePath(Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(1374600868 << 5 ^ 1037555264)));
+            BackupDirectory = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-1602754747 ^ -1602755151));
+            // Probes whether the program folder can be written. FileMode.CreateNew throws if the
+            // probe file already exists, so a leftover probe file also sends startup down the
+            // fallback path below.
+            try
+            {
+                string testFile = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(1264646485 ^ 1264646723));
+                FileStream stream = new FileStream(testFile, FileMode.CreateNew);
+                StreamByteWriter.Invoke(stream, 55, StreamByteWriter.Instance);
+                SingletonHolder120.Invoke(stream, SingletonHolder120.Instance2);
+                // The probe file is removed again. Only a successful create, write, close and
+                // delete keeps the config beside the program.
+                FileRemover.Invoke(testFile, FileRemover.Item1);
+                // AccessMode records which branch was taken. Later code checks it to decide
+                // whether to seed templates and to build AccessModeString.
+                AccessMode = StringDecoder.StringTable.Decode(-1759011854 ^ -1759012146);
+                ConfigDir = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(unchecked(-1606615570 - 1868642915) ^ 819708197));
+                if (!Directory.Exists(ConfigDir))
+                {
+                    Directory.CreateDirectory(ConfigDir);
+                }
+            }
+            catch
+            {
+                ConfigDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), StringDecoder.StringTable.Decode(-1370536621 ^ -1370536321));
+                if (!Directory.Exists(ConfigDir))
+                {
+                    Directory.CreateDirectory(ConfigDir);
+                }
+                AccessMode = StringDecoder.StringTable.Decode(765366781 ^ 765366971);
+            }
+            // Every config path below is built from ConfigDir, so these lines must follow the
+            // access probe.
+            configFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(127278220 ^ 392434325 ^ 284298581));
+            SetLocalConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(1863313440 ^ 1863314246)));
+            SetUserConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3760772)));
+            SetMachineConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(787956813 ^ 573239215 ^ 215853176)));
+            // This path is built from the machine config path, not directly from ConfigDir, so it
+            // has to be set after it.
+            SetBackupConfigPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
+            ThemeConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
+            LayoutFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
+            SetSettingsFolder(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
+            ExtraConfigFile = StateBox030.Invoke(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345), StateBox030.Item2);
+            // Templates are copied from ResourceDirectory only in one access mode. Each copy is
+            // skipped when its target already exists, so user edits are never overwritten. A
+            // failed copy is ignored and leaves the target missing.
+            if (SingletonHolder055.Invoke(AccessMode, StringDecoder.StringTable.Decode(1039049470 ^ 1039049144), SingletonHolder055.Instance1))
+            {
+                if (!File.Exists(configFile))
+                {
+                    try
+                    {
+                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1786875047 ^ -1786875883)), configFile, StateBox095.Item1);
+                    }
+                    catch
+                    {
+                    }
+                }
+                if (!File.Exists(GetLocalConfigPath()))
+                {
+                    try
+                    {
+                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1772689222 ^ -1693005110 ^ 222306582)), GetLocalConfigPath(), StateBox095.Item1);
+                    }
+                    catch
+                    {
+                    }
+                }
+                if (!File.Exists(GetUserConfigPath()))
+                {
+                    try
+                    {
+                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(1375337394 ^ 1375336498)), GetUserConfigPath(), StateBox095.Item1);
+                    }
+                    catch
+                    {
+                    }
+                }
+                // The machine config is a folder, so existence is checked with Directory.Exists.
+                // It is seeded through a different option than the single files above.
+                try
+                {
+                    if (!Directory.Exists(GetMachineConfigPath()))
+                    {
+                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(658157362 ^ 658156712)), GetMachineConfigPath(), StateBox095.Item2);
+                    }
+                }
+                catch
+                {
+                }
+                if (!File.Exists(ThemeConfigFile))
+                {
+                    try
+                    {
+                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(592823856 << 4 ^ 895246526)), ThemeConfigFile, StateBox095.Item1);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+            // While IsEnabled is false, nothing is created on disk here. The static constructor
+            // sets it to false, so it has to be turned on before Initialize for these folders and
+            // files to be made.
+            if (IsEnabled)
+            {
+                try
+                {
+                    if (!Directory.Exists(ConfigDir))
+                    {
+                        Directory.CreateDirectory(ConfigDir);
+                    }
+                }
+                catch
+                {
+                }
+                try
+                {
+                    if (!File.Exists(configFile))
+                    {
+                        SingletonHolder120.Invoke(StateBox065.Invoke(configFile, StateBox065.Item1), SingletonHolder120.Instance2);
+                    }
+                }
+                catch
+                {
+                }
+                try
+                {
+                    if (!Directory.Exists(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(741087921 << 1 ^ 1482174794))))
+                    {
+                        Directory.CreateDirectory(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-1662439585 ^ -1662440585)));
+                    }
+                }
+                catch
+                {
+                }
+                try
+                {
+                    if (!Directory.Exists(GetMachineConfigPath()))
+                    {
+                        Directory.CreateDirectory(GetMachineConfigPath());
+                    }
+                }
+                catch
+                {
+                }
+            }
+            // If the config file cannot be loaded (it is missing or malformed), a fresh root
+            // element is created in memory. It is written back only when IsEnabled is true.
+            try
+            {
+                SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance2);
+            }
+            catch (Exception)
+            {
+                XmlNodeEditor.Invoke(document, XmlNodeFactory.Invoke(document, StringDecoder.StringTable.Decode(82269834 >> 6 ^ 1284376), XmlNodeFactory.Item1), XmlNodeEditor.Instance);
+                if (IsEnabled)
+                {
+                    Save();
+                }
+            }
+            // rootElement is left null if the document has no usable root element. Every reader
+            // and writer then quietly does nothing.
+            SetRootElement((object)SingletonHolder054.Invoke(document, SingletonHolder054.Instance) as XmlElement);
+            FileRemover.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(9307 ^ 8201)), FileRemover.Item2);
+        }
+        /// <summary>
+        /// Stamps the current time into an attribute on the root element and saves. It does nothing
+        /// when disabled or not initialized. Any error is swallowed so that start and exit are
+        /// never blocked.
+        /// </summary>
+        private static void WriteTimestamp(string
+        attributeName)
+        {
+            if (document == null || GetRootElement() == null || !IsEnabled)
+            {
+                return;
+            }
+            try
+            {
+                XmlAttribute found = (object)SingletonHolder053.Invoke(StateBox029.Invoke(GetRootElement(), StateBox029.Item1), attributeName, SingletonHolder053.Instance) as XmlAttribute;
+                // The attribute is created on first use, so the same name is reused on later
+                // calls.
+                if (found == null)
+                {
+                    found = StateBox084.Invoke(document, attributeName, StateBox084.Item1);
+                    SingletonHolder008.Invoke(StateBox029.Invoke(GetRootElement(), StateBox029.Item1), found, SingletonHolder008.Instance);
+                }
+                XmlAttribute attribute = found;
+                DateTime now = ClockProvider.Invoke(ClockProvider.Instance);
+                string datePart = SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance1);
+                string separator = StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3761526);
+                // The clock is read a second time for the time part, so on a boundary crossing the
+                // two parts can come from different instants.
+                now = ClockProvider.Invoke(ClockProvider.Instance);
+                SingletonHolder118.Invoke(attribute, SingletonHolder042.Invoke(datePart, separator, SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance2), SingletonHolder042.Instance1), SingletonHolder118.Instance3);
+                Save();
+            }
+            catch
+            {
+            }
+        }
+        public static void WriteLastStart()
+        {
+            WriteTimestamp(StringDecoder.StringTable.Decode(-1525980920 ^ -1525979792));
+        }
+        public static void WriteLastExit()
+        {
+            WriteTimestamp(StringDecoder.StringTable.Decode(-647845059 >> 1 ^ -323923688));
+        }
+        /// <summary>
+        /// Writes the document only when both checks on configFile pass. Write errors are
+        /// swallowed, so callers cannot tell whether a save succeeded.
+        /// </summary>
+        public static void Save()
+        {
+            if (!StateBox078.Invoke(configFile, StateBox078.Item3) && StateBox078.Invoke(configFile, StateBox078.Item2))
+            {
+                try
+                {
+                    SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance4);
+                }
+                catch
+                {
+                }
+            }
+        }
+        /// <summary>
+        /// Reloads the whole document from disk on every call, so edits made to the file outside
+        /// the program are picked up. Any in-memory change that was not saved is lost. Returns null
+        /// if the load fails or the key is rejected.
+        /// </summary>
+        private static XmlElement GetOrCreateElement(string
+        key)
+        {
+            try
+            {
+                SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance2);
+                SetRootElement((object)SingletonHolder054.Invoke(document, SingletonHolder054.Instance) as XmlElement);
+                if (GetRootElement() == null)
+                {
+                    return null;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            if (GetRootElement() == null)
+            {
+                return null;
+            }
+            if (StateBox078.Invoke(key, StateBox078.Item3))
+            {
+                return null;
+            }
+            // The key is split into path segments, and empty segments are dropped. For example,
+            // "a//b" walks to a then b. Each missing segment is appended as a child of the
+            // previous one.
+            List<string> parts = Enumerable.ToList<string>(SingletonHolder121.Invoke(key, new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953) }, StringSplitOptions.RemoveEmptyEntries, SingletonHolder121.Instance));
+            XmlElement parent = GetRootElement();
+            XmlElement element = null;
+            bool created = false;
+            foreach (string part in parts)
+            {
+                element = XmlNodeFactory.Invoke(parent, part, XmlNodeFactory.Item2) as XmlElement;
+                if (element == null)
+                {
+                    element = XmlNodeFactory.Invoke(document, part, XmlNodeFactory.Item1);
+                    XmlNodeEditor.Invoke(parent, element, XmlNodeEditor.Instance);
+                    created = true;
+                }
+                parent = element;
+            }
+            // Saves only when a node was actually added, so plain reads do not rewrite the file.
+            if (created)
+            {
+                Save();
+            }
+            return element;
+        }
+        /// <summary>
+        /// No-op while disabled or when the element cannot be reached. A null value is passed
+        /// through as null rather than converted. Every call saves the whole file.
+        /// </summary>
+        public static void SetValue(string
+        key, object value)
+        {
+            if (!IsEnabled)
+            {
+                return;
+            }
+            XmlElement element = GetOrCreateElement(key);
+            if (element == null)
+            {
+                return;
+            }
+            SingletonHolder118.Invoke(element, value != null ? StateBox119.Invoke(value, StateBox119.Item5) : null, SingletonHolder118.Instance3);
+            Save();
+        }
+        /// <summary>
+        /// Returns null when disabled, when the key is unusable or the load fails, or when the
+        /// element cannot be reached.
+        /// </summary>
+        public static string GetValue(string
+        key)
+        {
+            if (!IsEnabled)
+            {
+                return null;
+            }
+            XmlElement element = GetOrCreateElement(key);
+            if (element == null)
+            {
+                return null;
+            }
+            return StateBox119.Invoke(element, StateBox119.Item6);
+        }
+        /// <summary>
+        /// Falls back to defaultValue (NaN unless one is given) whenever the stored text is missing
+        /// or does not parse.
+        /// </summary>
+        public static double ReadDouble(string
+        key, double
+        defaultValue = double.NaN)
+        {
+            double result = 0;
+            if (SingletonHolder110.Invoke(GetValue(key), ref result, SingletonHolder110.Instance))
+            {
+                return result;
+            }
+            return defaultValue;
+        }
+        public static int ReadInt(string
+        key, int
+        defaultValue = 0)
+        {
+            int result = 0;
+            if (SingletonHolder091.Invoke(GetValue(key), ref result, SingletonHolder091.Instance))
+            {
+                return result;
+            }
+            return defaultValue;
+        }
+        /// <summary>
+        /// The default is null, so callers can tell "never stored" or "unparseable" apart from a
+        /// stored false.
+        /// </summary>
+        public static bool? ReadBool(string
+        key, bool?
+        defaultValue = default)
+        {
+            bool result = false;
+            if (SingletonHolder115.Invoke(GetValue(key), ref result, SingletonHolder115.Instance))
+            {
+                return result;
+            }
+            return defaultValue;
+        }
+        /// <summary>
+        /// Parse failures, including a null value, give default(Point), which is (0,0).
+        /// </summary>
+        public static Point ReadPoint(string
+        key)
+        {
+            string text = GetValue(key);
+            Point point;
+            point = default(Point);
+            try
+            {
+                point = PointParser.Invoke(text, PointParser.Instance);
+            }
+            catch
+            {
+            }
+            return point;
+        }
+        /// <summary>
+        /// Swaps a leading marker for the base folder path. It is the inverse of CollapseBasePath,
+        /// so stored paths survive the program folder being moved.
+        /// </summary>
+        public static string ExpandBasePath(string
+        path)
+        {
+            if (!StateBox078.Invoke(path, StateBox078.Item4) && StateBox033.Invoke(path, StringDecoder.StringTable.Decode(unchecked(374262335 + 511662884) ^ 885924347), StateBox033.Item1))
+            {
+                path = SingletonHolder066.Invoke(path, StringDecoder.StringTable.Decode(-1759011854 ^ -1759010966), Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(2126540264 ^ 2126539130)), SingletonHolder066.Instance1);
+            }
+            return path;
+        }
+        public static string CollapseBasePath(string
+        path)
+        {
+            if (!StateBox078.Invoke(path, StateBox078.Item4) && StateBox033.Invoke(path, BaseDirectory, StateBox033.Item1))
+            {
+                path = SingletonHolder066.Invoke(path, Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-1322483669 ^ -1322482503)), StringDecoder.StringTable.Decode(1781470142 ^ 1781471014), SingletonHolder066.Instance1);
+            }
+            return path;
+        }
+        /// <summary>
+        /// Clears the stored selection for the tab type by writing an empty string. The key is
+        /// kept, not removed.
+        /// </summary>
+        internal static void ResetTabState(LightLib.LibTabItem
+        tab)
+        {
+            SetValue(Path.Combine(StringDecoder.StringTable.Decode(393710294 ^ 393711176), tab.myType.ToString()), "");
+        }
+        /// <summary>
+        /// When selected is false, empty captions are written, which clears the stored selection.
+        /// Items under a genre store both the parent and the item caption. Other items store only
+        /// their own caption.
+        /// </summary>
+        public static void SaveItemState(LightLib.LibItem
+        item, bool
+        selected)
+        {
+            string itemCaption = selected ? item.Caption : "";
+            string parentCaption = selected ? item.parent.Caption : "";
+            if (item.parent.myType == LightLib.dataType.genre)
+            {
+                SetValue(Path.Combine(item.configName, StringDecoder.StringTable.Decode(962706631 ^ 962705413)), parentCaption);
+                SetValue(Path.Combine(item.configName, StringDecoder.StringTable.Decode(406859924 ^ 406860868)), itemCaption);
+                return;
+            }
+            SetValue(Path.Combine(item.configName, StringDecoder.StringTable.Decode(-1753879936 ^ -1753878960)), itemCaption);
+        }
+        /// <summary>
+        /// Returns [groupIndex, itemIndex]. -1 means not found. Index 0 stays -1 for collections
+        /// that are not genres, and index 1 stays -1 when the genre group is not found.
+        /// </summary>
+        public static int[] FindItemIndices(LightLib.LibCollection
+        collection)
+        {
+            CaptionMatcher matcher = new CaptionMatcher();
+            int[] indices = new int[] { -1, -1 };
+            if (collection == null || collection.itemsList == null)
+            {
+                return indices;
+            }
+            if (collection.myType == LightLib.dataType.genre)
+            {
+                matcher.genreCaption = GetValue(Path.Combine(collection.configName, StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776989470)));
+                indices[0] = collection.groupList.FindIndex(matcher.MatchGroup);
+                if (indices[0] != -1)
+                {
+                    // From here on, the item lookup uses the matched group's configName, not the
+                    // outer collection's.
+                    collection = collection.groupList[indices[0]];
+                    matcher.caption = GetValue(Path.Combine(collection.configName, StringDecoder.StringTable.Decode(66552149 ^ 1123132624 ^ 1090920789)));
+                    indices[1] = collection.itemsList.FindIndex(matcher.MatchItemInGenre);
+                }
+            }
+            else
+            {
+                matcher.caption = GetValue(Path.Combine(collection.configName, StringDecoder.StringTable.Decode(unchecked(-(-523192687)) ^ 523193791)));
+                indices[1] = collection.itemsList.FindIndex(matcher.MatchItem);
+            }
+            return indices;
+        }
+        public static void SaveCollectionCaption(LightLib.LibCollection
+        collection, string
+        caption)
+        {
+            SetValue(Path.Combine(collection.configName, StringDecoder.StringTable.Decode(unchecked(-(736646377)) ^ -736645173)), caption);
+        }
+        public static string ReadCollectionCaption(LightLib.LibCollection
+        collection)
+        {
+            if (collection == null)
+            {
+                return null;
+            }
+            return GetValue(Path.Combine(collection.configName, StringDecoder.StringTable.Decode(-899051267 << 3 ^ 1397523252)));
+        }
+        /// <summary>
+        /// Only the first three values are stored, each under its own child key. Extra entries are
+        /// ignored, and an empty key stores nothing.
+        /// </summary>
+        public static void SaveWindowLayout(string
+        key, string[] values)
+        {
+            if (StateBox078.Invoke(key, StateBox078.Item3))
+            {
+                return;
+            }
+            key = Path.Combine(key, StringDecoder.StringTable.Decode(-1602754747 ^ -1602755671));
+            // Case 2 breaks out of the switch to the shared SetValue after it. Cases 0 and 1 use
+            // continue, so each value is written exactly once.
+            for (int index = 0; index < Enumerable.Count<string>(values); index++)
+            {
+                string value = values[index];
+                switch (index)
+                {
+                    case 0:
+                        SetValue(Path.Combine(key, StringDecoder.StringTable.Decode(1374600868 << 5 ^ 1037553786)), value);
+                        continue;
+                    case 1:
+                        SetValue(Path.Combine(key, StringDecoder.StringTable.Decode(-1568698157 ^ -1568696871)), value);
+                        continue;
+                    case 2:
+                        break;
+                    default:
+                        continue;
+                }
+                SetValue(Path.Combine(key, StringDecoder.StringTable.Decode(962706631 ^ 962705887)), value);
+            }
+        }
+        /// <summary>
+        /// Always returns three entries. Any entry is null when the key is empty, the store is
+        /// disabled, or the value was never saved.
+        /// </summary>
+        public static string[] ParseWindowLayout(string
+        key)
+        {
+            string[] values = new string[3];
+            if (StateBox078.Invoke(key, StateBox078.Item3))
+            {
+                return values;
+            }
+            key = Path.Combine(key, StringDecoder.StringTable.Decode(~1809150786 ^ -1809151919));
+            values[0] = GetValue(Path.Combine(key, StringDecoder.StringTable.Decode(-1759011854 ^ -1759011064)));
+            values[1] = GetValue(Path.Combine(key, StringDecoder.StringTable.Decode(-963317912 ^ -963319198)));
+            values[2] = GetValue(Path.Combine(key, StringDecoder.StringTable.Decode(706274618 ^ -1942160267 ^ -1507582889)));
+            return values;
+        }
+        /// <summary>
+        /// Holds the captions for the FindIndex predicates. Each match counts only when the
+        /// comparison, called with true as its third argument, returns 0.
+        /// </summary>
+        private sealed class CaptionMatcher
+        {
+            public string genreCaption;
+            public string caption;
+            public CaptionMatcher()
+            {
+            }
+            internal bool MatchGroup(LightLib.LibCollection
+            item)
+            {
+                return StateBox110.Invoke(item.Caption, genreCaption, true, StateBox110.Item1) == 0;
+            }
+            internal bool MatchItemInGenre(LightLib.LibItem
+            item)
+            {
+                return StateBox110.Invoke(item.Caption, caption, true, StateBox110.Item1) == 0;
+            }
+            internal bool MatchItem(LightLib.LibItem
+            item)
+            {
+                return StateBox110.Invoke(item.Caption, caption, true, StateBox110.Item1) == 0;
+            }
+        }
+    }
+}

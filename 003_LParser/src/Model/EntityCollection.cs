@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LParser.Model
+{
+    /// <summary>
+    /// A list of records in parse order; the position in this list is what each record shows as its
+    /// number.
+    /// </summary>
+    class EntityCollection : List<EntityData>
+    {
+        /// <summary>
+        /// インデックス取得
+        /// </summary>
+        /// <param name="item"></param>
+        /// <returns></returns>
+        internal int getIndex(EntityData item)
+        {
+            // Finds the item by reference equality, since EntityData does not override Equals, so
+            // each call is a linear scan and returns -1 when the item is absent.
+            return this.IndexOf(item);
+        }
+        object Parent;
+    }
+
+    class EntityData
+    {
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="parent"></param>
+        /// <param name="capacity"></param>
+        internal EntityData(EntityCollection parent,int capacity)
+        {
+            Parent = parent;
+            // The capacity only presizes the list; more fields can still be added past it.
+            datalist = new List<string>(capacity);
+        }
+        /// <summary>
+        /// 追加
+        /// </summary>
+        /// <param name="data"></param>
+        internal void Add(string data)
+        {
+            datalist.Add(data);
+        }
+
+        public override string ToString()
+        {
+            // Shown as the 1-based position in the parent list plus the first field, e.g. index 2
+            // with first field "abc" gives "3: abc ...". Needs at least one field, and Parent must
+            // be the EntityCollection that holds this item; otherwise the cast or the index access
+            // throws. An item not in its parent gives "0: ...".
+            return (((EntityCollection)Parent).getIndex(this) + 1).ToString() + ": " + (datalist[0].ToString()) + " ...";
+        }
+
+        object Parent;
+        private List<string> mz;
+        /// <summary>
+        /// データリスト
+        /// </summary>
+        public List<string> datalist { get { return this.mz; } set { this.mz = value; } }
+    }
+
+    /// <summary>
+    /// 表示属性
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class DisplayStyleAttribute : System.Attribute
+    {
+        private string na;
+        private double nb;
+        private HorizontalAlignment nc;
+        private bool nd;
+        private string ne;
+        private bool nf;
+        private bool ng;
+        private string nh;
+
+        /// <summary>
+        /// Defaults mean no header text, zero width, centered, no integer format, no sort path,
+        /// visible and a plain column with no item source.
+        /// </summary>
+        public DisplayStyleAttribute()
+        {
+            Header=string.Empty;
+            Width=0;
+            Align=HorizontalAlignment.Center;
+            IsFormatInt=false;
+            SortPath=string.Empty;
+            IsHidden=false;
+            IsComboBox=false;
+            ItemsSource=string.Empty;
+        }
+        /// <summary>
+        /// ヘッダータイトル
+        /// </summary>
+        public string Header
+        {
+            get { return na; }
+            set { na=value; }
+        }
+        /// <summary>
+        /// 幅
+        /// </summary>
+        public double Width
+        {
+            get { return nb; }
+            set { nb=value; }
+        }
+        /// <summary>
+        /// 表示（寄せ方向）
+        /// </summary>
+        public HorizontalAlignment Align
+        {
+            get { return nc; }
+            set { nc=value; }
+        }
+        /// <summary>
+        /// 整数フォーマットにする
+        /// </summary>
+        public bool IsFormatInt
+        {
+            get { return nd; }
+            set { nd=value; }
+        }
+        /// <summary>
+        /// 非表示
+        /// </summary>
+        public bool IsHidden
+        {
+            get { return nf; }
+            set { nf=value; }
+        }
+
+        /// <summary>
+        /// コンボ表示にする
+        /// </summary>
+        public bool IsComboBox
+        {
+            get { return ng; }
+            set { ng=value; }
+        }
+        /// <summary>
+        /// ソースパス
+        /// </summary>
+        public string ItemsSource
+        {
+            get { return nh; }
+            set { nh=value; }
+        }
+        /// <summary>
+        /// ソートパス
+        /// </summary>
+        public string SortPath
+        {
+            get { return ne; }
+            set { ne=value; }
+        }
+    }
+
+}

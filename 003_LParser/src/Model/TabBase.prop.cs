@@ -1,0 +1,202 @@
+using System.IO;
+using System.Net;
+using LParser.Model;
+
+namespace LParser.Model
+{
+    partial class TabBase
+    {
+        // 文件监视
+        void sqlmonitor_Deleted(object sender, FileSystemEventArgs e)
+        {
+            // Any change to the watched files re-runs the existence check, so HasSql and HasPart
+            // follow the disk.
+            checkStatus();
+        }
+
+        // 文件监视
+        void sqlmonitor_Created(object sender, FileSystemEventArgs e)
+        {
+            checkStatus();
+        }
+
+        // 文件监视
+        void sqlmonitor_Renamed(object sender, RenamedEventArgs e)
+        {
+            checkStatus();
+        }
+
+        // 文件监视
+        void sqlmonitor_Changed(object sender, FileSystemEventArgs e)
+        {
+            checkStatus();
+        }
+
+        // 文件重命名
+        void moveDownloadedFile(object state)
+        {
+            // Runs on the posted context. It throws if sqlName still exists or gzName is missing.
+            File.Move(gzName, sqlName);
+        }
+
+        public string Error {
+            get
+            {
+                return (string)_error;
+            }
+            set
+            {
+                _error = value;
+                SetProperty("Error");
+                // HasError is derived from Error, so both are raised together.
+                SetProperty("HasError");
+            }
+        }
+        object _error;
+        public bool HasError
+        {
+            get
+            {
+                // An empty string counts as an error. Only null means no error.
+                return Error != null;
+            }
+        }
+        public bool HasSql
+        {
+            get
+            {
+                return hassql;
+            }
+            set
+            {
+                hassql = value;
+                SetProperty("HasSql");
+            }
+        }
+        bool hassql;
+        public bool IsUpdating
+        {
+            get
+            {
+                return isupdating;
+            }
+            set
+            {
+                isupdating = value;
+                SetProperty("IsUpdating");
+            }
+        }
+        bool isupdating;
+        public bool HasPart
+        {
+            get
+            {
+                return haspart;
+            }
+            set
+            {
+                haspart = value;
+                SetProperty(nameof(HasPart));
+            }
+        }
+        bool haspart;
+
+        public bool IsOld
+        {
+            get
+            {
+                return isold;
+            }
+            set
+            {
+                isold = value;
+                SetProperty(nameof(IsOld));
+            }
+        }
+        bool isold;
+
+        public bool IsParsing
+        {
+            get
+            {
+                return isparsing;
+            }
+            set
+            {
+                isparsing = value;
+                SetProperty(nameof(IsParsing));
+            }
+        }
+        bool isparsing;
+
+        public int updateProgress
+        {
+            get
+            {
+                return updateprogress;
+            }
+            set
+            {
+                updateprogress = value;
+                SetProperty(nameof(updateProgress));
+            }
+        }
+        int updateprogress;
+
+        public string updateMessage
+        {
+            get
+            {
+                return (string)updatemessage;
+            }
+            set
+            {
+                updatemessage = value;
+                SetProperty(nameof(updateMessage));
+            }
+        }
+        object updatemessage;
+
+        public bool HasUpdated
+        {
+            get
+            {
+                return hasupdated;
+            }
+            set
+            {
+                hasupdated = value;
+                SetProperty(nameof(HasUpdated));
+            }
+        }
+        bool hasupdated;
+
+        public double parseTime
+        {
+            get
+            {
+                return parsetime;
+            }
+            set
+            {
+                parsetime = value;
+                SetProperty(nameof(parseTime));
+            }
+        }
+        double parsetime;
+
+        HttpWebResponse webResponse;
+
+        HttpWebRequest webRequest;
+
+        WebClient web;
+
+        string lastmod;
+
+        /// <summary>
+        /// Set by the completion handler on a failed download. It makes startUpdate's wait loop
+        /// exit and retry.
+        /// </summary>
+        bool IsLoadError;
+    }
+}
