@@ -9,6 +9,19 @@ using System.Xml.Linq;
         object xml;
         object savePath;
 
+        /// <summary>
+        /// Loads the settings file, or starts an empty one, and saves it on every change.
+        /// </summary>
+        internal SettingFile(string file) : base(null)
+        {
+            XDocument doc;
+            try { doc = XDocument.Load(file); } catch (Exception) { doc = new XDocument(new XElement("Settings")); }
+            xml = doc;
+            savePath = file;
+            root = doc.Root;
+            doc.Changed += cs;
+        }
+
         internal void save()
         {
             // Send runs the write synchronously on the captured user-interface context; any

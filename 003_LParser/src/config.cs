@@ -22,6 +22,8 @@ namespace LParser
 
         internal static string InpxDirName { get { return "lib.rus.ec"; } }
         internal static string InpxLastName { get { return @"lib.rus.ec\last\"; } }
+        /// <summary>Round-trip format of the stored Last-Modified dates, compared as strings.</summary>
+        internal static string DateFormat { get { return "o"; } }
         internal static string IndexDirName { get { return @"Данные\"; } }
 
         public static string LibrusecDir { get; private set; }
@@ -39,7 +41,7 @@ namespace LParser
 
         #region ---------------- СЭНДБОКС-------------------
 
-        static internal object context = null;
+        static internal System.Threading.SynchronizationContext context = null;
 
         #endregion
 

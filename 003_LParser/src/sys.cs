@@ -14,14 +14,14 @@ namespace LParser
     static class sys
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static T FindVisualChild<T>(object obj) where T : DependencyObject
+        public static T FindVisualChild<T>(object obj) where T : class
         {
             for (int c = 0; c < VisualTreeHelper.GetChildrenCount((DependencyObject)obj); c++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild((DependencyObject)obj, c);
                 if (child != null && child is T)
                 {
-                    return (T)child;
+                    return child as T;
                 }
                 else
                 {

@@ -23,6 +23,7 @@ namespace LParser.Model
             return this.IndexOf(item);
         }
         object Parent;
+        internal EntityCollection(TabBase parent) { Parent = parent; }
     }
 
     class EntityData

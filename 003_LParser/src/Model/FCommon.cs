@@ -28,7 +28,7 @@ namespace LParser.Model
             }
                 
         object Dir = null;
-        internal object PriorityChanged=null;
+        internal Action PriorityChanged=null;
         internal List<FBookItem> booksList=null;
         internal SortedDictionary<int,List<FAvtorItem> > avtorDict=null;
         internal SortedDictionary<int,FAvtorNameItem > avtorNameList=null;
@@ -77,7 +77,7 @@ namespace LParser.Model
             filter.clear(Items);
             countFit();
             }
-        internal void changeFit(IEnumerable<FCommonItem> list,bool? state)
+        internal void changeFit(IEnumerable<FCommonItem> list,bool? state = null)
             {
             foreach (var item in list)
                 {
@@ -174,7 +174,7 @@ namespace LParser.Model
         internal void seqPriorityFirst(FSeqNameItem seqNameItem)
             {
             seqPriority.First(seqNameItem);
-            ((Action)PriorityChanged)?.Invoke();
+            PriorityChanged?.Invoke();
             }
         internal IEnumerable<FInpItem> getFit(InpType inptype,InpxStatus status )
             {

@@ -18,6 +18,13 @@ namespace LParser.Model
 
         List<FSeqItem> seqitemlist;
 
+        internal FCommonItem(FCommon parent, FBookItem book)
+        {
+            this.parent = parent;
+            this.book = book;
+            parent.seqDict?.TryGetValue(book.bid, out seqitemlist);
+        }
+
         public InpType currentInpType;
         public InpxStatus inpxStatus;
         public object extPath;

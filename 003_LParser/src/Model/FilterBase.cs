@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Xml.Linq;
 
 namespace LParser.Model
 {
@@ -18,6 +19,8 @@ namespace LParser.Model
             }
         }
         #endregion
+
+        protected FilterBase(XElement sect) { setting = new SectionSetting(sect); }
 
         #region Свойства:нормальные
         protected SectionSetting setting { get; set; }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Windows;
-using CleverCrow.Fluid.CSV;
-using LParser.Utils;
-using SevenZipNET.Utils;
 #pragma warning disable 659
 
 namespace LParser.Model {
@@ -69,7 +66,7 @@ namespace LParser.Model {
 
                 // The lookup runs on every read. It yields null when the tab, its dictionary or a
                 // matching sid is absent, and Name is then null too.
-                var dict = FGrid.FileInstance<FSeq>()?.namesDict;
+                var dict = (parent as FSeq)?.namesDict;
                 if (dict != null)
                     dict.TryGetValue(this._SID, out result);
 

@@ -11,7 +11,7 @@ namespace LParser.Model
     /// </summary>
     class InpFile
     {
-        internal Object foldername;
+        internal string foldername;
         internal List<FInpItem> items;
         internal InpFile(string dir, List<FInpItem> list) { this.foldername = dir; this.items = list; }
     }
@@ -114,6 +114,7 @@ namespace LParser.Model
                 return "Header";
             }
         }
+        protected MarkBase(XElement sect) { setting = new SectionSetting(sect); }
         SectionSetting kk;
         protected SectionSetting setting
         {

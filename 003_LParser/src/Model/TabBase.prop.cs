@@ -157,6 +157,9 @@ namespace LParser.Model
         }
         object updatemessage;
 
+        /// <summary>Set by tables whose rows carry authors.</summary>
+        internal bool HasAuthor { get; set; }
+
         public bool HasUpdated
         {
             get

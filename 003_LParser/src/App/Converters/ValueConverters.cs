@@ -5,6 +5,7 @@ namespace App.Converters
     using System.Globalization;
     using System.Windows;
     using System.Windows.Data;
+    using App.Utilities;
 
     internal static class ValueConverters
     {
@@ -145,12 +146,12 @@ namespace App.Converters
                 if (value == null)
                     return null;
                 else
-                    return ((int)value).IntToDate();
+                    return GeneralHelpers.IntToDate((int)value);
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                return (value?.ToString()).plvVrVvcMm();
+                return GeneralHelpers.ParseDateDigits(value?.ToString());
             }
         }
 
