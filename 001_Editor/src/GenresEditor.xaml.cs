@@ -39,13 +39,13 @@ namespace Editor
 
 			this.Loaded += (c, e) =>
 			{
-				datatree.ItemsSource = sGenres.titleList;
+				datatree.ItemsSource = TitleGenres.GenresList;
 				// Posted rather than run inline, because tree item containers are not generated
 				// yet inside Loaded; ContainerFromItem would return null.
 				config.context.Post((f) =>   // expand tree items containing checked genres
 				{
 					foreach(TitleGenre title in datatree.Items)
-					{	if(title.genresList.FirstOrDefault(g => GenresList.array.Any(_g => _g.code == g.code)) != null)
+					{	if(title.GenreList.FirstOrDefault(g => GenresList.array.Any(_g => _g.code == g.code)) != null)
 						{	if(datatree.ItemContainerGenerator.ContainerFromItem(title) is TreeViewItem item) item.IsExpanded = true;
 						}
 					}
@@ -76,13 +76,13 @@ namespace Editor
 		}
 
 		/// <summary>
-		/// Flags are cleared first because titles and genres come from shared sGenres lists whose
+		/// Flags are cleared first because titles and genres come from the shared TitleGenres lists whose
 		/// state may remain from an earlier dialog.
 		/// </summary>
 		void fillOriginal()  // viz original.
-		{	foreach(TitleGenre title in sGenres.titleList)
+		{	foreach(TitleGenre title in TitleGenres.GenresList)
 			{	title.IsOriginal = false;                          // JIC
-				genresList.AddRange(title.genresList);            // collect all genres in flat list.
+				genresList.AddRange(title.GenreList);            // collect all genres in flat list.
 			}
 
 			foreach(Genre genre in genresList)  genre.IsOriginal = false;  //JIC

@@ -9,7 +9,6 @@ using System.IO;
 using System.IO.Compression;
 using System.ComponentModel;
 using System.Windows.Shell;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Base;
 
 namespace Editor

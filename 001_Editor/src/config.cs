@@ -198,7 +198,7 @@ namespace Editor
             // The root is taken as the first child, so an XML declaration or a comment before the
             // element leaves Root null.
             Root = Doc?.FirstChild as XmlElement;
-            Base.sGenres.init();
+            Base.TitleGenres.init();
             IsLoaded = true;
         }
 

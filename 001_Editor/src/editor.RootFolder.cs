@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO.Compression;
 using System.Linq;
 using System.Windows.Controls;
-using static Editor.Base;
+using Base;
 
 namespace Editor
 {
@@ -95,7 +95,7 @@ namespace Editor
             int sortidx = -1;
             // When SortMemberPath is not a name in desc, Enum.Parse throws and sortidx stays -1,
             // which is then passed to prepareSort as is.
-            try { sortidx = (int)Enum.Parse(typeof(Editor.Base.desc), column.SortMemberPath); } catch { }
+            try { sortidx = (int)Enum.Parse(typeof(Base.desc), column.SortMemberPath); } catch { }
             void sortArranger(GenericSort comparer)
             {
                 // A new collection is assigned instead of sorting in place, so the setter raises

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Xml;
-using LightLib.Base;
+using Base;
 using LightLib.Observer;
 using LightLib.Utils;
 

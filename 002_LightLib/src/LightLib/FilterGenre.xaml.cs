@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using FilterComparers;
 using WPFKantan;
-using static Base.Control;
+using Base;
 
 namespace LightLib
 {
@@ -51,16 +51,16 @@ namespace LightLib
             if (ItemsList == null)
             {
                 List<FilterGenreGroupItem> list = new List<FilterGenreGroupItem>();
-                foreach (var dgt in GenreUnify.GenreGroupsAll())
+                foreach (var dgt in TitleGenres.GenresList)
                 {
                     FilterGenreGroupItem vgp = new FilterGenreGroupItem();
-                    vgp.GroupCaption = dgt.Caption;
+                    vgp.GroupCaption = dgt.Title;
                     vgp.Items = new List<FilterGenreItem>();
-                    foreach (var dg in dgt.Genres)
+                    foreach (var dg in dgt.GenreList)
                     {
                         FilterGenreItem vi = new FilterGenreItem();
                         vi.PropertyChanged += item_PropertyChangedAction;
-                        vi.Original = dg.Caption;
+                        vi.Original = dg.Title;
                         vgp.Items.Add(vi);
                     }
 

@@ -10,14 +10,14 @@ namespace LightLib
             {
                 // The dictionary indexer is used directly; a null entry for the key yields a null
                 // caption.
-                var genre = Manager.GenreDic[this.Original];
+                var genre = TitleGenres.GenresDict[this.Original];
 
                 if (genre == null)
                 {
                     return null;
                 }
 
-                return genre.Caption;
+                return genre.Title;
             }
         }
     }

@@ -23,7 +23,7 @@ namespace LightLib {
 
 
 			var stopwatch = Stopwatch.StartNew();
-			var zipAlt = Base.ZipAlt.Open(Caption, false);
+			var zipAlt = Base.ZipAlt.getZipAlt(Caption, false);
 			if (zipAlt == null || zipAlt.IsEmpty)
 				return;
 			inpFiles = zipAlt.GetEntries(".inp").ToList();
@@ -36,7 +36,7 @@ namespace LightLib {
 				() => {
 					stopwatch = Stopwatch.StartNew();
 					foreach (var item in inpFiles) {
-						var streamReader = new StreamReader(zipAlt.OpenEntry(item));
+						var streamReader = new StreamReader(zipAlt.getStream(item));
 						// Records are counted as newline characters, so a last line without a
 						// newline is not counted.
 						int num = streamReader?.ReadToEnd().Sum(c => c == '\n' ? 1 : 0) ?? 0;
