@@ -9,7 +9,7 @@ namespace LParser
         public event PropertyChangedEventHandler PropertyChanged;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetProperty(string prop)
+        protected void SetProperty([CallerMemberName] string prop = null)
         {
             // Copying the delegate first keeps a handler that unsubscribes between the null check
             // and the call from causing a null invocation.

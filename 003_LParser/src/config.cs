@@ -53,9 +53,8 @@ namespace LParser
         static config()
         {
             // Field initializers run before this body, so IsDesignMode is still false here and
-            // IsRuntimeMode always ends up true; IsDesignMode is then set for later readers.
+            // IsRuntimeMode always ends up true.
             IsRuntimeMode = !IsDesignMode;
-            IsDesignMode = true;
             doc = new XmlDocument();
             // No resolver, so loading the settings file never fetches external DTDs or entities.
             doc.XmlResolver = null;

@@ -27,7 +27,7 @@ namespace LParser.Model
                 }
             }
                 
-        object Dir = null;
+        internal object Dir = null;
         internal Action PriorityChanged=null;
         internal List<FBookItem> booksList=null;
         internal SortedDictionary<int,List<FAvtorItem> > avtorDict=null;
@@ -109,6 +109,9 @@ namespace LParser.Model
             get { return this.fitsizezip; }
             set { this.fitsizezip = value; this.SetProperty("FitSFHT"); }
             }
+        /// <summary>The chosen books' size and estimated zip size, announced once a count is done.</summary>
+        public long FitSFH => FitSize;
+        public long FitSFHT => FitSizeZip;
         private void countFit()
             {
             Stopwatch stw = Stopwatch.StartNew();

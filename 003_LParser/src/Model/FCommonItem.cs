@@ -260,7 +260,7 @@ namespace LParser.Model
                 {
                     // This returns an empty string when every series number is zero, even if there
                     // are several series.
-                    return ret.ToString().Substring(0, ret.Length - 3);
+                    return ret.ToString().Substring(0, ret.Length - 1);
                 }
             }
         }

@@ -17,6 +17,25 @@ namespace LParser.Model
         List<FilterBase> filterList;
 
         /// <summary>
+        /// The five filters keep their settings in sections of one file in dir, which ends with a
+        /// separator.
+        /// </summary>
+        internal FilterManager(string dir)
+        {
+            Dir = dir;
+            setting = new SettingFile(dir + "FilterConfig.xml");
+            deleteFilter = new DeletedFilter(setting.section("DeletedFilter"));
+            timeFilter = new TimeFilter(setting.section("TimeFilter"));
+            bookidFilter = new BookidFilter(setting.section("BookidFilter"));
+            filetypeFilter = new FiletypeFilter(setting.section("FiletypeFilter"));
+            langFilter = new LanguageFilter(setting.section("LanguageFilter"));
+        }
+
+        /// <summary>Whether the time and id filters took part in the last run.</summary>
+        public bool TimeActive => filterList != null && filterList.Contains(timeFilter);
+        public bool BookIdActive => filterList != null && filterList.Contains(bookidFilter);
+
+        /// <summary>
         /// Each item is marked IsFit only if every checked filter accepts it. Filters run in list
         /// order and stop at the first one that rejects the item.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 
 namespace LParser.Model
@@ -19,6 +20,44 @@ namespace LParser.Model
         internal List<string> errorList { get; set; }
         internal List<TabBase> tabsList { get; set; }
         internal Action endParseEvent { get; set; }
+        #endregion
+        #region Создание
+        /// <summary>
+        /// Builds the library as the program starts it: settings, filters, marks and seqSort.dat in
+        /// dir (ending with a separator), the dumps in dataDir, and for each table its settings
+        /// section, its column layout (the columns its item class reads, in dump order) and a
+        /// watcher on its files.
+        /// </summary>
+        internal static Librusec create(string dir, string dataDir)
+        {
+            Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(dataDir);
+            var lib = new Librusec { Dir = dataDir, setting = new SettingFile(dir + "LParser.xml"), errorList = new List<string>() };
+            lib.Books = lib.tab(new FBook { TabHeader = "Books" }, new Shema().dig("BookId", 11).dig("FileSize", 11).str("Time", 19).str("Title", 254)
+                .str("Title1", 254, false).str("Lang", 3).str("SrcLang", 3).str("FileType", 4).str("Encoding", 32, false).dig("Year", 6, false)
+                .str("Deleted", 1).str("Ver", 8, false).str("FileAuthor", 64, false).str("Keywords", 255));
+            lib.Avtor = lib.tab(new FAvtor { TabHeader = "Authors" }, new Shema().dig("BookId", 11).dig("AvtorId", 11).str("Role", 1));
+            lib.AvtorName = lib.tab(new FAvtorName { TabHeader = "Author Names" }, new Shema().dig("AvtorId", 11).str("FirstName", 99).str("MiddleName", 99).str("LastName", 99));
+            lib.Seq = lib.tab(new FSeq(), new Shema().dig("BookId", 11).dig("SeqId", 11).dig("SeqNumb", 11).dig("Level", 11));
+            lib.SeqName = lib.tab(new FSeqName(), new Shema().dig("SeqId", 11).str("SeqName", 254).str("Lang", 2, false).dig("Good", 11, false)
+                .dig("Bad", 11, false).dig("Parent", 11, false).str("Type", 8));
+            lib.Genre = lib.tab(new FGenre { TabHeader = "Genres" }, new Shema().dig("BookId", 11).dig("GenreId", 11));
+            lib.GenreName = lib.tab(new FGenreName(), new Shema().dig("GenreId", 11).str("GenreCode", 45).str("GenreDesc", 99).str("GenreMeta", 45).dig("GenreMetaId", 11));
+            lib.Rate = lib.tab(new FRate { TabHeader = "Rates" }, new Shema().dig("BookId", 11).dig("UserId", 11, false).str("Rate", 1));
+            // The view replaces this with the tabs in its own order.
+            lib.tabsList = new List<TabBase> { lib.Books, lib.AvtorName, lib.Avtor, lib.SeqName, lib.Seq, lib.GenreName, lib.Genre, lib.Rate };
+            lib.Common = new FCommon { Dir = dir, filter = new FilterManager(dir), mark = new MarkManager(dir) };
+            network.OnInternet = lib.chknet;
+            return lib;
+        }
+        T tab<T>(T t, Shema shema) where T : TabBase
+        {
+            t.setting = new TabSetting(setting.section(t.GetType().Name));
+            t.Dir = Dir;
+            t.shema = shema;
+            t.watch();
+            return t;
+        }
         #endregion
         #region Методи
         internal void Close()

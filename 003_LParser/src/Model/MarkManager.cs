@@ -158,6 +158,13 @@ namespace LParser.Model
                 this.SetProperty(new string[] { "FolderName", "Header", "Path" });
             }
         }
+        /// <summary>
+        /// The folder field this mode gives a book, as FCommonItem.makeInpDict builds it; a date
+        /// mode starts with the book's date, shown here as its pattern. FolderName is its last part.
+        /// </summary>
+        public string Path => State == MarkFolderState.time ? "yyyy-MM-dd" + suffixTime
+            : State == MarkFolderState.shorttime ? "yyyy-MM" + suffixShortTime : prefix + id1 + separator + id2 + suffix;
+        public string FolderName => sys.GetFileName(Path);
         public bool BookId
         {
             get
@@ -320,6 +327,9 @@ namespace LParser.Model
                 this.SetProperty("allOrFirst");
             }
         }
+        /// <summary>Only the first series is written (the same choice as First), and the mode's name.</summary>
+        public bool AloneMark { get { return First; } set { State = value ? SeqPriorityState.first : SeqPriorityState.all; } }
+        public string allOrFirst => State.ToString();
         public bool All
         {
             get

@@ -33,6 +33,7 @@ namespace LParser.Model
                 // Throws if setting is null. Each change re-checks which local files exist,
                 // because both file names derive from the last segment of this address.
                 setting.Url = value;
+                if (sqlmonitor != null) sqlmonitor.Filter = Path.GetFileName(value);
                 checkStatus();
                 SetProperty(nameof(Url));
             }
@@ -224,7 +225,7 @@ namespace LParser.Model
                     {
                         // An HTTP status from the server is treated as final, so the user is told
                         // and no retry happens.
-                        MessageBox.Show(string.Concat(new string[] {
+                        show(string.Concat(new string[] {
                                 "Please contact with administrator to verify. \r\n\r\n",
                                 e.Message,
                                 "\r\n\r\nStatus: ", res.StatusCode.ToString(),
@@ -284,13 +285,20 @@ namespace LParser.Model
             }
             catch (Exception e2)
             {
-                MessageBox.Show("Update success, but fail to save file due to " + e2.Message, "move file exception!");
+                show("Update success, but fail to save file due to " + e2.Message, "move file exception!");
                 return;
             }
             // The server date is recorded only on a completed, uncancelled download, so the next
             // run can skip an unchanged copy.
             LastModified = lastmod;
             HasUpdated = true;
+        }
+
+        // Kept out of the download methods, so that they run where no window can be shown.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void show(string text, string caption)
+        {
+            MessageBox.Show(text, caption);
         }
 
         // 下载过程

@@ -6,6 +6,21 @@ namespace LParser.Model
 {
     partial class TabBase
     {
+        /// <summary>
+        /// Reads the state of the tab's dump in Dir and follows it as it appears, changes or goes;
+        /// the Url setter keeps the watched name.
+        /// </summary>
+        internal void watch()
+        {
+            sqlmonitor = new FileSystemWatcher(Dir, Path.GetFileName(Url));
+            sqlmonitor.Deleted += sqlmonitor_Deleted;
+            sqlmonitor.Created += sqlmonitor_Created;
+            sqlmonitor.Renamed += sqlmonitor_Renamed;
+            sqlmonitor.Changed += sqlmonitor_Changed;
+            sqlmonitor.EnableRaisingEvents = true;
+            checkStatus();
+        }
+
         // 文件监视
         void sqlmonitor_Deleted(object sender, FileSystemEventArgs e)
         {

@@ -44,7 +44,7 @@ namespace LParser.View
         }
         private void opensaveClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(maker.lastinp));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.GetDirectoryName(maker.lastinp)) { UseShellExecute = true });
         }
         private void missedClick(object sender, RoutedEventArgs e)
         {
@@ -52,7 +52,7 @@ namespace LParser.View
             try
             {
                 System.IO.File.WriteAllLines(missedfile, maker.missedList);
-                System.Diagnostics.Process.Start(missedfile);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(missedfile) { UseShellExecute = true });
             }
             catch (Exception er)
             {

@@ -117,9 +117,9 @@ namespace LParser.View {
                         // absent are skipped.
                         if(it.HasArchive == false)
                             continue;
-                        // Each entry is written with the \x0004 character passed as its field
-                        // separator.
-                        wrt.WriteLine(it.item.currentOutputInp("\x0004"));
+                        // Each entry is written as a \x0004-separated line; "inp" keeps the folder
+                        // a sync found.
+                        wrt.WriteLine(it.item.currentOutputInp("inp"));
                     }
             }
             catch(Exception q) {
@@ -224,8 +224,8 @@ namespace LParser.View {
             System.ComponentModel.ICollectionView dataView = System.Windows.Data.CollectionViewSource.GetDefaultView(dgrid.ItemsSource);
             dataView.SortDescriptions.Clear();
             dataView.SortDescriptions.Add(new System.ComponentModel.SortDescription(e.Column.SortMemberPath, direction));
-            // srcInp is the tie-breaker, sorted in the same direction as the chosen column.
-            dataView.SortDescriptions.Add(new System.ComponentModel.SortDescription("item.srcInp", direction));
+            // The INP line is the tie-breaker, sorted in the same direction as the chosen column.
+            dataView.SortDescriptions.Add(new System.ComponentModel.SortDescription("item.currentViewInp", direction));
             e.Column.SortDirection = direction;
         }
         

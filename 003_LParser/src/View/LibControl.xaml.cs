@@ -45,6 +45,8 @@ namespace LParser.View
             // This overload takes the menu parameter, which makeInp decodes, and it is enabled
             // only while at least one book is marked.
             inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.IsFit > 0);
+            // The full inp17 index in one step, as menu parameter 0.
+            FullInpxCommand = new RelayCommand(() => makeInp(0), () => inpxCommand.CanExecute(0));
         }
 
         private void parse()
@@ -212,15 +214,17 @@ namespace LParser.View
         void makeInp(object param)
         {
             var p = ((LParser.Model.FCommon)flib.Common);
-            // The parameter packs two choices: 0 and 1 select inp17 and any other value selects
-            // inp15. 0 and 2 select Full and the rest select Search. For example, 3 means inp15
-            // with Search.
+            // The parameter packs two choices: 0, 1, 4 and 6 select inp17 and any other value
+            // selects inp15. 0 and 2 select Full, 4 and 5 working, 6 sourceVersion and the rest
+            // Search. For example, 3 means inp15 with Search.
             int pp = int.Parse(param.ToString());
             LParser.Model.InpType type;
             switch(pp)
             {
                 case 0:
                 case 1:
+                case 4:
+                case 6:
                     type = LParser.Model.InpType.inp17;
                     break;
                 default:
@@ -234,6 +238,14 @@ namespace LParser.View
                 case 0:
                 case 2:
                     o = LParser.Model.InpxStatus.Full;
+                    break;
+                // A working list can be saved and synced; sourceVersion takes folders from the mark rule.
+                case 4:
+                case 5:
+                    o = LParser.Model.InpxStatus.working;
+                    break;
+                case 6:
+                    o = LParser.Model.InpxStatus.sourceVersion;
                     break;
                 default:
                     o = LParser.Model.InpxStatus.Search;
