@@ -8,7 +8,7 @@ namespace Base
     /// the entry's path in it ("d:\lib\a.zip\sub\b.fb2"). A zip that holds a single file, on disk
     /// or as an entry, is a nested book: the book is that file.
     /// </summary>
-    public class FileRec : IDisposable
+    public partial class FileRec : IDisposable
     {
         string diskPath;
         string innerPath = "";
@@ -130,16 +130,14 @@ namespace Base
         /// </summary>
         public Stream findAnno()
         {
-            if (bookName == null)
-                return null;
-            string path = sys.GetDirectoryName(bookName) + "\\" + sys.GetFileNameWithoutExtension(bookName) + ".fbd";
-            return new FileRec(path).bookStream;
+            return description?.bookStream;
         }
 
         public void Dispose()
         {
             data?.Dispose();
             data = null;
+            fbd?.Dispose();
         }
     }
 }

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using Base;
+using Xunit;
+
+public class PreviewTests
+{
+    static readonly byte[] png = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+
+    static string Fb2 => "<FictionBook xmlns='http://www.gribuser.ru/xml/fictionbook/2.0' xmlns:l='http://www.w3.org/1999/xlink'>" +
+        "<description><title-info><coverpage><image l:href='#c.png'/></coverpage><annotation><p>One</p><p>Two</p></annotation></title-info></description>" +
+        "<body><section><title><p>Part</p></title><section><title><p>Ch 1</p></title><p>x<image l:href='#i.png'/></p></section></section></body>" +
+        "<binary id='c.png' content-type='image/png'>" + Convert.ToBase64String(png) + "</binary>" +
+        "<binary id='i.png' content-type='image/png'>AAAA</binary></FictionBook>";
+
+    static string Zip(string dir, string name, string text)
+    {
+        var path = Path.Combine(dir, "lib.zip");
+        using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+        using (var s = zip.CreateEntry(name).Open())
+            s.Write(Encoding.UTF8.GetBytes(text));
+        return path;
+    }
+
+    [Fact]
+    public void Fb2PreviewHasAnnotationContentsAndCover()
+    {
+        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "a/b.fb2", Fb2);
+        string name = lib + "\\a\\b.fb2";
+        var p = Adapter.getPreview(ref name);
+        Assert.Equal(LOADSTATUS.OK, p.Status);
+        Assert.Equal("One\nTwo", p.Anno);
+        Assert.False(p.IsAnnoHtml);
+        Assert.Equal("Part", p.ContentList.Single().Title);
+        Assert.Equal("Ch 1", p.ContentList[0].Items.Single().Title);
+        Assert.Equal(2, p.Pictures.Count);
+        var cover = p.Images.Single();
+        Assert.Equal(("c.png", ".png"), (cover.Text, cover.Extension));
+        Assert.Equal(png, cover.Data);
+    }
+
+    [Fact]
+    public void EditorFragmentReadsHtmlAnnotationAndIndentedContents()
+    {
+        string frag = "<FictionBook><description><title-info><annotation html='&lt;b&gt;A&lt;/b&gt;'/></title-info></description>" +
+            "<body anno='true'>\nA\n B\n  C\nD\n</body></FictionBook>";
+        string name = "type.fb2";
+        var p = FlowFb2.getPreview(ref name, new MemoryStream(Encoding.UTF8.GetBytes(frag)));
+        Assert.True(p.IsAnnoHtml);
+        Assert.Equal("<b>A</b>", p.Anno);
+        Assert.Equal(new[] { "A", "D" }, p.ContentList.Select(c => c.Title));
+        Assert.Equal("C", p.ContentList[0].Items[0].Items[0].Title);
+        Assert.Null(Fb2BookInfo.readAnnoContent("A\n  B"));
+    }
+
+    [Fact]
+    public void PlainFileAndBrokenFb2()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        string name = Path.Combine(dir, "a.pdf");
+        File.WriteAllBytes(name, new byte[5]);
+        var p = Adapter.getPreview(ref name);
+        Assert.Equal(LOADSTATUS.OK, p.Status);
+        Assert.Equal("a.pdf, 5 байт", p.Message);
+        Assert.Null(p.Anno);
+
+        name = "b.fb2";
+        p = new PreviewBase(ref name, new MemoryStream(Encoding.UTF8.GetBytes("<FictionBook>")));
+        Assert.Equal(LOADSTATUS.ERROR, p.Status);
+        Assert.Equal(p.ErrorMessage, name);
+    }
+
+    [Fact]
+    public void AdapterChoosesReaderByExtensionAndReadsBookInZip()
+    {
+        Assert.True(Adapter.HasReader("d:\\x\\a.FB2"));
+        Assert.True(Adapter.HasReader("a.epub"));
+        Assert.False(Adapter.HasReader("a.pdf"));
+        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "b.txt", "text");
+        var data = (MemoryStream)Adapter.getStream(lib + "\\b.txt", true);
+        Assert.Equal("text", Encoding.UTF8.GetString(data.ToArray()));
+        Assert.Null(Adapter.getStream(lib + "\\none.txt", true));
+    }
+}
