@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Base
 {
@@ -100,6 +102,23 @@ namespace Base
             {
                 stream.Position = 0;
             }
+        }
+
+        /// <summary>Opens the picture, saved as a temporary PNG, in the program the system shows pictures with; the file goes when it closes.</summary>
+        public static void showImage(BitmapSource image)
+        {
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(image));
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
+            try
+            {
+                using (var fs = File.Create(file))
+                    encoder.Save(fs);
+                var process = new Process { StartInfo = new ProcessStartInfo(file) { UseShellExecute = true }, EnableRaisingEvents = true };
+                process.Exited += (s, e) => { try { File.Delete(file); } catch { } };
+                process.Start();
+            }
+            catch { }
         }
 
         /// <summary>The entry's full name with '\' as separator.</summary>
