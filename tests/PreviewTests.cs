@@ -16,12 +16,13 @@ public class PreviewTests
         "<binary id='c.png' content-type='image/png'>" + Convert.ToBase64String(png) + "</binary>" +
         "<binary id='i.png' content-type='image/png'>AAAA</binary></FictionBook>";
 
-    static string Zip(string dir, string name, string text)
+    static string Zip(string dir, params string[] entries)
     {
         var path = Path.Combine(dir, "lib.zip");
         using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-        using (var s = zip.CreateEntry(name).Open())
-            s.Write(Encoding.UTF8.GetBytes(text));
+            for (int i = 0; i < entries.Length; i += 2)
+                using (var s = zip.CreateEntry(entries[i]).Open())
+                    s.Write(Encoding.UTF8.GetBytes(entries[i + 1]));
         return path;
     }
 
@@ -71,6 +72,22 @@ public class PreviewTests
         p = new PreviewBase(ref name, new MemoryStream(Encoding.UTF8.GetBytes("<FictionBook>")));
         Assert.Equal(LOADSTATUS.ERROR, p.Status);
         Assert.Equal(p.ErrorMessage, name);
+    }
+
+    [Fact]
+    public void DescriptionFileDescribesBookThatIsNoFb2()
+    {
+        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "a.pdf", "%PDF-", "a.fbd", Fb2);
+        var rec = new FileRec(lib + "\\a.pdf");
+        Assert.True(rec.HasFbd);
+        Assert.Null(rec.BookStream);
+        rec.SetOption(RecOpt.notFB2);
+        var p = new PreviewBase(ref rec.previewMessage, rec.XMLError);
+        Assert.Equal("One\nTwo", p.Anno);
+        rec.setFilter(RecOpt.fb2);
+        Assert.Equal(Fb2.Length, rec.getExportOrDecodeStream().Length);
+        rec.setFilter(RecOpt.ann);
+        Assert.Equal(5, rec.getExportOrDecodeStream().Length);
     }
 
     [Fact]

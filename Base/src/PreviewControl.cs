@@ -44,7 +44,8 @@ namespace Base
             get => emptyView;
             set
             {
-                grid.Children.Remove(emptyView);
+                if (emptyView != null)
+                    grid.Children.Remove(emptyView);
                 emptyView = value;
                 if (value == null)
                     return;
