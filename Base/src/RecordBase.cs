@@ -7,7 +7,7 @@ namespace Base
     /// <summary>
     /// Reads and writes the fields of a book's index line (see desc).
     /// </summary>
-    public class RecordBase
+    public partial class RecordBase
     {
         const char separator = '\u0004';
 

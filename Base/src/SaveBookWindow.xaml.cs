@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace LightLib
+namespace Base
 {
 	public partial class SaveBookWindow : Window
 	{
@@ -21,7 +21,7 @@ namespace LightLib
 			{
 				// Any failure to exclude the window from capture is swallowed so the progress
 				// window still shows.
-				MainWindow.ExcludeFromCapture(this, true);
+				NativeMethods.ExcludeFromCapture(this, true);
 			}
 			catch
 			{

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Base;
+using Xunit;
+
+public class HistoryTests
+{
+    static string Fb2(string path, string title) =>
+        Write(path, "<FictionBook xmlns='http://www.gribuser.ru/xml/fictionbook/2.0'><description><title-info><genre>sf</genre>" +
+            "<author><first-name>Ivan</first-name><last-name>Petrov</last-name></author><book-title>" + title +
+            "</book-title><sequence name='S' number='2'/></title-info></description></FictionBook>");
+
+    static string Write(string path, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+        return path;
+    }
+
+    [Fact]
+    public void HistoryWrittenAndReadBack()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        string file = Path.Combine(dir, "cfg", "history.xml");
+        var a = Fb2(Path.Combine(dir, "a.fb2"), "Book A");
+        var b = Write(Path.Combine(dir, "b.txt"), "text");
+        var h = new History(file);
+        var ia = h.getItem(a);
+        Assert.Equal(("Book A", "Petrov Ivan", "S", "2", "fb2"), (ia.Header, ia.Authors, ia.Seria, ia.SeriaNum, ia.Ext));
+        var ib = h.GetItem(b, true);
+        var ic = h.GetItem(new RecordBase { fullName = Path.Combine(dir, "c.fb2"), bookLine = "\u0004\u0004C" }, true);
+        Assert.Null(h.getItem(Path.Combine(dir, "none.fb2")));
+        Assert.NotNull(h.LastError);
+        Assert.Same(ia, h.GetItem(a, false));
+        Assert.Same(ic, h.GetItem(ic.Record, false));
+        Assert.True(ic.ID > ib.ID && ib.ID > ia.ID);
+        h.SortSave(new List<HistoryItem> { ic, ia, ib });
+        h.Remove(ia, true);
+
+        h = new History(file);
+        Assert.Equal(new[] { "C", "b" }, h.Items.Select(i => i.Header));
+        h.WhenReady().Wait();
+        h.RemoveRange(h.Source.Where(i => !i.Exists).ToList(), true);
+        Assert.Equal(new[] { b }, new History(file).Items.Select(i => i.filePath));
+    }
+
+    [Fact]
+    public void LoadersAddBooksToHistoryAndFavourite()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var books = Path.Combine(dir, "books");
+        var x = Fb2(Path.Combine(books, "sub", "x.fb2"), "X");
+        var y = Write(Path.Combine(books, "y.txt"), "y");
+        string historyFile = Path.Combine(dir, "history.xml");
+        var info = new FolderLoader(historyFile, null, false).Add(books);
+        Assert.Equal((books, x, 2), (info.inidir, info.firstSelected.FullFileName, info.count));
+        Assert.Equal(new[] { x, y }, new History(historyFile).Items.Select(i => i.filePath));
+
+        string favFile = Path.Combine(dir, "fav.inpx");
+        new InpXml(favFile, true).Save();
+        new FileLoader(favFile, null, false).Add(y, x);
+        new FileLoader(favFile, null, false).Add(y);
+        var fav = new InpXml(favFile, false);
+        Assert.Equal(new[] { "y", "X" }, fav.lines.Select(l => RecordBase.DescToString(l, desc.title)));
+        Assert.False(fav.IsFolder);
+    }
+
+    [Fact]
+    public void FavouriteSavedAndReloadedWithItsBooks()
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "f.inpx");
+        Assert.False(new InpXml(file, false).Available);
+        var fav = new InpXml(file, true) { name = "Fav", ID = "f", Type = ".inpx", insert = true };
+        string line(string folder, string name) => "\u0004\u0004T\u0004\u0004\u0004" + name + "\u0004\u0004\u0004\u0004fb2\u0004\u0004\u0004\u0004\u0004" + folder;
+        fav.Addfile(new List<string> { line("a.zip", "1"), line("a.zip", "2") }, false, -1);
+        fav.AppendEntry(new List<string> { line("b.zip", "1"), line("a.zip", "2") }, false, 0);
+        fav.removeKeys(new List<string> { "a.zip\\1.fb2" });
+        fav.Save();
+
+        fav = new InpXml(file, false);
+        Assert.Equal(("Fav", "f", true, 2), (fav.name, fav.id, fav.insert, fav.books));
+        Assert.Equal(new[] { "b.zip\\1.fb2", "a.zip\\2.fb2" }, fav.lines.Select(InpXml.fullKey));
+    }
+}
