@@ -28,6 +28,14 @@ namespace Base
 			}
 		}
 
+		/// <summary>The user asked to stop; read by the copying loop between books.</summary>
+		public bool IsStopped { get; private set; }
+
+		private void stopClick(object sender, RoutedEventArgs e)
+		{
+			this.IsStopped = true;
+		}
+
 		public int Total
 		{
 			get

@@ -854,7 +854,7 @@ namespace LightLib
             // backslash lets the author and series subfolders be appended directly.
             var Dest = AppSettings.GetString(DestinationFolderKey) + "\\";
             SaveBookWindow win = new SaveBookWindow();
-            win.SetItemsCount(ba.Count());
+            win.Total = ba.Count();
             win.Owner = sys.FindVisualParent<Window>(this);
 
             List<Record> copying = ba.Select(item => (item as BookItem).bookRecord).ToList();
@@ -1026,7 +1026,7 @@ namespace LightLib
 
                     AppSettings.UiContext.Send(delegate
                     {
-                        win.CurrentValue = win.CurrentValue + 1;
+                        win.Progress = win.Progress + 1;
                     }, null);
                 }
 
@@ -1125,14 +1125,14 @@ namespace LightLib
             catch { }
 
             SaveBookWindow win = new SaveBookWindow();
-            win.SetItemsCount(1);
+            win.Total = 1;
             win.Owner = sys.FindVisualParent<Window>(this);
             win.Show();
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(d.FileName));
                 File.WriteAllBytes(d.FileName, rec.stFl.ToByteArray());
-                win.CurrentValue = 1;
+                win.Progress = 1;
                 AppSettings.GetChangedCallback().Invoke();
             }
             catch (Exception eP)
