@@ -23,7 +23,7 @@ namespace Base
     /// index line, with the attributes path, id (the order of reading) and ticks (the last time it
     /// was opened).
     /// </summary>
-    public class HistoryItem : INotifyPropertyChanged
+    public partial class HistoryItem : INotifyPropertyChanged
     {
         internal readonly XmlElement node;
         RecordBase rec;
