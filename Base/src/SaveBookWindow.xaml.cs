@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace LightLib
+namespace Base
 {
 	public partial class SaveBookWindow : Window
 	{
@@ -21,11 +21,19 @@ namespace LightLib
 			{
 				// Any failure to exclude the window from capture is swallowed so the progress
 				// window still shows.
-				MainWindow.ExcludeFromCapture(this, true);
+				NativeMethods.ExcludeFromCapture(this, true);
 			}
 			catch
 			{
 			}
+		}
+
+		/// <summary>The user asked to stop; read by the copying loop between books.</summary>
+		public bool IsStopped { get; private set; }
+
+		private void stopClick(object sender, RoutedEventArgs e)
+		{
+			this.IsStopped = true;
 		}
 
 		public int Total
