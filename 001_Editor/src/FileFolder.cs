@@ -189,7 +189,7 @@ namespace Editor
 			else
 			{
 				// Keeps only the entries that lie below the first entry's key.
-				List<EntryBase> sub = folders.Where(f => f.Key.StartsWith(first.Key) && f.Key.Length > first.Key.Length && f.Key[first.Key.Length + 1] == '\\').ToList();
+				List<EntryBase> sub = folders.Where(f => f.Key.StartsWith(first.Key) && f.Key.Length > first.Key.Length && f.Key[first.Key.Length] == '\\').ToList();
 				// Each child constructor removes the entries it consumed from sub, which is what
 				// ends this loop.
 				while (sub.Count > 0)
@@ -222,7 +222,7 @@ namespace Editor
 
 			// Removes this folder's own entries from the caller's list so the caller's loop moves
 			// on.
-			folders.RemoveAll(f => ZipSubPath.StartsWith(f.Key));
+			folders.RemoveAll(f => f.Key == ZipSubPath || f.Key.StartsWith(ZipSubPath + "\\"));
 		}
 
 		public ZipSubFolder(BaseFolder parent, List<string> folders)

@@ -42,6 +42,9 @@ namespace Editor
 			return result;
 		}
 
+		// the entry names of the index archives are read as CP866
+		static BaseInpx() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
 		public BaseInpx()
 		{ }
 
@@ -134,11 +137,11 @@ namespace Editor
 					zipfile?.Dispose();
 
 					if(e is System.UnauthorizedAccessException)
-					{	if(MessageBox.Show(e.Message + "\r\nФайл используется другим приложением - закройте это приложение.\r\nПовторить?", "Ошибка открытия архива", MessageBoxButton.YesNo) == MessageBoxResult.Yes) continue;
+					{	if(msgBox.YesNo(e.Message + "\r\nФайл используется другим приложением - закройте это приложение.\r\nПовторить?", "Ошибка открытия архива")) continue;
 						break;
 					}
 					try
-					{	MessageBox.Show(InpxFile + "\r\nОшибка: \"" + e.Message + "\"\r\nФайл поврежден. Данные не загружены.", "Архив поврежден");
+					{	msgBox.Show(InpxFile + "\r\nОшибка: \"" + e.Message + "\"\r\nФайл поврежден. Данные не загружены.", "Архив поврежден");
 					}
 					catch {  }
 				}

@@ -41,7 +41,7 @@ namespace Editor
                 };
                 rec.bookWriter(desc.size, frec.Size.ToString());
                 if (frec.IsNested)
-                    rec.bookWriter(desc.fileName, sys.TrimPoint(frec.bookExt));
+                    rec.bookWriter(desc.ext, sys.TrimPoint(frec.bookExt));
 
                 recordList.Add(rec);
                 // FileRec is disposed as soon as its size and name are copied into the record, so
@@ -142,7 +142,7 @@ namespace Editor
                 {
                     pw.Message("Start");
 
-                    using (var rootZipIonic = new ZipFile(FullPath))
+                    using (var rootZipIonic = new Ionic.Zip.ZipFile(FullPath))
                     {
                         // Returns the exception from getInpxData instead of throwing, so a failed
                         // index is skipped and the remaining ones are still written; only a null
