@@ -14,7 +14,7 @@ namespace Editor
     /// editLine holds the fields the user changed (empty fields keep the book's value); the
     /// annotation the user made is kept as an FB2 fragment (annoData).
     /// </summary>
-    public class Record
+    public class Record : RecordBase
     {
         static readonly desc[] fileFields = { desc.fileName, desc.size, desc.ext, desc.Folder };
         string fileName, fullFileName;

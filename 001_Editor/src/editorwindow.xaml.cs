@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Web.Security.AntiXss;
+using System.Security;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -319,7 +319,7 @@ namespace Editor
                 return;
             // Any other link is opened in the default browser instead of inside the preview.
             e.Cancel = true;
-            Process.Start(e.Url.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Url.AbsoluteUri) { UseShellExecute = true });
         }
         #endregion
 
@@ -412,6 +412,7 @@ namespace Editor
                 }
             };
             process.StartInfo.FileName = tempFileName;
+            process.StartInfo.UseShellExecute = true;
             process.Start();
         }
 
@@ -613,13 +614,13 @@ namespace Editor
                 if (!string.IsNullOrWhiteSpace(annobox.Text))
                 {
                     sb.Append("<p>");
-                    sb.Append(AntiXssEncoder.XmlEncode(annobox.Text?.Trim()));
+                    sb.Append(SecurityElement.Escape(annobox.Text?.Trim()));
                     sb.Append("</p>");
                 }
             }
             else
             {
-                var x = AntiXssEncoder.XmlEncode(htmlbox.Text.Trim());
+                var x = SecurityElement.Escape(htmlbox.Text.Trim());
                 sb.Append(" html=\"" + x + "\">");
             }
             sb.AppendLine("</annotation></title-info></description>");
@@ -631,7 +632,7 @@ namespace Editor
                 // The table of contents is stored as encoded plain text in a body marked
                 // anno="true".
                 sb.AppendLine("<body anno=\"true\">");
-                sb.AppendLine(AntiXssEncoder.XmlEncode(body));
+                sb.AppendLine(SecurityElement.Escape(body));
                 sb.AppendLine("</body>");
             }
 

@@ -1,4 +1,5 @@
 using Base.ConfigFileNamespace;
+using static Base.recordStatusExt;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using System;
@@ -31,7 +32,7 @@ namespace Editor
     /// Library panel. It holds the Model, the folder tree, the record grid with its preview, and
     /// the commands bound from XAML.
     /// </summary>
-    public class View : UserControl, IComponentConnector, IStyleConnector
+    public partial class View : UserControl
     {
         public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(Model), typeof(View), new PropertyMetadata(null));
         public static readonly DependencyProperty CatalogProperty = DependencyProperty.Register("Catalog", typeof(string), typeof(View), new PropertyMetadata(null));
@@ -43,32 +44,6 @@ namespace Editor
         public static readonly DependencyProperty memoryBusyProperty = DependencyProperty.Register("memoryBusy", typeof(long), typeof(View), new PropertyMetadata((long)0L));
         public static readonly DependencyProperty TabsPageProperty = DependencyProperty.Register("TabsPage", typeof(int), typeof(View), new PropertyMetadata(0));
         public static readonly DependencyProperty PreviewProperty = DependencyProperty.Register("Preview", typeof(Base.PreviewBase), typeof(View), new PropertyMetadata(null));
-
-        internal View my;
-        internal Grid mainGrid;
-        internal TabControl tabs;
-        internal TextBox captionText;
-        internal TextBox catalogBox;
-        internal Button catalogButton;
-        internal MenuItem completeButton;
-        internal MenuItem sortEditButton;
-        internal MenuItem editButton;
-        internal MenuItem readbookButton;
-        internal Grid viewGrid;
-        internal ColumnDefinition treeColumn;
-        internal TreeView tree;
-        internal Grid dataviewGrid;
-        internal RowDefinition datagridRow;
-        internal RowDefinition previewRow;
-        internal DataGrid datagrid;
-        internal Base.PreviewControl preview;
-        internal Grid menuGrid;
-        internal Button initRecordButton;
-        internal Button cancelButton;
-        internal Grid debugGrid;
-        internal System.Windows.Shapes.Rectangle rect;
-        internal TextBlock totalBooksText;
-        private bool _contentLoaded;
 
         public bool IsApp { get; set; }
 
@@ -644,10 +619,10 @@ namespace Editor
                         File.WriteAllBytes(filetmp, recdata.bookStream.ToArray());
                     }
                     var osfile = new Process {
-                        StartInfo = { FileName = filetmp }
+                        StartInfo = { FileName = filetmp, UseShellExecute = true }
                     };
-                    // On .NET Framework, Process starts through the shell by default, so a
-                    // document path opens its associated program.
+                    // Started through the shell, so a document path opens its associated
+                    // program.
                     osfile.Start();
                     recdata.bookStream.Close();
                 } catch {
@@ -1000,147 +975,6 @@ namespace Editor
             Catalog = catalogBox.Text;
             initCatalog();
         }
-
-
-        #region IComponentConnector-generated
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded)
-                return;
-            _contentLoaded = true;
-            Uri resourceLocator = new Uri("/editor;component/view/view.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocator);
-        }
-        #endregion
-
-
-        #region View-IStyleConnector-generated
-
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId) {
-                case 1:
-                    my = (View)target;
-                    break;
-                case 3:
-                    mainGrid = (Grid)target;
-                    mainGrid.PreviewKeyDown += editorKeyDown;
-                    break;
-                case 4:
-                    tabs = (TabControl)target;
-                    tabs.SelectionChanged += tabsChanged;
-                    break;
-                case 5:
-                    captionText = (TextBox)target;
-                    break;
-                case 6:
-                    catalogBox = (TextBox)target;
-                    catalogBox.PreviewKeyDown += catalogKeyDown;
-                    catalogBox.LostFocus += catalogLostFocus;
-                    break;
-                case 7:
-                    catalogButton = (Button)target;
-                    catalogButton.Click += catalogClick;
-                    break;
-                case 8:
-                    completeButton = (MenuItem)target;
-                    break;
-                case 9:
-                    sortEditButton = (MenuItem)target;
-                    break;
-                case 10:
-                    editButton = (MenuItem)target;
-                    break;
-                case 11:
-                    readbookButton = (MenuItem)target;
-                    break;
-                case 12:
-                    viewGrid = (Grid)target;
-                    break;
-                case 13:
-                    treeColumn = (ColumnDefinition)target;
-                    break;
-                case 14:
-                    ((Grid)target).SizeChanged += treeSizeChanged;
-                    break;
-                case 15:
-                    tree = (TreeView)target;
-                    tree.SelectedItemChanged += treeChanged;
-                    break;
-                case 17:
-                    dataviewGrid = (Grid)target;
-                    break;
-                case 18:
-                    datagridRow = (RowDefinition)target;
-                    break;
-                case 19:
-                    previewRow = (RowDefinition)target;
-                    break;
-                case 20:
-                    datagrid = (DataGrid)target;
-                    datagrid.Sorting += datagrid_Sort;
-                    datagrid.PreviewKeyDown += datagridKeyDown;
-                    datagrid.SelectionChanged += recordChanged;
-                    break;
-                case 22:
-                    preview = (Base.PreviewControl)target;
-                    preview.SizeChanged += previewSizeChanged;
-                    break;
-                case 23:
-                    menuGrid = (Grid)target;
-                    break;
-                case 24:
-                    initRecordButton = (Button)target;
-                    break;
-                case 25:
-                    cancelButton = (Button)target;
-                    break;
-                case 26:
-                    debugGrid = (Grid)target;
-                    break;
-                case 27:
-                    rect = (System.Windows.Shapes.Rectangle)target;
-                    break;
-                case 28:
-                    totalBooksText = (TextBlock)target;
-                    break;
-                default:
-                    _contentLoaded = true;
-                    break;
-            }
-        }
-
-        #endregion
-
-        #region IStyleConnector-generated
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IStyleConnector.Connect(int connectionId, object target) {
-            switch (connectionId) {
-                // These handlers are added through style setters: 2 for cell tooltips, 16 for tree
-                // item scrolling, and 21 for row double-click opening the editor.
-                case 2:
-                    var ev = new EventSetter();
-                    ev.Event = FrameworkElement.ToolTipOpeningEvent;
-                    ev.Handler = new ToolTipEventHandler(toolTipOpened);
-                    (target as Style).Setters.Add(ev);
-                    break;
-                case 16:
-                    var ev1 = new EventSetter();
-                    ev1.Event = FrameworkElement.RequestBringIntoViewEvent;
-                    ev1.Handler = new RequestBringIntoViewEventHandler(TreeViewItem_RequestBringIntoView);
-                    (target as Style).Setters.Add(ev1);
-                    break;
-                case 21:
-                    var ev2 = new EventSetter();
-                    ev2.Event = MouseDoubleClickEvent;
-                    ev2.Handler = new MouseButtonEventHandler(ShowEditorClick);
-                    (target as Style).Setters.Add(ev2);
-                    break;
-            }
-        }
-        #endregion
-
 
     }
 

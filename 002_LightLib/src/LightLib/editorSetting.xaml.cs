@@ -21,6 +21,9 @@ namespace LightLib
             // child view exists.
             MessageRouter.Register(this);
             InitializeComponent();
+            view.OkAction = OkAction;
+            view.CancelAction = CancelAction;
+            view.OpenBookAction = OpenBookAction;
             // Stays hidden until a settingOpen message for a bound source arrives.
             this.Visibility = Visibility.Collapsed;
         }
@@ -47,12 +50,12 @@ namespace LightLib
                             this.propPanel.Visibility = Visibility.Visible;
                         }
                         view.Caption = sd.Caption;
-                        view.Folder = sd.BindFolder;
+                        view.Catalog = sd.BindFolder;
                         this.Visibility = Visibility.Visible;
                         this.IsEnabled = true;
                         // The source is null when no record is selected or the record has no
                         // extRecord.
-                        view.source = (MessageRouter.SendMessage(actType.Request, dataType.selectedRecord, null, null, null) as Record)?.extRecord?.Source;
+                        view.TrySelect = (MessageRouter.SendMessage(actType.Request, dataType.selectedRecord, null, null, null) as Record)?.extRecord?.Source;
                         view.Focus();
                     }
                     break;
@@ -67,7 +70,7 @@ namespace LightLib
                     if (msg.data == dataType.CloseProgram)
                     {
                         // Runs the view's command when the program closes.
-                        view.Cmd.Execute(null);
+                        view.CloseCommand.Execute(null);
                     }
                     break;
                 case actType.KeyPress:
@@ -102,14 +105,14 @@ namespace LightLib
                 return false;
             }
             // The folder must exist only for bound sources.
-            if (sd.IsBind && !System.IO.Directory.Exists(view.Folder))
+            if (sd.IsBind && !System.IO.Directory.Exists(view.Catalog))
             {
                 MessageBox.Show("保存に失敗しました.\nフォルダ名を確認してください.", "");
                 return false;
             }
             // Values are copied into sd only after every check passes. If TryCompleted fails, the
             // panel stays open.
-            sd.BindFolder = view.Folder;
+            sd.BindFolder = view.Catalog;
             sd.Caption = view.Caption;
             if (!sd.TryCompleted())
             {
@@ -144,9 +147,9 @@ namespace LightLib
 
         private void showRecord()
         {
-            // The +1 skips the separator. For example, Root "C:\lib\notes\a" with Folder
+            // The +1 skips the separator. For example, TrySelect "C:\lib\notes\a" with Catalog
             // "C:\lib\notes" gives "a".
-            string noteName = view?.Root?.Substring(view.Folder.Length + 1);
+            string noteName = view?.TrySelect?.Substring(view.Catalog.Length + 1);
             MessageRouter.SendMessage(actType.ShowRecord, dataType.currentData, noteName, null, null);
         }
     }
