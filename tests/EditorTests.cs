@@ -199,4 +199,51 @@ public class EditorTests
         var b = Rec(root, "b.fb2");
         Assert.Equal((recordStatus.none, "", "b.fb2"), (b.Status, b.bookReader(desc.title), RecordBase.getKey(b.bookLine)));
     }
+
+    [Fact]
+    public void IndexFollowsFoldersAddedAndRemoved()
+    {
+        var dir = Catalogue();
+        Save(LoadAndRead(dir), dir);
+        File.Delete(Path.Combine(dir, "a.fb2"));
+        File.Move(Path.Combine(dir, "lib.zip"), Path.Combine(dir, "new.zip"));
+        var root = Load(dir);
+        // as Model.init
+        var book = Index(dir, Editor.config.bookZip, ZipArchiveMode.Read);
+        var notUsed = new List<string>(book.entriesDict.Keys);
+        root.QueryChild(Msg.findNotUsed, book, notUsed);
+        Assert.Equal(new[] { "lib.zip\\data.inp", "lib.zip\\sub\\data.inp", "lib.zip\\sub\\deep\\data.inp" }, notUsed.OrderBy(n => n));
+        book.syncNotUsed(notUsed);
+        var news = new List<BaseFolder>();
+        root.QueryChild(Msg.findNew, book, news);
+        Assert.Equal(new[] { "new.zip", "new.zip\\sub", "new.zip\\sub\\deep" }, news.Select(f => f.LocalPath));
+        root.syncInpx(book, initMode.sync);
+        root.updateSync(book, initMode.sync);
+        book.Close();
+
+        var saved = Index(dir, Editor.config.bookZip, ZipArchiveMode.Read);
+        // the line of the removed a.fb2 is dropped, and so is the folder that is gone
+        Assert.Null(saved.readFolderLines(""));
+        Assert.DoesNotContain(saved.entriesDict.Keys, k => k.StartsWith("lib.zip"));
+    }
+
+    [Fact]
+    public void MissingIndexIsEmptyAndBrokenOneAnError()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var missing = new Inpx(Path.Combine(dir, "none.zip"), ZipArchiveMode.Read);
+        Assert.False(missing.HasError);
+        Assert.Empty(missing.entriesDict);
+        File.WriteAllText(Path.Combine(dir, "bad.zip"), "junk");
+        Assert.True(new Inpx(Path.Combine(dir, "bad.zip"), ZipArchiveMode.Read).HasError);
+    }
+
+    [Fact]
+    public void EditedBooksSortedFirst()
+    {
+        var root = Load(Catalogue());
+        Rec(root, "e.fb2").editLine = "\u0004\u0004T";
+        root.SortEdited();
+        Assert.Equal("e.fb2", root.RecordList.First().FileName);
+    }
 }
