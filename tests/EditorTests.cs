@@ -9,8 +9,9 @@ using Editor;
 using Xunit;
 using Record = Editor.Record;
 
-// The editor's jobs without its window: the tree (RootFolder), the records and the index archives,
-// called as Model calls them (Model itself requeries WPF commands when busy).
+// The editor's jobs without its window: the tree (RootFolder) with Model as its listener, the
+// records and the index archives, called as Model's tasks call them (the tasks themselves requery
+// WPF commands when busy).
 public class EditorTests
 {
     static byte[] Fb2(string title) => Encoding.UTF8.GetBytes(
@@ -34,7 +35,8 @@ public class EditorTests
 
     static RootFolder Load(string dir)
     {
-        var root = new RootFolder(null, dir, "all") { ParentListener = (f, m, p) => null };
+        var model = new Model();
+        var root = model.Root = new RootFolder(null, dir, "all") { ParentListener = model.Listener };
         root.init();
         return root;
     }
@@ -45,6 +47,8 @@ public class EditorTests
         root.initRecords(false);
         return root;
     }
+
+    static Model Of(RootFolder root) => (Model)root.ParentListener.Target;
 
     static Record Rec(RootFolder root, string name) => root.RecordList.Single(r => r.FileName == name);
 
@@ -71,7 +75,8 @@ public class EditorTests
     [Fact]
     public void FolderLoadedIntoRecords()
     {
-        var root = Load(Catalogue());
+        var dir = Catalogue();
+        var root = Load(dir);
         Assert.Equal(new[] { "a.fb2", "b.fb2", "bad.fb2", "c.fb2", "d.fb2", "e.fb2" }, root.RecordList.Select(r => r.FileName).OrderBy(n => n));
         var zip = root.FoldersList.Single();
         Assert.Equal("lib.zip", zip.LocalPath);
@@ -80,15 +85,18 @@ public class EditorTests
         Assert.Equal("lib.zip\\sub\\deep", sub.FoldersList.Single().LocalPath);
         Assert.Equal("sub", Rec(root, "d.fb2").getValue(desc.Folder).Split('\\').Last());
         Assert.All(root.RecordList, r => Assert.Equal(recordStatus.none, r.Status));
+        Assert.Equal(6, Of(root).TotalBooks);
+        root.syncInpx(Index(dir, Editor.config.bookZip, ZipArchiveMode.Read), initMode.sync);
+        Assert.Equal((6, 0), (root.TotalBooks, root.InitBooks));
     }
 
     [Fact]
     public void EveryBookRead()
     {
         var root = LoadAndRead(Catalogue());
-        root.QueryChild(Msg.infoStatus);
         Assert.Equal((6, 6, 1), (root.TotalBooks, root.InitBooks, root.ErrorBooks));
-        Assert.True(root.IsCompleted);
+        Assert.True(root.IsCompleted && Of(root).IsCompleted);
+        Assert.Equal(100, Of(root).Progress);
         var d = Rec(root, "d.fb2");
         Assert.Equal("SUB/D.FB2", d.bookReader(desc.title));
         Assert.Equal("Petrov,Ivan,:", d.bookReader(desc.author));

@@ -185,13 +185,18 @@ namespace Editor
             list.Add(this);
         }
 
-        /// <summary>Joins the lines of an index with the books of the tree (see Record.TryInpx).</summary>
+        /// <summary>
+        /// Joins the lines of an index with the books of the tree (see Record.TryInpx); then the
+        /// root has the books counted again (Msg.initSelfRecord).
+        /// </summary>
         public void syncInpx(BaseInpx inpx, initMode mode)
         {
             foreach (var rec in recordList)
                 rec.TryInpx(inpx, mode);
             foreach (var folder in FoldersList)
                 folder.syncInpx(inpx, mode);
+            if (Parent == null)
+                QueryParent(this, Msg.initSelfRecord);
         }
 
         /// <summary>
