@@ -25,7 +25,6 @@ namespace Editor
         public BaseFolder Parent { get; set; }
         public bool IsNested { get; set; }
         public recordStatus Status { get; set; }
-        public string bookLine { get; set; }
         public string editLine { get; set; }
 
         /// <summary>The name of the file in its folder; the line gets its name and extension.</summary>
