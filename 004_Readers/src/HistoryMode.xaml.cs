@@ -104,7 +104,7 @@ namespace Readers
             Application.Current.MainWindow.Close();
         }
 
-        internal void Close()
+        public void Close()
         {
             history.CloseProgramm = true;
             history.Verify();
@@ -209,7 +209,7 @@ namespace Readers
             // When called from an open book window (rw), that window owns the dialog and only its
             // book is saved, not the grid selection.
             win.Owner = (rw == null) ? Base.sys.FindVisualParent<Window>(this) : rw as Window;
-            win.Total = datagrid.SelectedItems.Count;
+            win.Total = (rw == null) ? datagrid.SelectedItems.Count : 1;
             Base.HistoryItem[] items = null;
             if (rw == null)
             {
@@ -345,14 +345,15 @@ namespace Readers
         {
             var cc = datagrid.SelectedItems;
             int? n = cc?.Count;
-            if (n == null || n == 0)
+            if (rw == null && (n == null || n == 0))
                 return;
-            if (n > 1)
+            if (rw == null && n > 1)
             {
                 MessageBox.Show($"Надо выбрать только одну книгу.\r\nСейчас выбрано {n} книги.", "Выбрано более одной книги");
                 return;
             }
-            Base.HistoryItem hitem = datagrid.SelectedItem as Base.HistoryItem;
+            // From an open book window (rw) its own book is saved, as in save.
+            Base.HistoryItem hitem = (rw == null) ? datagrid.SelectedItem as Base.HistoryItem : (rw as Base.BookInWindow).hitem;
             if (hitem == null)
             {
                 return;
@@ -619,7 +620,8 @@ namespace Readers
                     }
                     else
                     {
-                        var process = Process.Start(filepath);
+                        // A book is no program: the shell opens it with the program of its type.
+                        var process = Process.Start(new ProcessStartInfo(filepath) { UseShellExecute = true });
                         process.EnableRaisingEvents = true;
                         // readerExternal is true while the external process is running and is
                         // cleared when it exits.

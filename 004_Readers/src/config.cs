@@ -101,7 +101,7 @@ namespace Readers
 
 			if (!Directory.Exists(ExeDir))
 			{
-				MessageBox.Show(ExeDir+"\r\nТакой папки нет.\r\nОшибка при запуске.", "Directory not exists");
+				showError();
 
 				throw new Exception("Environment.GetCommandLinesArgs()[0]\r\nПолучена ошибка.");
             }
@@ -154,6 +154,12 @@ namespace Readers
 			root = doc.FirstChild as XmlElement;
 		}
 
+
+		// Apart from init, so that init runs where WPF can't be loaded (the tests).
+		static void showError()
+		{
+			MessageBox.Show(ExeDir+"\r\nТакой папки нет.\r\nОшибка при запуске.", "Directory not exists");
+		}
 
 		public static void Save()
 		{
