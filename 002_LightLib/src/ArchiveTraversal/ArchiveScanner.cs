@@ -10,7 +10,7 @@ namespace ArchiveTraversal {
 			if (Path.GetExtension(path).ToLower() == LightLib.Param.Extentions3p) {
 				int count = 0;
 				try {
-					var zipSimple = Base.ZipSimple.Open(path, FileAccess.Read);
+					var zipSimple = ZipArc.ZipSimple.Open(path, FileAccess.Read);
 					count = zipSimple.Entries.Count;
 					zipSimple.Close(false);
 				}

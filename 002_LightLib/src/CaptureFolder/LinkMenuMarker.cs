@@ -168,7 +168,7 @@ namespace CaptureFolder
 			            {
 				            // These commands are enabled only while the list box has a current
 				            // item. The headers show the selected caption when there is one.
-				            mes.result = (this.MarkerListBox != null && EnumeratorCurrent.Invoke(this.MarkerListBox, EnumeratorCurrent.Item1) != null);
+				            mes.result = (this.lbox != null && EnumeratorCurrent.Invoke(this.lbox, EnumeratorCurrent.Item1) != null);
 				            if (this.Selected != null)
 				            {
 					            this.secondCaptionCommand.Header = SingletonHolder042.Invoke(StringDecoder.StringTable.Decode(81194736 >> 2 ^ 20289748), this.Selected.Caption, StringDecoder.StringTable.Decode(-311662192 >> 1 ^ -155838648), SingletonHolder042.Instance1);
@@ -591,7 +591,7 @@ namespace CaptureFolder
 				    sourceData.CopyFrom(this.source);
 				    this.owner.Items.Add(sourceData);
 				    // The new item is also pushed into the visible list box.
-				    ComponentLoader2.Invoke(this.owner.MarkerListBox, sourceData, ComponentLoader2.Item1);
+				    ComponentLoader2.Invoke(this.owner.lbox, sourceData, ComponentLoader2.Item1);
 			    }
 			    if (this.mode == LightLib.dataType.PropSource)
 			    {

@@ -186,7 +186,7 @@ namespace Favorites
                                     message.result = false;
                                     break;
                                 }
-                                message.result = (MarkerListBox != null && MarkerListBox.SelectedItem != null) ; 
+                                message.result = (lbox != null && lbox.SelectedItem != null) ; 
                                 break;
 
                             case dataType.ItemFavorite:
@@ -399,7 +399,7 @@ namespace Favorites
                         FavoriteNote.Save();
                         FavoriteNote.command.Header = FavoriteNote.Caption;
                         Items.Add(FavoriteNote);
-                        MarkerListBox.ScrollIntoView(FavoriteNote);
+                        lbox.ScrollIntoView(FavoriteNote);
                     }
                     if (mode == dataType.PropFavorite)
                     {

@@ -18,8 +18,8 @@ namespace FilterMarkers
 		#region public function
 		public FilterMarker() : base()
 		{
-			Caption = Settings.localMessage(IDS.IDS_FILTER);
-			configName = Settings.localMessage(IDS.IDS_FILTER);
+			Caption = StringDecoder.StringTable.Get(IDS.IDS_FILTER);
+			configName = StringDecoder.StringTable.Get(IDS.IDS_FILTER);
 			myType = dataType.filterData;
 		}
 
@@ -31,11 +31,11 @@ namespace FilterMarkers
 			if (index > 0) toolData.Add(new Separator());
 			try
 			{
-				toolData.Add(sendCommand(MarkerToolBar.cCommand.forAll, dataType.AddFilter));
-				toolData.Add(sendCommand(MarkerToolBar.cCommand.forCurrent, dataType.PropFilter));
-				toolData.Add(sendCommand(MarkerToolBar.cCommand.forCurrent, dataType.RemoveFilter));
+				toolData.Add(sendCommand(dataType.AddFilter));
+				toolData.Add(sendCommand(dataType.PropFilter));
+				toolData.Add(sendCommand(dataType.RemoveFilter));
 				toolData.Add(new Separator());
-				toolData.Add(sendCommand(MarkerToolBar.cCommand.forCurrent, dataType.CancelFilter));
+				toolData.Add(sendCommand(dataType.CancelFilter));
 			}
 			catch { } // окно ToolsBarG (или текущего фрейма) закрыли во время формирования кнопок, так бывает, ничего страшного
 			return toolData;
@@ -135,6 +135,9 @@ namespace FilterMarkers
 		#endregion
 
 		#region protected functions
+		/// <summary>The menu command of that name among the resources (as the other markers take theirs).</summary>
+		LinkCommand sendCommand(dataType data) => FindResource(data.ToString()) as LinkCommand;
+
 		protected override bool initMarkers()
 		{
 			Doc = new XmlDocument();
@@ -166,7 +169,7 @@ namespace FilterMarkers
 			{
 				Doc = new XmlDocument();
 				XmlDocument emptyDoc = new XmlDocument();
-				XmlElement rootDummy = emptyDoc.CreateElement(Settings.localMessage("FilterData"));
+				XmlElement rootDummy = emptyDoc.CreateElement(Languages.GetString("FilterData"));
 				emptyDoc.AppendChild(rootDummy);
 				emptyDoc.Save(AppSettings.GetUserConfigPath());
 				Doc.Load(AppSettings.GetUserConfigPath());
@@ -207,7 +210,7 @@ namespace FilterMarkers
 						// When editing, a match against the filter being edited is its own old
 						// name, so it does not count as a duplicate.
 						if (data == dataType.PropFilter && item == Selected) continue;
-						MessageBox.Show($"{dataFilter.Caption} уже есть в списке", Settings.localMessage("Attention"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, MessageBoxResult.OK);
+						MessageBox.Show($"{dataFilter.Caption} уже есть в списке", Languages.GetString("Attention"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, MessageBoxResult.OK);
 						return false;
 					}
 				}
@@ -219,7 +222,7 @@ namespace FilterMarkers
 					Root.AppendChild(newItem.section);
 					newItem.CopyFrom(dataFilter);
 					Items.Add(newItem);
-					MarkerListBox.SelectedItem = newItem;
+					lbox.SelectedItem = newItem;
 				}
 				if (data == dataType.PropFilter)
 				{
@@ -234,7 +237,7 @@ namespace FilterMarkers
 
 		protected override void Remove()
 		{
-			MessageBoxResult answer = MessageBox.Show($"Вы хотите удалить \"{Selected.Caption}\"?", Settings.localMessage("Attention"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+			MessageBoxResult answer = MessageBox.Show($"Вы хотите удалить \"{Selected.Caption}\"?", Languages.GetString("Attention"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 			if (answer == MessageBoxResult.Yes) // ответ - "Да"
 			{
 				// Selected is captured first because the cancel message sets it to null.

@@ -171,8 +171,7 @@ namespace GridHelpers
         }
         internal static string TransformString(string a, bool b)
         {
-            double speed = String01MB.GetspeedNum(a);
-            return String01MB.SpeedNumToString(speed , b);
+            return Base.sys.removeInvalidChars(a, b);
         }
     }
 }

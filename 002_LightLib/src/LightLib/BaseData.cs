@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
+using LightLib.Utils;
 
 namespace LightLib
 {

@@ -1,4 +1,3 @@
-using Nled;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -226,7 +225,7 @@ namespace LightLib
 
         protected BaseData getConfigData()
         {
-            var bid = AppSettings.drV3uBbox(this.configName);
+            var bid = AppSettings.GetValue(this.configName);
             return Items.FirstOrDefault(it => it.ID == bid);
         }
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Xml;
 using Base;
-using LightLib.Observer;
 using LightLib.Utils;
 
 namespace LightLib

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using FilterComparers;
-using WPFKantan;
 using Base;
 
 namespace LightLib

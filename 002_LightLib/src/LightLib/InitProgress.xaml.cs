@@ -1,4 +1,3 @@
-using FbReader;
 using MessageBus;
 using SettingsStore;
 using System;

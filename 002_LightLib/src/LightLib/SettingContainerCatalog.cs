@@ -34,7 +34,7 @@ namespace LightLib {
 			// failure just leaves the dialog at its own default.
 			try {
 				if (item == null)
-					dialog.DefaultDirectory = AppSettings.GetString(Caption._SelectFolder);
+					dialog.DefaultDirectory = AppSettings.GetValue(Caption._SelectFolder);
 				else
 					dialog.DefaultDirectory = item.Caption;
 			}

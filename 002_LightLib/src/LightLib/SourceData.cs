@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Editor;
-using LightLib.Observer;
 using LightLib.Utils;
 using SettingsStore;
 
@@ -13,7 +12,7 @@ namespace LightLib
 	/// </summary>
 	public class SourceData : BaseData
 	{
-		private Model _extModel;
+		private Editor.Model _extModel;
 
 		public override string Caption
 		{
@@ -44,7 +43,7 @@ namespace LightLib
 			{
 				// The stored path drops the user data folder and the getter expands it again, so
 				// the setting stays portable between machines.
-				var s = AppSettings.ExcludeUserDatafolder(value);
+				var s = AppSettings.CollapseBasePath(value);
 				Set(s, "catalog");
 			}
 		}
@@ -54,7 +53,7 @@ namespace LightLib
 			get => AppSettings.ExpandBasePath(Get("", "properties"));
 			set
 			{
-				var s = AppSettings.ExcludeUserDatafolder(value);
+				var s = AppSettings.CollapseBasePath(value);
 				Set(s, "properties");
 				SetProperty("Path");
 			}
@@ -67,7 +66,7 @@ namespace LightLib
 			set => Set(value.ToString(), "synch");
 		}
 
-		public Model extModel
+		public Editor.Model extModel
 		{
 			get => _extModel;
 			set => _extModel = value;
@@ -119,7 +118,7 @@ namespace LightLib
 			{
 				// Old nodes go first so the list is replaced, not merged.
 				deleteNodes("insert");
-				addNodes("insert", value.Select(path => AppSettings.ExcludeUserDatafolder(path)).ToList());
+				addNodes("insert", value.Select(path => AppSettings.CollapseBasePath(path)).ToList());
 				base.inpxList = value;
 			}
 		}
@@ -149,7 +148,7 @@ namespace LightLib
 				}
 
 				deleteNodes("catalog");
-				addNodes("catalog", value.Select(path => AppSettings.ExcludeUserDatafolder(path)).ToList());
+				addNodes("catalog", value.Select(path => AppSettings.CollapseBasePath(path)).ToList());
 				base.inpxList = value;
 			}
 		}

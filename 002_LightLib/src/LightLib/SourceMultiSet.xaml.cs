@@ -1,4 +1,3 @@
-using FbReader;
 using MessageBus;
 using SettingsStore;
 using System;
@@ -36,11 +35,11 @@ namespace LightLib
             this.filterGrid.Visibility = inpx.Items.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
             // The columns are collapsed to zero and restored to star width around the settings
             // callback so that the lists are measured again after the item count changes.
-            this.inpx.inpxColumn.Width = new GridLength(0);
-            this.catalog.inpxColumn.Width = new GridLength(0);
+            this.inpx.inpxColumn.Width = new DataGridLength(0);
+            this.catalog.inpxColumn.Width = new DataGridLength(0);
             AppSettings.GetChangedCallback().Invoke();
-            this.inpx.inpxColumn.Width = new GridLength(1, GridUnitType.Star);
-            this.catalog.inpxColumn.Width = new GridLength(1, GridUnitType.Star);
+            this.inpx.inpxColumn.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+            this.catalog.inpxColumn.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
         }
 
         public void MsgListener(Message msg)
@@ -134,7 +133,7 @@ namespace LightLib
             MessageRouter.SendMessage(actType.settingCompleted, dataType.sourceData, sourceData, null, null);
             // The selectedMarker message is posted to the UI context so it is sent after
             // settingCompleted has been handled.
-            AppSettings.UiContext.BeginInvoke((SendOrPostCallback)((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null)), null);
+            AppSettings.UiContext.Post((SendOrPostCallback)((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null)), null);
             inpx.init(null);
             catalog.init(null);
         }

@@ -173,8 +173,8 @@ namespace LightLib
                     var data = msg.param as BaseData;
                     switch (msg.data)
                     {
-                        case dataType.Source:
-                        case dataType.Directory:
+                        case dataType.sourceData:
+                        case dataType.favoriteData:
                             selectedSource = data.Caption;
                             break;
 
@@ -187,8 +187,8 @@ namespace LightLib
                     data = msg.param as BaseData;
                     switch (msg.data)
                     {
-                        case dataType.Source:
-                        case dataType.Directory:
+                        case dataType.sourceData:
+                        case dataType.favoriteData:
                             // Clearing a source leaves an empty string, while clearing a filter
                             // leaves null; bindings see the two differently.
                             selectedSource = "";

@@ -8,8 +8,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using GridHelpers;
-using AppSettings = SettingsStore.AppContext.AppSettings;
-using MessageRouter = MessageBus.MessageHub.MessageRouter;
+using AppSettings = SettingsStore.AppSettings;
+using MessageRouter = MessageBus.MessageRouter;
 
 namespace LightLib
 {
@@ -211,7 +211,7 @@ namespace LightLib
 							break;
 
 						case dataType.OpenFile:
-							AppSettings.PrepareTab(listTab);
+							AppSettings.ResetTabState(listTab);
 							MessageRouter.SendMessage(actType.Modes, dataType.LibraryMode, null, null, null);
 							// The changed callback runs both before and after the tab switch.
 							AppSettings.GetChangedCallback().Invoke();
@@ -495,7 +495,7 @@ namespace LightLib
 		private void FindListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
 			// Ignores double clicks that are not on a list item, such as on the scroll bar.
-			if (VisualTreeHelperProxy.DataGridHelper.FindVisualParent<ListBoxItem>(e.OriginalSource as DependencyObject) == null)
+			if (GridHelpers.DataGridHelper.FindVisualParent<ListBoxItem>(e.OriginalSource as DependencyObject) == null)
 				return;
 
 			var collection = (findListBox.SelectedItem as LibItem);
@@ -562,7 +562,7 @@ namespace LightLib
 				if (sender == searchAuthorBox) lb = authorsBox;
 				lb?.SetValue(Selector.SelectedIndexProperty, index);
 
-				System.Windows.Controls.ScrollViewer scrollViewer = VisualTreeHelperProxy.DataGridHelper.FindVisualChild<ScrollViewer>(lb);
+				System.Windows.Controls.ScrollViewer scrollViewer = GridHelpers.DataGridHelper.FindVisualChild<ScrollViewer>(lb);
 				if (scrollViewer != null)
 					scrollViewer.ScrollToVerticalOffset(index - 2);
 			}

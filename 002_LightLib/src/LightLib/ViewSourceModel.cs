@@ -8,8 +8,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using AppSettings = SettingsStore.AppContext.AppSettings;
-using MessageRouter = MessageBus.MessageHub.MessageRouter;
+using AppSettings = SettingsStore.AppSettings;
+using MessageRouter = MessageBus.MessageRouter;
 
 namespace LightLib
 {

@@ -21,7 +21,7 @@ using Microsoft.Win32;//SaveFileDialog
 using CommonSS = Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog;
 using CommonSFRes = Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult;
 //
-using BT = LightLib.BaseTypes;
+using BT = LightLib;
 using MessageBus;
 using SettingsStore;
 using GridHelpers;
@@ -852,7 +852,7 @@ namespace LightLib
 
             // The destination folder was checked or chosen by TestDestination above; the trailing
             // backslash lets the author and series subfolders be appended directly.
-            var Dest = AppSettings.GetString(DestinationFolderKey) + "\\";
+            var Dest = AppSettings.GetValue(DestinationFolderKey) + "\\";
             SaveBookWindow win = new SaveBookWindow();
             win.SetItemsCount(ba.Count());
             win.Owner = sys.FindVisualParent<Window>(this);
@@ -978,7 +978,7 @@ namespace LightLib
                         {
                             // An existing file with identical content counts as already saved and
                             // is not written again.
-                            if (lFl.IsFilesStreamEqual(ssRes))
+                            if (sys.EqualsFiles(lFl, ssRes))
                             {
                                 alreadySaved = true;
                             }
@@ -991,7 +991,7 @@ namespace LightLib
                                 while (true)
                                 {
                                     var fn = Dest + fileName + "\\" + title + "(" + res + ")" + Ext;
-                                    if (File.Exists(fn) && lFl.IsFilesStreamEqual(fn))
+                                    if (File.Exists(fn) && sys.EqualsFiles(lFl, fn))
                                     {
                                         alreadySaved = true;
                                         break;
@@ -1102,7 +1102,7 @@ namespace LightLib
             var s = DataGridHelper.TransformString(Path.GetFileName(rec.filePath), false);
             SaveFileDialog d = new SaveFileDialog();
             d.Title = "Сохранить как";
-            d.InitialDirectory = AppSettings.GetString(SaveAsFolderKey);
+            d.InitialDirectory = AppSettings.GetValue(SaveAsFolderKey);
             var ext = rec.extFirstDot;
             d.FileName = s;
             d.AddExtension = true;
@@ -1154,7 +1154,7 @@ namespace LightLib
         /// <returns>путь доступен</returns>
         private bool TestDestination()
         {
-            string s = AppSettings.GetString(DestinationFolderKey);
+            string s = AppSettings.GetValue(DestinationFolderKey);
             // An empty setting or a missing folder makes the user choose a folder; a cancelled
             // dialog returns false.
             if (s != "" && Directory.Exists(s))
@@ -1176,7 +1176,7 @@ namespace LightLib
             }
 
             var info = new ProcessStartInfo("explorer.exe");
-            info.Arguments = AppSettings.GetString(DestinationFolderKey);
+            info.Arguments = AppSettings.GetValue(DestinationFolderKey);
             Process.Start(info);
         }
 
@@ -1196,7 +1196,7 @@ namespace LightLib
        
             // When dest is false the dialog starts in the source's "viewerPath" value, with an
             // empty default.
-            commonOpenFileDialog.InitialDirectory = dest ? AppSettings.GetString(DestinationFolderKey) : sourceData.GetString("viewerPath", "");
+            commonOpenFileDialog.InitialDirectory = dest ? AppSettings.GetValue(DestinationFolderKey) : sourceData.GetString("viewerPath", "");
 
             if (CommonSFRes.Ok == commonOpenFileDialog.ShowDialog())
             {

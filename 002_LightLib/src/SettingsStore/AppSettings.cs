@@ -707,6 +707,18 @@ namespace SettingsStore
             }
             return path;
         }
+        /// <summary>The folder of the program's data files, ending in a separator.</summary>
+        public static string GetDataFolder()
+        {
+            return ConfigDir.TrimEnd('\\', '/') + "/";
+        }
+        /// <summary>A folder of that name in the data folder, made if missing.</summary>
+        public static string GetFolder(string name)
+        {
+            string path = GetDataFolder() + name;
+            Directory.CreateDirectory(path);
+            return path;
+        }
         public static string CollapseBasePath(string
         path)
         {

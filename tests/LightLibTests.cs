@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LightLib;
+using MessageBus;
+using SettingsStore;
+using Xunit;
+using Record = LightLib.Record;
+
+// 002_LightLib: the message router, the settings store, the catalog search and the author tree.
+public class LightLibTests
+{
+    static Record Rec(string title, string seria = "", string num = "", int dup = 0) =>
+        new Record(string.Join("\u0004", "Tolstoy,Leo:", "", title, seria, num, title, "1", "1", "0", "fb2")) { IsDuplicate = dup };
+
+    class Listener : ILinker
+    {
+        public List<Message> seen = new List<Message>();
+        public object answer;
+        public void MsgListener(Message msg)
+        {
+            seen.Add(msg);
+            if (msg.action == actType.Request && answer != null) { msg.result = answer; msg.Handled = true; }
+        }
+    }
+
+    [Fact]
+    public void RouterDeliversInOrderStopsOnHandledAndVetoesReaderMode()
+    {
+        var first = new Listener { answer = false };
+        var second = new Listener();
+        MessageRouter.Register(first);
+        MessageRouter.Register(second);
+        MessageRouter.Register(first);
+        try
+        {
+            MessageRouter.SendMessage(actType.Modes, dataType.LibraryMode);
+            Assert.Single(first.seen);
+            Assert.Single(second.seen);
+            // A Request answered by the first listener stops there; a false answer vetoes ReaderMode.
+            Assert.Equal(false, MessageRouter.SendMessage(actType.Modes, dataType.ReaderMode));
+            Assert.Equal(actType.Request, first.seen.Last().action);
+            Assert.Single(second.seen);
+        }
+        finally
+        {
+            MessageRouter.Unregister(first);
+            MessageRouter.Unregister(second);
+        }
+    }
+
+    [Fact]
+    public void SettingsStoreAndReadValuesInTheConfigFile()
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, "<config/>");
+        AppSettings.configFile = file;
+        AppSettings.IsEnabled = true;
+        try
+        {
+            AppSettings.SetValue("width", 5);
+            Assert.Equal(5, AppSettings.ReadInt("width"));
+            Assert.Equal(7.5, AppSettings.ReadDouble("height", 7.5));
+            Assert.Contains("<width>5</width>", File.ReadAllText(file));
+        }
+        finally
+        {
+            AppSettings.IsEnabled = false;
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void SearchFindsTheWordsInOrderEarliestMatchFirst()
+    {
+        var rc = new RecordCollection();
+        rc.Add(Rec("Warlords of peace"));
+        rc.Add(Rec("Peace and War"));
+        rc.Add(Rec("War and Peace"));
+        var found = new SearchResults.SearchCollection(rc, "war peace");
+        Assert.Equal(new[] { "War and Peace", "Warlords of peace" }, found.itemsList.Select(i => (string)i.Key));
+    }
+
+    [Fact]
+    public void AuthorTreeOrdersSeriesByNumberThenBooksThenCopies()
+    {
+        var rc = new RecordCollection();
+        rc.Add(Rec("Copy", dup: 1));
+        rc.Add(Rec("Alpha", "S", "2"));
+        rc.Add(Rec("Loose"));
+        rc.Add(Rec("Zeta", "S", "1"));
+        var authors = new AuthorsCollection(rc);
+        Assert.Equal(1, authors.AuthorsCount);
+        Assert.Equal(new[] { "Zeta", "Alpha", "Loose", "Copy" }, authors.booksOrderList.Select(b => b.Header));
+    }
+}
