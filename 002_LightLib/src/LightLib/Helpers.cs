@@ -35,7 +35,7 @@ namespace LightLib
     /// <summary>Message ids of the string table.</summary>
     public static class IDS
     {
-        public const int IDS_FILTER = 1;
+        public const int IDS_FILTER = 2;
     }
 
     /// <summary>XPaths of a data file: the section list under the root, and each section.</summary>
