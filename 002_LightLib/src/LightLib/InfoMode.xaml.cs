@@ -455,7 +455,7 @@ namespace LightLib {
 			StringBuilder builder = new StringBuilder();
 			foreach (var genre in genres) {
 				string name = genre.Genre.ToString();
-				builder.Append(GenreTable.Get(name).Title + ", ");
+				builder.Append(TitleGenres.find(name).Title + ", ");
 			}
 			// Trim removes the trailing ", " left after the last genre.
 			return builder.ToString().Trim(',', ' ');

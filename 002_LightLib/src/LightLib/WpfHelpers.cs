@@ -71,6 +71,19 @@ namespace LightLib
             return res;
         }
 
+        /// <summary>Calls the handler with the old and new value whenever that property of d changes.</summary>
+        public static void RegisterPropertyChanged(this DependencyObject d, DependencyPropertyChangedEventHandler handler, DependencyProperty p)
+        {
+            object old = d.GetValue(p);
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(p, d.GetType()).AddValueChanged(d, (s, e) =>
+            {
+                object now = d.GetValue(p);
+                var args = new DependencyPropertyChangedEventArgs(p, old, now);
+                old = now;
+                handler(d, args);
+            });
+        }
+
         /// <summary>The localised text of a key (an application resource), else the value's own text.</summary>
         public static object Localize(this object key) => Application.Current?.TryFindResource(key) as string ?? key?.ToString();
     }
@@ -79,6 +92,18 @@ namespace LightLib
     {
         /// <summary>The UI thread's context.</summary>
         public static SynchronizationContext MainDispatcher => SettingsStore.AppSettings.UiContext;
+    }
+
+    public static class Stat
+    {
+        public static class MainLinker
+        {
+            /// <summary>The program command of that name (an application resource).</summary>
+            public static object GetCommand(string name) => Application.Current?.TryFindResource(name);
+        }
+
+        /// <summary>Shows a list's items again.</summary>
+        public static void Refresh(ItemsControl list) => list.Items.Refresh();
     }
 
     /// <summary>Texts of application resources.</summary>
