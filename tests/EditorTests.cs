@@ -35,7 +35,7 @@ public class EditorTests
 
     static RootFolder Load(string dir)
     {
-        var model = new Model();
+        var model = new Editor.Model();
         var root = model.Root = new RootFolder(null, dir, "all") { ParentListener = model.Listener };
         root.init();
         return root;
@@ -48,7 +48,7 @@ public class EditorTests
         return root;
     }
 
-    static Model Of(RootFolder root) => (Model)root.ParentListener.Target;
+    static Editor.Model Of(RootFolder root) => (Editor.Model)root.ParentListener.Target;
 
     static Record Rec(RootFolder root, string name) => root.RecordList.Single(r => r.FileName == name);
 
