@@ -81,9 +81,8 @@ namespace LightLib
 
         private void MainWindow_KeyDown(object sender, KeyEventArgs e)
         {
-            // Only keys already marked handled reach the shortcut check; unhandled presses return
-            // here.
-            if (!e.Handled)
+            // A key a screen already took (KeyPress, see MainWindow) is no shortcut.
+            if (e.Handled)
                 return;
 
             // Modifiers must match exactly, so Ctrl+Shift does not trigger a Ctrl shortcut.
