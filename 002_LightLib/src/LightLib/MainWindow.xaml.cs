@@ -65,6 +65,15 @@ namespace LightLib
                     if (msg.data == dataType.Focus)
                         msg.result = Activate();
                     break;
+                // A help command opens the About window (New.xaml).
+                case actType.CanExecute:
+                    if (msg.data == dataType.help)
+                        msg.result = true;
+                    break;
+                case actType.Execute:
+                    if (msg.data == dataType.help)
+                        new About { Owner = this }.ShowDialog();
+                    break;
             }
         }
     }
