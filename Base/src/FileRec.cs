@@ -124,6 +124,32 @@ namespace Base
             return entry;
         }
 
+        /// <summary>The book's data as Load (or Test) read it, or null when it can't be read.</summary>
+        public MemoryStream Data { get; private set; }
+        public MemoryStream stFl => Data;
+        /// <summary>The path of the book itself (see bookName), or the path given when it isn't found.</summary>
+        public string filePath => bookName ?? fullName;
+
+        /// <summary>The extension from the first point of the book's file name on: "a.fb2.zip" gives ".fb2.zip".</summary>
+        public string extFirstDot
+        {
+            get
+            {
+                string name = sys.GetFileName(filePath);
+                int p = name.IndexOf('.');
+                return p < 0 ? "" : name.Substring(p);
+            }
+        }
+
+        /// <summary>Reads the data the options choose (see setFilter) into Data, a copy of its own.</summary>
+        public void Load(RecOpt options)
+        {
+            setFilter(options);
+            Data = (MemoryStream)getExportOrDecodeStream();
+        }
+
+        public void Test(RecOpt options) => Load(options);
+
         /// <summary>
         /// The book's annotation: a description file (.fbd) of the same name beside the book, or
         /// null.
@@ -137,6 +163,7 @@ namespace Base
         {
             data?.Dispose();
             data = null;
+            Data?.Dispose();
             fbd?.Dispose();
         }
     }

@@ -16,6 +16,12 @@ namespace Base
         public string fullName { get; set; }
         /// <summary>The book's index line.</summary>
         public string bookLine { get; set; }
+        /// <summary>The path of the book, as the editor names its files.</summary>
+        public string Source => fullName;
+        /// <summary>The book's description: its index line.</summary>
+        public string Opisaie => bookLine;
+
+        public string getDesc(desc id) => DescToString(bookLine, id);
     }
 
     /// <summary>

@@ -79,6 +79,19 @@ namespace LightLib
     }
 }
 
+namespace LightLib
+{
+    /// <summary>
+    /// The quick links: the mode commands (a LinkCommand each, its data the mode's dataType) that
+    /// the modes keep in step with their visibility. Whoever builds the mode commands adds them
+    /// here before the modes are made.
+    /// </summary>
+    public static class base2
+    {
+        public static readonly System.Collections.Generic.List<LinkCommand> qLinks = new System.Collections.Generic.List<LinkCommand>();
+    }
+}
+
 namespace LightLib.Utils
 {
     /// <summary>Short forms for the data files' XML.</summary>

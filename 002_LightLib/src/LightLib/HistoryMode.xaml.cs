@@ -18,7 +18,7 @@ namespace LightLib
         dataType lastDataMode;
         Base.History history;
         BookItem selectedBook { get; set; }
-        LinkCommand QuickLink = base2.qLinks.FirstOrDefault(itm => itm.Id ==dataType.HistoryMode) as LinkCommand;
+        LinkCommand QuickLink = base2.qLinks.FirstOrDefault(itm => itm.data ==dataType.HistoryMode) as LinkCommand;
         public HistoryMode()
         {
             DelAllComm = new RelayCommand(DelAll, DelAllCanExec);
@@ -136,8 +136,8 @@ namespace LightLib
             {
                 var book = new BookItem(item);
                 try { MessageRouter.SendMessage(actType.selected, dataType.Book, book, null, null); } catch { return; }
-                string argLine=item.bookLine;
-                var Prev = WinFileDialog.PreviewFactory(ref argLine, null);
+                string argLine=item.filePath;
+                var Prev = Adapter.getPreview(ref argLine, null);
                 Preview.CurrentPrev = Prev;
             }
         }

@@ -85,7 +85,15 @@ namespace LightLib
         /// <summary>Path of the book relative to the library: archive\entry or the file.</summary>
         public string fullKey => entryName == null ? fileName : sys.CombinePath(fileName, entryName);
 
-        public FileRec getFileRec(bool open) => new FileRec(catalog == null ? fullKey : sys.CombinePath(catalog, fullKey), open ? RecOpt.Open : RecOpt.None);
+        /// <summary>The book's path: fullKey in the library folder.</summary>
+        public string bookPath => catalog == null ? fullKey : sys.CombinePath(catalog, fullKey);
+
+        public FileRec getFileRec(bool open) => new FileRec(bookPath, open ? RecOpt.Open : RecOpt.None);
+
+        public RecordBase getRecordBase() => new RecordBase { fullName = bookPath, bookLine = bookLine };
+
+        /// <summary>The record as the editor sees it (its Source is the book's path).</summary>
+        public RecordBase extRecord => getRecordBase();
 
         /// <summary>The index line the record came from; "" for one that has none.</summary>
         public string getInp() => bookLine;

@@ -372,7 +372,7 @@ namespace LightLib
                                     string reader = null;
                                     if (!string.IsNullOrEmpty(ext))
                                     {
-                                        reader = sys.GetAssociatedExecutable("book" + ext);
+                                        reader = NativeMethods.FindExecutable("book" + ext);
 
                                         if (!string.IsNullOrEmpty(reader))
                                         {
@@ -1131,7 +1131,7 @@ namespace LightLib
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(d.FileName));
-                File.WriteAllBytes(d.FileName, rec.stFl.ToByteArray());
+                File.WriteAllBytes(d.FileName, rec.stFl.ToArray());
                 win.Progress = 1;
                 AppSettings.GetChangedCallback().Invoke();
             }
@@ -1239,7 +1239,7 @@ namespace LightLib
             FileRec rec = record.getFileRec(false);
             rec.Test(RecOpt.Switch | RecOpt.Def | RecOpt.BinaryArray);
 
-            string program = sys.GetAssociatedExecutable(rec.filePath);
+            string program = NativeMethods.FindExecutable(rec.filePath);
             // If the program associated with the file is this application itself, the book is
             // shown in the built-in reader instead of starting a second copy; "Open with" always
             // goes to the external path.
@@ -1270,7 +1270,7 @@ namespace LightLib
                 {
                     if (File.Exists(path))
                     {
-                        if (!rec.stFl.IsFilesStreamEqual(path))
+                        if (!sys.EqualsFiles(rec.stFl, path))
                         {
                             name = baseName + "(" + num++ + ")" + ext;
                             continue;
@@ -1279,7 +1279,7 @@ namespace LightLib
                     }
                     // After a successful write the loop ends at the break below; a write error
                     // ends the whole method.
-                    File.WriteAllBytes(path, rec.stFl.ToByteArray());
+                    File.WriteAllBytes(path, rec.stFl.ToArray());
                 }
                 catch (Exception e)
                 {
