@@ -62,6 +62,13 @@ public class LightLibTests
             Assert.Equal(5, AppSettings.ReadInt("width"));
             Assert.Equal(7.5, AppSettings.ReadDouble("height", 7.5));
             Assert.Contains("<width>5</width>", File.ReadAllText(file));
+            // Item state keys are joined with Path.Combine: the chosen author is found again.
+            var rc = new RecordCollection();
+            rc.Add(Rec("War and Peace"));
+            rc.Add(new Record(string.Join("\u0004", "Gogol,Nikolai:", "", "Nose")));
+            var authors = new LibCollection(dataType.author, rc);
+            AppSettings.SaveItemState(authors.itemsList[1], true);
+            Assert.Equal(new[] { -1, 1 }, AppSettings.FindItemIndices(authors));
         }
         finally
         {
