@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -58,6 +59,11 @@ namespace LightLib
         {
             switch (msg.action)
             {
+                // The source marker's menu is the mode bar's sources menu.
+                case actType.MenuList:
+                    if (msg.data == dataType.sourceData)
+                        ((LinkCommand)Application.Current.FindResource("SourcesGroup")).Items = msg.param as List<object>;
+                    break;
                 case actType.Activate:
                     Activate();
                     break;
