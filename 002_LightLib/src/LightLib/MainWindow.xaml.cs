@@ -27,6 +27,9 @@ namespace LightLib
             KeyDown += (s, e) => e.Handled = Start.KeyPress(e.Key);
             Application.Current.Resources.MergedDictionaries.Add(new Commands());
             FillConverters();
+            // The mode commands, for the modes that tick their own (HistoryMode takes it from here).
+            foreach (var key in new[] { "Works", "FullScreen", "infomode", "HistoryWorks" })
+                base2.qLinks.Add((LinkCommand)Application.Current.FindResource(key));
             MessageRouter.Register(this);
             DataContext = new ViewModel();
             InitializeComponent();
