@@ -372,7 +372,7 @@ namespace LightLib
                                     string reader = null;
                                     if (!string.IsNullOrEmpty(ext))
                                     {
-                                        reader = NativeMethods.FindExecutable("book" + ext);
+                                        reader = NativeMethods.FindExecutable("book." + ext);
 
                                         if (!string.IsNullOrEmpty(reader))
                                         {
@@ -875,7 +875,7 @@ namespace LightLib
 
                     // With a converter only .fb2 files can be converted, so every other format is
                     // reported as not converted and is not copied either.
-                    if (avr != null && tmp.fileExt.ToLower() != ".fb2")
+                    if (avr != null && tmp.fileExt.ToLower() != "fb2")
                     {
                         notConverted.Add(tmp);
                         continue;
