@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Base;
 
@@ -97,6 +96,7 @@ namespace LightLib
             {
                 case dataType.author: return AuthorsList;
                 case dataType.genre: return Genres;
+                case dataType.seria: return Seria == null ? null : new[] { Base.Series.SeriesStorage.id(SeriaTitle) };
                 case dataType.language: return Language;
                 case dataType.catalog: return F(desc.Folder);
                 case dataType.list: return "*";
@@ -140,32 +140,5 @@ namespace LightLib
         public void Add(Record rec) => recordList.Add(rec);
 
         public void Clear() => recordList.Clear();
-    }
-
-    /// <summary>
-    /// The program model. Issue 11 gives it its behaviour; here it holds what the files call.
-    /// </summary>
-    public class MainModel
-    {
-        public static MainModel instance;
-        /// <summary>Set while the program closes; long builds stop when they see it.</summary>
-        public static bool IsClosing;
-
-        public MainModel()
-        {
-            instance = this;
-        }
-
-        public object FindNode(string name) => null;
-
-        public void CommandExecute(string name) { }
-
-        public static void LoadJsonData(string path, bool startLib) { }
-
-        /// <summary>Timing log of a build step.</summary>
-        public static void AddProcessLine(Stopwatch sw)
-        {
-            Debug.WriteLine(new StackFrame(1).GetMethod()?.Name + ": " + sw.ElapsedMilliseconds + " ms");
-        }
     }
 }
