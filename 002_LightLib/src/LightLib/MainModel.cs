@@ -66,7 +66,7 @@ namespace LightLib
                             Load(msg.param as BaseData, false, true);
                             break;
                         case dataType.filterData:
-                            SetFilter(msg.param as FilterData);
+                            SetFilter(msg.param as FilterData, true);
                             break;
                         case dataType.LibCollection:
                             msg.result = msg.param is dataType.search ? new SearchResults.SearchCollection(records, msg.param1 ?? "") : GetTab((dataType)msg.param);
@@ -74,7 +74,8 @@ namespace LightLib
                             break;
                         case dataType.LibItem:
                             var item = msg.param as LibItem;
-                            item?.parent.Compose(item);
+                            // The caller reads item.Authors on its next line; one built before is kept.
+                            if (item != null && item.Authors == null) item.parent.Compose(item);
                             break;
                     }
                     break;
@@ -90,7 +91,7 @@ namespace LightLib
                             MessageRouter.SendMessage(actType.ShowViewer, dataType.none, null);
                             break;
                         case dataType.filterData:
-                            SetFilter(null);
+                            SetFilter(null, true);
                             break;
                         case dataType.LibCollection:
                             if (msg.param is dataType t && tabs.TryGetValue(t, out var lib)) { lib.Clear(); tabs.Remove(t); }
@@ -107,6 +108,10 @@ namespace LightLib
                         case dataType.Model: msg.result = !isBusy; msg.Handled = true; break;
                         case dataType.IsBusy: msg.result = isBusy; msg.Handled = true; break;
                     }
+                    break;
+                case actType.CanExecute:
+                    if (msg.data == dataType.IsShowCopies || msg.data == dataType.IsSeriesShow)
+                        msg.result = !isBusy;
                     break;
                 case actType.Execute:
                     // The tabs read these settings when they are built; ViewSourceModel reloads its tab.
@@ -154,8 +159,9 @@ namespace LightLib
                 }
             }
             current = data;
-            // A quiet rebuild keeps the filter; a load asks for the selected one when allowed.
-            SetFilter(force ? filter : canFilter ? MessageRouter.SendMessage(actType.Request, dataType.filterData) as FilterData : null);
+            // A quiet rebuild keeps the filter and leaves the view to its caller; a load asks for
+            // the selected filter when allowed.
+            SetFilter(force ? filter : canFilter ? MessageRouter.SendMessage(actType.Request, dataType.filterData) as FilterData : null, !silent);
         }
 
         void Read(BaseData data, bool silent)
@@ -245,7 +251,7 @@ namespace LightLib
             allRecords.Add(rec);
         }
 
-        void SetFilter(FilterData data)
+        void SetFilter(FilterData data, bool show)
         {
             filter = data;
             if (filter != null) filter.parentSourceData = current?.parentSourceData;
@@ -257,7 +263,7 @@ namespace LightLib
             foreach (var rec in allRecords.recordList)
                 if ((langs == null || langs.Contains(rec.Language)) && (genres == null || (rec.Genres?.array.Any(g => genres.Contains(g.Title)) ?? false)))
                     records.Add(rec);
-            if (current != null) MessageRouter.SendMessage(actType.ShowViewer, dataType.none, current);
+            if (current != null && show) MessageRouter.SendMessage(actType.ShowViewer, dataType.none, current);
         }
 
         /// <summary>
