@@ -143,6 +143,29 @@ public class ModelTests : IDisposable, ILinker
         Assert.Same(source, fav.parentSourceData);
         Assert.Same(fav, MessageRouter.SendMessage(actType.Request, dataType.currentData));
         Assert.Equal("A Study in Scarlet", Tab(dataType.list).itemsList[0].Records.recordList.Single().Title);
+
+        // Books removed from the favourite: a quiet rebuild, with no progress panel.
+        fav.xml.Clear();
+        fav.IsSilentInit = true;
+        seen.Clear();
+        MessageRouter.SendMessage(actType.load, dataType.FavBooksDeleted, fav);
+        Assert.Empty(Tab(dataType.list).itemsList);
+        Assert.DoesNotContain(seen, m => m.action == actType.init || m.action == actType.ShowViewer);
+    }
+
+    [Fact]
+    public void ACatalogFolderWithoutIndexGivesItsFilesAndArchiveEntries()
+    {
+        var lib = Directory.CreateDirectory(Path.Combine(dir, "books")).FullName;
+        File.WriteAllText(Path.Combine(lib, "Loose Book.fb2"), "<FictionBook/>");
+        using (var zip = ZipFile.Open(Path.Combine(lib, "arc.zip"), ZipArchiveMode.Create))
+            zip.CreateEntry("Packed Book.fb2");
+        var source = new SourceData { section = Section($"<d><caption>folder</caption><catalog>{lib}</catalog></d>") };
+        MessageRouter.SendMessage(actType.load, dataType.sourceData, source, false);
+        var books = Tab(dataType.list).itemsList[0].Records.recordList;
+        Assert.Equal(new[] { "Loose Book", "Packed Book" }, books.Select(r => r.Title).OrderBy(t => t));
+        Assert.Equal(new[] { "arc.zip" }, Counts(Tab(dataType.catalog)).Keys);
+        Assert.All(books, r => Assert.Equal(lib, r.catalog));
     }
 
     [Fact]
