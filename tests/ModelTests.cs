@@ -157,13 +157,16 @@ public class ModelTests : IDisposable, ILinker
     public void ACatalogFolderWithoutIndexGivesItsFilesAndArchiveEntries()
     {
         var lib = Directory.CreateDirectory(Path.Combine(dir, "books")).FullName;
-        File.WriteAllText(Path.Combine(lib, "Loose Book.fb2"), "<FictionBook/>");
+        File.WriteAllText(Path.Combine(lib, "b1.fb2"), "<FictionBook><description><title-info><author><first-name>Leo</first-name><last-name>Tolstoy</last-name></author>" +
+            "<book-title>Childhood</book-title></title-info></description></FictionBook>");
         using (var zip = ZipFile.Open(Path.Combine(lib, "arc.zip"), ZipArchiveMode.Create))
             zip.CreateEntry("Packed Book.fb2");
         var source = new SourceData { section = Section($"<d><caption>folder</caption><catalog>{lib}</catalog></d>") };
         MessageRouter.SendMessage(actType.load, dataType.sourceData, source, false);
         var books = Tab(dataType.list).itemsList[0].Records.recordList;
-        Assert.Equal(new[] { "Loose Book", "Packed Book" }, books.Select(r => r.Title).OrderBy(t => t));
+        Assert.Equal(new[] { "Childhood", "Packed Book" }, books.Select(r => r.Title).OrderBy(t => t));
+        Assert.Equal(new[] { "Tolstoy Leo" }, Counts(Tab(dataType.author)).Keys);
+        Assert.Equal("b1.fb2", books.Single(r => r.Title == "Childhood").fullKey);
         Assert.Equal(new[] { "arc.zip" }, Counts(Tab(dataType.catalog)).Keys);
         Assert.All(books, r => Assert.Equal(lib, r.catalog));
     }

@@ -210,7 +210,7 @@ namespace LightLib
             finally { inpx.Close(); }
         }
 
-        /// <summary>The books of a folder: loose files and the entries of its zip archives.</summary>
+        /// <summary>The books of a folder: loose files and the files of its zip archives.</summary>
         void ReadCatalog(string folder)
         {
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return;
@@ -220,24 +220,24 @@ namespace LightLib
                 var rel = file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar, '\\', '/');
                 var ext = Path.GetExtension(file).ToLower();
                 if (ext == ".inpx" || rel.Split(Path.DirectorySeparatorChar, '\\').Contains(Param.ExtentionsIgnore)) continue;
-                if (ext != Param.Extentions3p) { Add(BookLine(rel, new FileInfo(file).Length, ""), null, folder); continue; }
-                try
+                if (ext != Param.Extentions3p)
                 {
-                    using (var zip = ZipFile.OpenRead(file))
-                        foreach (var e in zip.Entries.Where(e => e.Name != ""))
-                            Add(BookLine(e.FullName.Replace('/', '\\'), e.Length, rel.Replace('/', '\\')), null, folder);
+                    using (var rec = new FileRec(file)) Add(BookLine(rec, rel, ""), null, folder);
+                    continue;
                 }
-                catch (InvalidDataException) { }
+                using (var arc = ArchiveBase.OpenZipArchive(file, false))
+                    if (arc != null)
+                        foreach (var e in new[] { "" }.Concat(arc.getFolders().Select(d => d.Key)).SelectMany(arc.getFiles))
+                            using (var rec = new FileRec(arc, e)) Add(BookLine(rec, e.Key, rel.Replace('/', '\\')), null, folder);
             }
         }
 
-        static string BookLine(string path, long size, string archive)
+        /// <summary>The book's index line (read from it by BaseLoader), named by its path in the catalog.</summary>
+        static string BookLine(FileRec rec, string name, string archive)
         {
-            var line = new string((char)4, sys.descCount);
-            RecordBase.WriteToLine(ref line, desc.title, Path.GetFileNameWithoutExtension(path));
-            RecordBase.WriteToLine(ref line, desc.fileName, path.Substring(0, path.Length - Path.GetExtension(path).Length));
-            RecordBase.WriteToLine(ref line, desc.ext, sys.TrimPoint(Path.GetExtension(path)));
-            RecordBase.WriteToLine(ref line, desc.size, size.ToString());
+            var line = BaseLoader.BookLine(rec);
+            RecordBase.WriteToLine(ref line, desc.fileName, name.Substring(0, name.Length - Path.GetExtension(name).Length));
+            RecordBase.WriteToLine(ref line, desc.ext, sys.TrimPoint(Path.GetExtension(name)));
             RecordBase.WriteToLine(ref line, desc.Folder, archive);
             return line;
         }
