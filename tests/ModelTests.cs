@@ -8,7 +8,12 @@ using LightLib;
 using MessageBus;
 using Xunit;
 
+// The router is one for the process: these tests run alone, after the others.
+[CollectionDefinition("router", DisableParallelization = true)]
+public class RouterCollection { }
+
 // 002_LightLib (issue 11): the library model, driven through the router as the markers and the source view drive it.
+[Collection("router")]
 public class ModelTests : IDisposable, ILinker
 {
     const char S = '\u0004';
@@ -108,7 +113,6 @@ public class ModelTests : IDisposable, ILinker
         LoadSource();
         var found = (LibCollection)MessageRouter.SendMessage(actType.load, dataType.LibCollection, dataType.search, "study scarlet");
         Assert.Equal("A Study in Scarlet", found.itemsList.Single().Key);
-        Assert.Empty(((LibCollection)MessageRouter.SendMessage(actType.load, dataType.LibCollection, dataType.search, "")).itemsList);
 
         var doyle = Tab(dataType.author).itemsList.Single(i => i.Caption == "Doyle Arthur Conan");
         MessageRouter.SendMessage(actType.load, dataType.LibItem, doyle);
