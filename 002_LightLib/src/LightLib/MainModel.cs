@@ -242,11 +242,15 @@ namespace LightLib
             return line;
         }
 
-        /// <summary>The record's library folder: the source's catalog that holds its file, else near.</summary>
+        /// <summary>
+        /// The record's library folder: the source's catalog that holds its file, else near; none
+        /// for a line that names its file in full (a favourite's book added from disk).
+        /// </summary>
         void Add(string line, BaseData source, string near)
         {
             var rec = new Record(line);
-            if (!catalogOf.TryGetValue(rec.fileName, out rec.catalog))
+            if (Path.IsPathRooted(rec.fileName)) rec.catalog = null;
+            else if (!catalogOf.TryGetValue(rec.fileName, out rec.catalog))
                 catalogOf[rec.fileName] = rec.catalog = source?.catalogs?.FirstOrDefault(c => !string.IsNullOrEmpty(c) && File.Exists(Path.Combine(c, rec.fileName))) ?? near;
             allRecords.Add(rec);
         }
