@@ -8,11 +8,9 @@ using MessageBus;
 using SettingsStore;
 using Xunit;
 
-// The 002 tests share the message router and the settings store, so no two run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // 002_LightLib's start and end as MainWindow runs them (Start), without the window: its screens are
 // WPF controls, so a recorder stands where they listen.
+[Collection("router")]
 public class StartTests
 {
     class Recorder : ILinker
