@@ -35,9 +35,8 @@ namespace Base
             string disk = path ?? "";
             while (disk != "" && !File.Exists(disk))
             {
-                int p = disk.LastIndexOfAny(new[] { '\\', '/' });
-                innerPath = sys.CombinePath(p < 0 ? disk : disk.Substring(p + 1), innerPath);
-                disk = p < 0 ? "" : disk.Substring(0, p);
+                innerPath = sys.CombinePath(sys.GetFileName(disk), innerPath);
+                disk = sys.GetDirectoryName(disk);
             }
             if (disk == "")
             {
