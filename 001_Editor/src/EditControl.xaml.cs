@@ -27,7 +27,7 @@ namespace Editor
 			{
 				var v = Editor?.getValue(Id);
 				// An empty genre override shows as blank instead of going through Display.
-				if (Id == Base.desc.genre && string.IsNullOrWhiteSpace(v))
+				if (Id == Base.desc.ocena && string.IsNullOrWhiteSpace(v))
 					return "";
 				var x = Base.RecordBase.Display(v, Id)?.ToString();
 				// A rate of "0" is always shown literally, whatever Display returns for it.
@@ -46,7 +46,7 @@ namespace Editor
 		void _Loaded(object sender, RoutedEventArgs e)
 		{
 			Update();
-			if (Id == Base.desc.genre || Id == Base.desc.publisher)
+			if (Id == Base.desc.ocena || Id == Base.desc.publisher)
 			{
 				editBox.IsReadOnly = true;
 				editBox.IsTabStop = false;
@@ -141,7 +141,7 @@ namespace Editor
 
 		private void moreClick(object sender, RoutedEventArgs e)
 		{
-			if (Id == Base.desc.genre) //genre
+			if (Id == Base.desc.ocena) //genre
 			{
 				var v = Editor.getValue(Id);
 				// The dialog starts from the override, or from the book's value when there is no
