@@ -96,7 +96,7 @@ namespace Base
             RecordBase.WriteToLine(ref line, desc.size, rec.Size.ToString());
             RecordBase.WriteToLine(ref line, desc.ext, sys.TrimPoint(sys.GetExtension(path)));
             RecordBase.WriteToLine(ref line, desc.Folder, sys.GetDirectoryName(rec.fullName));
-            if (!string.Equals(rec.bookExt, ".fb2", StringComparison.OrdinalIgnoreCase))
+            if (!rec.IsFB2)
                 return line;
             var fb2 = new FB2File();
             try
