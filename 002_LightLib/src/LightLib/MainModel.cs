@@ -38,7 +38,7 @@ namespace LightLib
         }
 
         /// <summary>A command among the application's resources (the mode bar's), or null.</summary>
-        public object FindNode(string name) => System.Windows.Application.Current?.TryFindResource(name);
+        public object FindNode(string name) => Stat.MainLinker.GetCommand(name);
 
         public void CommandExecute(string name) => (FindNode(name) as LinkCommand)?.Execute();
 

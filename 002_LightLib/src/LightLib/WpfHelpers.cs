@@ -29,8 +29,7 @@ namespace editor
         /// <summary>A message box with the text and caption of these resource keys.</summary>
         public static void PopupMessage(string textKey, string captionKey)
         {
-            var app = Application.Current;
-            MessageBox.Show(app?.TryFindResource(textKey) as string ?? textKey, app?.TryFindResource(captionKey) as string ?? captionKey);
+            MessageBox.Show(LightLib.Languages.GetString(textKey), LightLib.Languages.GetString(captionKey));
         }
     }
 }
