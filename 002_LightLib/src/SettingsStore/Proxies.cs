@@ -31,7 +31,7 @@ internal static class ErrorTextHelper
     internal static string Invoke(string a, Func<string, string> f) => f(a);
 
     /// <summary>The part of a path after its last slash.</summary>
-    internal static string getTailSlash(string path) => path?.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+    internal static string getTailSlash(string path) => Base.sys.GetFileName(path);
 }
 
 internal static class ArgumentsProvider
