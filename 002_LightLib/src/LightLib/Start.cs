@@ -62,19 +62,18 @@ namespace LightLib
         /// Command-line arguments (the first is the program itself) go to the favourites, which
         /// add the files and open them.
         /// </summary>
-        public static object OpenArgs(string[] args)
+        public static void OpenArgs(string[] args)
         {
             var files = args?.Skip(1).Where(s => s != "").ToList();
-            if (files == null || files.Count == 0)
-                return null;
-            return MessageRouter.SendMessage(actType.Execute, dataType.OpenFileArgs, files);
+            if (files != null && files.Count > 0)
+                MessageRouter.SendMessage(actType.Execute, dataType.OpenFileArgs, files);
         }
 
         /// <summary>
         /// Reads and removes the arguments file a second instance wrote before ending (App). A file
         /// that is missing or still being written is left to the next change.
         /// </summary>
-        public static object ReadArgsFile()
+        public static void ReadArgsFile()
         {
             string[] lines;
             try
@@ -84,9 +83,9 @@ namespace LightLib
             }
             catch (Exception)
             {
-                return null;
+                return;
             }
-            return OpenArgs(lines);
+            OpenArgs(lines);
         }
 
         /// <summary>Reads each arguments file on the UI context as it comes.</summary>
