@@ -78,6 +78,14 @@ public class LightLibTests
     }
 
     [Fact]
+    public void ABooksDateIsItsPublishYearElseItsDate()
+    {
+        var line = string.Join("\u0004", "Tolstoy,Leo:", "", "T", "", "", "t", "1", "1", "0", "fb2", "2020-01-01", "", "", "", "", "", "Pub;City;1999;");
+        Assert.Equal(new[] { "1999", "2020-01-01" },
+            new[] { line, line.Replace("Pub;City;1999;", "") }.Select(l => new BookItem { bookRecord = new Record(l) }.Date));
+    }
+
+    [Fact]
     public void SearchFindsTheWordsInOrderEarliestMatchFirst()
     {
         var rc = new RecordCollection();

@@ -61,7 +61,8 @@ namespace LightLib
         public string Rating => RecordBase.Display(F(desc.rate), desc.rate) as string;
         public string Info => F(desc.keywords);
         public string Publisher => RecordBase.Display(F(desc.publisher), desc.publisher) as string;
-        public string getPublishIndex(int idx) => RecordBase.getPublisherIndex(F(desc.publisher), idx);
+        /// <summary>Part idx of the publisher field, counted from 1: publisher, city, year.</summary>
+        public string getPublishIndex(int idx) => RecordBase.getPublisherIndex(F(desc.publisher), idx - 1);
 
         public string SizeToString
         {
