@@ -13,7 +13,7 @@ public class LightLibTests
     static Record Rec(string title, string seria = "", string num = "", int dup = 0) =>
         new Record(string.Join("\u0004", "Tolstoy,Leo:", "", title, seria, num, title, "1", "1", "0", "fb2")) { IsDuplicate = dup };
 
-    class Listener : ILinker
+    internal class Listener : ILinker
     {
         public List<Message> seen = new List<Message>();
         public object answer;

@@ -13,18 +13,12 @@ using Xunit;
 [Collection("router")]
 public class StartTests
 {
-    class Recorder : ILinker
-    {
-        public List<Message> seen = new List<Message>();
-        public void MsgListener(Message msg) => seen.Add(msg);
-    }
-
     [Fact]
     public void StartSetsUpSettingsSendsTheStartMessagesHandsOnArgumentsAndClosing()
     {
         var calls = 0;
         Start.Settings(new SynchronizationContext(), () => calls++);
-        var rec = new Recorder();
+        var rec = new LightLibTests.Listener();
         MessageRouter.Register(rec);
         try
         {
