@@ -13,7 +13,7 @@ public class LightLibTests
     static Record Rec(string title, string seria = "", string num = "", int dup = 0) =>
         new Record(string.Join("\u0004", "Tolstoy,Leo:", "", title, seria, num, title, "1", "1", "0", "fb2")) { IsDuplicate = dup };
 
-    class Listener : ILinker
+    internal class Listener : ILinker
     {
         public List<Message> seen = new List<Message>();
         public object answer;
@@ -75,6 +75,14 @@ public class LightLibTests
             AppSettings.IsEnabled = false;
             File.Delete(file);
         }
+    }
+
+    [Fact]
+    public void ABooksDateIsItsPublishYearElseItsDate()
+    {
+        var line = string.Join("\u0004", "Tolstoy,Leo:", "", "T", "", "", "t", "1", "1", "0", "fb2", "2020-01-01", "", "", "", "", "", "Pub;City;1999;");
+        Assert.Equal(new[] { "1999", "2020-01-01" },
+            new[] { line, line.Replace("Pub;City;1999;", "") }.Select(l => new BookItem { bookRecord = new Record(l) }.Date));
     }
 
     [Fact]
