@@ -575,9 +575,9 @@ namespace SettingsStore
             }
             // The key is split into path segments, and empty segments are dropped. For example,
             // "a//b" walks to a then b. Each missing segment is appended as a child of the
-            // previous one. The separators are the '/' named here and the one Path.Combine puts
-            // between the callers' parts ('\\' on Windows).
-            List<string> parts = Enumerable.ToList<string>(SingletonHolder121.Invoke(key, new string[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries, SingletonHolder121.Instance));
+            // previous one. The separators are the string table's one and those Path.Combine puts
+            // between the callers' parts.
+            List<string> parts = Enumerable.ToList<string>(SingletonHolder121.Invoke(key, new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953), Path.DirectorySeparatorChar.ToString(), Path.AltDirectorySeparatorChar.ToString() }, StringSplitOptions.RemoveEmptyEntries, SingletonHolder121.Instance));
             XmlElement parent = GetRootElement();
             XmlElement element = null;
             bool created = false;
