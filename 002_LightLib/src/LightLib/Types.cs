@@ -75,11 +75,13 @@ namespace LightLib
     }
 }
 
+// Stands in for the program's hidden string data, which the repository doesn't hold: nothing is
+// decoded; each number gives a stable placeholder built from it.
 namespace StringDecoder
 {
     /// <summary>
-    /// The program's string table. Its data is not in the repository: each number gives a stable
-    /// placeholder built from it (usable as an XML name), so that equal numbers give equal strings.
+    /// The program's string table: each number gives "s" and the number in hex (usable as an XML
+    /// name), so that equal numbers give equal strings.
     /// </summary>
     public static class StringTable
     {
