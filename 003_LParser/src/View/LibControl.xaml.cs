@@ -45,8 +45,6 @@ namespace LParser.View
             // This overload takes the menu parameter, which makeInp decodes, and it is enabled
             // only while at least one book is marked.
             inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.IsFit > 0);
-            // The full inp17 index in one step, as menu parameter 0.
-            FullInpxCommand = new RelayCommand(() => makeInp(0), () => inpxCommand.CanExecute(0));
         }
 
         private void parse()
