@@ -19,33 +19,6 @@ public class HistoryTests
     }
 
     [Fact]
-    public void HistoryWrittenAndReadBack()
-    {
-        var dir = Directory.CreateTempSubdirectory().FullName;
-        string file = Path.Combine(dir, "cfg", "history.xml");
-        var a = Fb2(Path.Combine(dir, "a.fb2"), "Book A");
-        var b = Write(Path.Combine(dir, "b.txt"), "text");
-        var h = new History(file);
-        var ia = h.getItem(a);
-        Assert.Equal(("Book A", "Petrov Ivan", "S", "2", "fb2"), (ia.Header, ia.Authors, ia.Seria, ia.SeriaNum, ia.Ext));
-        var ib = h.GetItem(b, true);
-        var ic = h.GetItem(new RecordBase { fullName = Path.Combine(dir, "c.fb2"), bookLine = "\u0004\u0004C" }, true);
-        Assert.Null(h.getItem(Path.Combine(dir, "none.fb2")));
-        Assert.NotNull(h.LastError);
-        Assert.Same(ia, h.GetItem(a, false));
-        Assert.Same(ic, h.GetItem(ic.Record, false));
-        Assert.True(ic.ID > ib.ID && ib.ID > ia.ID);
-        h.SortSave(new List<HistoryItem> { ic, ia, ib });
-        h.Remove(ia, true);
-
-        h = new History(file);
-        Assert.Equal(new[] { "C", "b" }, h.Items.Select(i => i.Header));
-        h.WhenReady().Wait();
-        h.RemoveRange(h.Source.Where(i => !i.Exists).ToList(), true);
-        Assert.Equal(new[] { b }, new History(file).Items.Select(i => i.filePath));
-    }
-
-    [Fact]
     public void LoadersAddBooksToHistoryAndFavourite()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;

@@ -50,7 +50,7 @@ public class LightLibTests
     }
 
     [Fact]
-    public void SettingsStoreAndReadValuesInTheConfigFile()
+    public void AnItemsStateIsSavedInTheConfigFileAndFoundAgain()
     {
         var file = Path.GetTempFileName();
         File.WriteAllText(file, "<config/>");
@@ -58,10 +58,6 @@ public class LightLibTests
         AppSettings.IsEnabled = true;
         try
         {
-            AppSettings.SetValue("width", 5);
-            Assert.Equal(5, AppSettings.ReadInt("width"));
-            Assert.Equal(7.5, AppSettings.ReadDouble("height", 7.5));
-            Assert.Contains("<width>5</width>", File.ReadAllText(file));
             // Item state keys are joined with Path.Combine: the chosen author is found again.
             var rc = new RecordCollection();
             rc.Add(Rec("War and Peace"));

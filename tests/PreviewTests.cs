@@ -91,14 +91,27 @@ public class PreviewTests
     }
 
     [Fact]
-    public void AdapterChoosesReaderByExtensionAndReadsBookInZip()
+    public void EpubPreviewHasItsDescriptionAndABrokenOneAnError()
     {
-        Assert.True(Adapter.HasReader("d:\\x\\a.FB2"));
-        Assert.True(Adapter.HasReader("a.epub"));
-        Assert.False(Adapter.HasReader("a.pdf"));
-        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "b.txt", "text");
-        var data = (MemoryStream)Adapter.getStream(lib + "\\b.txt", true);
-        Assert.Equal("text", Encoding.UTF8.GetString(data.ToArray()));
-        Assert.Null(Adapter.getStream(lib + "\\none.txt", true));
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var book = Path.Combine(dir, "a.epub");
+        using (var zip = ZipFile.Open(book, ZipArchiveMode.Create))
+            foreach (var (entry, text) in new[] {
+                ("mimetype", "application/epub+zip"),
+                ("META-INF/container.xml", "<container version='1.0' xmlns='urn:oasis:names:tc:opendocument:xmlns:container'><rootfiles><rootfile full-path='OPS/book.opf' media-type='application/oebps-package+xml'/></rootfiles></container>"),
+                ("OPS/book.opf", "<package xmlns='http://www.idpf.org/2007/opf' version='2.0' unique-identifier='uid'><metadata xmlns:dc='http://purl.org/dc/elements/1.1/'>" +
+                    "<dc:title>Epub Book</dc:title><dc:identifier id='uid'>urn:x</dc:identifier><dc:description>&lt;p&gt;About&lt;/p&gt;</dc:description></metadata>" +
+                    "<manifest><item id='t' href='t.html' media-type='application/xhtml+xml'/></manifest><spine><itemref idref='t'/></spine></package>"),
+                ("OPS/t.html", "<html><body><p>x</p></body></html>") })
+                using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+                    w.Write(text);
+        var p = Adapter.getPreview(ref book);
+        Assert.Equal(LOADSTATUS.OK, p.Status);
+        Assert.Equal("<p>About</p>", p.Anno);
+        Assert.True(p.IsAnnoHtml);
+
+        string bad = Path.Combine(dir, "b.epub");
+        File.WriteAllBytes(bad, new byte[] { 1, 2, 3 });
+        Assert.Equal(LOADSTATUS.ERROR, Adapter.getPreview(ref bad).Status);
     }
 }

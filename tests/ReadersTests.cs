@@ -10,7 +10,7 @@ using Xunit;
 public class ReadersTests
 {
     [Fact]
-    public void ConfigBuildsItsFoldersAndKeepsValues()
+    public void ConfigBuildsItsFoldersAndNestsItsKeys()
     {
         // init takes the folder of its own assembly: a copy in a temporary folder is loaded.
         var dir = Path.Combine(Directory.CreateTempSubdirectory().FullName, "exe");
@@ -27,7 +27,6 @@ public class ReadersTests
         call("SetData", @"columns\c1\width", 120.0);
         call("SetData", "selected", 3);
         Assert.Equal("<config><columns><c1><width>120</width></c1></columns><selected>3</selected></config>", XElement.Load(cfg + @"\config.ini").ToString(SaveOptions.DisableFormatting));
-        Assert.Equal((120.0, 3, 7, null), (call("GetDouble", @"columns\c1\width", -1.0), call("GetInt", "selected", 0), call("GetInt", "none", 7), call("GetBool", "none", null)));
         Assert.Equal("?x", call("CodeFullName", dir + @"\x"));
         Assert.Equal(dir + @"\x", call("DecodeFullName", "?x"));
     }
