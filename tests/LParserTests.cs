@@ -97,6 +97,7 @@ public class LParserJobTests
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port, requests = 0;
         probe.Stop();
+        var modified = "Wed, 01 Jan 2020 00:00:00 GMT";
         var server = new HttpListener();
         server.Prefixes.Add($"http://127.0.0.1:{port}/");
         server.Start();
@@ -109,7 +110,7 @@ public class LParserJobTests
                     var ctx = server.GetContext();
                     Interlocked.Increment(ref requests);
                     var body = System.Text.Encoding.UTF8.GetBytes(Dumps[Path.GetFileNameWithoutExtension(ctx.Request.Url.AbsolutePath)]);
-                    ctx.Response.Headers["Last-Modified"] = "Wed, 01 Jan 2020 00:00:00 GMT";
+                    ctx.Response.Headers["Last-Modified"] = modified;
                     ctx.Response.ContentLength64 = body.Length;
                     ctx.Response.OutputStream.Write(body);
                     ctx.Response.Close();
@@ -131,6 +132,15 @@ public class LParserJobTests
             Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
             Assert.Equal(16 + 8, requests);
             Assert.All(lib.tabsList, t => Assert.True(t.HasUpdated));
+
+            // A changed dump is fetched again over the old file, and keeps its new date.
+            modified = "Thu, 02 Jan 2020 00:00:00 GMT";
+            foreach (var total in new[] { 24 + 16, 40 + 8 })
+            {
+                lib.update(true);
+                Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
+                Assert.Equal(total, requests);
+            }
         }
         finally
         {

@@ -273,15 +273,10 @@ namespace LParser.Model
             }
             try
             {
-                try
-                {
-                    File.Delete(sqlName);
-                }
-                catch { }
-                // The rename is posted to config.context and runs later on that context.
-                // Exceptions from File.Move are therefore not caught here, and the date below is
-                // stored before the move has happened.
-                config.context.Post(moveDownloadedFile, null);
+                // The rename replaces the old file in one step and runs on config.context, waited
+                // for, so the watcher always finds a file, the date below is stored after the move
+                // and a failed move is caught here.
+                config.context.Send(moveDownloadedFile, null);
             }
             catch (Exception e2)
             {

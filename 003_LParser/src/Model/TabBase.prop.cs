@@ -50,8 +50,8 @@ namespace LParser.Model
         // 文件重命名
         void moveDownloadedFile(object state)
         {
-            // Runs on the posted context. It throws if sqlName still exists or gzName is missing.
-            File.Move(gzName, sqlName);
+            // Runs on config.context. It replaces sqlName and throws if gzName is missing.
+            File.Move(gzName, sqlName, true);
         }
 
         public string Error {
