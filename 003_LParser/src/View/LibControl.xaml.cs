@@ -314,10 +314,10 @@ namespace LParser.View
             var check = e.Column as DataGridCheckBoxColumn;
             // The Fit checkbox column is replaced by a template column so that the header can hold
             // a select-all checkbox. Its SortMemberPath is set to keep sorting and layout saving.
-            if (check != null && (check.Binding as Binding).Path.Path == "Fit")
+            if (check != null && (check.Binding as Binding).Path.Path == "IsFit")
             {
                 var fit = new DataGridTemplateColumn();
-                fit.SortMemberPath = "Fit";
+                fit.SortMemberPath = "IsFit";
                 fit.CanUserResize = false;
                 fit.HeaderTemplate = this.FindResource("FitTemplateCheckbox") as DataTemplate;
                 fit.CellTemplate = this.FindResource("FitTemplateCheckbox") as DataTemplate;
