@@ -191,6 +191,15 @@ namespace LParser.View
                     break;
             }
         }
+        private void fitClick(object sender, RoutedEventArgs e)
+        {
+            var box = (CheckBox)sender;
+            if (box.DataContext is FCommonItem book)
+                ((FCommon)flib.Common).changeFit(new[] { book });
+            else
+                ((FCommon)flib.Common).changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
+        }
+
         private void urlClick()
         {
             UrlWindow o = new UrlWindow();
