@@ -189,6 +189,15 @@ namespace LParser.View
                     break;
             }
         }
+        private void fitClick(object sender, RoutedEventArgs e)
+        {
+            var box = (CheckBox)sender;
+            if (box.DataContext is FCommonItem book)
+                ((FCommon)flib.Common).changeFit(new[] { book });
+            else
+                ((FCommon)flib.Common).changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
+        }
+
         private void urlClick()
         {
             UrlWindow o = new UrlWindow();
@@ -312,10 +321,10 @@ namespace LParser.View
             var check = e.Column as DataGridCheckBoxColumn;
             // The Fit checkbox column is replaced by a template column so that the header can hold
             // a select-all checkbox. Its SortMemberPath is set to keep sorting and layout saving.
-            if (check != null && (check.Binding as Binding).Path.Path == "Fit")
+            if (check != null && (check.Binding as Binding).Path.Path == "IsFit")
             {
                 var fit = new DataGridTemplateColumn();
-                fit.SortMemberPath = "Fit";
+                fit.SortMemberPath = "IsFit";
                 fit.CanUserResize = false;
                 fit.HeaderTemplate = this.FindResource("FitTemplateCheckbox") as DataTemplate;
                 fit.CellTemplate = this.FindResource("FitTemplateCheckbox") as DataTemplate;
