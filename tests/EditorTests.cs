@@ -247,6 +247,48 @@ public class EditorTests
     }
 
     [Fact]
+    public void AnnotationsOfOtherFoldersKeptWhenOneIsSelected()
+    {
+        var dir = Catalogue();
+        var root = Load(dir);
+        var doc = new XmlDocument();
+        doc.LoadXml("<FictionBook><description/></FictionBook>");
+        foreach (var name in new[] { "a.fb2", "c.fb2" })
+        {
+            Rec(root, name).saveAnno(ref doc);
+            Rec(root, name).HasAnno = true;
+        }
+        // lib.zip selected in the tree, then saved as Model.saveAnno
+        root.loadRecordList(root.FoldersList.Single());
+        using (var zip = ZipFile.Open(dir + Editor.config.annoZip, ZipArchiveMode.Create))
+            root.saveAnno(zip);
+
+        var again = Load(dir);
+        again.syncAnno(new Annos(dir + Editor.config.annoZip, ZipArchiveMode.Read).entriesDict);
+        Assert.Equal(new[] { "a.fb2", "c.fb2" }, again.RecordList.Where(r => r.HasAnno).Select(r => r.FileName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void BrokenIndexClosesTheModelAndItsArchives()
+    {
+        var dir = Catalogue();
+        File.WriteAllText(dir + Editor.config.bookZip, "junk");
+        using (var zip = ZipFile.Open(dir + Editor.config.annoZip, ZipArchiveMode.Create))
+            zip.CreateEntry("\\a.fb2");
+        var model = Of(Load(dir));
+        // as Model.init on a read error
+        model.bookZip = Index(dir, Editor.config.bookZip, ZipArchiveMode.Read);
+        model.editZip = Index(dir, Editor.config.editZip, ZipArchiveMode.Read);
+        model.annoZip = new Annos(dir + Editor.config.annoZip, ZipArchiveMode.Read);
+        Assert.True(model.bookZip.HasError);
+        Editor.config.context ??= new System.Threading.SynchronizationContext();
+        model.Close();
+        Assert.Null(model.Root);
+        // anno.zip is let go, so the next save can replace it
+        File.Open(dir + Editor.config.annoZip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+    }
+
+    [Fact]
     public void EditedBooksSortedFirst()
     {
         var root = Load(Catalogue());

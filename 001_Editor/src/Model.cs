@@ -313,7 +313,7 @@ namespace Editor
                         if (tryselect != null)
                         {
                             // выделим данный файл в дереве
-                            Root.QueryChild(Msg.tryselect, tryselect);
+                            Root?.QueryChild(Msg.tryselect, tryselect);
                         }
                     }, null);
                 }
@@ -707,6 +707,7 @@ namespace Editor
                 catch { }
                 bookZip?.Close();
                 editZip?.Close();
+                annoZip?.Close();
 
                 try
                 {

@@ -157,7 +157,10 @@ namespace Editor
 
         internal void saveAnno(ZipArchive arc)
         {
-            foreach (var rec in RecordList)
+            // Every record of the tree, not RecordList, which a selected folder cuts down.
+            List<Record> all = new List<Record>();
+            QueryChild(Msg.allRecord, all);
+            foreach (var rec in all)
             {
                 if (rec.HasAnno)
                 {
