@@ -46,6 +46,7 @@ namespace LightLib
             {
                 MainModel.instance.FindNode("Works") as LinkCommand,
                 MainModel.instance.FindNode("HistoryWorks") as LinkCommand,
+                MainModel.instance.FindNode("FotoMode") as LinkCommand,
                 MainModel.instance.FindNode("SourcesGroup") as LinkCommand,
                 MainModel.instance.FindNode("FilesGroup") as LinkCommand,
                 MainModel.instance.FindNode("SettingMode") as LinkCommand,
