@@ -26,6 +26,13 @@ namespace Base
                 if (e.Key == Key.F5 || e.Key == Key.F7 || e.Key == Key.F8 || e.Key == Key.F9)
                     info?.DataChanged?.Invoke(e.Key);
             };
+            // The program captures the mouse for the reader once a book loads; it is kept only
+            // while a button drags, so the menus and the scroll bar still answer the mouse.
+            MouseMove += (s, e) =>
+            {
+                if (e.LeftButton == MouseButtonState.Released)
+                    ReleaseMouseCapture();
+            };
         }
 
         static IEnumerable<string> lines(string type, Stream data)

@@ -193,10 +193,10 @@ namespace LightLib
                                         historyItem = hHI,
                                     };
                                     var reader = readerInfo;
-                                    // MsgConstructor returning true is the only success path; it
+                                    // Load returning true is the only success path; it
                                     // captures the mouse and records the loaded book, which
                                     // broadcasts that record.
-                                    if (((ILinker)BaseReader).MsgConstructor(reader))
+                                    if (BaseReader.Load(reader))
                                     {
                                         Mouse.Capture(BaseReader as IInputElement);
                                         loadedBook = selectedBook;
@@ -314,7 +314,7 @@ namespace LightLib
                                                 break;
                                         }
                                     };
-                                    if (((ILinker)BaseReader).MsgConstructor(reader))
+                                    if (BaseReader.Load(reader))
                                     {
                                         Mouse.Capture(BaseReader as IInputElement);
                                         loadedBook = selectedBook;
