@@ -91,6 +91,12 @@ namespace Base
         public string Authors => RecordBase.Display(RecordBase.DescToString(bookLine, desc.author), desc.author) as string;
         public string Seria => RecordBase.DescToString(bookLine, desc.seria);
         public string SeriaNum => RecordBase.DescToString(bookLine, desc.seriaNum);
+        public string Publisher => RecordBase.Display(RecordBase.DescToString(bookLine, desc.publisher), desc.publisher) as string;
+        public string Date => RecordBase.DescToString(bookLine, desc.date);
+        public string Size => RecordBase.DescToString(bookLine, desc.size);
+        public string Rating => RecordBase.Display(RecordBase.DescToString(bookLine, desc.rate), desc.rate) as string;
+        /// <summary>When the book was last opened (ticks).</summary>
+        public DateTime LastRead => new DateTime(ticks);
 
         /// <summary>The book's type without a point: the ext field, or else the path's extension.</summary>
         public string Ext
