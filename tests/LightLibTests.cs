@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Base;
 using LightLib;
 using MessageBus;
 using SettingsStore;
@@ -83,6 +84,19 @@ public class LightLibTests
         var line = string.Join("\u0004", "Tolstoy,Leo:", "", "T", "", "", "t", "1", "1", "0", "fb2", "2020-01-01", "", "", "", "", "", "Pub;City;1999;");
         Assert.Equal(new[] { "1999", "2020-01-01" },
             new[] { line, line.Replace("Pub;City;1999;", "") }.Select(l => new BookItem { bookRecord = new Record(l) }.Date));
+    }
+
+    [Fact]
+    public void AHistoryItemsBookReopensTheSameEntry()
+    {
+        var history = new History(Path.Combine(Directory.CreateTempSubdirectory().FullName, "history.xml"));
+        var line = string.Join("\u0004", "Tolstoy,Leo:", "", "T", "", "", "a", "1", "1", "0", "fb2");
+        var loose = history.GetItem(new RecordBase { fullName = @"D:\Lib\a.fb2", bookLine = line }, true);
+        var inZip = history.GetItem(new RecordBase { fullName = @"D:\Lib\b.zip\a.fb2", bookLine = line + "\u0004\u0004\u0004\u0004\u0004b.zip" }, true);
+        // ReaderMode asks the history for the selected book's record.
+        foreach (var item in new[] { loose, inZip })
+            Assert.Same(item, history.GetItem(new BookItem(item).bookRecord.getRecordBase(), true));
+        Assert.Equal(2, history.Items.Count);
     }
 
     [Fact]

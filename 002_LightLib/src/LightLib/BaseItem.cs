@@ -533,6 +533,9 @@ namespace LightLib {
             bookRecord = rec; ownerAuthor = owner; Model = model as IModelAction; IsSingleAuthor = single; }
         public BookItem(HistoryItem hitem) {
             var rec = new Record(mmok5EUw1AZuVg4sfEP.VYQP3ufhv1(hitem, mmok5EUw1AZuVg4sfEP.JA2U2bfQ2I).bookLine); 
+            // The library folder is the part of the history's path before the record's own key.
+            string path = hitem.filePath;
+            if (path.EndsWith(rec.fullKey, StringComparison.OrdinalIgnoreCase)) rec.catalog = path.Substring(0, path.Length - rec.fullKey.Length);
             bookRecord = rec;
         }
         #endregion
