@@ -31,7 +31,7 @@ namespace LightLib
             // Only the first press of a click starts a process, so a double-click launches once.
             if (e.ClickCount != 1)
                 return;
-            new System.Diagnostics.Process { StartInfo = new System.Diagnostics.ProcessStartInfo("https://", siteBlock.Text) }.Start();
+            new System.Diagnostics.Process { StartInfo = new System.Diagnostics.ProcessStartInfo("https://", siteBlock.Text) { UseShellExecute = true } }.Start();
         }
 
         private void OpenWeb(object sender, RoutedEventArgs e)
@@ -43,7 +43,7 @@ namespace LightLib
         {
             if (e.ClickCount != 1)
                 return;
-            new System.Diagnostics.Process { StartInfo = new System.Diagnostics.ProcessStartInfo(@"mailto:", @"mailto:" + (sender as TextBlock).Text) }.Start();
+            new System.Diagnostics.Process { StartInfo = new System.Diagnostics.ProcessStartInfo(@"mailto:", @"mailto:" + (sender as TextBlock).Text) { UseShellExecute = true } }.Start();
         }
 
         private void CopyMail(object sender, RoutedEventArgs e)

@@ -1299,6 +1299,7 @@ namespace LightLib
             {
                 var p = new Process();
                 p.StartInfo.FileName = path;
+                p.StartInfo.UseShellExecute = true;
                 p.Start();
             }
             catch (Exception e)
