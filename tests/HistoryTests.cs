@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Base;
 using Xunit;
 
@@ -64,6 +67,25 @@ public class HistoryTests
         var fav = new InpXml(favFile, false);
         Assert.Equal(new[] { "y", "X" }, fav.lines.Select(l => RecordBase.DescToString(l, desc.title)));
         Assert.False(fav.IsFolder);
+    }
+
+    /// <summary>The test assembly's entry point: the index line of the book named, read in a process of its own.</summary>
+    public static void Main(string[] args)
+    {
+        Console.OutputEncoding = Encoding.UTF8;
+        Console.Write(BaseLoader.BookLine(new FileRec(args[0])));
+    }
+
+    [Fact]
+    public void Windows1251BookDescribedInAFreshRun()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "w.fb2");
+        File.WriteAllBytes(path, CodePagesEncodingProvider.Instance.GetEncoding(1251).GetBytes("<?xml version='1.0' encoding='windows-1251'?>" +
+            "<FictionBook xmlns='http://www.gribuser.ru/xml/fictionbook/2.0'><description><title-info><book-title>Война и мир</book-title></title-info></description></FictionBook>"));
+        var run = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { "exec", typeof(HistoryTests).Assembly.Location, path }, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 });
+        string line = run.StandardOutput.ReadToEnd();
+        run.WaitForExit();
+        Assert.Equal("Война и мир", RecordBase.DescToString(line, desc.title));
     }
 
     [Fact]

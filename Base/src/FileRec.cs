@@ -27,6 +27,10 @@ namespace Base
         public bool ExistsOnDisk => bookName != null;
         public string ErrorMsg { get; private set; }
 
+        // FB2 books are often in windows-1251, which .NET reads only with the code pages registered;
+        // the programs read every book through a FileRec.
+        static FileRec() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
         public FileRec(string path) : this(path, RecOpt.None) { }
 
         public FileRec(string path, RecOpt options)

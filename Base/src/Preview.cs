@@ -97,9 +97,6 @@ namespace Base
     /// <summary>Reads previews of FB2 books and of the FB2 fragments the editor saves.</summary>
     public static class FlowFb2
     {
-        // FB2 books are often in windows-1251, which .NET reads only with the code pages registered.
-        static FlowFb2() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-
         static readonly string[] textNames = { "p", "v", "subtitle", "text-author" };
 
         public static PreviewBase getPreview(ref string name, Stream data) => new PreviewBase(ref name, data);
