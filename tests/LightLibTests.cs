@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using LightLib;
 using MessageBus;
 using SettingsStore;
 using Xunit;
 using Record = LightLib.Record;
 
-// 002_LightLib: the message router, the settings store, the catalog search and the author tree.
+// 002_LightLib: the message router, the settings store, the catalog search, the author tree, sources and filters.
 public class LightLibTests
 {
     static Record Rec(string title, string seria = "", string num = "", int dup = 0) =>
@@ -107,5 +108,38 @@ public class LightLibTests
         var authors = new AuthorsCollection(rc);
         Assert.Equal(1, authors.AuthorsCount);
         Assert.Equal(new[] { "Zeta", "Alpha", "Loose", "Copy" }, authors.booksOrderList.Select(b => b.Header));
+    }
+
+    // A section kept in a settings file and found again as the marker's loader walks it (after a restart).
+    static XmlElement ReadBack(XmlElement section, string kind)
+    {
+        var file = Path.GetTempFileName();
+        var doc = new XmlDocument();
+        doc.AppendChild(doc.CreateElement("root")).AppendChild(doc.ImportNode(section, true));
+        doc.Save(file);
+        doc.Load(file);
+        File.Delete(file);
+        return (XmlElement)doc.DocumentElement.GetElementsByTagName(kind).Cast<XmlNode>().Single();
+    }
+
+    // Issue 18: the markers' new working copies hold what their setting screens write, in the section their
+    // files hold. (The caption setter and CopyFrom also head the menu command, a WPF type: followed through the code.)
+    [Fact]
+    public void ANewSourcesWorkingCopyKeepsItsListsInTheSectionItsFileHolds()
+    {
+        var entry = new SourceData { IsSyncInpx = true };
+        entry.OverrideList(new List<string> { "/books/lib.inpx" }, new List<string> { "/books/zips" });
+        var read = new SourceData { section = ReadBack(entry.section, SourceData.SectionName) };
+        Assert.Equal(new[] { "/books/lib.inpx" }, read.inpxList);
+        Assert.Equal(new[] { "/books/zips" }, read.catalogList);
+        Assert.True(read.IsSyncInpx);
+    }
+
+    [Fact]
+    public void ANewFiltersWorkingCopyKeepsItsLanguagesAndGenresInTheSectionItsFileHolds()
+    {
+        var entry = new FilterData { Language = "JCen", Genre = "det_classic" };
+        var read = new FilterData { section = ReadBack(entry.section, "section") };
+        Assert.Equal(new[] { "JCen", "det_classic" }, new[] { read.Language, read.Genre });
     }
 }

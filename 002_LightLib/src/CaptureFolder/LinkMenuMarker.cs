@@ -301,7 +301,7 @@ namespace CaptureFolder
 			    SingletonHolder118.Invoke(this.Doc, SettingsStore.AppSettings.GetLocalConfigPath(), SingletonHolder118.Instance2);
 		    }
 		    this.Root = StateBox002.Invoke(this.Doc, StateBox002.Item1);
-		    System.Collections.IEnumerator enumerator = StateBox054.Invoke(StateBox111.Invoke(this.Root, StringDecoder.StringTable.Decode(-1424125808 >> 3 ^ -178016784), StateBox111.Item1), StateBox054.Item1);
+		    System.Collections.IEnumerator enumerator = StateBox054.Invoke(StateBox111.Invoke(this.Root, LightLib.SourceData.SectionName, StateBox111.Item1), StateBox054.Item1);
 		    try
 		    {
 			    while (StateBox077.Invoke(enumerator, StateBox077.Item4))

@@ -52,8 +52,10 @@ namespace LightLib
 		/// <summary>
 		/// The caption from the XML node is read before the command is built so the tree shows the
 		/// stored name.
+		/// With no source element, a new entry gets a "section" of its own in doc (the element
+		/// FilterMarker's loader walks), which the caller appends.
 		/// </summary>
-		public FilterData(XmlDocument doc, XmlElement source, string path) : base(doc, source, path)
+		public FilterData(XmlDocument doc, XmlElement source, string path) : base(doc, source ?? doc.Init("section"), path)
 		{
 			SetID();
 			command = new LinkCommand {
@@ -67,6 +69,8 @@ namespace LightLib
 		public FilterData()
 		{
 			Doc = new XmlDocument();
+			// The setting screen's working copy: a section in a document of its own, never saved.
+			section = Doc.Init("section");
 		}
 
 		public override void CopyFrom(BaseData source)

@@ -178,7 +178,15 @@ namespace LightLib
 
 		public override string TypeName => "source";
 
-		public SourceData(XmlDocument doc, XmlElement source, string path) : base(doc, source, path)
+		/// <summary>
+		/// The element of a source in the settings file, the one LinkMenuMarker's loader walks.
+		/// </summary>
+		internal static readonly string SectionName = StringDecoder.StringTable.Decode(-1424125808 >> 3 ^ -178016784);
+
+		/// <summary>
+		/// With no source element, a new entry gets one of its own in doc, which the caller appends.
+		/// </summary>
+		public SourceData(XmlDocument doc, XmlElement source, string path) : base(doc, source ?? doc.Init(SectionName), path)
 		{
 			// A source counts as bound when its "properties" folder is set; this must be known
 			// before the command is built so the tree item can show it in bold.
@@ -196,6 +204,8 @@ namespace LightLib
 		public SourceData()
 		{
 			Doc = new XmlDocument();
+			// The setting screens' working copy: a section in a document of its own, never saved.
+			section = Doc.Init(SectionName);
 		}
 
 		public override void CopyFrom(BaseData source)
