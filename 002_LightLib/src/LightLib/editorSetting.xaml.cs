@@ -37,14 +37,9 @@ namespace LightLib
                     // Only bound sources open the panel. Other sources leave it hidden.
                     if (msg.data == dataType.sourceData && sd.IsBind)
                     {
-                        // Only AddBindFolder and PropSource switch the panels. Any other mode
-                        // keeps the previous layout.
-                        if (sd.Mode == dataType.AddBindFolder)
-                        {
-                            this.addPanel.Visibility = Visibility.Visible;
-                            this.propPanel.Visibility = Visibility.Collapsed;
-                        }
-                        if (sd.Mode == dataType.PropSource)
+                        // AddBindFolder and PropSource both show the editor view, which holds the
+                        // caption, the folder, OK and Close. Any other mode keeps the previous layout.
+                        if (sd.Mode == dataType.AddBindFolder || sd.Mode == dataType.PropSource)
                         {
                             this.addPanel.Visibility = Visibility.Collapsed;
                             this.propPanel.Visibility = Visibility.Visible;
@@ -76,9 +71,9 @@ namespace LightLib
                 case actType.KeyPress:
                     if ((Key)msg.param == Key.Escape)
                     {
-                        // Escape cancels only while this control has focus. Marking it Handled
+                        // Escape cancels only while this control shows. Marking it Handled
                         // stops other listeners from acting on the same key.
-                        if (IsFocused)
+                        if (IsVisible)
                         {
                             msg.Handled = true;
                             CancelAction();
