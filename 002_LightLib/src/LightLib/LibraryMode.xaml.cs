@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using MessageBus;
 using SettingsStore;
@@ -21,6 +22,12 @@ namespace LightLib {
 		public LibraryMode () {
 			MessageRouter.Register(this);
 			InitializeComponent();
+			// The markers bind the property itself: it is registered under another name, so a
+			// binding by the name IsMarkersVisible would get no change notice.
+			foreach (BaseMarker marker in new BaseMarker[] { source, filter, favorite }) {
+				marker.SetBinding(VisibilityProperty, new Binding { Source = this, Path = new PropertyPath(IsMarkersVisibleProperty), Converter = (IValueConverter)FindResource("BoolToVisibility") });
+				marker.SetBinding(BaseMarker.IsMarkerVisibleProperty, new Binding { Source = this, Path = new PropertyPath(IsMarkersVisibleProperty) });
+			}
             if (AppSettings.IsEnabled) {
 				Loaded += OnLoaded;
 				DependencyPropertyChangedEventHandler onChanged = (_sender, e) => {
