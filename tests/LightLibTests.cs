@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using LightLib;
 using MessageBus;
 using SettingsStore;
 using Xunit;
 using Record = LightLib.Record;
 
-// 002_LightLib: the message router, the settings store, the catalog search and the author tree.
+// 002_LightLib: the message router, the settings store, the catalog search, the author tree and the text converter.
 public class LightLibTests
 {
     static Record Rec(string title, string seria = "", string num = "", int dup = 0) =>
@@ -79,6 +80,21 @@ public class LightLibTests
         var line = string.Join("\u0004", "Tolstoy,Leo:", "", "T", "", "", "t", "1", "1", "0", "fb2", "2020-01-01", "", "", "", "", "", "Pub;City;1999;");
         Assert.Equal(new[] { "1999", "2020-01-01" },
             new[] { line, line.Replace("Pub;City;1999;", "") }.Select(l => new BookItem { bookRecord = new Record(l) }.Date));
+    }
+
+    [Fact]
+    public void TheTextConverterWritesAnFb2BooksTitlePageContentsAndTextAndNothingForOtherFiles()
+    {
+        // The text converter (EmbeddedStreams.StreamPassthrough.ConvertTo) hands the book's stream to
+        // Fb2TextExtractor; the converter itself is a LinkCommand, a WPF type, and does not load here.
+        static string Text(string book) => new Fb2Text.Fb2TextExtractor(new MemoryStream(Encoding.UTF8.GetBytes(book))).GetExtractedText();
+        var text = Text("<FictionBook xmlns='http://www.gribuser.ru/xml/fictionbook/2.0'><description><title-info><book-title>Tom &amp; Co</book-title>" +
+            "<annotation><p>About</p></annotation></title-info></description><body><section><title><p>One</p></title><p>Hi <emphasis>there</emphasis></p>" +
+            "<poem><stanza><v>Line a</v></stanza></poem></section></body></FictionBook>");
+        Assert.Equal(new[] { "<div class=\"TITLE_PAGE\" />Tom &amp; Co", "<p>About", "<div class=\"PAGE_NEW\" id=\"table_of_contents\">", "One", "</div>", "<p>One", "<p>Hi there", "Line a" },
+            text.Split('\n').Select(l => l.Trim()).Where(l => l != ""));
+        // No text (the converter then gives no file and reports the book as not converted).
+        Assert.Null(Text("not a book"));
     }
 
     [Fact]

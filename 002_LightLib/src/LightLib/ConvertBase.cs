@@ -38,9 +38,9 @@ namespace LightLib
                 return;
 
             var message = prepareMsg(param);
-            // An unset action falls back to Execute, so a bare command still dispatches as an
-            // execution.
-            message.action = actionComm == actType.UnSet ? actType.Execute : actionComm;
+            // An action left as none falls back to Execute, as in LinkCommand, so a bare command
+            // still dispatches as an execution.
+            message.action = actionComm == actType.none ? actType.Execute : actionComm;
             message.Owner = this;
 
             MessageBus.MessageRouter.Dispatch(message);

@@ -295,6 +295,7 @@ namespace LightLib
                         switch(msg.data)
                         {
                             case dataType.SaveChecked:
+                            case dataType.ConverterAll:
                             case dataType.UncheckSelectedBooks:
                             case dataType.ListCheckedFavorite:
                                 {
