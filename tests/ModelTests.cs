@@ -136,25 +136,36 @@ public class ModelTests : IDisposable, ILinker
     }
 
     [Fact]
-    public void AFavouriteReadsItsLinesUnderTheSourceItCameFrom()
+    public void AFavouriteKeepsItsBooksInItsFileAndReadsThemBesideTheSourcesInpx()
     {
         var source = LoadSource();
-        // FavoriteData's constructors build its menu command, a WPF type; the test attaches the file itself.
-        var fav = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
-        fav.xml = new Base.InpXml(Path.Combine(dir, "fav.xml"), true);
-        fav.xml.Addfile(new List<string> { Line("Doyle,Arthur,Conan:", "det_classic:", "A Study in Scarlet", "Holmes", "1", "103", "en") + "b.zip" }, false, -1);
+        // FavoriteData's constructors build its menu command, a WPF type; the test attaches the file as they do.
+        FavoriteData Open(bool create)
+        {
+            var f = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
+            f.xml = new Base.InpXml(Path.Combine(dir, "fav.inpx"), create);
+            return f;
+        }
+        var fav = Open(true);
+        var books = Tab(dataType.list).itemsList[0].Records.recordList.Where(r => r.Language == "en").ToList();
+        fav.xml.Addfile(books.Select(r => r.getInp()).ToList(), false, -1);
+        fav.Save();
         MessageRouter.SendMessage(actType.load, dataType.favoriteData, fav, false);
         Assert.Same(source, fav.parentSourceData);
         Assert.Same(fav, MessageRouter.SendMessage(actType.Request, dataType.currentData));
-        Assert.Equal("A Study in Scarlet", Tab(dataType.list).itemsList[0].Records.recordList.Single().Title);
+        // The source is an INPX alone: its books lie beside it, as the library's own loading has them.
+        Assert.Equal(new[] { dir, dir }, Tab(dataType.list).itemsList[0].Records.recordList.Select(r => r.catalog));
 
-        // Books removed from the favourite: a quiet rebuild, with no progress panel.
-        fav.xml.Clear();
+        // A book removed from the favourite: a quiet rebuild, with no progress panel.
+        fav.RemoveRecordContent(books.Take(1).ToList());
         fav.IsSilentInit = true;
         seen.Clear();
         MessageRouter.SendMessage(actType.load, dataType.FavBooksDeleted, fav);
-        Assert.Empty(Tab(dataType.list).itemsList);
+        Assert.Single(Tab(dataType.list).itemsList[0].Records.recordList);
         Assert.DoesNotContain(seen, m => m.action == actType.init || m.action == actType.ShowViewer);
+        // The next start reads the favourite from its file, as the user left it.
+        MessageRouter.SendMessage(actType.load, dataType.favoriteData, Open(false), false);
+        Assert.Equal(books[1].Title, Tab(dataType.list).itemsList[0].Records.recordList.Single().Title);
     }
 
     [Fact]

@@ -358,6 +358,8 @@ namespace Favorites
             var FavoriteNote = new FavoriteData(AppSettings.GetDataFolder() + "arhiveinp/" + FavoriteID + ".inpx");
             FavoriteNote.Mode = mode;
             FavoriteNote.ID = FavoriteID;
+            // The start keeps only favourite files with a type (initMarkers).
+            FavoriteNote.xml.Type = FavoriteNote.TypeName;
             if (mode == dataType.PropFavorite)
                 FavoriteNote.CopyFrom(Selected);
             FavoriteNote.TryCompleted = () =>
@@ -690,7 +692,7 @@ namespace Favorites
                     {
                         AppSettings.UiContext.Post( (o) =>
                         { 
-                            string openFile = ErrorTextHelper.getTailSlash(pathlist[0]);
+                            string openFile = new Record(pathlist[0]).fullKey;
                             MessageRouter.SendMessage(actType.selected, dataType.OpenFile, openFile, IsPlay, null);
                         }, null);
                         return true;

@@ -124,6 +124,7 @@ namespace LightLib
 			// Only records that have an index line are written to the favourites file.
 			xml.Addfile(list, false, -1);
 			xml.AddFilter();
+			Save();
 			// One message lists every skipped book, each needing a sync before it can be added.
 			if (removelist.Count > 0) {
 				var stb = new StringBuilder();
@@ -150,6 +151,7 @@ namespace LightLib
 			// Null entries left by StoreRecords are dropped before the keys are collected.
 			var s = rels.Where(rec => rec != null).Select(rec => rec.fullKey).ToList();
 			xml.removeKeys(s);
+			Save();
 		}
 
 

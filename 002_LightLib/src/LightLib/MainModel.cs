@@ -171,7 +171,8 @@ namespace LightLib
             catalogOf.Clear();
             if (data is FavoriteData fav)
             {
-                var near = fav.parentSourceData?.Catalog;
+                // Its books lie where the library's own loading puts them: beside the source's INPX, else in its catalog.
+                var near = fav.parentSourceData?.inpxList?.Select(Path.GetDirectoryName).FirstOrDefault() ?? fav.parentSourceData?.Catalog;
                 foreach (var line in fav.xml.lines)
                     Add(line, fav.parentSourceData, near);
                 return;

@@ -29,9 +29,6 @@ internal static class ErrorTextHelper
 {
     internal static readonly Func<string, string> Instance = Path.GetFullPath;
     internal static string Invoke(string a, Func<string, string> f) => f(a);
-
-    /// <summary>The part of a path after its last slash.</summary>
-    internal static string getTailSlash(string path) => Base.sys.GetFileName(path);
 }
 
 internal static class ArgumentsProvider
