@@ -273,10 +273,9 @@ namespace LParser.Model
             }
             try
             {
-                // The rename replaces the old file in one step and runs on config.context, waited
-                // for, so the watcher always finds a file, the date below is stored after the move
-                // and a failed move is caught here.
-                config.context.Send(moveDownloadedFile, null);
+                // The rename replaces the old file in one step and runs here, so the watcher always
+                // finds a file, the date below is stored after the move and a failed move is caught.
+                moveDownloadedFile(null);
             }
             catch (Exception e2)
             {

@@ -50,7 +50,7 @@ namespace LParser.Model
         // 文件重命名
         void moveDownloadedFile(object state)
         {
-            // Runs on config.context. It replaces sqlName and throws if gzName is missing.
+            // Runs on the download's completion. It replaces sqlName and throws if gzName is missing.
             File.Move(gzName, sqlName, true);
         }
 
