@@ -110,9 +110,12 @@ namespace CaptureFolder
 			            case LightLib.dataType.favoriteData:
 			            {
 				            // Choosing a favorite clears this marker's selection, which also stops
-				            // the watchers below.
+				            // the watchers below. The source's ID stays saved, so the next start opens it
+				            // before the favorite, which reads its books through it.
+				            string sourceId = SettingsStore.AppSettings.GetValue(this.configName);
 				            this.Status = LightLib.MarkerStatus.none;
 				            this.Selected = null;
+				            SettingsStore.AppSettings.SetValue(this.configName, sourceId);
 				            break;
 			            }
 			            case LightLib.dataType.filterData:

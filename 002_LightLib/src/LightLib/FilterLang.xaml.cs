@@ -52,7 +52,7 @@ namespace LightLib
         }
         /// <summary>
         /// Rebuilds the ticks from a saved code: "JO" means all languages, "JK" means none, and
-        /// anything else is read one language per line.
+        /// anything else is "JC" and the ticked names, as ReadyString writes it.
         /// </summary>
         public void Init(string str)
         {
@@ -68,18 +68,13 @@ namespace LightLib
                     break;
                 default:
                     {
-                        StringReader sr = new StringReader(str);
-                        string lang_;
-                        // Each line is trimmed so that stray spaces or a trailing carriage return
-                        // still match Original; the loop stops when ReadLine returns null.
-                        while ((lang_ = sr.ReadLine()?.Trim()) != null)
+                        // The names run together after "JC" (ReadyString); MainModel's filter reads them the same way.
+                        var langs = MainModel.Languages(str);
+                        foreach (var item in ItemsList)
                         {
-                            foreach (var item in ItemsList)
+                            if (langs != null && langs.Contains(item.Original.Trim()))
                             {
-                                if (item.Original.Equals(lang_))
-                                {
-                                    item.IsChecked = true;
-                                }
+                                item.IsChecked = true;
                             }
                         }
                     }

@@ -275,7 +275,7 @@ namespace LightLib
         /// The languages of a filter: "JC" and the ticked names one after another; "JO" (all),
         /// "JK" (none ticked) or nothing leave the language free.
         /// </summary>
-        static HashSet<string> Languages(string code)
+        internal static HashSet<string> Languages(string code)
         {
             if (code == null || !code.StartsWith("JC")) return null;
             var known = Properties.Resources.LanguagesList.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)

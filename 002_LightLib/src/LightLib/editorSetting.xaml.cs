@@ -143,8 +143,9 @@ namespace LightLib
         private void showRecord()
         {
             // The +1 skips the separator. For example, TrySelect "C:\lib\notes\a" with Catalog
-            // "C:\lib\notes" gives "a".
-            string noteName = view?.TrySelect?.Substring(view.Catalog.Length + 1);
+            // "C:\lib\notes" gives "a"; a book outside the folder gives no name.
+            string noteName = view?.TrySelect != null && view.TrySelect.StartsWith(view.Catalog + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
+                ? view.TrySelect.Substring(view.Catalog.Length + 1) : null;
             MessageRouter.SendMessage(actType.ShowRecord, dataType.currentData, noteName, null, null);
         }
     }
