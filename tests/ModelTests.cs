@@ -187,6 +187,29 @@ public class ModelTests : IDisposable, ILinker
     }
 
     [Fact]
+    public void AOneBookZipHandedOverIsFoundByItsKeyAndReadByIt()
+    {
+        var zip = Path.Combine(dir, "packed.zip");
+        using (var z = ZipFile.Open(zip, ZipArchiveMode.Create))
+        using (var w = new StreamWriter(z.CreateEntry("Gogol Nose.fb2").Open()))
+            w.Write("<FictionBook><description><title-info><book-title>The Nose</book-title></title-info></description></FictionBook>");
+        // Handed over as a relative path: sys.CombinePath would drop a Linux path's leading '/'.
+        var arg = Path.GetRelativePath(Environment.CurrentDirectory, zip);
+        // OpenFileArgs: the favourite takes the file's line (BaseMarker._Loadcatalog) and opens its record's key.
+        var fav = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
+        fav.xml = new Base.InpXml(Path.Combine(dir, "fav.inpx"), true);
+        fav.xml.AppendEntry(new List<string> { Base.BaseLoader.BookLine(new Base.FileRec(arg)) }, false, -1);
+        fav.Save();
+        MessageRouter.SendMessage(actType.load, dataType.favoriteData, fav, false);
+        var all = Tab(dataType.list).itemsList[0];
+        MessageRouter.SendMessage(actType.load, dataType.LibItem, all);
+        var key = new LightLib.Record(fav.xml.lines[0]).fullKey;
+        Assert.Equal(arg + "\\Gogol Nose.fb2", key);
+        var book = (BookItem)all.Authors.FindByKey(key);
+        Assert.Contains("The Nose", new StreamReader(book.bookRecord.getFileRec(false).bookStream).ReadToEnd());
+    }
+
+    [Fact]
     public void TheSameSourceIsReadAgainOnlyWhenModified()
     {
         var source = LoadSource();

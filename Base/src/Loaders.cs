@@ -91,11 +91,13 @@ namespace Base
         {
             string line = "";
             string path = rec.bookName ?? rec.fullName;
+            // a zip of one book is keyed by the book in it, the path FileRec reads it by
+            string key = rec.IsNested ? path : rec.fullName;
             RecordBase.WriteToLine(ref line, desc.title, sys.GetFileNameWithoutExtension(path));
-            RecordBase.WriteToLine(ref line, desc.fileName, sys.GetFileNameWithoutExtension(rec.fullName));
+            RecordBase.WriteToLine(ref line, desc.fileName, sys.GetFileNameWithoutExtension(key));
             RecordBase.WriteToLine(ref line, desc.size, rec.Size.ToString());
             RecordBase.WriteToLine(ref line, desc.ext, sys.TrimPoint(sys.GetExtension(path)));
-            RecordBase.WriteToLine(ref line, desc.Folder, sys.GetDirectoryName(rec.fullName));
+            RecordBase.WriteToLine(ref line, desc.Folder, sys.GetDirectoryName(key));
             if (!rec.IsFB2)
                 return line;
             var fb2 = new FB2File();

@@ -898,14 +898,15 @@ namespace LightLib
                         try
                         {
                             // Files are grouped under the first author of the root author item; if
-                            // that fails or is blank, the book's own first author is used.
+                            // that fails or is blank, the book's own first author is used (a book
+                            // with none lies in the destination folder itself).
                             fileName = Authors.GetRootAuthor().AuthorsList[0];
                         }
                         catch { }
                     }, null);
                     if (string.IsNullOrWhiteSpace(fileName))
                     {
-                        fileName = tmp.AuthorsList[0];
+                        fileName = tmp.AuthorsList.FirstOrDefault();
                     }
                     fileName = DataGridHelper.TransformString(fileName, false);
 
