@@ -28,6 +28,7 @@ namespace ZipArc
         private Stream output;
         private bool leaveOpen;
         private readonly List<ZipFileEntry> added = new List<ZipFileEntry>();
+        private byte[] built;
 
         public bool EncodeUTF8 { get; set; }
         public string Comment { get; set; }
@@ -63,7 +64,10 @@ namespace ZipArc
             var ms = new MemoryStream();
             source.CopyTo(ms);
             lock (added)
+            {
+                built = null;
                 added.Add(new ZipFileEntry { FilenameInZip = filenameInZip, Method = method, ModifyTime = modTime, Comment = comment, Data = ms.ToArray() });
+            }
         }
 
         /// <summary>
@@ -77,12 +81,15 @@ namespace ZipArc
                 Directory.CreateDirectory(filePath);
                 filePath = Path.Combine(filePath, "last.inpx");
             }
-            using (var file = File.Create(filePath))
-                Write(file);
+            File.WriteAllBytes(filePath, Build());
         }
 
-        private void Write(Stream target)
+        /// <summary>The archive of the entries added so far, compressed once however often it is written.</summary>
+        private byte[] Build()
         {
+            if (built != null)
+                return built;
+            var target = new MemoryStream();
             using (var zip = new ZipArchive(target, ZipArchiveMode.Create, true, EncodeUTF8 ? Encoding.UTF8 : null))
             {
                 if (!string.IsNullOrEmpty(Comment))
@@ -97,13 +104,14 @@ namespace ZipArc
                         s.Write(item.Data, 0, item.Data.Length);
                 }
             }
+            return built = target.ToArray();
         }
 
         /// <summary>Closes the archive; a created one is first written to its stream.</summary>
         public void Close(bool flush)
         {
             if (output != null && added.Count > 0)
-                Write(output);
+                output.Write(Build());
             if (output != null && !leaveOpen)
                 output.Dispose();
             archive?.Dispose();
