@@ -57,7 +57,7 @@ namespace Base
             fullName = arc.archiveFileName + "\\" + entry.Key;
             diskPath = arc.archiveFileName;
             innerPath = entry.Key;
-            walk(arc, innerPath, diskPath, false);
+            walk(arc, entry, diskPath, false);
         }
 
         /// <summary>The book's data, read on first use.</summary>
@@ -115,6 +115,12 @@ namespace Base
             if (entry == null)
                 return null;
             IsNested |= inner == "";
+            return walk(arc, entry, name, load);
+        }
+
+        /// <summary>The book is the entry, or the only file of the zip that the entry is.</summary>
+        EntryBase walk(ArchiveBase arc, EntryBase entry, string name, bool load)
+        {
             name += "\\" + entry.Key;
             if (ArchiveBase.IsZip(entry.Key))
                 using (var sub = ArchiveBase.OpenArchive(name, entry.GetMemStream()))
