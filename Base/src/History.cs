@@ -181,7 +181,6 @@ namespace Base
         {
             this.file = file;
             loadItems();
-            Verify();
         }
 
         /// <summary>Reads the file again; a file that can't be read gives an empty history.</summary>

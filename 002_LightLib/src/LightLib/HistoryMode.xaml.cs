@@ -332,6 +332,7 @@ namespace LightLib
         void HistoryMode_Loaded(object sender, RoutedEventArgs e)
         {
             history = new History(AppSettings.ThemeConfigFile);
+            history.Verify();
             history.OnChanged = AppSettings.GetChangedCallback();
             var HistoryTo = AppSettings.ReadInt("historyTo", 0);
             // A stored value of 0 means no limit was set, so the history is trimmed to 500
