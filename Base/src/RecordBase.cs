@@ -75,6 +75,10 @@ namespace Base
             return idx < parts.Length ? parts[idx].Trim() : "";
         }
 
+        /// <summary>Authors "Last,First,Middle:" as "Last First Middle" each.</summary>
+        public static string[] AuthorNames(string value) => value.Split(':')
+            .Select(a => string.Join(" ", a.Split(',').Select(s => s.Trim()).Where(s => s != ""))).Where(a => a != "").ToArray();
+
         /// <summary>
         /// The value of a field as it is shown: authors "Last,First,Middle:" as
         /// "Last First Middle, ...", genre codes as their titles, the publisher parts joined by
@@ -87,7 +91,7 @@ namespace Base
             switch (id)
             {
                 case desc.author:
-                    return string.Join(", ", value.Split(':').Select(a => string.Join(" ", a.Split(',').Select(s => s.Trim()).Where(s => s != ""))).Where(a => a != ""));
+                    return string.Join(", ", AuthorNames(value));
                 case desc.genre:
                     return new GenresCollection(value).ToString();
                 case desc.publisher:

@@ -29,9 +29,7 @@ namespace LightLib
         public string Title => F(desc.title);
 
         /// <summary>Authors "Last,First,Middle:" as "Last First Middle" each.</summary>
-        public string[] AuthorsList => authors ?? (authors = F(desc.author).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries)
-            .Select(a => string.Join(" ", a.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s != "")))
-            .Where(a => a != "").ToArray());
+        public string[] AuthorsList => authors ?? (authors = RecordBase.AuthorNames(F(desc.author)));
 
         public string Authors => GetAuthorsString(AuthorsList);
 
@@ -83,7 +81,7 @@ namespace LightLib
         public string entryName => F(desc.Folder) != "" ? RecordBase.getKey(bookLine) : null;
 
         /// <summary>Path of the book relative to the library: archive\entry or the file.</summary>
-        public string fullKey => entryName == null ? fileName : sys.CombinePath(fileName, entryName);
+        public string fullKey => InpXml.fullKey(bookLine);
 
         /// <summary>The book's path: fullKey in the library folder.</summary>
         public string bookPath => catalog == null ? fullKey : sys.CombinePath(catalog, fullKey);
