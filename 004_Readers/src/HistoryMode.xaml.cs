@@ -209,7 +209,6 @@ namespace Readers
             // When called from an open book window (rw), that window owns the dialog and only its
             // book is saved, not the grid selection.
             win.Owner = (rw == null) ? Base.sys.FindVisualParent<Window>(this) : rw as Window;
-            win.Total = (rw == null) ? datagrid.SelectedItems.Count : 1;
             Base.HistoryItem[] items = null;
             if (rw == null)
             {
@@ -220,6 +219,7 @@ namespace Readers
             {
                 items = new Base.HistoryItem[] { (rw as Base.BookInWindow).hitem };
             }
+            win.Total = items.Length;
             var items2 = items.ToList();
             // Starts with every item and drops each one once it has been written. Whatever is
             // left, whether skipped, failed, unreadable or never reached after Cancel, is reported

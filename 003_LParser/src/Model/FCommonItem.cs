@@ -537,8 +537,7 @@ namespace LParser.Model
                 {
                     // With prefix "a", id1 1, separator "-", id2 2 and an empty suffix, the folder
                     // is "a1-2".
-                    string path = fol.prefix + fol.id1 + fol.separator + fol.id2 + fol.suffix;
-                    uflderFile = path;
+                    uflderFile = fol.Path;
                 }
                 else if (fol.State == MarkFolderState.time)
                 {
