@@ -7,7 +7,7 @@ using Xunit;
 
 public class BaseTests
 {
-    static string Zip(string path, params (string name, byte[] data)[] entries)
+    internal static string Zip(string path, params (string name, byte[] data)[] entries)
     {
         using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
             foreach (var (name, data) in entries)
@@ -16,7 +16,7 @@ public class BaseTests
         return path;
     }
 
-    static byte[] Bytes(string s) => Encoding.UTF8.GetBytes(s);
+    internal static byte[] Bytes(string s) => Encoding.UTF8.GetBytes(s);
 
     [Fact]
     public void BookReadFromAZipInAZip()

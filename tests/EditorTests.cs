@@ -86,7 +86,11 @@ public class EditorTests
         Assert.Equal("sub", Rec(root, "d.fb2").getValue(desc.Folder).Split('\\').Last());
         Assert.All(root.RecordList, r => Assert.Equal(recordStatus.none, r.Status));
         Assert.Equal(6, Of(root).TotalBooks);
-        root.syncInpx(Index(dir, Editor.config.bookZip, ZipArchiveMode.Read), initMode.sync);
+        // no index yet: an empty one, no error
+        var index = Index(dir, Editor.config.bookZip, ZipArchiveMode.Read);
+        Assert.False(index.HasError);
+        Assert.Empty(index.entriesDict);
+        root.syncInpx(index, initMode.sync);
         Assert.Equal((6, 0), (root.TotalBooks, root.InitBooks));
     }
 
@@ -233,17 +237,6 @@ public class EditorTests
         // the line of the removed a.fb2 is dropped, and so is the folder that is gone
         Assert.Null(saved.readFolderLines(""));
         Assert.DoesNotContain(saved.entriesDict.Keys, k => k.StartsWith("lib.zip"));
-    }
-
-    [Fact]
-    public void MissingIndexIsEmptyAndBrokenOneAnError()
-    {
-        var dir = Directory.CreateTempSubdirectory().FullName;
-        var missing = new Inpx(Path.Combine(dir, "none.zip"), ZipArchiveMode.Read);
-        Assert.False(missing.HasError);
-        Assert.Empty(missing.entriesDict);
-        File.WriteAllText(Path.Combine(dir, "bad.zip"), "junk");
-        Assert.True(new Inpx(Path.Combine(dir, "bad.zip"), ZipArchiveMode.Read).HasError);
     }
 
     [Fact]

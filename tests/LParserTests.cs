@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Xml.Linq;
 using System.Net;
 using System.Threading;
 using LParser;
@@ -12,12 +11,13 @@ using Xunit;
 
 public class LParserParseTests
 {
-    static FAvtorName Tab(string dir, string file) => new FAvtorName
+    // The authors' names table as the program's start builds it, reading the dump the address names.
+    static FAvtorName Tab(string dir, string file)
     {
-        Dir = dir,
-        setting = new TabSetting(new XElement("AvtorName")) { Url = "http://127.0.0.1/" + file },
-        shema = new Shema().dig("aid", 11).str("First", 99).str("Middle", 99).str("Last", 99)
-    };
+        var tab = Librusec.create(dir, dir).AvtorName;
+        tab.Url = "http://localhost/" + file;
+        return tab;
+    }
 
     [Fact]
     public void DumpPlainAndGzippedParsesIntoTable()
@@ -70,20 +70,17 @@ public class LParserJobTests
 
     static string NewDir() => Directory.CreateTempSubdirectory().FullName + Path.DirectorySeparatorChar;
 
-    static Librusec Build(string dir = null, bool parse = true)
+    static Librusec Build(string dir = null)
     {
         dir ??= NewDir();
         var lib = Librusec.create(dir, dir);
         foreach (var t in lib.tabsList)
         {
             t.Url = "http://localhost/" + t.GetType().Name + ".sql";
-            if (parse) File.WriteAllText(t.sqlName, Dumps[t.GetType().Name]);
+            File.WriteAllText(t.sqlName, Dumps[t.GetType().Name]);
         }
-        if (parse)
-        {
-            lib.parse();
-            Assert.True(SpinWait.SpinUntil(() => !lib.IsParsing, 20000));
-        }
+        lib.parse();
+        Assert.True(SpinWait.SpinUntil(() => !lib.IsParsing, 20000));
         return lib;
     }
 
@@ -92,7 +89,8 @@ public class LParserJobTests
     [Fact]
     public void UpdateDownloadsEachDumpAndSkipsUnchanged()
     {
-        var lib = Build(parse: false);
+        var dir = NewDir();
+        var lib = Librusec.create(dir, dir);
         var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port, requests = 0;

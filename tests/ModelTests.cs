@@ -135,17 +135,18 @@ public class ModelTests : IDisposable, ILinker
         Assert.Equal(2, Tab(dataType.list).itemsList[0].Books);
     }
 
+    // FavoriteData's constructors build its menu command, a WPF type; the test attaches the file as they do.
+    FavoriteData Open(bool create)
+    {
+        var f = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
+        f.xml = new Base.InpXml(Path.Combine(dir, "fav.inpx"), create);
+        return f;
+    }
+
     [Fact]
     public void AFavouriteKeepsItsBooksInItsFileAndReadsThemBesideTheSourcesInpx()
     {
         var source = LoadSource();
-        // FavoriteData's constructors build its menu command, a WPF type; the test attaches the file as they do.
-        FavoriteData Open(bool create)
-        {
-            var f = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
-            f.xml = new Base.InpXml(Path.Combine(dir, "fav.inpx"), create);
-            return f;
-        }
         var fav = Open(true);
         var books = Tab(dataType.list).itemsList[0].Records.recordList.Where(r => r.Language == "en").ToList();
         fav.xml.Addfile(books.Select(r => r.getInp()).ToList(), false, -1);
@@ -196,8 +197,7 @@ public class ModelTests : IDisposable, ILinker
         // Handed over as a relative path: sys.CombinePath would drop a Linux path's leading '/'.
         var arg = Path.GetRelativePath(Environment.CurrentDirectory, zip);
         // OpenFileArgs: the favourite takes the file's line (BaseMarker._Loadcatalog) and opens its record's key.
-        var fav = (FavoriteData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(FavoriteData));
-        fav.xml = new Base.InpXml(Path.Combine(dir, "fav.inpx"), true);
+        var fav = Open(true);
         fav.xml.AppendEntry(new List<string> { Base.BaseLoader.BookLine(new Base.FileRec(arg)) }, false, -1);
         fav.Save();
         MessageRouter.SendMessage(actType.load, dataType.favoriteData, fav, false);

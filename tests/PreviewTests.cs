@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Base;
@@ -16,20 +15,13 @@ public class PreviewTests
         "<binary id='c.png' content-type='image/png'>" + Convert.ToBase64String(png) + "</binary>" +
         "<binary id='i.png' content-type='image/png'>AAAA</binary></FictionBook>";
 
-    static string Zip(string dir, params string[] entries)
-    {
-        var path = Path.Combine(dir, "lib.zip");
-        using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            for (int i = 0; i < entries.Length; i += 2)
-                using (var s = zip.CreateEntry(entries[i]).Open())
-                    s.Write(Encoding.UTF8.GetBytes(entries[i + 1]));
-        return path;
-    }
+    static string Zip(string file, params (string name, string text)[] entries) =>
+        BaseTests.Zip(Path.Combine(Directory.CreateTempSubdirectory().FullName, file), entries.Select(e => (e.name, BaseTests.Bytes(e.text))).ToArray());
 
     [Fact]
     public void Fb2PreviewHasAnnotationContentsAndCover()
     {
-        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "a/b.fb2", Fb2);
+        var lib = Zip("lib.zip", ("a/b.fb2", Fb2));
         string name = lib + "\\a\\b.fb2";
         var p = Adapter.getPreview(ref name);
         Assert.Equal(LOADSTATUS.OK, p.Status);
@@ -77,7 +69,7 @@ public class PreviewTests
     [Fact]
     public void DescriptionFileDescribesBookThatIsNoFb2()
     {
-        var lib = Zip(Directory.CreateTempSubdirectory().FullName, "a.pdf", "%PDF-", "a.fbd", Fb2);
+        var lib = Zip("lib.zip", ("a.pdf", "%PDF-"), ("a.fbd", Fb2));
         var rec = new FileRec(lib + "\\a.pdf");
         Assert.True(rec.HasFbd);
         Assert.Null(rec.BookStream);
@@ -93,24 +85,19 @@ public class PreviewTests
     [Fact]
     public void EpubPreviewHasItsDescriptionAndABrokenOneAnError()
     {
-        var dir = Directory.CreateTempSubdirectory().FullName;
-        var book = Path.Combine(dir, "a.epub");
-        using (var zip = ZipFile.Open(book, ZipArchiveMode.Create))
-            foreach (var (entry, text) in new[] {
+        var book = Zip("a.epub",
                 ("mimetype", "application/epub+zip"),
                 ("META-INF/container.xml", "<container version='1.0' xmlns='urn:oasis:names:tc:opendocument:xmlns:container'><rootfiles><rootfile full-path='OPS/book.opf' media-type='application/oebps-package+xml'/></rootfiles></container>"),
                 ("OPS/book.opf", "<package xmlns='http://www.idpf.org/2007/opf' version='2.0' unique-identifier='uid'><metadata xmlns:dc='http://purl.org/dc/elements/1.1/'>" +
                     "<dc:title>Epub Book</dc:title><dc:identifier id='uid'>urn:x</dc:identifier><dc:description>&lt;p&gt;About&lt;/p&gt;</dc:description></metadata>" +
                     "<manifest><item id='t' href='t.html' media-type='application/xhtml+xml'/></manifest><spine><itemref idref='t'/></spine></package>"),
-                ("OPS/t.html", "<html><body><p>x</p></body></html>") })
-                using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
-                    w.Write(text);
+                ("OPS/t.html", "<html><body><p>x</p></body></html>"));
         var p = Adapter.getPreview(ref book);
         Assert.Equal(LOADSTATUS.OK, p.Status);
         Assert.Equal("<p>About</p>", p.Anno);
         Assert.True(p.IsAnnoHtml);
 
-        string bad = Path.Combine(dir, "b.epub");
+        string bad = Path.Combine(Path.GetDirectoryName(book), "b.epub");
         File.WriteAllBytes(bad, new byte[] { 1, 2, 3 });
         Assert.Equal(LOADSTATUS.ERROR, Adapter.getPreview(ref bad).Status);
     }
