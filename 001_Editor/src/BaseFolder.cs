@@ -191,8 +191,9 @@ namespace Editor
         /// </summary>
         public void syncInpx(BaseInpx inpx, initMode mode)
         {
+            var lines = inpx?.readFolderLines(LocalPath);
             foreach (var rec in recordList)
-                rec.TryInpx(inpx, mode);
+                rec.TryInpx(lines, mode);
             foreach (var folder in FoldersList)
                 folder.syncInpx(inpx, mode);
             if (Parent == null)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Xml;
 
 namespace Editor
@@ -19,8 +18,6 @@ namespace Editor
         static readonly desc[] fileFields = { desc.fileName, desc.size, desc.ext, desc.Folder };
         string fileName, fullFileName;
         byte[] anno;
-
-        static Record() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
         public BaseFolder Parent { get; set; }
         public bool IsNested { get; set; }
@@ -164,12 +161,12 @@ namespace Editor
         }
 
         /// <summary>
-        /// Joins the book with its line in the index (by folder and key): sync, setdata and
+        /// Joins the book with its line among its folder's lines in the index (by key): sync, setdata and
         /// restoreBooks/setdpdata (these only for books without data) take the line as the book's,
         /// appendToEdit as the edits. cleardata drops the book's data, clearedit and clearrecord the
         /// edits and annotation; these need no index. Returns true when a line was taken.
         /// </summary>
-        public bool TryInpx(BaseInpx inpx, initMode mode)
+        public bool TryInpx(Dictionary<string, string> lines, initMode mode)
         {
             switch (mode)
             {
@@ -188,7 +185,7 @@ namespace Editor
                     return false;
             }
             string line = null;
-            if (inpx?.readFolderLines(Parent?.LocalPath ?? "")?.TryGetValue(Key, out line) != true)
+            if (lines?.TryGetValue(Key, out line) != true)
                 return false;
             switch (mode)
             {
