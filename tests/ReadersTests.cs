@@ -27,6 +27,9 @@ public class ReadersTests
         call("SetData", @"columns\c1\width", 120.0);
         call("SetData", "selected", 3);
         Assert.Equal("<config><columns><c1><width>120</width></c1></columns><selected>3</selected></config>", XElement.Load(cfg + @"\config.ini").ToString(SaveOptions.DisableFormatting));
+        // a file that begins with an XML declaration, as an editor saves it
+        File.WriteAllText(cfg + @"\config.ini", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n" + File.ReadAllText(cfg + @"\config.ini"));
+        Assert.Equal("3", call("GetString", "selected"));
         Assert.Equal("?x", call("CodeFullName", dir + @"\x"));
         Assert.Equal(dir + @"\x", call("DecodeFullName", "?x"));
     }

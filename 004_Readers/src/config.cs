@@ -151,7 +151,7 @@ namespace Readers
 			}
 
 			// Taken after the load or fallback so root is the document element in both cases.
-			root = doc.FirstChild as XmlElement;
+			root = doc.DocumentElement;
 		}
 
 
@@ -180,7 +180,7 @@ namespace Readers
 		{
 			try { doc.Load(configFile); } catch ( Exception ) { return null; }
 
-			root = doc.FirstChild as XmlElement;
+			root = doc.DocumentElement;
 
 			if (root == null) return null;
 
@@ -289,8 +289,11 @@ namespace Readers
 
 			Point result = default;
 
-			// A missing or malformed value yields (0,0) rather than an error.
-			try { result = Point.Parse(data); } catch { }
+			// A missing or malformed value yields (0,0) rather than an error. SetData writes a point in
+			// the current culture ("1,5;2,5" where the decimal separator is a comma); Point.Parse reads
+			// the invariant form.
+			bool comma = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == ",";
+			try { result = Point.Parse(comma ? data.Replace(',', '.').Replace(';', ',') : data); } catch { }
 
 			return result;
 		}
