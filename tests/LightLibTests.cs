@@ -54,6 +54,17 @@ public class LightLibTests
     }
 
     [Fact]
+    public void ARelayCommandWithoutPredicateCanRun()
+    {
+        var ran = 0;
+        var cmd = new LightLib.RelayCommand(() => ran++);
+        Assert.True(cmd.CanExecute(null));
+        cmd.Execute(null);
+        Assert.Equal(1, ran);
+        Assert.False(new LightLib.RelayCommand(o => ran++, o => false).CanExecute(null));
+    }
+
+    [Fact]
     public void AnItemsStateIsSavedInTheConfigFileAndFoundAgain()
     {
         var file = Path.GetTempFileName();

@@ -251,7 +251,7 @@ namespace Interpreter
                     }
                     else
                     {
-                        StateBox076.EmitTypeOpCode(il, System.Reflection.Emit.OpCodes.Ldind_Ref, elementType, StateBox076.Item1);
+                        StateBox072.EmitOpCode(il, System.Reflection.Emit.OpCodes.Ldind_Ref, StateBox072.Item1);
                     }
 
                     if (FbdFlagHelper.AreEqual(elementType, FbdFlagHelper.ValueTypeMarker))

@@ -24,16 +24,18 @@ namespace KeyGestureConverters
 
             var cs = "";
             string mk = null;
-            // Only flag bits 2 and 4 of ModKey are tested; bit 4 appends "+" only when bit 2 is
-            // set.
+            // ModKey's Control, Alt and Shift bits (2, 1, 4) are named in that order, joined by "+".
             if (((int)lc.ModKey & 2) > 0)
             {
-                mk = "alt";
-
-                if (((int)lc.ModKey & 4) > 0)
-                {
-                    mk += "+";
-                }
+                mk = "ctrl";
+            }
+            if (((int)lc.ModKey & 1) > 0)
+            {
+                mk += mk == null ? "alt" : "+alt";
+            }
+            if (((int)lc.ModKey & 4) > 0)
+            {
+                mk += mk == null ? "shift" : "+shift";
             }
 
             if (mk != null)
@@ -51,12 +53,15 @@ namespace KeyGestureConverters
             string mk2 = null;
             if (((int)lc.ModKey2 & 2) > 0)
             {
-                mk2 = "alt";
-
-                if (((int)lc.ModKey2 & 4) > 0)
-                {
-                    mk2 += "+";
-                }
+                mk2 = "ctrl";
+            }
+            if (((int)lc.ModKey2 & 1) > 0)
+            {
+                mk2 += mk2 == null ? "alt" : "+alt";
+            }
+            if (((int)lc.ModKey2 & 4) > 0)
+            {
+                mk2 += mk2 == null ? "shift" : "+shift";
             }
 
             if (mk2 != null)

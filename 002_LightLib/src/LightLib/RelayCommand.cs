@@ -362,8 +362,8 @@ namespace LightLib
 
         public bool CanExecute(object parameter)
         {
-            // Without a predicate the command is always disabled, not always enabled.
-            return _canExecute != null ? _canExecute(parameter) : false;
+            // Without a predicate the command is always enabled.
+            return _canExecute != null ? _canExecute(parameter) : true;
         }
 
         public void Execute(object parameter)

@@ -154,14 +154,14 @@ namespace LightLib
 
             if (param == "eng")
             {
-                x = "books";
+                x = "book";
 
                 switch (cl)
                 {
                     case 2:
                     case 3:
                     case 4:
-                        y = "?";
+                        y = "s";
                         break;
                     case 0:
                     case 5:

@@ -62,7 +62,7 @@ namespace LightLib
                 case "isitemishere":
                     return a != null;
                 case "nonzerocol":
-                    return System.Convert.ToInt32(a.f()) == 0 ? Visibility.Hidden : Visibility.Collapsed;
+                    return System.Convert.ToInt32(a.f()) == 0 ? Visibility.Collapsed : Visibility.Visible;
                 case "isfalsevis":
                     return System.Convert.ToBoolean(a.f()) ? Visibility.Collapsed : Visibility.Visible;
                 case "isMargin":
