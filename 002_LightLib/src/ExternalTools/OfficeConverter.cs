@@ -93,16 +93,11 @@ namespace ExternalTools
                 // Blocks with no timeout until the external tool exits.
                 bat.WaitForExit();
 
-                var f2 = System.IO.File.OpenRead(TmpName2);
                 MemoryStream ms = new MemoryStream();
-                f2.CopyTo(ms);
-                // Empty output counts as failure; this early return leaves the temp files and the
-                // open read stream in place.
-                if (ms.Length == 0)
-                    return null;
+                using (var f2 = System.IO.File.OpenRead(TmpName2))
+                    f2.CopyTo(ms);
 
                 ms.Position = 0;
-                f2.Close();
 
                 try
                 {
@@ -112,6 +107,10 @@ namespace ExternalTools
                 catch
                 {
                 }
+
+                // Empty output counts as failure; the temp files are already deleted.
+                if (ms.Length == 0)
+                    return null;
 
                 // Ext has no leading dot here, so the caller's name should already end where the
                 // extension begins.

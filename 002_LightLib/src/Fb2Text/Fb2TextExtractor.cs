@@ -377,13 +377,13 @@ namespace Fb2Text
 					switch (tableCell.VAlign)
 					{
 						case TableVerticalAlignType.top:
-							aligntype = "align=\"top\"";
+							aligntype = "valign=\"top\"";
 							break;
 						case TableVerticalAlignType.middle:
-							aligntype = "align=\"middle\"";
+							aligntype = "valign=\"middle\"";
 							break;
 						case TableVerticalAlignType.bottom:
-							aligntype = "align=\"bottom\"";
+							aligntype = "valign=\"bottom\"";
 							break;
 						default:
 							aligntype = String.Empty;

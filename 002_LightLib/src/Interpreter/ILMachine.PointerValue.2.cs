@@ -169,9 +169,9 @@ namespace Interpreter
 				{
 					return new ILMachine.PointerValue(~this.AsInt64Value().Source.RawBits64);
 				}
-				// The value is widened to 64 bits before it is complemented, so the upper half of
-				// the result is computed as well; 0 becomes -1.
-				return new ILMachine.PointerValue((long)(~(long)this.AsInt32Value().Payload.RawBits32));
+				// The 32-bit value is complemented before it is widened, like the other 32-bit
+				// paths; -1 becomes 0.
+				return new ILMachine.PointerValue((long)(~this.AsInt32Value().Payload.RawBits32));
 			}
 
 			public override ILMachine.StackValue BitwiseXor(ILMachine.StackValue a)

@@ -509,9 +509,7 @@ namespace SettingsStore
                 DateTime now = ClockProvider.Invoke(ClockProvider.Instance);
                 string datePart = SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance1);
                 string separator = StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3761526);
-                // The clock is read a second time for the time part, so on a boundary crossing the
-                // two parts can come from different instants.
-                now = ClockProvider.Invoke(ClockProvider.Instance);
+                // The time part comes from the same reading of the clock as the date part.
                 SingletonHolder118.Invoke(attribute, SingletonHolder042.Invoke(datePart, separator, SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance2), SingletonHolder042.Instance1), SingletonHolder118.Instance3);
                 Save();
             }
