@@ -92,6 +92,13 @@ public class EditorTests
         Assert.Empty(index.entriesDict);
         root.syncInpx(index, initMode.sync);
         Assert.Equal((6, 0), (root.TotalBooks, root.InitBooks));
+        // a zip listed by ZipFolder.init: a folder whose name begins another's is no parent of it
+        using (var z = ZipFile.Open(Path.Combine(dir, "two.zip"), ZipArchiveMode.Create))
+            foreach (var name in new[] { "ab/f.fb2", "abc/g.fb2" })
+                z.CreateEntry(name);
+        var two = new ZipFolder(root, "two.zip");
+        two.init();
+        Assert.Equal(new[] { "ab", "abc" }, two.FoldersList.Select(f => f.Folder));
     }
 
     [Fact]
@@ -143,7 +150,7 @@ public class EditorTests
         var inpx = Path.Combine(Path.GetDirectoryName(dir), "lib.inpx");
         using (var zip = ZipFile.Open(inpx, ZipArchiveMode.Create))
         using (var w = new StreamWriter(zip.CreateEntry("lib.inp").Open()))
-            w.Write(Line("ExtB", "b") + "\r\n" + Line("ExtC", "c") + "\r\n");
+            w.Write(Line("ExtB", "b") + "\r\n" + Line("Again", "b") + "\r\n" + Line("ExtC", "c") + "\r\n");
         var root = LoadAndRead(dir);
         Rec(root, "b.fb2").TryInpx(null, initMode.cleardata);
         var ext = new InpxLibrusec(inpx, ZipArchiveMode.Read);
@@ -153,6 +160,7 @@ public class EditorTests
         root.syncInpx(ext, initMode.setdpdata);
         Assert.Equal(("ExtB", "C.FB2"), (Rec(root, "b.fb2").bookReader(desc.title), Rec(root, "c.fb2").bookReader(desc.title)));
         Assert.Equal(("555", "lib.zip"), (Rec(root, "b.fb2").bookReader(desc.LibId), Rec(root, "b.fb2").bookReader(desc.Folder)));
+        // the line after a repeated key is read too
         root.syncInpx(ext, initMode.setdata);
         Assert.Equal("ExtC", Rec(root, "c.fb2").bookReader(desc.title));
     }
@@ -220,6 +228,9 @@ public class EditorTests
         File.Delete(Path.Combine(dir, "a.fb2"));
         File.Move(Path.Combine(dir, "lib.zip"), Path.Combine(dir, "new.zip"));
         var root = Load(dir);
+        // a folder's own index is read while another program has it open
+        using (File.OpenRead(dir + Editor.config.bookZip))
+            Assert.NotNull(root.rawData(sys.TrimSeparator(Editor.config.bookZip)));
         // as Model.init
         var book = Index(dir, Editor.config.bookZip, ZipArchiveMode.Read);
         var notUsed = new List<string>(book.entriesDict.Keys);

@@ -125,7 +125,7 @@ namespace Editor
 				return null;
 			try
 			{
-				FileStream st = System.IO.File.Open(fullPath, System.IO.FileMode.Open);
+				FileStream st = System.IO.File.Open(fullPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 				if (st == null)
 					return null;
 
@@ -237,7 +237,7 @@ namespace Editor
 
 			// Paths under this folder are made relative to it; empty paths and index-folder paths
 			// are dropped.
-			List<string> sub = folders.Where(f => f.StartsWith(Folder)).Select(f => sys.TrimSeparator(f.Substring(idx))).Where(f => f != "" && !f.StartsWith(config.IndexDirName)).ToList();
+			List<string> sub = folders.Where(f => f == Folder || f.StartsWith(Folder + "\\")).Select(f => sys.TrimSeparator(f.Substring(idx))).Where(f => f != "" && !f.StartsWith(config.IndexDirName)).ToList();
 			while (sub.Count > 0)
 			{
 				FoldersList.Add(new ZipSubFolder(this, sub));
@@ -254,7 +254,7 @@ namespace Editor
 			}
 
 			// Removes every path under this folder so the caller's loop advances.
-			folders.RemoveAll(f => f.StartsWith(Folder));
+			folders.RemoveAll(f => f == Folder || f.StartsWith(Folder + "\\"));
 		}
 
 		public override Stream getStream(string file)

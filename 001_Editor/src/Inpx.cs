@@ -136,7 +136,7 @@ namespace Editor
 					var t = e.GetType();
 					zipfile?.Dispose();
 
-					if(e is System.UnauthorizedAccessException)
+					if(e is System.UnauthorizedAccessException || e is IOException && (e.HResult & 0xFFFF) == 32) // 32: sharing violation
 					{	if(msgBox.YesNo(e.Message + "\r\nФайл используется другим приложением - закройте это приложение.\r\nПовторить?", "Ошибка открытия архива")) continue;
 						break;
 					}
@@ -430,7 +430,7 @@ namespace Editor
 						string uid = RecordBase.DescToString(line, desc.Uid);  // as value
 						RecordBase.WriteToLine(ref line, desc.LibId, uid);
 
-						dict.Add(key, line);
+						dict.TryAdd(key, line);         // a repeated key keeps the first line
 					}
 
 					if(lrusecFormat)       // indexed by UID
