@@ -194,7 +194,7 @@ namespace Editor
                 Root.ParentListener = Listener;          //----------------------- СЛУШАТЕЛЬ ----------------------------------
                 Root.init();
                 Root.initRecords(IsInstance);            // параметр управляет синхронизацией с основным потоком
-                IsInit = false;
+                IsBusy = IsInit = false;
             });
         }
 
@@ -407,7 +407,7 @@ namespace Editor
                         editZip.Close();
                     }),
                 });
-                saveAnno();
+                var annoError = saveAnno();
 
                 IsBusy = IsLocked = HasProgress = false;
                 if (!IsInstance)
@@ -417,8 +417,8 @@ namespace Editor
                         CommandManager.InvalidateRequerySuggested();
                     }, null);
                 }
-                // The edit index error is reported before the main index error. A null result
-                // means both were written.
+                // The edit index error is reported before the main index error, and that before
+                // the annotations'. A null result means all three were written.
                 if(editZip.HasError )
                 {
                     return editZip.ErrorMessage;
@@ -427,13 +427,13 @@ namespace Editor
                 {
                     return bookZip.ErrorMessage;
                 }
-                return null;
+                return annoError;
             }
             );
         }
 
 
-        private void saveAnno()
+        private string saveAnno()
         {
             // The archive is first built under a random name in the index folder. The existing
             // annotation archive is deleted and replaced only once the new one is complete.
@@ -451,7 +451,8 @@ namespace Editor
             try { File.Delete(Root.RootPath + config.annoZip); }
             catch { }
             try { File.Move(tempname, Root.RootPath + config.annoZip); }
-            catch { }
+            catch (Exception e) { return e.Message; }   // the new archive stays under tempname
+            return null;
         }
 
         /// <summary>
