@@ -282,8 +282,8 @@ namespace Editor
             if (client != null)
             {
                 DpiZoom = client.CompositionTarget.TransformToDevice.M11;
-                // Device-to-logical factor, e.g. a 144 DPI screen has M11 1.5, so DpiZoom is
-                // 96/1.5 = 0.67.
+                // 96 over the device-to-logical factor, as ImageInfo.resize takes it: e.g. a 144
+                // DPI screen has M11 1.5, so DpiZoom is 96/1.5 = 64.
                 DpiZoom = 96 / DpiZoom;
             }
             else
@@ -647,7 +647,7 @@ namespace Editor
                 try { b64 = Convert.ToBase64String(arr); } catch { continue; };
                 // The binary id is the image's display text and the content type comes from its
                 // extension, e.g. ".png" gives "image/png".
-                sb.Append("<binary id=\"" + imageInfo.Text + "\" content-type=\"image/" + imageInfo?.Extension?.Replace(".", "") + "\">");
+                sb.Append("<binary id=\"" + SecurityElement.Escape(imageInfo.Text) + "\" content-type=\"image/" + imageInfo?.Extension?.Replace(".", "") + "\">");
                 sb.Append(b64);
                 sb.AppendLine("</binary>");
 
@@ -824,10 +824,13 @@ namespace Editor
             }
             if (bmp.PixelHeight == 0 || bmp.PixelWidth == 0)
                 return;
+            var n = ImagesList.Count + 1;
+            while (ImagesList.Any(i => i.Text == "pic_" + n))
+                n++;
             var info = new ImageInfo()
             {
                 BmpImage = bmp,
-                Text = "pic_" + (ImagesList.Count + 1),
+                Text = "pic_" + n,
                 Extension = ".jpeg"
             };
             ImagesList.Add(info);
