@@ -144,9 +144,9 @@ namespace Editor
 
                     using (var rootZipIonic = new Ionic.Zip.ZipFile(FullPath))
                     {
-                        // Returns the exception from getInpxData instead of throwing, so a failed
-                        // index is skipped and the remaining ones are still written; only a null
-                        // result from AddEntry aborts the whole save.
+                        // Throws the exception from getInpxData, so a failed index, like a null
+                        // result from AddEntry, aborts the whole save before any entry removed
+                        // here is written, and the error is shown.
                         Func<string, Exception> editZip = (datazip) =>
                         {
                             // если какие-то предыдущие данные создавались во время правки в программе и затем - записывались, 
@@ -160,7 +160,7 @@ namespace Editor
                             if (sor is Exception)
                             {
                                 var er = sor as Exception;
-                                return er;
+                                throw er;
                             }
                             var file = sor as Stream;
                             var en1 = rootZipIonic.AddEntry(sys.TrimSeparator(entryRootPath + datazip), file);

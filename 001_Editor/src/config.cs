@@ -195,9 +195,8 @@ namespace Editor
                     Save();
                 }
             }
-            // The root is taken as the first child, so an XML declaration or a comment before the
-            // element leaves Root null.
-            Root = Doc?.FirstChild as XmlElement;
+            // The root is the document element, after any XML declaration or comment.
+            Root = Doc?.DocumentElement;
             Base.TitleGenres.init();
             IsLoaded = true;
         }
@@ -226,7 +225,7 @@ namespace Editor
             try
             {
                 Doc.Load(configFile);
-                Root = Doc.FirstChild as XmlElement;
+                Root = Doc.DocumentElement;
                 if (Root == null) return null;
             }
             catch (Exception)
