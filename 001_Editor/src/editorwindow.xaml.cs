@@ -282,9 +282,9 @@ namespace Editor
             if (client != null)
             {
                 DpiZoom = client.CompositionTarget.TransformToDevice.M11;
-                // 96 over the device-to-logical factor, as ImageInfo.resize takes it: e.g. a 144
-                // DPI screen has M11 1.5, so DpiZoom is 96/1.5 = 64.
-                DpiZoom = 96 / DpiZoom;
+                // Logical-to-device factor, e.g. a 144 DPI screen has M11 1.5, so DpiZoom is
+                // 1/1.5 = 0.67.
+                DpiZoom = 1 / DpiZoom;
             }
             else
             {

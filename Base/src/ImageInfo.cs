@@ -75,7 +75,7 @@ namespace Base
         }
 
         /// <summary>
-        /// The picture is shown width wide (device independent units; dpiZoom is 96 / the
+        /// The picture is shown width wide (device independent units; dpiZoom is 1 / the
         /// screen's scale): a picture larger than that on the screen is decoded again at the
         /// shown size, so it takes less memory; it is never decoded larger than its own size.
         /// </summary>
@@ -83,7 +83,7 @@ namespace Base
         {
             if (BmpImage == null || Data == null || dpiZoom <= 0)
                 return;
-            int w = (int)Math.Ceiling(width * 96 / dpiZoom);
+            int w = (int)Math.Ceiling(width / dpiZoom);
             if (w <= 0 || w >= fullWidth)
                 w = 0;
             if (w == decodeWidth)
