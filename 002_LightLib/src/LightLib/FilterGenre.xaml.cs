@@ -40,8 +40,9 @@ namespace LightLib
 
         /// <summary>
         /// Clears every tick and collapses every group before applying the saved text, so no
-        /// earlier choice survives. A null str throws at the Equals call. "ALL" ticks everything,
-        /// "#NULL" leaves everything cleared, and any other text is read as one genre per line.
+        /// earlier choice survives. A null str throws at the Equals call. "ALL" or the empty string
+        /// (ReadyString's all-selected) ticks everything, "#NULL" leaves everything cleared, and
+        /// any other text is read as one genre per line.
         /// </summary>
         public void Init(string str)
         {
@@ -70,7 +71,7 @@ namespace LightLib
             }
             PickAllClearAction(null, null);
             ExpandAllClearAction(null, null);
-            if (str.Equals("ALL", StringComparison.Ordinal))
+            if (str.Equals("ALL", StringComparison.Ordinal) || str.Length == 0)
             {
                 PickAllSetAction(null, null);
             }

@@ -79,8 +79,8 @@ namespace LightLib {
 						datagrid.Columns[0].Width = 0;
 						datagrid.Columns[0].Width = new DataGridLength(0, DataGridLengthUnitType.Auto);
 						// With an fbd record, its header is loaded first. The two underlined empty
-						// rows added below then frame that block, before the book's own metadata
-						// is appended after it.
+						// rows added below then frame that block (none when it failed to load),
+						// before the book's own metadata is appended after it.
 						if (Book.HasFbd) {
 							LoadFB2(recordInfo);
 						}
@@ -88,8 +88,8 @@ namespace LightLib {
 							if (Book.HasFbd) {
 								fileRec.setFilter(RecOpt.ann);
 								fileRec.setFilter(fileRec.filter);
-								infoList.Insert(0, new TextFormat { underline = true, Caption = "", Content = "" });
-								infoList.Add(new TextFormat { underline = true, Caption = "", Content = "" });
+								infoList?.Insert(0, new TextFormat { underline = true, Caption = "", Content = "" });
+								infoList?.Add(new TextFormat { underline = true, Caption = "", Content = "" });
 							}
 							LoadFB2(recordInfo);
 						}
@@ -97,8 +97,8 @@ namespace LightLib {
 							if (Book.HasFbd) {
 								fileRec.setFilter(RecOpt.ann);
 								fileRec.setFilter(fileRec.filter);
-								infoList.Insert(0, new TextFormat { underline = true, Caption = "", Content = "" });
-								infoList.Add(new TextFormat { underline = true, Caption = "", Content = "" });
+								infoList?.Insert(0, new TextFormat { underline = true, Caption = "", Content = "" });
+								infoList?.Add(new TextFormat { underline = true, Caption = "", Content = "" });
 							}
 							LoadEPUB(recordInfo);
 						}
