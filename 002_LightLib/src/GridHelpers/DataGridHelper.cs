@@ -114,11 +114,11 @@ namespace GridHelpers
                 return;
             EventHandler eventHandler = null;
             // Runs now and again after each layout pass until the row and first cell exist; it
-            // detaches only after focusing, so it stays attached if the generator has finished but
-            // the item has no row.
+            // detaches only after focusing. An item without a row is scrolled to even when the
+            // generator has finished, since its row was virtualized away.
             eventHandler = delegate {
                 DataGridRow rowContainer = grid.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
-                if (rowContainer == null && grid.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
+                if (rowContainer == null)
                 {
                     try
                     {

@@ -127,7 +127,7 @@ namespace LightLib
 				if ((result = this.displayMenuHeader) == null)
 				{
 					// Falls back to the column header text when no menu header was given.
-					result = this.Header.ToString();
+					result = this.Header?.ToString();
 				}
 				return result;
 			}

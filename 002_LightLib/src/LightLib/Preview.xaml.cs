@@ -124,21 +124,23 @@ namespace LightLib
 			string error = fbName.XML;
 			var stream = fbName.BookStream;
 			// A record without a book stream is marked as not FB2, and the item's flag is
-			// refreshed from the file record before the notice is chosen.
+			// refreshed from the file record before the notice is chosen. Its description is
+			// previewed; a book file without one gets no preview but the not-FB2 notice.
 			if(stream == null)
 				{
 				fbName.SetOption(Base.RecOpt.notFB2);
 				bookItem.HasFbd = fbName.HasFbd;
 				error = fbName.XML;
-				previewBase = new Base.PreviewBase(ref fbName.previewMessage, fbName.XMLError);
+				if(error != null || !fbName.exists)
+					previewBase = new Base.PreviewBase(ref fbName.previewMessage, fbName.XMLError);
 				}
 			else
 				{
 				previewBase = new Base.PreviewBase(ref error, stream);
 				}
-			// A null XML means the record has no data, so the notice shows the entry and file
-			// names and hides the other two panels.
-			if(fbName.XML == null)
+			// A null XML without a book file means the record has no data, so the notice shows
+			// the entry and file names and hides the other two panels.
+			if(fbName.XML == null && !fbName.exists)
 				{
 				emptyBox.Visibility = Visibility.Visible;
 				emptyCatalogText.Text = record.entryName;

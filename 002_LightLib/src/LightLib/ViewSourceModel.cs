@@ -275,8 +275,8 @@ namespace LightLib
 			var list = liTab_arg.collection.itemsList[ 0 ];
 			MessageRouter.SendMessage(actType.load, dataType.LibItem, list, null, null);
 
-			Authors = list.Authors;
 			list.Authors.configName = liTab_arg.collection.configName;
+			Authors = list.Authors;
 		}
 
 		///<summary> Authors and catalogs interaction </summary>

@@ -1031,9 +1031,11 @@ namespace LightLib
                         win.Progress = win.Progress + 1;
                     }, null);
                 }
-
+            }).ContinueWith(delegate
+            {
                 // The one-second pause keeps the progress window on screen long enough to be seen
-                // before it is closed, even when only one book was saved.
+                // before it is closed, even when only one book was saved; as a continuation it
+                // closes the window also when a book throws out of the loop.
                 Thread.Sleep(1000);
                 AppSettings.UiContext.Send(delegate
                 {
@@ -1665,9 +1667,9 @@ namespace LightLib
             int last = first + (int)scroll.ViewportHeight;
             if (Authors != null)
             {
-                // This assumes VerticalOffset and ViewportHeight count rows; the range is not
-                // capped to the list length.
-                for (int i = first; i < last; i++)
+                // This assumes VerticalOffset and ViewportHeight count rows; the range is
+                // capped to the list length, which a short list's viewport reaches past.
+                for (int i = first; i < last && i < Authors.authorItemsList.Count; i++)
                 {
                     Authors.authorItemsList[i].historyItem = null;
                 }
