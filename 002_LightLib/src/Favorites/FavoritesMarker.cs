@@ -476,9 +476,10 @@ namespace Favorites
                     // Second attempt after an XmlException. The StreamReader detects the encoding
                     // from the byte order mark, which lets an index written in another encoding
                     // still load.
-                    System.IO.StreamReader backup = new System.IO.StreamReader(AppSettings.GetBackupConfigPath(), true);
-                    Doc.Load(backup);
-                    backup.Close();
+                    using (System.IO.StreamReader backup = new System.IO.StreamReader(AppSettings.GetBackupConfigPath(), true))
+                    {
+                        Doc.Load(backup);
+                    }
                 }
                 catch
                 {
@@ -513,9 +514,10 @@ namespace Favorites
             }
             //--Создать список узлоб root.XmlChildNodes
             Root = Doc.DocumentElement;
-            // Files found on disk. Each one the index already names is removed from this list, so
-            // the second loop only adopts files the index does not list.
-            var fileList_dtb   = Directory.GetFiles(AppSettings.GetDataFolder(), "*.INPX").ToList();
+            // Files found in the favourites' folder. Each one the index already names (ignoring
+            // case, as adopted names are lower-cased) is removed from this list, so the second
+            // loop only adopts files the index does not list.
+            var fileList_dtb   = Directory.GetFiles(AppSettings.GetFolder("arhiveinp/"), "*.INPX").ToList();
             List<BaseData> list = new List<BaseData>();
             // The children are copied first because the loop removes rejected nodes from Root, and
             // removing from ChildNodes while iterating it would skip nodes.
@@ -528,7 +530,7 @@ namespace Favorites
             {
                 string rel = node.InnerText;
                 string absolutepath = AppSettings.GetDataFolder() + "arhiveinp/" + rel;
-                fileList_dtb.Remove(absolutepath);
+                fileList_dtb.RemoveAll(f => string.Compare(f, absolutepath, true) == 0);
                 Base.InpXml xml = new Base.InpXml(absolutepath, false);
                 // An entry is kept only if its file loads and has a type and an ID, and it is not
                 // a repeat of a name already taken. A repeated name would add the same favourite
@@ -549,10 +551,11 @@ namespace Favorites
                 else
                 {
                     // A rejected entry loses both its file and its index node, so it is not
-                    // checked again on the next start.
+                    // checked again on the next start. A repeated name keeps the file, which the
+                    // entry taken first holds.
                     try
                     {
-                        File.Delete(absolutepath);
+                        if (!import_names.Contains(rel)) File.Delete(absolutepath);
                     }
                     catch { }
                     Root.RemoveChild(node);
@@ -562,9 +565,8 @@ namespace Favorites
             foreach (var fname in fileList_dtb)
             {
                 var xml = new Base.InpXml(fname, false);
-                // This check compares against empty strings, while the first loop compares against
-                // null.
-                if (xml.Available && xml.Type != "" && xml.ID != "")
+                // The same check as the first loop's: a file needs a type and an ID.
+                if (xml.Available && xml.Type != null && xml.ID != null)
                 {
                     XmlElement new_root_child = Doc.CreateElement(Command_MenuItemAdd);
                     // The name is lower-cased. Later lookups in Remove compare names

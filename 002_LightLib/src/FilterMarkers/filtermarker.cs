@@ -151,8 +151,10 @@ namespace FilterMarkers
 				{
 					// A retry through a StreamReader that detects the encoding from a byte order
 					// mark, for files the plain load rejects as malformed XML.
-					StreamReader inp = new StreamReader(AppSettings.GetUserConfigPath(), true);
-					Doc.Load(inp);
+					using (StreamReader inp = new StreamReader(AppSettings.GetUserConfigPath(), true))
+					{
+						Doc.Load(inp);
+					}
 				}
 				catch
 				{
