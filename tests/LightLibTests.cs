@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -122,6 +123,10 @@ public class LightLibTests
         rc.Add(Rec("War and Peace"));
         var found = new SearchResults.SearchCollection(rc, "war peace");
         Assert.Equal(new[] { "War and Peace", "Warlords of peace" }, found.itemsList.Select(i => (string)i.Key));
+        // A tab built with no records finds nothing.
+        var none = new LibCollection(dataType.author, null);
+        none.Search("war");
+        Assert.Empty(none.itemsList);
     }
 
     [Fact]
@@ -135,6 +140,43 @@ public class LightLibTests
         var authors = new AuthorsCollection(rc);
         Assert.Equal(1, authors.AuthorsCount);
         Assert.Equal(new[] { "Zeta", "Alpha", "Loose", "Copy" }, authors.booksOrderList.Select(b => b.Header));
+
+        // Shown collapsed, then the author and its series opened: the series' books are shown too.
+        var author = authors.GetAuthorNodes().Single();
+        author.ExpandCollapse(false);
+        authors.authorItemsList = new System.Collections.ObjectModel.ObservableCollection<BaseItem>();
+        author.startCollection(authors.authorItemsList);
+        author.IsExpanded = true;
+        author.childrenList[0].IsExpanded = true;
+        Assert.Equal(new[] { "Zeta", "Alpha", "Loose" }, authors.authorItemsList.OfType<BookItem>().Select(b => b.Header));
+        author.childrenList[0].IsExpanded = false;
+        Assert.Equal(new[] { "Loose" }, authors.authorItemsList.OfType<BookItem>().Select(b => b.Header));
+    }
+
+    [Fact]
+    public void StaticEntriesSortFirstAndEachPartByCaption()
+    {
+        var list = new List<BaseData> { new BaseData { Caption = "b", IsStatic = true }, new BaseData { Caption = "a", IsStatic = true }, new BaseData { Caption = "0" } };
+        list.Sort(new Comparers.CaptionComparer());
+        Assert.Equal(new[] { "a", "b", "0" }, list.Select(d => d.Caption));
+    }
+
+    // The source settings' index entry counts the lines of the index's .inp files; one it can't read counts none
+    // and does not keep the entry busy: reading it again (a new caption) does not wait for ever.
+    [Fact]
+    public void AnIndexWithAnUnreadableInpIsReadAgain()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "lib.inpx");
+        using (var zip = System.IO.Compression.ZipFile.Open(file, System.IO.Compression.ZipArchiveMode.Create))
+        using (var w = new StreamWriter(zip.CreateEntry("a.inp").Open()))
+            w.Write("one\ntwo\n");
+        // An unknown compression method, in the entry's header and in the archive's directory.
+        var bytes = File.ReadAllBytes(file);
+        bytes[8] = bytes[bytes.AsSpan().IndexOf("PK\u0001\u0002"u8) + 10] = 99;
+        File.WriteAllBytes(file, bytes);
+        var item = new SettingItemInpx(file);
+        Assert.True(System.Threading.Tasks.Task.Run(() => item.Caption = file).Wait(5000));
+        Directory.Delete(Path.GetDirectoryName(file), true);
     }
 
     // A section kept in a settings file and found again as the marker's loader walks it (after a restart).

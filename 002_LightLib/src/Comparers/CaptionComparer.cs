@@ -7,10 +7,10 @@ namespace Comparers
 	{
 		public int Compare(BaseData a, BaseData b)
 		{
-			if (a.IsStatic) return -1;
-			if (b.IsStatic) return 1;
-			// Static entries sort ahead of all others; when both are static, a is reported first
-			// either way, so their relative order is not stable.
+			if (a.IsStatic && !b.IsStatic) return -1;
+			if (b.IsStatic && !a.IsStatic) return 1;
+			// Static entries sort ahead of all others; among themselves, as among the others, by
+			// caption.
 			return string.Compare(a.Caption, b.Caption);
 		}
 	}

@@ -255,6 +255,9 @@ namespace LightLib {
                         Model.QueryModel(actType.addnew, dataType.index, cur, i, res);
                     }
                     i = (int)(res.value);
+                    // The child's rows are now in the model, so its own expanding and collapsing
+                    // change them from here on.
+                    cur._CompleteLoad = true;
                     cur.visualizeChildren();
                     root = cur.getLastVisual();
                     if (cur != root) { i = -1; }

@@ -97,9 +97,9 @@ namespace LightLib
 
                 case actType.KeyPress:
 
-                    // Escape cancels only while this control itself has focus; Handled stops later
-                    // listeners from acting on the same key.
-                    if ((Key)msg.param == Key.Escape && this.IsFocused)
+                    // Escape cancels only while this dialog shows; Handled stops later listeners
+                    // from acting on the same key.
+                    if ((Key)msg.param == Key.Escape && this.IsVisible)
                     {
                         msg.Handled = true;
                         this.cancel_click(null, null);

@@ -104,6 +104,8 @@ namespace LightLib
         private void SelectedMarker(object state)
         {
             MessageRouter.SendMessage(actType.selectedMarker, dataType.filterData, filterData, null, null);
+            // The edit is over, so Escape is no longer taken over.
+            filterData = null;
         }
     }
 }

@@ -150,8 +150,9 @@ namespace LightLib
         {
             myType = type;
             Records = rc;
-            // Without a record source the collection stays empty and baseList stays null. Later
-            // members check for that before using it.
+            // Without a record source, or when the build below is left early, baseList stays
+            // empty (a search finds nothing) and itemsList stays unset.
+            baseList = new List<LibItem>();
             if (Records == null) return;
             var sw = System.Diagnostics.Stopwatch.StartNew();
             bool isShowCopies = SettingsStore.AppSettings.IsShowCopies;
@@ -161,8 +162,8 @@ namespace LightLib
                 // IsDuplicate <= 0 are always grouped.
                 if ((isShowCopies || rec.IsDuplicate <= 0))
                 {
-                    // Leave the build early when the app is closing. baseList and itemsList then
-                    // stay unset.
+                    // Leave the build early when the app is closing. baseList then stays empty and
+                    // itemsList unset.
                     if (MainModel.IsClosing) return;
                     var f = rec.getData(myType);
                     // A record with no list data is passed with an empty key, and addRecord then

@@ -94,10 +94,12 @@ namespace LightLib
         protected void addItem(SettingItemBase item)
         {
             // Captions are compared ignoring case, so adding the same path with different casing
-            // selects the existing entry instead of adding a duplicate.
+            // selects the existing entry instead of adding a duplicate, and the new item is disposed.
             var existing = Items.FirstOrDefault(it => String.Compare(it.Caption, item.Caption, true)==0);
             if (existing == null)
                 Items.Add(item);
+            else
+                item.dispose();
             datagrid.SelectedItem = existing ?? item;
         }
 
@@ -184,7 +186,7 @@ namespace LightLib
 
         private void Grid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // Clearing the drag start on mouse up and on drag leave means a later DragEnter
+            // Clearing the drag start on mouse up and on leaving the grid means a later DragEnter
             // without a fresh press moves nothing.
             startObject = null;
             startRow = null;
@@ -192,6 +194,10 @@ namespace LightLib
 
         private void Grid_DragLeave(object sender, DragEventArgs e)
         {
+            // Moving from one row to the next raises DragLeave too, bubbling up from the row left;
+            // the drag start is dropped only once the pointer has left the grid.
+            if (new Rect(datagrid.RenderSize).Contains(e.GetPosition(datagrid)))
+                return;
             startObject = null;
             startRow = null;
         }

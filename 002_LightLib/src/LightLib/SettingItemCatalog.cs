@@ -7,7 +7,9 @@ namespace LightLib {
 	public class SettingItemCatalog : SettingItemBase {
 		private void update(string catalog, int count) {
 			// Count and details are both updated on the captured context so the UI sees them in
-			// order.
+			// order. Once a new read or a dispose is asked for, the scan's counts are dropped.
+			if (IsDisposing)
+				return;
 			context?.Post(_ => {
 				if (count > 0)
 					Count += count;
@@ -23,9 +25,11 @@ namespace LightLib {
 			if (!Directory.Exists(Caption))
 				return;
 
-			Task.Factory.StartNew(
-				() => { new ArchiveScanner(Caption, Caption, update); }
+			// Stored before it starts and cleared when the scan ends, so base read waits for it.
+			task = new Task(
+				() => { new ArchiveScanner(Caption, Caption, update); task = null; }
 			);
+			task.Start();
 
 		}
 

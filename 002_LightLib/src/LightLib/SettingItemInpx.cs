@@ -32,13 +32,15 @@ namespace LightLib {
 			if (inpFiles.Count == 0)
 				return;
 			IsOk = true;
-			task = Task.Run(
+			// The task is stored before it starts, so a worker that ends at once does not have its
+			// clearing of task overwritten.
+			task = new Task(
 				() => {
 					stopwatch = Stopwatch.StartNew();
 					foreach (var item in inpFiles) {
-						var streamReader = new StreamReader(zipAlt.getStream(item));
+						var streamReader = zipAlt.getStream(item) is Stream stream ? new StreamReader(stream) : null;
 						// Records are counted as newline characters, so a last line without a
-						// newline is not counted.
+						// newline is not counted; an entry that can't be read counts none.
 						int num = streamReader?.ReadToEnd().Sum(c => c == '\n' ? 1 : 0) ?? 0;
 						// Count is raised from the worker thread, so change notifications fire off
 						// the UI thread.
@@ -47,7 +49,7 @@ namespace LightLib {
 							Count = num.ToString(),
 							Name = item
 						}), null);
-						streamReader.Close();
+						streamReader?.Close();
 						// Checked after each entry, so a dispose request stops at the next file
 						// boundary.
 						if (IsDisposing)
@@ -61,6 +63,7 @@ namespace LightLib {
 
 				}
 			);
+			task.Start();
 		}
 
 		public SettingItemInpx(string path) : base(path) {
