@@ -185,6 +185,12 @@ public class LParserJobTests
         Assert.True(f.TimeActive);
         Assert.Equal(new[] { 2, 3 }, run(() => { f.bookidFilter.IsMarked = true; f.bookidFilter.From = 2; f.bookidFilter.To = 3; }));
         Assert.True(f.BookIdActive && !f.TimeActive);
+        // A positive upper bound is the range's maximum; an empty one keeps the computed maximum.
+        foreach (var (to, max) in new (int?, int)[] { (9, 9), (null, 4) })
+        {
+            Assert.Equal(new[] { 2, 3, 4 }, run(() => { f.bookidFilter.IsMarked = true; f.bookidFilter.To = to; }));
+            Assert.Equal((2, max), (f.MinBookId, f.MaxBookId));
+        }
         Assert.Equal(new[] { 3, 4 }, run(() => { f.filetypeFilter.IsMarked = true; f.filetypeFilter.NonFb2 = true; }));
         Assert.Equal(new[] { 2 }, run(() => { f.langFilter.IsMarked = true; f.langFilter.En = true; }));
         Assert.Equal((1, 2000L, 420L), (c.IsFit, c.FitSize, c.FitSizeZip));

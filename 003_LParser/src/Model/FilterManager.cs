@@ -75,12 +75,13 @@ namespace LParser.Model
                 item.IsFit = true;
             }
 
-            // A positive From in a checked id filter takes the place of the computed minimum.
+            // A positive From or To in a checked id filter takes the place of the computed minimum
+            // or maximum.
             if (bookidFilter.IsMarked)
             {
                 if (bookidFilter.From != null && bookidFilter.From > 0)
                     MinBookId = bookidFilter.From;
-                if (bookidFilter.To == null || bookidFilter.To == 0)
+                if (bookidFilter.To != null && bookidFilter.To > 0)
                     MaxBookId = bookidFilter.To;
             }
 
