@@ -139,6 +139,12 @@ public class LParserJobTests
                 Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
                 Assert.Equal(total, requests);
             }
+
+            // A malformed address ends its tab's update, and the other tabs are still checked.
+            lib.Books.Url = "http//127.0.0.1/FBook.sql";
+            lib.update(true);
+            Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
+            Assert.Equal(48 + 7, requests);
         }
         finally
         {

@@ -154,8 +154,10 @@ namespace LParser.Model
             // message is set.
             updateMessage = " is not right url." + Url;
 
-            // The loop retries after every failure except an HTTP error response. It ends on
-            // success, an unchanged server copy, or cancellation.
+            // The loop retries after a failed download, and a second later after a request with
+            // no response, such as with no network. It ends on success, an unchanged server copy,
+            // an HTTP error response, a request that cannot be made (a malformed address), or
+            // cancellation.
             while (IsUpdating)
             {
                 try
@@ -235,10 +237,12 @@ namespace LParser.Model
                         break;
                     }
                     updateMessage = "Update failed due to " + e.Message;
+                    Thread.Sleep(1000);
                 }
                 catch (Exception e)
                 {
                     updateMessage = "Update failed due to " + e.Message;
+                    break;
                 }
             }
             
