@@ -34,7 +34,7 @@ namespace LParser.View
             InitializeComponent();
 
             // Space acts as a modifier: while it is held, the arrow keys move the selection
-            // instead of the grid cursor.
+            // instead of the grid cursor, so those presses are marked handled.
             var IsSpaceDown = false;
 
             this.PreviewKeyDown += (s, e) =>
@@ -55,15 +55,19 @@ namespace LParser.View
                         break;
                     case Key.Left:
                         if (IsSpaceDown) top();
+                        e.Handled = IsSpaceDown;
                         break;
                     case Key.Up:
                         if (IsSpaceDown) up();
+                        e.Handled = IsSpaceDown;
                         break;
                     case Key.Right:
                         if (IsSpaceDown) last();
+                        e.Handled = IsSpaceDown;
                         break;
                     case Key.Down:
                         if (IsSpaceDown) down();
+                        e.Handled = IsSpaceDown;
                         break;
                     case Key.Delete:
                         delete();
