@@ -154,6 +154,19 @@ public class LParserJobTests
     }
 
     [Fact]
+    public void SettingsAreStoredAndReadBack()
+    {
+        config.configFile = NewDir() + "config.xml";
+        File.WriteAllText(config.configFile, "<?xml version=\"1.0\"?><!-- settings --><config/>");
+        config.SetData("view.width", 5);
+        Assert.Equal("5", config.GetString("view.width"));
+        // The settings are saved to a file not there yet, as on the first start.
+        config.configFile += ".new";
+        config.Save();
+        Assert.Equal("5", config.GetString("view.width"));
+    }
+
+    [Fact]
     public void ParseJoinsEveryTableIntoCommonGrid()
     {
         var lib = Build();

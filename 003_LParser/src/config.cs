@@ -120,16 +120,15 @@ namespace LParser
                 if (IsRuntimeMode)
                     Save();
             }
-            // FirstChild is taken as the root, so a file starting with a declaration or comment
-            // gives a null root.
-            root = doc.FirstChild as XmlElement;
+            // The document element is the root, so a declaration or comment before it is skipped.
+            root = doc.DocumentElement;
         }
 
         internal static void Save()
         {
-            // Saving never creates the file; write errors are swallowed and the in-memory document
-            // is kept.
-            if (string.IsNullOrEmpty(configFile) || !File.Exists(configFile))
+            // Saving creates the file when it is missing; write errors are swallowed and the
+            // in-memory document is kept.
+            if (string.IsNullOrEmpty(configFile))
                 return;
             try
             {
@@ -156,7 +155,7 @@ namespace LParser
             {
                 return null;
             }
-            root = doc.FirstChild as XmlElement;
+            root = doc.DocumentElement;
 
             if (root == null)
                 return null;
