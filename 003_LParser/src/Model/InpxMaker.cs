@@ -301,7 +301,9 @@ namespace LParser.Model
 
             try
             {
-                var l = ZipArc.ZipSimple.Open(entryname, FileAccess.Read).ReadCentralDir().Select((en) => sys.TrimPoint(sys.GetExtension(en.FilenameInZip)).ToLower()).ToList();
+                var C = ZipArc.ZipSimple.Open(entryname, FileAccess.Read);
+                var l = C.ReadCentralDir().Select((en) => sys.TrimPoint(sys.GetExtension(en.FilenameInZip)).ToLower()).ToList();
+                C.Dispose();
                 int s = l.IndexOf(ext);
                 if (s >= 0)
                 {

@@ -48,7 +48,9 @@ namespace LParser.View {
             Task.Factory.StartNew(delegate {
                 try {
                     if(iszip) {
-                        List<string> names = ZipSimple.Open(zip, System.IO.FileAccess.Read).ReadCentralDir().Select(en => en.FilenameInZip).ToList();
+                        var archive = ZipSimple.Open(zip, System.IO.FileAccess.Read);
+                        List<string> names = archive.ReadCentralDir().Select(en => en.FilenameInZip).ToList();
+                        archive.Dispose();
                         string extPath = sys.GetFileName(zip);
                         foreach(string name in names) {
                             FInpItem it;
