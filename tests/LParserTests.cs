@@ -23,7 +23,7 @@ public class LParserParseTests
     public void DumpPlainAndGzippedParsesIntoTable()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
-        var sql = "-- comment\nINSERT INTO `libavtorname` VALUES (1,'John',NULL,'Smith'),(2,'a\\\\b','say \\\"hi\\\"','Ann');\n";
+        var sql = "-- comment\nINSERT INTO `libavtorname` VALUES (1,'John',NULL,'Smith'),(2,'a\\\\b','say \\\"hi\\\"',NULL);\n";
         File.WriteAllText(Path.Combine(dir, "names.sql"), sql);
         using (var gz = new GZipStream(File.Create(Path.Combine(dir, "names.sql.gz")), CompressionLevel.Optimal))
             gz.Write(System.Text.Encoding.UTF8.GetBytes(sql));
@@ -39,6 +39,7 @@ public class LParserParseTests
             Assert.Equal("Smith'John'", rows[0].Inp);
             Assert.Equal("a\\b", rows[1].FirstName);
             Assert.Equal("say \"hi\"", rows[1].MiddleName);
+            Assert.Equal("", rows[1].LastName);
         }
 
         var missing = Tab(dir, "absent.sql");
@@ -57,7 +58,7 @@ public class LParserJobTests
     static readonly Dictionary<string, string> Dumps = new()
     {
         ["FBook"] = "INSERT INTO `libbook` VALUES (1,1000,'2009-01-02 10:00:00','Alpha','','ru','en','fb2','',2009,'0','','','k1'),"
-            + "(2,2000,'2009-06-15 10:00:00','Beta','','en','','fb2','',2009,'1','','',''),(3,3000,'2010-03-01 10:00:00','Gamma','','ru','','epub','',0,'0','','',''),"
+            + "(2,2000,'2009-06-15 10:00:00','Beta\\'s','','en','','fb2','',2009,'1','','',''),(3,3000,'2010-03-01 10:00:00','Gamma','','ru','','epub','',0,'0','','',''),"
             + "(4,4000,'2011-12-31 10:00:00','Delta','','ru','','','',0,'','','','');",
         ["FAvtor"] = "INSERT INTO `libavtor` VALUES (1,10,''),(1,11,'t'),(2,11,''),(3,99,'');",
         ["FAvtorName"] = "INSERT INTO `libavtorname` VALUES (10,'John','','Smith'),(11,'Ann','B','Lee');",
@@ -179,7 +180,7 @@ public class LParserJobTests
         Assert.Equal($"{4.7} (3)", b1.Rate);
         Assert.Equal("Fiction/Detective", b1.Genre);
         Assert.Equal("/3", b1.SeqNum);
-        Assert.Equal("4", Book(lib, 2).SeqNum);
+        Assert.Equal(("4", "Beta's"), (Book(lib, 2).SeqNum, Book(lib, 2).Title));
         Assert.Equal("", Book(lib, 3).Seq);
         Assert.Equal("неизв.о автор:", Book(lib, 3).makeInpDict()["ARRAY"]);
         Assert.Equal(".epub", Book(lib, 4).FileType);

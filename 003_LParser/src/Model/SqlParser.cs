@@ -96,10 +96,10 @@ namespace LParser.Model {
             bool isnewline=false;
             string result="";
             // A leading N marks a NULL value; it yields an empty string and skips past the next
-            // comma, and a NULL last in a row with no comma after it throws SyntaxError.
+            // comma, or to the end of the line when it is last in the line's last row.
             if(((string)curline)[curpos-1]=='N') {
                 var pos=((string)curline).IndexOf(',',curpos);
-                if(pos<=0) throw new Exception("SyntaxError");
+                if(pos<=0) pos=((string)curline).Length-1;
                 curpos=pos+1;
                 return "";
             }
@@ -115,8 +115,8 @@ namespace LParser.Model {
                         if(isinclude) {
                             result=((string)curline).Substring(start,curpos-start-1);
                             // Unescaping runs only when a backslash was seen; an escaped single
-                            // quote is dropped rather than kept, and a doubled quote becomes one.
-                            if(count>0) result=result.Replace(@"\\",@"\").Replace(@"\""","\"").Replace(@"\'","").Replace("''","'");
+                            // quote is kept as a quote, and a doubled quote becomes one.
+                            if(count>0) result=result.Replace(@"\\",@"\").Replace(@"\""","\"").Replace(@"\'","'").Replace("''","'");
                             if(isnewline) result=result.Replace('\u2028',' ');
                         }
                         break;
