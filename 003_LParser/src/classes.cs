@@ -60,12 +60,13 @@ namespace LParser
 						// Unboxing requires a boxed long; a boxed int throws InvalidCastException.
 						long n =(long)value;
 						double res;
+						string unit;
 						// Zero bytes shows as blank text.
 						if(n==0)return"";
-						else if(n > 1073741824) res=n/1073741824.0; 
-						else if(n > 1048576) res=n/1048576.0; 
-						else res=n/1024.0;
-						return (res.ToString("f2").Trim()+ "");
+						else if(n > 1073741824) { res=n/1073741824.0; unit=" GB"; }
+						else if(n > 1048576) { res=n/1048576.0; unit=" MB"; }
+						else { res=n/1024.0; unit=" kB"; }
+						return (res.ToString("f2").Trim()+ unit);
 					}); }}
         public static IValueConverter Test { 
 			get { 
