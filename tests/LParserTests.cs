@@ -183,7 +183,7 @@ public class LParserJobTests
         Assert.Equal(("4", "Beta's"), (Book(lib, 2).SeqNum, Book(lib, 2).Title));
         Assert.Equal("", Book(lib, 3).Seq);
         Assert.Equal("неизв.о автор:", Book(lib, 3).makeInpDict()["ARRAY"]);
-        Assert.Equal(".epub", Book(lib, 4).FileType);
+        Assert.Equal("epub", Book(lib, 4).FileType);
     }
 
     [Fact]
@@ -227,7 +227,7 @@ public class LParserJobTests
         c.changeFit(items.Take(2));
         Assert.Equal((2, 3000L, 630L), (c.IsFit, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Skip(1), true);
-        Assert.Equal((4, 10000L, 7330L), (c.IsFit, c.FitSize, c.FitSizeZip));
+        Assert.Equal((4, 10000L, 6930L), (c.IsFit, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Take(1));
         c.changeFit(items.Skip(3), false);
         Assert.Equal(new[] { 2, 3 }, items.Where(i => i.IsFit).Select(i => i.BookId));

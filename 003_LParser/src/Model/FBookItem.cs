@@ -50,9 +50,9 @@ namespace LParser.Model
             _l = data[5];
             _s = data[6];
             _f = data[7].Trim();
-            // Reads FileType, which returns _f, so the empty-type default of ".epub" must come
+            // Reads FileType, which returns _f, so the empty-type default of "epub" must come
             // after the trim above.
-            if (String.IsNullOrWhiteSpace(FileType)) _f = ".epub";
+            if (String.IsNullOrWhiteSpace(FileType)) _f = "epub";
             // An empty deleted field counts as '0', not deleted; only the first character of a
             // longer value is kept.
             _d = System.Convert.ToChar(data[10] == "" ? '0' : data[10][0]);

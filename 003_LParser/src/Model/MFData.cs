@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Windows;
 #pragma warning disable 659
@@ -30,15 +31,15 @@ namespace LParser.Model {
             _SID = sys.tryInt(data[1]);
 
             Decimal dec;
-            // Swapping '.' for ',' lets the value parse under a culture with a comma decimal
-            // separator. Values at or above Int32.MaxValue are clamped before the cast, and the
+            // The dump writes '.' as the decimal point, so the value parses in the invariant
+            // culture. Values at or above Int32.MaxValue are clamped before the cast, and the
             // cast drops any fraction, so "12.7" becomes 12. If parsing fails, _SN stays 0.
-            if(Decimal.TryParse(data[2].Replace('.',','), out dec)) {
+            if(Decimal.TryParse(data[2], NumberStyles.Number, CultureInfo.InvariantCulture, out dec)) {
                 if(dec >= Int32.MaxValue)
                     dec = Int32.MaxValue;
                 _SN = (int) dec;
             }
-            if(Decimal.TryParse(data[3].Replace('.',','), out dec)) {
+            if(Decimal.TryParse(data[3], NumberStyles.Number, CultureInfo.InvariantCulture, out dec)) {
                 if (dec > Int32.MaxValue)
                     dec = Int32.MaxValue;
                 _Sort = (int) dec;

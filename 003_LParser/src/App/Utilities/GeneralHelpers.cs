@@ -54,7 +54,7 @@ namespace App.Utilities
                     if (cell == null)
                     {
                         if (grid.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
-                            grid.ScrollIntoView(row, grid.Columns[index]);
+                            grid.ScrollIntoView(row.Item, grid.Columns[index]);
                         cell = presenter.ItemContainerGenerator.ContainerFromIndex(index) as DataGridCell;
                     }
                     return cell;
