@@ -23,7 +23,7 @@ public class LParserParseTests
     public void DumpPlainAndGzippedParsesIntoTable()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
-        var sql = "-- comment\nINSERT INTO `libavtorname` VALUES (1,'John',NULL,'Smith'),(2,'a\\\\b','say \\\"hi\\\"','Ann');\n";
+        var sql = "-- comment\nINSERT INTO `libavtorname` VALUES (1,'John',NULL,'Smith'),(2,'a\\\\b','say \\\"hi\\\"',NULL);\n";
         File.WriteAllText(Path.Combine(dir, "names.sql"), sql);
         using (var gz = new GZipStream(File.Create(Path.Combine(dir, "names.sql.gz")), CompressionLevel.Optimal))
             gz.Write(System.Text.Encoding.UTF8.GetBytes(sql));
@@ -39,6 +39,7 @@ public class LParserParseTests
             Assert.Equal("Smith'John'", rows[0].Inp);
             Assert.Equal("a\\b", rows[1].FirstName);
             Assert.Equal("say \"hi\"", rows[1].MiddleName);
+            Assert.Equal("", rows[1].LastName);
         }
 
         var missing = Tab(dir, "absent.sql");
@@ -57,7 +58,7 @@ public class LParserJobTests
     static readonly Dictionary<string, string> Dumps = new()
     {
         ["FBook"] = "INSERT INTO `libbook` VALUES (1,1000,'2009-01-02 10:00:00','Alpha','','ru','en','fb2','',2009,'0','','','k1'),"
-            + "(2,2000,'2009-06-15 10:00:00','Beta','','en','','fb2','',2009,'1','','',''),(3,3000,'2010-03-01 10:00:00','Gamma','','ru','','epub','',0,'0','','',''),"
+            + "(2,2000,'2009-06-15 10:00:00','Beta\\'s','','en','','fb2','',2009,'1','','',''),(3,3000,'2010-03-01 10:00:00','Gamma','','ru','','epub','',0,'0','','',''),"
             + "(4,4000,'2011-12-31 10:00:00','Delta','','ru','','','',0,'','','','');",
         ["FAvtor"] = "INSERT INTO `libavtor` VALUES (1,10,''),(1,11,'t'),(2,11,''),(3,99,'');",
         ["FAvtorName"] = "INSERT INTO `libavtorname` VALUES (10,'John','','Smith'),(11,'Ann','B','Lee');",
@@ -139,12 +140,31 @@ public class LParserJobTests
                 Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
                 Assert.Equal(total, requests);
             }
+
+            // A malformed address ends its tab's update, and the other tabs are still checked.
+            lib.Books.Url = "http//127.0.0.1/FBook.sql";
+            lib.update(true);
+            Assert.True(SpinWait.SpinUntil(() => !lib.IsUpdating, 30000));
+            Assert.Equal(48 + 7, requests);
         }
         finally
         {
             if (lib.IsUpdating) lib.update(true);
             server.Close();
         }
+    }
+
+    [Fact]
+    public void SettingsAreStoredAndReadBack()
+    {
+        config.configFile = NewDir() + "config.xml";
+        File.WriteAllText(config.configFile, "<?xml version=\"1.0\"?><!-- settings --><config/>");
+        config.SetData("view.width", 5);
+        Assert.Equal("5", config.GetString("view.width"));
+        // The settings are saved to a file not there yet, as on the first start.
+        config.configFile += ".new";
+        config.Save();
+        Assert.Equal("5", config.GetString("view.width"));
     }
 
     [Fact]
@@ -160,10 +180,10 @@ public class LParserJobTests
         Assert.Equal($"{4.7} (3)", b1.Rate);
         Assert.Equal("Fiction/Detective", b1.Genre);
         Assert.Equal("/3", b1.SeqNum);
-        Assert.Equal("4", Book(lib, 2).SeqNum);
+        Assert.Equal(("4", "Beta's"), (Book(lib, 2).SeqNum, Book(lib, 2).Title));
         Assert.Equal("", Book(lib, 3).Seq);
         Assert.Equal("неизв.о автор:", Book(lib, 3).makeInpDict()["ARRAY"]);
-        Assert.Equal(".epub", Book(lib, 4).FileType);
+        Assert.Equal("epub", Book(lib, 4).FileType);
     }
 
     [Fact]
@@ -185,6 +205,12 @@ public class LParserJobTests
         Assert.True(f.TimeActive);
         Assert.Equal(new[] { 2, 3 }, run(() => { f.bookidFilter.IsMarked = true; f.bookidFilter.From = 2; f.bookidFilter.To = 3; }));
         Assert.True(f.BookIdActive && !f.TimeActive);
+        // A positive upper bound is the range's maximum; an empty one keeps the computed maximum.
+        foreach (var (to, max) in new (int?, int)[] { (9, 9), (null, 4) })
+        {
+            Assert.Equal(new[] { 2, 3, 4 }, run(() => { f.bookidFilter.IsMarked = true; f.bookidFilter.To = to; }));
+            Assert.Equal((2, max), (f.MinBookId, f.MaxBookId));
+        }
         Assert.Equal(new[] { 3, 4 }, run(() => { f.filetypeFilter.IsMarked = true; f.filetypeFilter.NonFb2 = true; }));
         Assert.Equal(new[] { 2 }, run(() => { f.langFilter.IsMarked = true; f.langFilter.En = true; }));
         Assert.Equal((1, 2000L, 420L), (c.IsFit, c.FitSize, c.FitSizeZip));
@@ -201,7 +227,7 @@ public class LParserJobTests
         c.changeFit(items.Take(2));
         Assert.Equal((2, 3000L, 630L), (c.IsFit, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Skip(1), true);
-        Assert.Equal((4, 10000L, 7330L), (c.IsFit, c.FitSize, c.FitSizeZip));
+        Assert.Equal((4, 10000L, 6930L), (c.IsFit, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Take(1));
         c.changeFit(items.Skip(3), false);
         Assert.Equal(new[] { 2, 3 }, items.Where(i => i.IsFit).Select(i => i.BookId));
