@@ -194,7 +194,7 @@ namespace LightLib
         {
             // Removal errors and save errors are swallowed. The command is closed in every case
             // that returns normally, so command must be set first.
-            XmlElement parent = Doc?.SelectSingleNode(docDefaults.d) as XmlElement;
+            XmlElement parent = Doc?.SelectSingleNode(docDefaults.children) as XmlElement;
             if (parent != null)
             {
                 try { parent.RemoveChild(section); Save(); } catch { }
@@ -204,7 +204,7 @@ namespace LightLib
 
         public void Reorder(int curpos, int newpos)
         {
-            XmlElement parent = Doc?.SelectSingleNode(docDefaults.d) as XmlElement;
+            XmlElement parent = Doc?.SelectSingleNode(docDefaults.children) as XmlElement;
             if (parent == null) return;
             // The node list is read before the move, so both indices refer to positions before the
             // removal.
