@@ -110,9 +110,10 @@ namespace LightLib
                         {
                             ((IReader)BaseReader)?.Close();
                             // The flag is set before Close so the window can tell program shutdown
-                            // apart from a user closing it.
-                            BookInWindow.closingProgram = true;
-                            BookInWindow.Close();
+                            // apart from a user closing it. A control made with the settings
+                            // disabled has no window.
+                            BookInWindow?.closingProgram = true;
+                            BookInWindow?.Close();
                         }
                         break;
                     }
