@@ -261,7 +261,6 @@ namespace LParser.Model
                 IsLoadError = true;
                 return;
             }
-            IsUpdating = false;
             updateMessage = "";
             web.Dispose();
             web = null;
@@ -283,13 +282,16 @@ namespace LParser.Model
             }
             catch (Exception e2)
             {
+                IsUpdating = false;
                 show("Update success, but fail to save file due to " + e2.Message, "move file exception!");
                 return;
             }
             // The server date is recorded only on a completed, uncancelled download, so the next
-            // run can skip an unchanged copy.
+            // run can skip an unchanged copy. The update ends only then, so that what follows it
+            // finds the new file and its date.
             LastModified = lastmod;
             HasUpdated = true;
+            IsUpdating = false;
         }
 
         // Kept out of the download methods, so that they run where no window can be shown.
