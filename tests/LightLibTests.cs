@@ -172,6 +172,20 @@ public class LightLibTests
         Assert.Equal(new[] { "a", "b", "0" }, list.Select(d => d.Caption));
     }
 
+    // The source settings' catalogue entry (SettingItemCatalog) counts each folder's files, not its subfolders.
+    [Fact]
+    public void ACatalogueScanCountsTheFilesOfEachFolder()
+    {
+        var lib = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(lib, "sub", "deeper"));
+        File.WriteAllText(Path.Combine(lib, "sub", "a.fb2"), "a");
+        File.WriteAllText(Path.Combine(lib, "sub", "deeper", "b.fb2"), "b");
+        var found = new List<(string, int)>();
+        new ArchiveTraversal.ArchiveScanner(lib, lib, (path, count) => found.Add((path, count)));
+        char sep = Path.DirectorySeparatorChar;
+        Assert.Equal(new[] { (sep + "sub", 1), ($"{sep}sub{sep}deeper", 1) }, found);
+    }
+
     // The source settings' index entry counts the lines of the index's .inp files; one it can't read counts none
     // and does not keep the entry busy: reading it again (a new caption) does not wait for ever.
     [Fact]

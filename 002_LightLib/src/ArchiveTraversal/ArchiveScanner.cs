@@ -31,13 +31,13 @@ namespace ArchiveTraversal {
 				var files = new System.Collections.Generic.List<string>();
 				System.Collections.Generic.IEnumerable<string> entries = null;
 				try {
-					entries = Directory.GetFileSystemEntries(path);
+					entries = Directory.GetFiles(path);
 				}
 				catch {
 					return;
 				}
-				// Entries with the archive extension are recursed into as archives; everything
-				// else, subfolders included, counts as a file.
+				// Files with the archive extension are recursed into as archives; every other file
+				// counts. Subfolders are walked below.
 				foreach (var entrie in entries) {
 					if (Path.GetExtension(entrie).ToLower() == LightLib.Param.Extentions3p)
 						folders.Add(entrie);
