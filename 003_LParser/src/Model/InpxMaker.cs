@@ -301,9 +301,7 @@ namespace LParser.Model
 
             try
             {
-                var C = ZipArc.ZipSimple.Open(entryname, FileAccess.Read);
-                var l = C.ReadCentralDir().Select((en) => sys.TrimPoint(sys.GetExtension(en.FilenameInZip)).ToLower()).ToList();
-                C.Dispose();
+                var l = zipEntryNames(entryname).Select((en) => sys.TrimPoint(sys.GetExtension(en)).ToLower()).ToList();
                 int s = l.IndexOf(ext);
                 if (s >= 0)
                 {
