@@ -117,19 +117,19 @@ namespace Editor
                     sortArranger(new GenericSort(column, sortMode.num_str));
                     break;
                 case "author":
-                    prepare(sortidx, 2, -1);
+                    prepare(sortidx, (int)desc.title, -1);
                     sortArranger(new GenericSort(column, sortMode.str2));
                     break;
                 case "seria":
-                    prepare(sortidx, -1, 4);
+                    prepare(sortidx, -1, (int)desc.seriaNum);
                     sortArranger(new GenericSort(column, sortMode.str_num));
                     break;
                 case "size":
-                    prepare(0, 2, sortidx);
+                    prepare((int)desc.author, (int)desc.title, sortidx);
                     sortArranger(new GenericSort(column, sortMode.num_str2));
                     break;
                 case "folder":
-                    prepare(sortidx, 5, 5);
+                    prepare(sortidx, (int)desc.fileName, (int)desc.fileName);
                     sortArranger(new GenericSort(column, sortMode.str_num_str2));
                     break;
                 case "rating":
@@ -140,7 +140,7 @@ namespace Editor
                 case "publisher":
                 case "del":
                 case "ext":
-                    prepare(sortidx, 0, -1);
+                    prepare(sortidx, (int)desc.author, -1);
                     sortArranger(new GenericSort(column, sortMode.num_str2));
                     break;
             }
