@@ -41,7 +41,7 @@ namespace Editor
         /// The default must be a long, since a boxed int default for a long property makes
         /// registration throw.
         /// </summary>
-        public static readonly DependencyProperty memoryBusyProperty = DependencyProperty.Register("memoryBusy", typeof(long), typeof(View), new PropertyMetadata((long)0L));
+        public static readonly DependencyProperty memoryBusyProperty = DependencyProperty.Register("memoryBusy", typeof(long), typeof(View), new PropertyMetadata(0L));
         public static readonly DependencyProperty TabsPageProperty = DependencyProperty.Register("TabsPage", typeof(int), typeof(View), new PropertyMetadata(0));
         public static readonly DependencyProperty PreviewProperty = DependencyProperty.Register("Preview", typeof(Base.PreviewBase), typeof(View), new PropertyMetadata(null));
 
