@@ -544,13 +544,9 @@ namespace Editor
         }
 
 
-        private Base.IReader baseReader { get; set; } = null
+        private Base.IReader baseReader { get; set; } = null;
 
-        ;
-
-        private Record recordInReader { get; set; } = null
-
-        ;
+        private Record recordInReader { get; set; } = null;
 
         private void readBookClick(object sender, RoutedEventArgs e) {
             var record = datagrid.SelectedItem as Record;
