@@ -144,8 +144,8 @@ namespace Editor
             // configDisplayIndex is i.
             for (int i = 0; i < datagrid.Columns.Count; i++) {
 
-                if (datagrid.Columns.FirstOrDefault((DataGridColumn col) => (col as DataGridExtColumn).configDisplayIndex == i) is DataGridExtColumn get) {
-                    get.DisplayIndex = i;
+                if (datagrid.Columns.FirstOrDefault((DataGridColumn col) => (col as DataGridExtColumn).configDisplayIndex == i) is DataGridExtColumn column) {
+                    column.DisplayIndex = i;
                 }
             }
 
