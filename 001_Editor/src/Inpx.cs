@@ -133,7 +133,6 @@ namespace Editor
 				catch(Exception e)
 				{	HasError = true;
 					ErrorMessage = e.Message;
-					var t = e.GetType();
 					zipfile?.Dispose();
 
 					if(e is System.UnauthorizedAccessException || e is IOException && (e.HResult & 0xFFFF) == 32) // 32: sharing violation
