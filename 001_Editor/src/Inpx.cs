@@ -157,7 +157,6 @@ namespace Editor
 			currentMode = mode;
 
 			zipfile?.Dispose();
-			currentMode = mode;
 			open();
 
 			return !HasError;
