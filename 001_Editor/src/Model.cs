@@ -679,10 +679,8 @@ namespace Editor
             }
             // Folders are handled in the reverse of the order the tree reported them.
             newFolders.Reverse();
-            int step = 0;
             foreach (BaseFolder folder in newFolders)
             {
-                step++;
                 copy(folder, Base.sys.TrimSeparator(config.bookZip), bookZip);
                 copy(folder, Base.sys.TrimSeparator(config.editZip), editZip);
                 Stream z = folder.rawData(Base.sys.TrimSeparator(config.annoZip));
