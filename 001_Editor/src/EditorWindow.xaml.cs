@@ -731,8 +731,7 @@ namespace Editor
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] files;
-                files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 AddImages(files);
             }
             // Images dragged in as ImageInfo are added once and then selected.
@@ -760,8 +759,7 @@ namespace Editor
             }
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] files;
-                files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
                 // A file drop is accepted if at least one file has an image extension.
                 List<string> list = new List<string>(new string[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".ico", ".tif" });
                 foreach (var file in files)

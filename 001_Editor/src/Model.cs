@@ -569,8 +569,7 @@ namespace Editor
             {
                 // Unlike the other tasks, the busy flags are set on the worker thread here.
                 IsBusy = IsLocked = HasProgress = true;
-                BaseInpx inpx;
-                inpx = new InpxMake(path);
+                BaseInpx inpx = new InpxMake(path);
                 Root.writeToInpx(inpx, Base.initMode.makeNewInpx);
                 inpx.Close();
                 config.context.Post(c =>
