@@ -615,7 +615,7 @@ namespace Editor
             {
                 return Task.Run(() => 
                 {
-                    try { var b = initRecords().Result; return Save().Result == null; }
+                    try { initRecords().Wait(); return Save().Result == null; }
                     finally
                     {
                         // Send from this pool thread blocks until command states are refreshed on
