@@ -157,9 +157,8 @@ namespace Editor
                                 .ToList().ForEach(en => { rootZipIonic.RemoveEntry(en); });
 
                             var sor = getInpxData(RootPath + datazip, fullPath);
-                            if (sor is Exception)
+                            if (sor is Exception er)
                             {
-                                var er = sor as Exception;
                                 throw er;
                             }
                             var file = sor as Stream;
