@@ -24,7 +24,7 @@ namespace Editor
 				List<string> files = null;
 				// A folder whose file list cannot be read ends the scan at once and skips
 				// base.init() as well.
-				try { files = Directory.GetFiles(FullPath).ToList<string>(); } catch { return; }
+				try { files = Directory.GetFiles(FullPath).ToList(); } catch { return; }
 				foreach (string fil in files)
 				{
 					if (IsStopped)
@@ -81,7 +81,7 @@ namespace Editor
 
 				List<string> subfolders = null;
 				// As with files, an unreadable subfolder list ends the scan and skips base.init().
-				try { subfolders = Directory.GetDirectories(FullPath).ToList<string>(); } catch { return; }
+				try { subfolders = Directory.GetDirectories(FullPath).ToList(); } catch { return; }
 				foreach (string subfolder in subfolders)
 				{
 					if (IsStopped)
