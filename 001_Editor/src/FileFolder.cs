@@ -125,7 +125,7 @@ namespace Editor
 				return null;
 			try
 			{
-				FileStream st = System.IO.File.Open(fullPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+				FileStream st = File.Open(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
 				if (st == null)
 					return null;
 
