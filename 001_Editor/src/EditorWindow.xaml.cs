@@ -402,10 +402,9 @@ namespace Editor
             process.EnableRaisingEvents = true;
             process.Exited += delegate
             {
-                var filename = tempFileName;
                 try
                 {
-                    File.Delete(filename);
+                    File.Delete(tempFileName);
                 }
                 catch
                 {
