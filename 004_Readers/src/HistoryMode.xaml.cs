@@ -212,7 +212,7 @@ namespace Readers
             Base.HistoryItem[] items = null;
             if (rw == null)
             {
-                items = new Base.HistoryItem[(datagrid.SelectedItems.Count)];
+                items = new Base.HistoryItem[datagrid.SelectedItems.Count];
                 datagrid.SelectedItems.CopyTo(items, 0);
             }
             else
@@ -707,25 +707,25 @@ namespace Readers
 
         private void toolTipOpened(object sender, ToolTipEventArgs e)
         {
-            var dg = sender as DataGridCell;
-            if (dg == null)
+            var cell = sender as DataGridCell;
+            if (cell == null)
             {
                 return;
             }
-            var dg2 = dg.Content as TextBlock;
-            if (dg2 == null)
+            var textBlock = cell.Content as TextBlock;
+            if (textBlock == null)
             {
                 e.Handled = true;
                 return;
             }
             // The tooltip appears only when the cell is narrower than its text, that is, when the
             // text is clipped.
-            if (dg.ActualWidth >= dg2.ActualWidth)
+            if (cell.ActualWidth >= textBlock.ActualWidth)
             {
                 e.Handled = true;
                 return;
             }
-            dg.ToolTip = dg2.Text;
+            cell.ToolTip = textBlock.Text;
         }
 
         private void infoOpened(object sender, ToolTipEventArgs e)
@@ -824,7 +824,7 @@ namespace Readers
             var im = img as Base.ImageInfo;
             if (im == null)
                 return;
-            Base.sys.showImage((BitmapSource)im.BmpImage);
+            Base.sys.showImage(im.BmpImage);
         }
 
         #endregion

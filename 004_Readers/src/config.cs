@@ -141,7 +141,7 @@ namespace Readers
 			}
 
 			// A missing, empty or malformed file falls back to an in-memory <config> root.
-			try { doc.Load((configFile)); }
+			try { doc.Load(configFile); }
 			catch ( Exception )
 			{
 				doc.AppendChild(doc.CreateElement("config"));
@@ -203,7 +203,7 @@ namespace Readers
 
 				if (child == null)
 				{
-					child =  (XmlElement)doc.CreateElement(x);
+					child =  doc.CreateElement(x);
 
 					rootParent.AppendChild(child);
 
