@@ -511,7 +511,7 @@ namespace LightLib {
         public override bool HasReader {
             // Worked out once on first read and cached. It reads bookRecord.fileExt without a null
             // check, so it must not be read after Clear.
-            get { if (_has == null) { _has = StateBox078.VYQP3ufhv1(bookRecord.fileExt, StateBox078.Item5); }
+            get { if (_has == null) { _has = Adapter.HasReader("." + bookRecord.fileExt); }
                     return (bool)_has;
             }
         }
@@ -535,7 +535,7 @@ namespace LightLib {
         internal BookItem(Record rec, object model, string[] owner, bool single) {
             bookRecord = rec; ownerAuthor = owner; Model = model as IModelAction; IsSingleAuthor = single; }
         public BookItem(HistoryItem hitem) {
-            var rec = new Record(mmok5EUw1AZuVg4sfEP.VYQP3ufhv1(hitem, mmok5EUw1AZuVg4sfEP.JA2U2bfQ2I).bookLine); 
+            var rec = new Record(hitem.bookLine); 
             // The library folder is the part of the history's path before the record's own key.
             string path = hitem.filePath;
             if (path.EndsWith(rec.fullKey, StringComparison.OrdinalIgnoreCase)) rec.catalog = path.Substring(0, path.Length - rec.fullKey.Length);
