@@ -19,7 +19,7 @@ namespace FallbackItems
             {
                 try
                 {
-                    return this.Original.ToBase26String();
+                    return this.Original.ToNativeLanguageName();
                 }
                 catch (Exception)
                 {

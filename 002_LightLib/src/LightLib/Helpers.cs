@@ -59,7 +59,7 @@ namespace LightLib
         public static string Slice(this string s, int start, int length) => s.Substring(start, length);
 
         /// <summary>The language a code names, in its own language ("ru" gives "русский").</summary>
-        public static string ToBase26String(this string code) => new System.Globalization.CultureInfo(code).NativeName;
+        public static string ToNativeLanguageName(this string code) => new System.Globalization.CultureInfo(code).NativeName;
 
         /// <summary>Reads the text as a number into value; false when it is none.</summary>
         public static bool To(this string s, ref double value)
