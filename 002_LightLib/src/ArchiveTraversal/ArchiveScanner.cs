@@ -7,7 +7,7 @@ namespace ArchiveTraversal {
 			// Any path ending in the ignored name is skipped together with everything beneath it.
 			if (path.EndsWith(Path.DirectorySeparatorChar + LightLib.Param.ExtentionsIgnore))
 				return;
-			if (Path.GetExtension(path).ToLower() == LightLib.Param.Extentions3p) {
+			if (Path.GetExtension(path).ToLower() == LightLib.Param.ArchiveExtension) {
 				int count = 0;
 				try {
 					var zipSimple = ZipArc.ZipSimple.Open(path, FileAccess.Read);
@@ -39,7 +39,7 @@ namespace ArchiveTraversal {
 				// Files with the archive extension are recursed into as archives; every other file
 				// counts. Subfolders are walked below.
 				foreach (var entrie in entries) {
-					if (Path.GetExtension(entrie).ToLower() == LightLib.Param.Extentions3p)
+					if (Path.GetExtension(entrie).ToLower() == LightLib.Param.ArchiveExtension)
 						folders.Add(entrie);
 					else
 						files.Add(entrie);

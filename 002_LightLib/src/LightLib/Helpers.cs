@@ -24,7 +24,7 @@ namespace LightLib
     public static class Param
     {
         /// <summary>Extension of the archives a catalog folder holds.</summary>
-        public const string Extentions3p = ".zip";
+        public const string ArchiveExtension = ".zip";
         /// <summary>Name of the folders a catalog scan skips.</summary>
         public const string ExtentionsIgnore = "ignore";
 

@@ -221,7 +221,7 @@ namespace LightLib
                 var rel = file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar, '\\', '/');
                 var ext = Path.GetExtension(file).ToLower();
                 if (ext == ".inpx" || rel.Split(Path.DirectorySeparatorChar, '\\').Contains(Param.ExtentionsIgnore)) continue;
-                if (ext != Param.Extentions3p)
+                if (ext != Param.ArchiveExtension)
                 {
                     using (var rec = new FileRec(file)) Add(BookLine(rec, rel, ""), null, folder);
                     continue;
