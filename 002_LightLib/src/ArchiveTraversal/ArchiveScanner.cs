@@ -5,7 +5,7 @@ namespace ArchiveTraversal {
 	class ArchiveScanner {
 		public ArchiveScanner(string lib, string path, Action<string, int> update) {
 			// Any path ending in the ignored name is skipped together with everything beneath it.
-			if (path.EndsWith(Path.DirectorySeparatorChar + LightLib.Param.ExtentionsIgnore))
+			if (path.EndsWith(Path.DirectorySeparatorChar + LightLib.Param.IgnoredFolderName))
 				return;
 			if (Path.GetExtension(path).ToLower() == LightLib.Param.ArchiveExtension) {
 				int count = 0;

@@ -26,7 +26,7 @@ namespace LightLib
         /// <summary>Extension of the archives a catalog folder holds.</summary>
         public const string ArchiveExtension = ".zip";
         /// <summary>Name of the folders a catalog scan skips.</summary>
-        public const string ExtentionsIgnore = "ignore";
+        public const string IgnoredFolderName = "ignore";
 
         /// <summary>The text, "" for null.</summary>
         public static string IsString(string s) => s ?? "";

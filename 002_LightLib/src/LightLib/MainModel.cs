@@ -220,7 +220,7 @@ namespace LightLib
                 if (IsClosing || isCancelled) return;
                 var rel = file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar, '\\', '/');
                 var ext = Path.GetExtension(file).ToLower();
-                if (ext == ".inpx" || rel.Split(Path.DirectorySeparatorChar, '\\').Contains(Param.ExtentionsIgnore)) continue;
+                if (ext == ".inpx" || rel.Split(Path.DirectorySeparatorChar, '\\').Contains(Param.IgnoredFolderName)) continue;
                 if (ext != Param.ArchiveExtension)
                 {
                     using (var rec = new FileRec(file)) Add(BookLine(rec, rel, ""), null, folder);
