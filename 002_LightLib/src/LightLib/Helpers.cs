@@ -29,7 +29,7 @@ namespace LightLib
         public const string IgnoredFolderName = "ignore";
 
         /// <summary>The text, "" for null.</summary>
-        public static string IsString(string s) => s ?? "";
+        public static string EmptyIfNull(string s) => s ?? "";
     }
 
     /// <summary>Message ids of the string table.</summary>

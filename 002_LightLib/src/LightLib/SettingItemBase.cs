@@ -29,7 +29,7 @@ namespace LightLib {
 			set {
 				// Setting the caption restarts the scan, so assigning it from the UI thread blocks
 				// until any running scan clears its task.
-				caption = Param.IsString(value);
+				caption = Param.EmptyIfNull(value);
 				_onChangeProperty("Caption");
 				read();
 			}
