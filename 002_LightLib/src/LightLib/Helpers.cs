@@ -86,7 +86,7 @@ namespace LightLib
     /// the modes keep in step with their visibility. Whoever builds the mode commands adds them
     /// here before the modes are made.
     /// </summary>
-    public static class base2
+    public static class QuickLinks
     {
         public static readonly System.Collections.Generic.List<LinkCommand> qLinks = new System.Collections.Generic.List<LinkCommand>();
     }

@@ -29,7 +29,7 @@ namespace LightLib
             FillConverters();
             // The mode commands, for the modes that tick their own (HistoryMode takes it from here).
             foreach (var key in new[] { "Works", "FullScreen", "infomode", "HistoryWorks" })
-                base2.qLinks.Add((LinkCommand)Application.Current.FindResource(key));
+                QuickLinks.qLinks.Add((LinkCommand)Application.Current.FindResource(key));
             MessageRouter.Register(this);
             DataContext = new ViewModel();
             InitializeComponent();
