@@ -52,7 +52,7 @@ namespace LightLib
         }
         #endregion
 
-        object _putStack;
+        object _dragged;
         /// <summary>
         /// A list panel that keeps its chosen entry in the settings under configName, reports
         /// selections and menu lists through MessageRouter, and lets entries be reordered by
@@ -147,9 +147,9 @@ namespace LightLib
                 // cast throw.
                 if ((bool)MessageRouter.SendMessage(actType.Request, dataType.Model, null, null, null))
                 {
-                    // _putStack holds the dragged entry until the button is released or the item
+                    // _dragged holds the dragged entry until the button is released or the item
                     // is dropped; DragEnter reads it.
-                    _putStack = item.ListBoxParent();
+                    _dragged = item.ListBoxParent();
                     DragDrop.DoDragDrop(item, item.ListBoxParent(), DragDropEffects.Move);
                     // Setting Handled stops the normal click handling once DoDragDrop has
                     // returned.
@@ -160,12 +160,12 @@ namespace LightLib
 
         private void Listbox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            _putStack = null;
+            _dragged = null;
         }
 
         private void Listbox__Drop(object sender, DragEventArgs e)
         {
-            _putStack = null;
+            _dragged = null;
         }
 
         private void Listbox__DragEnter(object sender, DragEventArgs e)
@@ -173,14 +173,14 @@ namespace LightLib
             var data = (sender as ListBoxItem).ListBoxParent() as BaseData;
             // Nothing moves when no drag is running or when the pointer is over the dragged entry
             // itself.
-            if (_putStack == null || _putStack == data)
+            if (_dragged == null || _dragged == data)
                 return;
-            var dat = _putStack as BaseData;
+            var dat = _dragged as BaseData;
             if (dat != null)
             {
                 // Each DragEnter moves the dragged entry one step. For example, dragging index 0
                 // over index 2 moves it to 2, and the item that was at 2 moves to 1.
-                var old = Items.IndexOf(_putStack as BaseData);
+                var old = Items.IndexOf(_dragged as BaseData);
                 var indx = Items.IndexOf(data);
                 Items.Move(old, indx);
                 data.Reorder(old, indx);
