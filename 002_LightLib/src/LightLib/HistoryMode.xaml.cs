@@ -129,7 +129,7 @@ namespace LightLib
             // bulk-changing grid never keeps showing the preview of a row that has gone.
             Preview?.CurrentPrev?.Clear();
             if (Preview?.CurrentPrev != null) Preview.CurrentPrev =null;
-            if (nEvents) return;
+            if (selectionPaused) return;
             if (isChanged) return;
             var item = datagrid.SelectedItem as HistoryItem;
             if (item != null)
@@ -177,7 +177,7 @@ namespace LightLib
             view.Refresh();
             // Selection handling is paused until the history is ready. OnHistoryLoaded clears the
             // flag and replays the selection once.
-            nEvents = true;
+            selectionPaused = true;
             history.WhenReady().GetAwaiter().OnCompleted(OnHistoryLoaded);
         }
         private void readButtonClick(object sender, RoutedEventArgs e)
@@ -249,7 +249,7 @@ namespace LightLib
             readButtonClick(readButton, null);
         }
         private bool isChanged = false;
-        private bool nEvents = false;
+        private bool selectionPaused = false;
         private void dataGrid_KeyDown(object sender, KeyEventArgs e)
         {
             if (datagrid.SelectedItem == null) return;
@@ -373,7 +373,7 @@ namespace LightLib
 
         private void OnHistoryLoaded()
         {
-            nEvents = false;
+            selectionPaused = false;
             // Passing null arguments is enough here, because the handler only reads
             // datagrid.SelectedItem.
             datagrid_SelectionChanged(null, null);
