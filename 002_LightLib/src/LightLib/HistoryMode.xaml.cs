@@ -201,8 +201,8 @@ namespace LightLib
                 return;
             }
             string filename = record.fullName;
-            var stui = MessageRouter.SendMessage(actType.Request, dataType.currentData, null, null, null) as SourceData;
-            if (stui != null) foreach (var catalog in stui.catalogs)
+            var sourceData = MessageRouter.SendMessage(actType.Request, dataType.currentData, null, null, null) as SourceData;
+            if (sourceData != null) foreach (var catalog in sourceData.catalogs)
                 {
                     if (filename.StartsWith(catalog, StringComparison.OrdinalIgnoreCase))
                     {
