@@ -17,7 +17,7 @@ namespace LightLib
 	/// </summary>
 	public partial class FotoMode : UserControl, ILinker
 	{
-		private List<ImageInfo> Ley { get; set; }
+		private List<ImageInfo> receivedImages { get; set; }
 
 		private double maxHeight { get; set; }
 
@@ -64,10 +64,10 @@ namespace LightLib
 				case actType.load:
 					if (msg.data == dataType.ImageList)
 					{
-						Ley = msg.param as List<ImageInfo>;
+						receivedImages = msg.param as List<ImageInfo>;
 						// A null or wrong-typed list clears the view at once; a valid list is only
 						// bound when the mode is next shown.
-						if (Ley==null)
+						if (receivedImages==null)
 							ImagesList = null;
 					}
 					break;
@@ -85,7 +85,7 @@ namespace LightLib
 				case actType.CanExecute:
 					// Offers the mode only when a book is selected and it has at least one
 					// picture.
-					if (msg.data == dataType.FotoMode && selectedBook != null && Ley != null && Ley.Count>0)
+					if (msg.data == dataType.FotoMode && selectedBook != null && receivedImages != null && receivedImages.Count>0)
 						msg.result = true;
 					break;
 
@@ -101,7 +101,7 @@ namespace LightLib
 
 							// With no list received yet, the splash stays visible and the empty
 							// view is shown.
-							if (Ley == null)
+							if (receivedImages == null)
 								break;
 
 							// Runs the settings callback repeatedly until every image reports
@@ -110,7 +110,7 @@ namespace LightLib
 							{
 								AppSettings.GetChangedCallback().Invoke();
 							}
-							while (Ley.Any(n => !n.IsLoaded));
+							while (receivedImages.Any(n => !n.IsLoaded));
 							
 							splash.Visibility = Visibility.Collapsed;
 
@@ -118,9 +118,9 @@ namespace LightLib
 							showButton.IsEnabled = selectedBook.IsFB2;
 
 							// для начала, если присланный список не совпадает с существующим, надо его загрузить.
-							if (ImagesList != Ley)
+							if (ImagesList != receivedImages)
 							{
-								ImagesList = Ley;
+								ImagesList = receivedImages;
 								Stat.Refresh(lbox);
 								AppSettings.GetChangedCallback().Invoke();
 
