@@ -23,7 +23,7 @@ namespace LightLib
 
 		private double maxScale { get; set; }
 
-		private LinkCommand showCon = Stat.MainLinker.GetCommand("FotoMode") as LinkCommand;
+		private LinkCommand quickLink = Stat.MainLinker.GetCommand("FotoMode") as LinkCommand;
 
 		public FotoMode()
 		{
@@ -215,7 +215,7 @@ namespace LightLib
 
 		private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			showCon.IsChecked = Visibility == Visibility.Visible;
+			quickLink.IsChecked = Visibility == Visibility.Visible;
 		}
 
 		#region масштабирование и переходы
