@@ -21,7 +21,7 @@ namespace LightLib
 
 		private double maxHeight { get; set; }
 
-		private double maxScale { get; set; }
+		private double extraHeight { get; set; }
 
 		private LinkCommand quickLink = Stat.MainLinker.GetCommand("FotoMode") as LinkCommand;
 
@@ -41,14 +41,14 @@ namespace LightLib
 			try
 			{
 				// Images not yet decoded count as zero height; if every one is null, maxHeight
-				// stays 0 and only maxScale sizes the items.
+				// stays 0 and only extraHeight sizes the items.
 				maxHeight = ImagesList.Max(img => img.Image?.PixelHeight ?? 0);
 			}
 			catch { }
 
 			// Fixed extra height added to every item on top of the scaled image height, growing
 			// with the font size.
-			maxScale = 16 + 2 * FontSize + 8;
+			extraHeight = 16 + 2 * FontSize + 8;
 			
 			// Recomputes CurrentHeight at once so item heights follow the new list without waiting
 			// for the slider to move.
@@ -253,8 +253,8 @@ namespace LightLib
 		private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
 			// Item height is the tallest image scaled by the slider percent plus the fixed extra;
-			// tallest 400 px at 50% with maxScale 48 gives 248.
-			CurrentHeight = maxHeight * zoom.Value / 100d + maxScale;
+			// tallest 400 px at 50% with extraHeight 48 gives 248.
+			CurrentHeight = maxHeight * zoom.Value / 100d + extraHeight;
 			var item = lbox.SelectedItem;
 			if (item != null)
 				lbox.ScrollIntoView(item);
