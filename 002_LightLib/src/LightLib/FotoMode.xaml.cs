@@ -134,10 +134,10 @@ namespace LightLib
 							{
 								// The container can be null before the ListBox has generated it,
 								// so focus is only moved when one exists.
-								var Px = lbox.ItemContainerGenerator.ContainerFromItem(lbox.SelectedItem);
+								var container = lbox.ItemContainerGenerator.ContainerFromItem(lbox.SelectedItem);
 								// передаем фокус в ListBox - чтобы стрелки вызывали перемещения по списку
-								if (Px != null)
-									(Px as IInputElement).Focus();
+								if (container != null)
+									(container as IInputElement).Focus();
 							}
 							catch {}
 						}
