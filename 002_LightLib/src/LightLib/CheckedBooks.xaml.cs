@@ -125,7 +125,7 @@ namespace LightLib
                 // An author row is matched by the tree item it wraps, so a selection in the author
                 // tree maps to its row here; a book matches itself.
                 BaseItem citem = ItemsList?.FirstOrDefault(c => c is CheckedAuthorItem &&
-                (object)(c as CheckedAuthorItem).GetSource() == item || c == item);
+                (c as CheckedAuthorItem).GetSource() == item || c == item);
                 lbox.ScrollIntoView(citem);
 
                 // While the list is hidden, the selection is set directly under localchange. While

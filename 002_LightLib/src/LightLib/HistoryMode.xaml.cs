@@ -18,7 +18,7 @@ namespace LightLib
         dataType lastDataMode;
         Base.History history;
         BookItem selectedBook { get; set; }
-        LinkCommand QuickLink = QuickLinks.qLinks.FirstOrDefault(itm => itm.data ==dataType.HistoryMode) as LinkCommand;
+        LinkCommand QuickLink = QuickLinks.qLinks.FirstOrDefault(itm => itm.data ==dataType.HistoryMode);
         public HistoryMode()
         {
             DelAllComm = new RelayCommand(DelAll, DelAllCanExec);
