@@ -55,21 +55,17 @@ namespace LightLib
 			{
 				return;
 			}
-			bool flag = e.Property == DataGridColumn.ActualWidthProperty;
-			if (flag)
+			if (e.Property == DataGridColumn.ActualWidthProperty)
 			{
 				AppSettings.SetValue(this.ConfigName + "width", e.NewValue);
 			}
-			bool flag2 = e.Property == DataGridColumn.DisplayIndexProperty;
-			if (flag2)
+			if (e.Property == DataGridColumn.DisplayIndexProperty)
 			{
 				AppSettings.SetValue(this.ConfigName + "index", e.NewValue);
 			}
-			bool flag3 = e.Property == GridTemplateColumn.IsVisiblingProperty;
-			if (flag3)
+			if (e.Property == GridTemplateColumn.IsVisiblingProperty)
 			{
-				bool isAlwaysVisible = this.IsAlwaysVisible;
-				if (isAlwaysVisible)
+				if (this.IsAlwaysVisible)
 				{
 					// Re-setting true undoes a hide; the nested change it raises is handled here
 					// again, so a pinned column is never saved as hidden.
@@ -88,8 +84,7 @@ namespace LightLib
 			this.MaxIndex = maxindex;
 			// Star or Auto widths are replaced by a fixed 133 pixels so the width saved and
 			// restored is always a pixel value.
-			bool flag = base.Width.UnitType != DataGridLengthUnitType.Pixel;
-			if (flag)
+			if (base.Width.UnitType != DataGridLengthUnitType.Pixel)
 			{
 				base.Width = new DataGridLength(133.0, DataGridLengthUnitType.Pixel);
 			}
@@ -97,25 +92,24 @@ namespace LightLib
 			// OnPropertyChanged and take effect on Visibility and storage.
 			this.IsInitialized = true;
 			// A missing "visible" entry means visible, matching the property default of true.
-			bool? flag2 = AppSettings.ReadBool(this.ConfigName + "visible", null);
-			if (flag2 == null)
+			bool? visible = AppSettings.ReadBool(this.ConfigName + "visible", null);
+			if (visible == null)
 			{
-				flag2 = new bool?(true);
+				visible = true;
 			}
-			this.IsVisibling = flag2.Value;
-			int config = AppSettings.ReadInt(this.ConfigName + "index", -1);
+			this.IsVisibling = visible.Value;
+			int index = AppSettings.ReadInt(this.ConfigName + "index", -1);
 			// The stored index is only kept in configDisplayIndex; it is not applied to
 			// DisplayIndex here.
-			if (config != -1)
+			if (index != -1)
 			{
-				this.configDisplayIndex = config;
+				this.configDisplayIndex = index;
 			}
-			double config2 = AppSettings.ReadDouble(this.ConfigName + "width", -1.0);
+			double width = AppSettings.ReadDouble(this.ConfigName + "width", -1.0);
 			// The -1 default marks a missing entry; zero is a valid stored width.
-			bool flag3 = config2 >= 0.0;
-			if (flag3)
+			if (width >= 0.0)
 			{
-				base.Width = new DataGridLength(config2, DataGridLengthUnitType.Pixel);
+				base.Width = new DataGridLength(width, DataGridLengthUnitType.Pixel);
 			}
 		}
 
@@ -123,13 +117,8 @@ namespace LightLib
 		{
 			get
 			{
-				string result;
-				if ((result = this.displayMenuHeader) == null)
-				{
-					// Falls back to the column header text when no menu header was given.
-					result = this.Header?.ToString();
-				}
-				return result;
+				// Falls back to the column header text when no menu header was given.
+				return this.displayMenuHeader ?? this.Header?.ToString();
 			}
 			set
 			{
