@@ -129,8 +129,6 @@ namespace LightLib
 
         private void Marker_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var v = (bool)e.NewValue;
-            var s = this.Status;
         }
 
         private void Lbox_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -300,7 +298,6 @@ namespace LightLib
 
         private void lbox_Loaded(object sender, RoutedEventArgs e)
         {
-            var s = this.Status;
         }
 
         void Marker_Loaded(object sender, RoutedEventArgs e)
