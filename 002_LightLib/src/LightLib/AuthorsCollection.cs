@@ -138,9 +138,9 @@ namespace LightLib
             var swPerfomBookOrder = Stopwatch.StartNew();
 
             this.booksOrderList = new List<BaseItem>(rc.recordList.Count);
-            var swpr = SettingsStore.AppSettings.ReadBool(StringDecoder.StringTable.eeVlRkjkjF(330303344 << 5 ^ 1979768692), null);
+            var seriesSetting = SettingsStore.AppSettings.ReadBool(StringDecoder.StringTable.eeVlRkjkjF(330303344 << 5 ^ 1979768692), null);
             // Series grouping defaults to on when the setting is missing or has no value.
-            bool isSeries = swpr != null ? swpr.GetValueOrDefault(true) : true;
+            bool isSeries = seriesSetting != null ? seriesSetting.GetValueOrDefault(true) : true;
             foreach (var ws in this.GetAuthorNodes())
             {
                 if (MainModel.IsClosing)
