@@ -146,7 +146,7 @@ namespace LightLib
             MessageRouter.SendMessage(actType.settingCompleted, dataType.favoriteData, null, null, null);
         }
 
-        private void KeyDown(object a, KeyEventArgs b)
+        private void text_KeyDown(object a, KeyEventArgs b)
         {
             // Return submits the same way as the OK button.
             if(b.Key == Key.Return)
@@ -155,7 +155,7 @@ namespace LightLib
             }
         }
 
-        private void Checked(object a, RoutedEventArgs b)
+        private void syncButton_Checked(object a, RoutedEventArgs b)
         {
             // Wired to both Checked and Unchecked so either change updates the flag.
             this.favorite.IsSyncInpx = this.syncButton.IsChecked.Value;
