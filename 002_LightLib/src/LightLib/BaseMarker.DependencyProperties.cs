@@ -182,10 +182,9 @@ namespace LightLib
             remove { RemoveHandler(MarkerClickEvent, value); }
         }
         /// <summary>
-        /// The name is misleading: this handles the caption Button's Click, which raises the
-        /// bubbling MarkerClick event.
+        /// The caption Button's Click raises the bubbling MarkerClick event.
         /// </summary>
-        void CaptionGrid_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        void CaptionButton_Click(object sender, RoutedEventArgs e)
         {
             RaiseEvent(new RoutedEventArgs(BaseMarker.MarkerClickEvent, this));
         }
