@@ -216,7 +216,7 @@ namespace LightLib
         /// When the list becomes visible or hidden, it copies the caption background only if that
         /// background was set locally; otherwise it clears its own, so both follow styles together.
         /// </summary>
-        private void listbox_DependencyPropertyChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void listbox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var val = CaptionGrid.GetValueSource(Grid.BackgroundProperty);
             switch (val.BaseValueSource)
