@@ -218,17 +218,17 @@ namespace LightLib
             }
         }
 
-        private void FScreenCancel(object sender, MouseButtonEventArgs e)
+        private void TreeViewItemMouseDown(object sender, MouseButtonEventArgs e)
         {
         }
 
-        private void FScreenApply(object sender, MouseButtonEventArgs e)
+        private void TreeViewItemMouseUp(object sender, MouseButtonEventArgs e)
         {
         }
-        private void PgUp(object sender, KeyEventArgs e)
+        private void TreeViewItemKeyDown(object sender, KeyEventArgs e)
         {
         }
-        private void PgDown(object sender, KeyEventArgs e)
+        private void TreeViewItemKeyUp(object sender, KeyEventArgs e)
         {
         }
     }
