@@ -17,13 +17,13 @@ namespace LightLib
 	/// </summary>
 	public partial class FotoMode : UserControl, ILinker
 	{
-		private List<ImageInfo> Ley { get; set; }
+		private List<ImageInfo> receivedImages { get; set; }
 
 		private double maxHeight { get; set; }
 
-		private double maxScale { get; set; }
+		private double extraHeight { get; set; }
 
-		private LinkCommand showCon = Stat.MainLinker.GetCommand("FotoMode") as LinkCommand;
+		private LinkCommand quickLink = Stat.MainLinker.GetCommand("FotoMode") as LinkCommand;
 
 		public FotoMode()
 		{
@@ -41,14 +41,14 @@ namespace LightLib
 			try
 			{
 				// Images not yet decoded count as zero height; if every one is null, maxHeight
-				// stays 0 and only maxScale sizes the items.
+				// stays 0 and only extraHeight sizes the items.
 				maxHeight = ImagesList.Max(img => img.Image?.PixelHeight ?? 0);
 			}
 			catch { }
 
 			// Fixed extra height added to every item on top of the scaled image height, growing
 			// with the font size.
-			maxScale = 16 + 2 * FontSize + 8;
+			extraHeight = 16 + 2 * FontSize + 8;
 			
 			// Recomputes CurrentHeight at once so item heights follow the new list without waiting
 			// for the slider to move.
@@ -64,10 +64,10 @@ namespace LightLib
 				case actType.load:
 					if (msg.data == dataType.ImageList)
 					{
-						Ley = msg.param as List<ImageInfo>;
+						receivedImages = msg.param as List<ImageInfo>;
 						// A null or wrong-typed list clears the view at once; a valid list is only
 						// bound when the mode is next shown.
-						if (Ley==null)
+						if (receivedImages==null)
 							ImagesList = null;
 					}
 					break;
@@ -85,7 +85,7 @@ namespace LightLib
 				case actType.CanExecute:
 					// Offers the mode only when a book is selected and it has at least one
 					// picture.
-					if (msg.data == dataType.FotoMode && selectedBook != null && Ley != null && Ley.Count>0)
+					if (msg.data == dataType.FotoMode && selectedBook != null && receivedImages != null && receivedImages.Count>0)
 						msg.result = true;
 					break;
 
@@ -101,7 +101,7 @@ namespace LightLib
 
 							// With no list received yet, the splash stays visible and the empty
 							// view is shown.
-							if (Ley == null)
+							if (receivedImages == null)
 								break;
 
 							// Runs the settings callback repeatedly until every image reports
@@ -110,7 +110,7 @@ namespace LightLib
 							{
 								AppSettings.GetChangedCallback().Invoke();
 							}
-							while (Ley.Any(n => !n.IsLoaded));
+							while (receivedImages.Any(n => !n.IsLoaded));
 							
 							splash.Visibility = Visibility.Collapsed;
 
@@ -118,9 +118,9 @@ namespace LightLib
 							showButton.IsEnabled = selectedBook.IsFB2;
 
 							// для начала, если присланный список не совпадает с существующим, надо его загрузить.
-							if (ImagesList != Ley)
+							if (ImagesList != receivedImages)
 							{
-								ImagesList = Ley;
+								ImagesList = receivedImages;
 								Stat.Refresh(lbox);
 								AppSettings.GetChangedCallback().Invoke();
 
@@ -134,10 +134,10 @@ namespace LightLib
 							{
 								// The container can be null before the ListBox has generated it,
 								// so focus is only moved when one exists.
-								var Px = lbox.ItemContainerGenerator.ContainerFromItem(lbox.SelectedItem);
+								var container = lbox.ItemContainerGenerator.ContainerFromItem(lbox.SelectedItem);
 								// передаем фокус в ListBox - чтобы стрелки вызывали перемещения по списку
-								if (Px != null)
-									(Px as IInputElement).Focus();
+								if (container != null)
+									(container as IInputElement).Focus();
 							}
 							catch {}
 						}
@@ -215,7 +215,7 @@ namespace LightLib
 
 		private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			showCon.IsChecked = Visibility == Visibility.Visible;
+			quickLink.IsChecked = Visibility == Visibility.Visible;
 		}
 
 		#region масштабирование и переходы
@@ -253,8 +253,8 @@ namespace LightLib
 		private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
 			// Item height is the tallest image scaled by the slider percent plus the fixed extra;
-			// tallest 400 px at 50% with maxScale 48 gives 248.
-			CurrentHeight = maxHeight * zoom.Value / 100d + maxScale;
+			// tallest 400 px at 50% with extraHeight 48 gives 248.
+			CurrentHeight = maxHeight * zoom.Value / 100d + extraHeight;
 			var item = lbox.SelectedItem;
 			if (item != null)
 				lbox.ScrollIntoView(item);

@@ -24,12 +24,12 @@ namespace LightLib
     public static class Param
     {
         /// <summary>Extension of the archives a catalog folder holds.</summary>
-        public const string Extentions3p = ".zip";
+        public const string ArchiveExtension = ".zip";
         /// <summary>Name of the folders a catalog scan skips.</summary>
-        public const string ExtentionsIgnore = "ignore";
+        public const string IgnoredFolderName = "ignore";
 
         /// <summary>The text, "" for null.</summary>
-        public static string IsString(string s) => s ?? "";
+        public static string EmptyIfNull(string s) => s ?? "";
     }
 
     /// <summary>Message ids of the string table.</summary>
@@ -59,7 +59,7 @@ namespace LightLib
         public static string Slice(this string s, int start, int length) => s.Substring(start, length);
 
         /// <summary>The language a code names, in its own language ("ru" gives "русский").</summary>
-        public static string ToBase26String(this string code) => new System.Globalization.CultureInfo(code).NativeName;
+        public static string ToNativeLanguageName(this string code) => new System.Globalization.CultureInfo(code).NativeName;
 
         /// <summary>Reads the text as a number into value; false when it is none.</summary>
         public static bool To(this string s, ref double value)
@@ -86,7 +86,7 @@ namespace LightLib
     /// the modes keep in step with their visibility. Whoever builds the mode commands adds them
     /// here before the modes are made.
     /// </summary>
-    public static class base2
+    public static class QuickLinks
     {
         public static readonly System.Collections.Generic.List<LinkCommand> qLinks = new System.Collections.Generic.List<LinkCommand>();
     }

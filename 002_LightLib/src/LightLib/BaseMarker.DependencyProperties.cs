@@ -182,10 +182,9 @@ namespace LightLib
             remove { RemoveHandler(MarkerClickEvent, value); }
         }
         /// <summary>
-        /// The name is misleading: this handles the caption Button's Click, which raises the
-        /// bubbling MarkerClick event.
+        /// The caption Button's Click raises the bubbling MarkerClick event.
         /// </summary>
-        void CaptionGrid_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        void CaptionButton_Click(object sender, RoutedEventArgs e)
         {
             RaiseEvent(new RoutedEventArgs(BaseMarker.MarkerClickEvent, this));
         }
@@ -217,7 +216,7 @@ namespace LightLib
         /// When the list becomes visible or hidden, it copies the caption background only if that
         /// background was set locally; otherwise it clears its own, so both follow styles together.
         /// </summary>
-        private void listbox_DependencyPropertyChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void listbox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var val = CaptionGrid.GetValueSource(Grid.BackgroundProperty);
             switch (val.BaseValueSource)
