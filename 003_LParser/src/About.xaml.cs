@@ -1,14 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace LParser {
 	public partial class About: Window {
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public About() {
 			InitializeComponent();
 
@@ -24,11 +22,9 @@ namespace LParser {
 				if (e.Key == Key.Escape) Close();
 			};
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void linkEnter(object sender, MouseEventArgs e) {
 			(sender as TextBlock).TextDecorations = e.RoutedEvent == Mouse.MouseEnterEvent ? TextDecorations.Underline : null;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void siteClick(object sender, MouseButtonEventArgs e) {
 			// Only a single click opens the link, so a double click does not launch a second
 			// explorer process.
@@ -38,11 +34,9 @@ namespace LParser {
 				p.Start();
 			}
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void siteCopyClick(object sender, RoutedEventArgs e) {
 			Clipboard.SetText(siteBlock.Text);
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void mailClick(object sender, MouseButtonEventArgs e) {
 			if (e.ClickCount == 1) {
 				Process p = new Process();
@@ -52,12 +46,10 @@ namespace LParser {
 				p.Start();
 			}
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void mailCopyClick(object sender, RoutedEventArgs e) {
 			Clipboard.SetText("mailto:" + mailBlock.Text);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void okClick(object sender, RoutedEventArgs e) {
 			Close();
 		}

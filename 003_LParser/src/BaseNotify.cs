@@ -5,10 +5,8 @@ namespace LParser
 
     public class BaseNotify : INotifyPropertyChanged
     {
-        [method: MethodImpl(MethodImplOptions.NoInlining)]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void SetProperty([CallerMemberName] string prop = null)
         {
             // Copying the delegate first keeps a handler that unsubscribes between the null check
@@ -19,7 +17,6 @@ namespace LParser
             h(this, new PropertyChangedEventArgs(prop));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void SetProperty(params string[] props)
         {
             // Raises one notification per name in the given order; an empty array raises nothing.

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -13,7 +12,6 @@ namespace LParser
 {
     static class sys
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static T FindVisualChild<T>(object obj) where T : class
         {
             for (int c = 0; c < VisualTreeHelper.GetChildrenCount((DependencyObject)obj); c++)
@@ -31,7 +29,6 @@ namespace LParser
             }
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DataGridCell GetCell(object dataGrid, object rowContainer, int column)
         {
             DataGridCellsPresenter presenter = null;
@@ -65,7 +62,6 @@ namespace LParser
             }
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DataGridRow SetFocusRowItem(object datagrid, object item)
         {
             DataGridRow Row = null;
@@ -115,7 +111,6 @@ namespace LParser
             return Row;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static XElement getElement(this object parent, object name)
         {
             XElement ret;
@@ -142,7 +137,6 @@ namespace LParser
             return ret;
 
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static long getLong(this object parent, object name)
         {
             long ret;
@@ -155,13 +149,11 @@ namespace LParser
                 return 0;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getValue(this object parent, object name)
         {
             var ele = parent.getElement(name);
             return (string)ele?.Value;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DateTime getDate(this object parent, object name)
         {
             if (DateTime.TryParse((string)(parent.getElement(name)?.Value), out DateTime ret))
@@ -173,7 +165,6 @@ namespace LParser
                 return new DateTime();
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool getBool(this object parent, object name)
         {
             bool ret;
@@ -186,7 +177,6 @@ namespace LParser
                 return false;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static XElement setValue(this object parent, object name, object value)
         {
             var ret = parent.getElement(name);
@@ -194,7 +184,6 @@ namespace LParser
             return ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int tryInt(object s)
         {
             int ret;
@@ -207,7 +196,6 @@ namespace LParser
                 return 0;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int DateToInt(object str)
         {
             string s;
@@ -219,7 +207,6 @@ namespace LParser
             }
             return tryInt(s);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string IntToDate(int dat)
         {
             string s = "";
@@ -234,7 +221,6 @@ namespace LParser
             }
             return s;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFileName(object fname)
         {
             if (string.IsNullOrWhiteSpace((string)fname))
@@ -250,7 +236,6 @@ namespace LParser
             return ((string)fname).Substring(position + 1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFileNameWithoutExtension(object fname)
         {
 
@@ -263,7 +248,6 @@ namespace LParser
                 return (string)fname; // no dot, return all
             return ((string)fname).Substring(0, position);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetExtension(object fname)
         {
             if (string.IsNullOrWhiteSpace((string)fname))
@@ -279,7 +263,6 @@ namespace LParser
             return "";
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetDirectoryName(object path)
         {
             if (string.IsNullOrWhiteSpace((string)path))
@@ -293,17 +276,14 @@ namespace LParser
 
             return ((string)path).Substring(0, position);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string TrimSeparator(this object str)
         {
             return ((string)str).Trim(new char[] { '\\', '/' }).Trim();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string TrimPoint(this object str)
         {
             return ((string)str).Trim(new char[] { '.' }).Trim();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool Contains(this object str, int startindex, char ch)
         {
             return ((string)str).Substring(startindex).Contains(ch);

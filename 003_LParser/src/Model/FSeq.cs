@@ -8,22 +8,18 @@ namespace LParser.Model {
         internal SortedDictionary<int,FSeqNameItem> namesDict;
         
         public override string TabHeader {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return "Series Name"; }
         }
         SortedDictionary<int,List<FSeqItem>> _seqDict;
         internal SortedDictionary<int,int> bookInSeqDict;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void beginParse() {
             seqDict = new SortedDictionary<int,List<FSeqItem>>();
             bookInSeqDict = new SortedDictionary<int,int>();
         }
         internal SortedDictionary<int,List<FSeqItem>> seqDict {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]	get { return this._seqDict;}
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			get { return this._seqDict;}
             set { this._seqDict = value;}
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void addItem(List<string> data) {
             var seitem=new FSeqItem(data);
             seitem.parent=this;
@@ -53,16 +49,13 @@ namespace LParser.Model {
                 seqDict.Add(seitem.bid,new List<FSeqItem>{seitem});
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void postAddItems() {
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void endParse() {
             // Items is assigned only in endParse, once every row is in; enumSeq is lazy and reads
             // seqDict each time it is enumerated.
             Items = enumSeq();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         IEnumerable<object> enumSeq() {
             foreach(var wl in this.seqDict.Values) {
                 foreach(var w in wl) {

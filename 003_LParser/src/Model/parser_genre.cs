@@ -9,19 +9,16 @@ namespace LParser.Model {
     internal class FGenreItem {
         readonly int _bid;
         readonly int _gid;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal FGenreItem(List<string> data) {
             _bid = sys.tryInt(data[0]);
             _gid = sys.tryInt(data[1]);
         }
         [DisplayStyle(Align= HorizontalAlignment.Right)]
         public int bid {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _bid;}
         }
         [DisplayStyle(Align= HorizontalAlignment.Right)]
         public int gid {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _gid;}
         }
     }
@@ -32,23 +29,19 @@ namespace LParser.Model {
         internal SortedDictionary<int,FGenreNameItem> namesDict;
         
         public override string TabHeader {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return "Genre Name"; }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void beginParse() {
             // A fresh dictionary per parse, so a second parse does not mix in names from the
             // previous one.
             namesDict = new SortedDictionary<int,FGenreNameItem>();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void addItem(List<string> data) {
             var i = new FGenreNameItem(data);
             // Dictionary.Add throws on a repeated genre id, so a dump with two rows for the same
             // gid stops the parse instead of silently keeping one.
             namesDict.Add(i.gid,i);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void postAddItems() {
             // Values is a live view of the sorted dictionary, so rows appear ordered by gid
             // without a separate sort.
@@ -64,7 +57,6 @@ namespace LParser.Model {
         readonly string _gdesc;
         readonly string _edesc;
         readonly int _gidm;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public FGenreNameItem(List<string> data) {
             // Both ids pass through sys.tryInt, while the three text columns are kept exactly as
             // read.
@@ -76,24 +68,19 @@ namespace LParser.Model {
         }
         [DisplayStyle(Align= HorizontalAlignment.Right)]
         public int gid {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _gid;}
         }
         public string code {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _code;}
         }
         [DisplayStyle(Width=250)]
         public string gdesc {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _gdesc;}
         }
         public string edesc {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _edesc;}
         }
         public int gidm {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _gidm;}
         }
     }

@@ -9,16 +9,13 @@ namespace LParser.Model {
     /// </summary>
     internal class FRate:TabBase {
         SortedDictionary<int,FRateItem> _rateDict;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void beginParse() {
             rateDict = new SortedDictionary<int,FRateItem>();
         }
         internal SortedDictionary<int,FRateItem> rateDict {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]	get { return this._rateDict;}
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			get { return this._rateDict;}
             set { this._rateDict = value;}
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void addItem(List<string> data) {
             int bookid = sys.tryInt(data[0]);
             FRateItem curRow;
@@ -31,7 +28,6 @@ namespace LParser.Model {
                 rateDict.Add(item.bid, item);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal override void postAddItems() {
             Items = rateDict.Values;
         }
@@ -44,12 +40,10 @@ namespace LParser.Model {
         readonly int _bid;
         int _totalCount=0;
         int _totalRate=0;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal FRateItem(int bookid, List<string> data) {
             _bid = bookid;
             addrate(data);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void addrate(List<string> data) {
             int urate;
             // Column 2 must parse as an integer; otherwise the row is ignored and the count is not
@@ -61,12 +55,10 @@ namespace LParser.Model {
         }
         [DisplayStyle(Align= HorizontalAlignment.Right)]
         public int bid {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return _bid;}
         }
         [DisplayStyle(Align= HorizontalAlignment.Center)]
         public string Rate {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 // With no valid rating the count is zero and the double division gives NaN rather
                 // than throwing.
@@ -77,7 +69,6 @@ namespace LParser.Model {
                 return rate.ToString()+" ("+_totalCount.ToString()+")";}
         }
         internal int Inp {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return (int)Math.Round((double)_totalRate/(double)_totalCount);}
         }
     }
