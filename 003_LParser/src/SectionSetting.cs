@@ -19,7 +19,7 @@ using System.Xml.Linq;
         internal XElement section (string name)
         {
             XElement c;
-            c= (XElement)root.Element(name);
+            c= root.Element(name);
             if (null != c)
                 return c;
             c = new XElement(name);
@@ -30,10 +30,10 @@ using System.Xml.Linq;
         string _get(string prop)
         {
             // A null root reads as a missing value instead of throwing.
-            object d = root?.Element(prop);
+            XElement d = root?.Element(prop);
             if (null == d)
                 return (null);
-            return ((XElement)d).Value;
+            return d.Value;
         }
         internal string getStr (string prop)
         {
@@ -82,7 +82,7 @@ using System.Xml.Linq;
             // Null, empty or whitespace names are ignored, since they cannot be XML element names.
             if (string.IsNullOrWhiteSpace(prop))
                 return;
-            var el = (XElement)root.Element(prop);
+            var el = root.Element(prop);
             if (null == el)
             {
                 el = new XElement(prop);

@@ -6,8 +6,8 @@ using System.Xml.Linq;
 
     internal partial class SettingFile: SectionSetting
     {
-        object xml;
-        object savePath;
+        XDocument xml;
+        string savePath;
 
         /// <summary>
         /// Loads the settings file, or starts an empty one, and saves it on every change.
@@ -38,7 +38,7 @@ using System.Xml.Linq;
 
         void ct(object c)
         {
-            ((XDocument)xml).Save((string)savePath);
+            xml.Save(savePath);
         }
     }
 }

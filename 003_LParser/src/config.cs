@@ -139,7 +139,7 @@ namespace LParser
         
         // ищет элемент по указанному пути - разделитель "." 
         // если элемент не найден - создается полный путь
-        private static XmlElement verify(object path)
+        private static XmlElement verify(string path)
         {
             XmlElement found = null;
             XmlElement current = null; // last found
@@ -159,11 +159,11 @@ namespace LParser
 
             if (root == null)
                 return null;
-            if (String.IsNullOrEmpty((string)path))
+            if (String.IsNullOrEmpty(path))
                 return null;
 
             // Empty segments are dropped, so "a..b" and ".a.b." both resolve to a/b.
-            List<string> names = ((string)path).Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+            List<string> names = path.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
 
             current = root;
             found = null;
@@ -172,7 +172,7 @@ namespace LParser
             foreach (var name in names)      
             {                
                 // Only the first child with this name is followed at each level.
-                found = (XmlElement)current[name];
+                found = current[name];
                 if (found == null)
                 {
                     found = doc.CreateElement(name);
@@ -192,7 +192,7 @@ namespace LParser
         #endregion
 
         #region  --------------- API ----------------
-        internal static void SetData(object path, object value)
+        internal static void SetData(string path, object value)
         {            
             // Writes are skipped when not in runtime mode.
             if (!IsRuntimeMode)
@@ -205,7 +205,7 @@ namespace LParser
             Save();
         }
 
-        internal static string GetString(object path)
+        internal static string GetString(string path)
         {
             if (!IsRuntimeMode)
                 return null;
@@ -215,7 +215,7 @@ namespace LParser
             return obj.InnerText;
         }
 
-        internal static double GetDouble(object path, double def = Double.NaN)
+        internal static double GetDouble(string path, double def = Double.NaN)
         {
             double d;
             // TryParse uses the current culture, so a value saved under a different decimal
@@ -225,7 +225,7 @@ namespace LParser
             return def;
         }
 
-        internal static GridLength GetDoubleGrid(object path)
+        internal static GridLength GetDoubleGrid(string path)
         {
             double d;
             if (Double.TryParse(GetString(path), out d))
@@ -234,14 +234,14 @@ namespace LParser
             return new GridLength(0.12, GridUnitType.Star);
         }
 
-        internal static int GetInt(object path, int def = 0)
+        internal static int GetInt(string path, int def = 0)
         {
             int i;
             if (Int32.TryParse(GetString(path), out i))
                 return i;
             return def;
         }
-        internal static bool? GetBool(object path, bool? def = null)
+        internal static bool? GetBool(string path, bool? def = null)
         {
             bool b;
             // Only "true"/"false" text parses; anything else, including a missing element, gives
@@ -251,7 +251,7 @@ namespace LParser
             return def;
         }
 
-        internal static Point GetPoint(object path)
+        internal static Point GetPoint(string path)
         {
             string str = GetString(path);
             Point d = default(Point);
@@ -262,23 +262,23 @@ namespace LParser
             return d;
         }
 
-        internal static string DecodeFullName(object fname)
+        internal static string DecodeFullName(string fname)
         {
-            if (string.IsNullOrWhiteSpace((string)fname))
-                return (string)fname;
+            if (string.IsNullOrWhiteSpace(fname))
+                return fname;
             // Only a leading ".." is replaced here, and the result keeps a dot after ExeDir.
-            if (((string)fname).StartsWith(".."))
-                fname = ((string)fname).Replace("..", ExeDir + ".");
-            return (string)fname;
+            if (fname.StartsWith(".."))
+                fname = fname.Replace("..", ExeDir + ".");
+            return fname;
         }
-        internal static string CodeFullName(object fname)
+        internal static string CodeFullName(string fname)
         {
-            if (string.IsNullOrWhiteSpace((string)fname))
-                return (string)fname;
+            if (string.IsNullOrWhiteSpace(fname))
+                return fname;
             // Only text that contains ExeDir followed directly by a dot is changed back to "..".
-            if (((string)fname).StartsWith(ExeDir))
-                fname = ((string)fname).Replace(ExeDir + ".", "..");
-            return (string)fname;
+            if (fname.StartsWith(ExeDir))
+                fname = fname.Replace(ExeDir + ".", "..");
+            return fname;
         }
 
         #endregion
