@@ -12,11 +12,11 @@ namespace LParser
 {
     static class sys
     {
-        public static T FindVisualChild<T>(object obj) where T : class
+        public static T FindVisualChild<T>(DependencyObject obj) where T : class
         {
-            for (int c = 0; c < VisualTreeHelper.GetChildrenCount((DependencyObject)obj); c++)
+            for (int c = 0; c < VisualTreeHelper.GetChildrenCount(obj); c++)
             {
-                DependencyObject child = VisualTreeHelper.GetChild((DependencyObject)obj, c);
+                DependencyObject child = VisualTreeHelper.GetChild(obj, c);
                 if (child != null && child is T)
                 {
                     return child as T;
@@ -29,7 +29,7 @@ namespace LParser
             }
             return null;
         }
-        public static DataGridCell GetCell(object dataGrid, object rowContainer, int column)
+        public static DataGridCell GetCell(DataGrid dataGrid, DataGridRow rowContainer, int column)
         {
             DataGridCellsPresenter presenter = null;
             if (rowContainer != null)
@@ -39,7 +39,7 @@ namespace LParser
                 presenter = FindVisualChild<DataGridCellsPresenter>(rowContainer);
                 if (presenter == null)
                 {
-                    ((FrameworkElement)rowContainer).ApplyTemplate();
+                    rowContainer.ApplyTemplate();
                     presenter = FindVisualChild<DataGridCellsPresenter>(rowContainer);
                 }
 
@@ -50,11 +50,10 @@ namespace LParser
 
                     // Cells are virtualized too: when the column's cell is missing, scroll it into
                     // view before asking for the container again.
-                    if (((DataGrid)dataGrid).ItemContainerGenerator.Status !=
+                    if (dataGrid.ItemContainerGenerator.Status !=
                                         GeneratorStatus.ContainersGenerated)
                     {
-                        ((DataGrid)dataGrid).
-                          ScrollIntoView(rowContainer, ((DataGrid)dataGrid).Columns[column]);
+                        dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column]);
                     }
 
                     return presenter.ItemContainerGenerator.ContainerFromIndex(column) as DataGridCell;
@@ -62,7 +61,7 @@ namespace LParser
             }
             return null;
         }
-        public static DataGridRow SetFocusRowItem(object datagrid, object item)
+        public static DataGridRow SetFocusRowItem(DataGrid datagrid, object item)
         {
             DataGridRow Row = null;
             EventHandler handler = null;
@@ -77,15 +76,15 @@ namespace LParser
             handler = (sender, e) =>
             {
                 DataGridCell dataGridCell;
-                Row = ((DataGrid)datagrid).ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
+                Row = datagrid.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
                 // No container yet: scroll to ask the grid to generate it, then wait for the next
                 // status change. A throw from ScrollIntoView is swallowed so the handler keeps
                 // waiting.
-                if (Row == null && ((DataGrid)datagrid).ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
+                if (Row == null && datagrid.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
                 {
                     try
                     {
-                        ((DataGrid)datagrid).ScrollIntoView(item);
+                        datagrid.ScrollIntoView(item);
                     }
                     catch (System.Exception)
                     {
@@ -98,20 +97,20 @@ namespace LParser
                 // stays subscribed.
                 if (dataGridCell != null)
                 {
-                    ((DataGrid)datagrid).SelectedItem = Row.Item;
+                    datagrid.SelectedItem = Row.Item;
                     dataGridCell.Focus();
                     dataGridCell.IsSelected = true;
-                    ((DataGrid)datagrid).ItemContainerGenerator.StatusChanged -= handler;
+                    datagrid.ItemContainerGenerator.StatusChanged -= handler;
                 }
             };
-            ((DataGrid)datagrid).ItemContainerGenerator.StatusChanged += handler ;
+            datagrid.ItemContainerGenerator.StatusChanged += handler ;
             handler?.Invoke(null, null);
             // Holds the row only if the first synchronous run found it; otherwise it is null and
             // focusing finishes later from the handler.
             return Row;
         }
         
-        public static XElement getElement(this object parent, object name)
+        public static XElement getElement(this XContainer parent, string name)
         {
             XElement ret;
             if (parent == null)
@@ -121,7 +120,7 @@ namespace LParser
 
             if (parent is object)
             {
-                ret = ((XContainer)parent).Element((XName)(string)name);
+                ret = parent.Element(name);
             }
             else
             {
@@ -130,17 +129,17 @@ namespace LParser
 
             if (ret == null)
             {
-                ret = new XElement((XName)(string)name);
-                ((XContainer)parent).Add(ret);
+                ret = new XElement(name);
+                parent.Add(ret);
             }
 
             return ret;
 
         }
-        public static long getLong(this object parent, object name)
+        public static long getLong(this XContainer parent, string name)
         {
             long ret;
-            if (long.TryParse((string)parent.getElement(name)?.Value, out ret))
+            if (long.TryParse(parent.getElement(name)?.Value, out ret))
             {
                 return ret;
             }
@@ -149,14 +148,14 @@ namespace LParser
                 return 0;
             }
         }
-        public static string getValue(this object parent, object name)
+        public static string getValue(this XContainer parent, string name)
         {
             var ele = parent.getElement(name);
-            return (string)ele?.Value;
+            return ele?.Value;
         }
-        public static DateTime getDate(this object parent, object name)
+        public static DateTime getDate(this XContainer parent, string name)
         {
-            if (DateTime.TryParse((string)(parent.getElement(name)?.Value), out DateTime ret))
+            if (DateTime.TryParse(parent.getElement(name)?.Value, out DateTime ret))
             {
                 return ret;
             }
@@ -165,10 +164,10 @@ namespace LParser
                 return new DateTime();
             }
         }
-        public static bool getBool(this object parent, object name)
+        public static bool getBool(this XContainer parent, string name)
         {
             bool ret;
-            if (bool.TryParse((string)parent.getElement(name)?.Value, out ret))
+            if (bool.TryParse(parent.getElement(name)?.Value, out ret))
             {
                 return ret;
             }
@@ -177,17 +176,17 @@ namespace LParser
                 return false;
             }
         }
-        public static XElement setValue(this object parent, object name, object value)
+        public static XElement setValue(this XContainer parent, string name, object value)
         {
             var ret = parent.getElement(name);
             ret.Value = value != null ? value.ToString() : null;
             return ret;
         }
 
-        public static int tryInt(object s)
+        public static int tryInt(string s)
         {
             int ret;
-            if (int.TryParse((string)s,out ret))
+            if (int.TryParse(s,out ret))
             {
                 return ret;
             }
@@ -196,10 +195,10 @@ namespace LParser
                 return 0;
             }
         }
-        public static int DateToInt(object str)
+        public static int DateToInt(string str)
         {
             string s;
-            s = ((string)str).Replace("-", string.Empty);
+            s = str.Replace("-", string.Empty);
             if (s.Length < 8)
             {
                 int l = 8 - s.Length;
@@ -221,72 +220,72 @@ namespace LParser
             }
             return s;
         }
-        public static string GetFileName(object fname)
+        public static string GetFileName(string fname)
         {
-            if (string.IsNullOrWhiteSpace((string)fname))
+            if (string.IsNullOrWhiteSpace(fname))
             {
                 return "";
             }
-            var position = ((string)fname).LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
+            var position = fname.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
 
             if (position == -1)
-                return (string)fname;
-            if (position == ((string)fname).Length - 1)
+                return fname;
+            if (position == fname.Length - 1)
                 return "";
-            return ((string)fname).Substring(position + 1);
+            return fname.Substring(position + 1);
         }
 
-        public static string GetFileNameWithoutExtension(object fname)
+        public static string GetFileNameWithoutExtension(string fname)
         {
 
             // Only the last dot separates the extension, so "a.tar.gz" gives "a.tar" and ".cfg"
             // gives "".
-            if (string.IsNullOrWhiteSpace((string)(fname = GetFileName(fname))))
+            if (string.IsNullOrWhiteSpace(fname = GetFileName(fname)))
                 return "";
-            var position = ((string)fname).LastIndexOf('.');
+            var position = fname.LastIndexOf('.');
             if (position == -1)
-                return (string)fname; // no dot, return all
-            return ((string)fname).Substring(0, position);
+                return fname; // no dot, return all
+            return fname.Substring(0, position);
         }
-        public static string GetExtension(object fname)
+        public static string GetExtension(string fname)
         {
-            if (string.IsNullOrWhiteSpace((string)fname))
+            if (string.IsNullOrWhiteSpace(fname))
                 return "";
-            for (int i = ((string)fname).Length - 1; i >= 0; i--)
+            for (int i = fname.Length - 1; i >= 0; i--)
             {
-                var c = ((string)fname)[i];
+                var c = fname[i];
                 if (c == '.')
-                    return ((string)fname).Substring(i, ((string)fname).Length - i);
+                    return fname.Substring(i, fname.Length - i);
                 if (c == Path.DirectorySeparatorChar || c == Path.AltDirectorySeparatorChar)
                     break;
             }
             return "";
         }
 
-        public static string GetDirectoryName(object path)
+        public static string GetDirectoryName(string path)
         {
-            if (string.IsNullOrWhiteSpace((string)path))
+            if (string.IsNullOrWhiteSpace(path))
                 return "";
 
-            var position = ((string)path).LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
+            var position = path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
 
             if (position == -1) {
                 return "";
             }
 
-            return ((string)path).Substring(0, position);
+            return path.Substring(0, position);
         }
-        public static string TrimSeparator(this object str)
+        public static string TrimSeparator(this string str)
         {
-            return ((string)str).Trim(new char[] { '\\', '/' }).Trim();
+            return str.Trim(new char[] { '\\', '/' }).Trim();
         }
-        public static string TrimPoint(this object str)
+        public static string TrimPoint(this string str)
         {
-            return ((string)str).Trim(new char[] { '.' }).Trim();
+            return str.Trim(new char[] { '.' }).Trim();
         }
-        public static bool Contains(this object str, int startindex, char ch)
+        public static bool Contains(this string str, int startindex, char ch)
         {
-            return ((string)str).Substring(startindex).Contains(ch);
+            return str.Substring(startindex).Contains(ch);
         }
     }
 }
