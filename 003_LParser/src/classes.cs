@@ -52,7 +52,7 @@ namespace LParser
 	            }); }}
         public static IValueConverter IntToDate { 
 			get { 
-				return (IValueConverter)getconv("doCyE",typeof(IntToDateConverter)); }}
+				return getconv("doCyE",typeof(IntToDateConverter)); }}
         public static IValueConverter SizeToString { 
 			get { 
 				return getconv("l1csz", delegate(object value)
@@ -83,27 +83,26 @@ namespace LParser
 	        /// </summary>
 	        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) { return null; }
 		}
-        static IValueConverter getconv(object name,Func<object,object> func)
+        static IValueConverter getconv(string name,Func<object,object> func)
         {
             IValueConverter conv;
-            // The key is cast to string, so a non-string name throws InvalidCastException; the
-            // first delegate registered under a key is kept and later ones are ignored.
-            if (!convDict.TryGetValue((string)name, out conv))
+            // The first delegate registered under a key is kept and later ones are ignored.
+            if (!convDict.TryGetValue(name, out conv))
             {
                 conv = new converter(func);
-                convDict.Add((string)name, conv);
+                convDict.Add(name, conv);
             }
             return conv;
         }
-        static IValueConverter getconv(object name,Type type)
+        static IValueConverter getconv(string name,Type type)
         {
             IValueConverter conv;
-            if (!convDict.TryGetValue((string)name, out conv))
+            if (!convDict.TryGetValue(name, out conv))
             {
                 // The type must have a public parameterless constructor; a type that is not an
                 // IValueConverter is cached as null.
                 conv = Activator.CreateInstance(type) as IValueConverter;
-                convDict.Add((string)name, conv);
+                convDict.Add(name, conv);
             }
             return conv;
         }
@@ -121,7 +120,7 @@ namespace LParser
 
     internal static class network
     {
-        static object timer;
+        static Timer timer;
         public static Nullable<bool> IsConnected;
         public static Action<bool> OnInternet;
         [System.Runtime.InteropServices.DllImport("wininet.dll")]
@@ -154,7 +153,7 @@ namespace LParser
         }
         public static void Close()
         {
-            ((Timer)timer).Dispose();
+            timer.Dispose();
         }
 
 	}
