@@ -22,7 +22,7 @@ namespace LParser.Model
             // each call is a linear scan and returns -1 when the item is absent.
             return this.IndexOf(item);
         }
-        object Parent;
+        TabBase Parent;
         internal EntityCollection(TabBase parent) { Parent = parent; }
     }
 
@@ -51,13 +51,13 @@ namespace LParser.Model
         public override string ToString()
         {
             // Shown as the 1-based position in the parent list plus the first field, e.g. index 2
-            // with first field "abc" gives "3: abc ...". Needs at least one field, and Parent must
-            // be the EntityCollection that holds this item; otherwise the cast or the index access
-            // throws. An item not in its parent gives "0: ...".
-            return (((EntityCollection)Parent).getIndex(this) + 1).ToString() + ": " + (datalist[0].ToString()) + " ...";
+            // with first field "abc" gives "3: abc ...". Needs at least one field and a Parent;
+            // otherwise the index access or the lookup throws. An item not in its parent gives
+            // "0: ...".
+            return (Parent.getIndex(this) + 1).ToString() + ": " + (datalist[0].ToString()) + " ...";
         }
 
-        object Parent;
+        EntityCollection Parent;
         private List<string> mz;
         /// <summary>
         /// データリスト

@@ -24,7 +24,7 @@ namespace LParser.Model
         [DisplayStyle(Align = HorizontalAlignment.Center)]
         public char Deleted => _d;
         public string Keywords => _w;
-        internal object parent;
+        internal FBook parent;
         private readonly int _b;/// untuk id buku
         private readonly string _tt;/// title
         private readonly Int64 _ff;/// filesize

@@ -27,7 +27,7 @@ namespace LParser.Model
                 }
             }
                 
-        internal object Dir = null;
+        internal string Dir = null;
         internal Action PriorityChanged=null;
         internal List<FBookItem> booksList=null;
         internal SortedDictionary<int,List<FAvtorItem> > avtorDict=null;
@@ -55,9 +55,8 @@ namespace LParser.Model
             }
         internal void endParse()
             {
-            // Needs seqNameDict and booksList to be filled by the parse before this runs, and Dir
-            // to hold a string or null.
-            seqPriority = new SequencePriority((string)Dir, seqNameDict.Values) { parent = this };
+            // Needs seqNameDict and booksList to be filled by the parse before this runs.
+            seqPriority = new SequencePriority(Dir, seqNameDict.Values) { parent = this };
             List<FCommonItem> list = new List<FCommonItem>(booksList.Count);
             foreach (var vitem in booksList)
                 {

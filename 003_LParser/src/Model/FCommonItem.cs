@@ -27,7 +27,7 @@ namespace LParser.Model
 
         public InpType currentInpType;
         public InpxStatus inpxStatus;
-        public object extPath;
+        public string extPath;
                                                
         [DisplayStyle(Align = HorizontalAlignment.Right)]
         public int BookId { get { return book.bid; } }
@@ -562,7 +562,7 @@ namespace LParser.Model
                 }
                 else
                 {
-                    uflderFile = (string)extPath;
+                    uflderFile = extPath;
                 }
             }
             ret.Add("FILE:STATUS", uflderFile);

@@ -32,12 +32,11 @@ namespace LParser.Model
 		/// <summary>
 		/// Путь к локальному файлу. Если путь к файлу следует из индекса - он не сохраняется
 		/// </summary>
-		internal object localpath;
+		internal string localpath;
 
 		/// <summary>
-		/// The cast means localpath must hold a string or null; any other stored type throws
-		/// InvalidCastException here.
+		/// True when localpath holds more than white space.
 		/// </summary>
-		internal bool HasLocalPath { get => !string.IsNullOrWhiteSpace((string)localpath); }
+		internal bool HasLocalPath { get => !string.IsNullOrWhiteSpace(localpath); }
     }
 }

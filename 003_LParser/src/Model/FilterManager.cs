@@ -5,7 +5,7 @@ namespace LParser.Model
 {
     class FilterManager : BaseNotify
     {
-        object Dir;
+        string Dir;
         private SettingFile setting;
 
         public DeletedFilter deleteFilter { get; set; }

@@ -255,10 +255,10 @@ namespace LParser.Model
                 SetProperty("IsUpdating");
             }
         }
-        object currentupdating;
+        TabBase currentupdating;
         public TabBase currentUpdating
         {
-            get { return (TabBase)currentupdating; }
+            get { return currentupdating; }
             set
             {
                 currentupdating = value;

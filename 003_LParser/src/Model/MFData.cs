@@ -12,7 +12,7 @@ namespace LParser.Model {
     /// </summary>
     class FSeqItem : IComparable {
 
-        internal object parent;
+        internal FSeq parent;
 
         readonly int _BID;
         readonly int _SID;
@@ -67,7 +67,7 @@ namespace LParser.Model {
 
                 // The lookup runs on every read. It yields null when the tab, its dictionary or a
                 // matching sid is absent, and Name is then null too.
-                var dict = (parent as FSeq)?.namesDict;
+                var dict = parent?.namesDict;
                 if (dict != null)
                     dict.TryGetValue(this._SID, out result);
 

@@ -18,8 +18,8 @@ namespace LParser.Model
 
     class MarkManager
     {
-        object Dir;
-        object setting;
+        string Dir;
+        SettingFile setting;
         MarkFolder ki;
         public MarkFolder folder
         {
@@ -55,8 +55,8 @@ namespace LParser.Model
         {
             this.Dir = dir;
             this.setting = new SettingFile(dir + "MarkRatingConfig.xml");
-            this.folder = new MarkFolder((XElement)((SectionSetting)this.setting).section("MarkFolder"));
-            this.sequence = new MarkSequence((XElement)((SectionSetting)this.setting).section("MarkSequence"));
+            this.folder = new MarkFolder(this.setting.section("MarkFolder"));
+            this.sequence = new MarkSequence(this.setting.section("MarkSequence"));
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace LParser.Model
         /// <summary>
         /// Родительский объект - FCommon
         /// </summary>
-        internal object parent;
+        internal FCommon parent;
         /// <summary>
         /// Файл директории со списком серий. Каждая строка в нём - имя серии
         /// </summary>
@@ -127,7 +127,7 @@ namespace LParser.Model
                 SeqNameManagerItem manager = new SeqNameManagerItem();
                 manager.nameitem = item;
                 // Series missing from bookInSeqDict keep a book count of 0.
-                if (((FCommon)parent).bookInSeqDict.TryGetValue(item.sid, out int b))
+                if (parent.bookInSeqDict.TryGetValue(item.sid, out int b))
                 {
                     manager.books = b;
                 }

@@ -42,22 +42,23 @@ namespace LParser.Model {
         } 
 
         int curpos;
-        object collection,curline;
+        EntityCollection collection;
+        string curline;
 
         void readline() {    
             // Each opening parenthesis begins a row, so a parenthesis inside quoted text left
             // unread would start a spurious row.
-            var pos=((string)curline).IndexOf('(',curpos);
+            var pos=curline.IndexOf('(',curpos);
             while(pos>=0) {
                 curpos=pos+1;
                 var entity=readentity();
-                ((List<EntityData>)collection).Add(entity);
-                pos=((string)curline).IndexOf('(',curpos);
+                collection.Add(entity);
+                pos=curline.IndexOf('(',curpos);
             }
         } 
 
         EntityData readentity() {
-            var entity=new EntityData((EntityCollection)collection,shema.Items.Count);            
+            var entity=new EntityData(collection,shema.Items.Count);            
             foreach(var item in shema.Items){
                 string val;
                 if(item.isString) {
@@ -78,12 +79,12 @@ namespace LParser.Model {
             try{
                 char ch;
                 do {
-                    ch=((string)curline)[curpos++];
+                    ch=curline[curpos++];
                 } while(char.IsDigit(ch)||ch=='.'||ch=='+'||ch=='-');
                 // The scan stops one character past the number, so the length excludes that
                 // separator; for "12," starting at 0, curpos ends at 3 and two characters are
                 // kept.
-                if(isinclude) result=((string)curline).Substring(pos,curpos-pos-1);          
+                if(isinclude) result=curline.Substring(pos,curpos-pos-1);          
             }catch{}  
             return result;
         }    
@@ -97,15 +98,15 @@ namespace LParser.Model {
             string result="";
             // A leading N marks a NULL value; it yields an empty string and skips past the next
             // comma, or to the end of the line when it is last in the line's last row.
-            if(((string)curline)[curpos-1]=='N') {
-                var pos=((string)curline).IndexOf(',',curpos);
-                if(pos<=0) pos=((string)curline).Length-1;
+            if(curline[curpos-1]=='N') {
+                var pos=curline.IndexOf(',',curpos);
+                if(pos<=0) pos=curline.Length-1;
                 curpos=pos+1;
                 return "";
             }
             try{
                 while(true) {
-                    var ch=((string)curline)[curpos++];
+                    var ch=curline[curpos++];
                     if(ch=='\\'&&!escape) {
                         escape=true;
                         count++;
@@ -113,7 +114,7 @@ namespace LParser.Model {
                     }
                     if(ch=='\''&&!escape) {
                         if(isinclude) {
-                            result=((string)curline).Substring(start,curpos-start-1);
+                            result=curline.Substring(start,curpos-start-1);
                             // Unescaping runs only when a backslash was seen; an escaped single
                             // quote is kept as a quote, and a doubled quote becomes one.
                             if(count>0) result=result.Replace(@"\\",@"\").Replace(@"\""","\"").Replace(@"\'","'").Replace("''","'");

@@ -57,7 +57,7 @@ namespace LParser.Model
         public string Error {
             get
             {
-                return (string)_error;
+                return _error;
             }
             set
             {
@@ -67,7 +67,7 @@ namespace LParser.Model
                 SetProperty("HasError");
             }
         }
-        object _error;
+        string _error;
         public bool HasError
         {
             get
@@ -162,7 +162,7 @@ namespace LParser.Model
         {
             get
             {
-                return (string)updatemessage;
+                return updatemessage;
             }
             set
             {
@@ -170,7 +170,7 @@ namespace LParser.Model
                 SetProperty(nameof(updateMessage));
             }
         }
-        object updatemessage;
+        string updatemessage;
 
         /// <summary>Set by tables whose rows carry authors.</summary>
         internal bool HasAuthor { get; set; }
