@@ -12,7 +12,7 @@ namespace LParser.Model
         [DisplayStyle(Align = HorizontalAlignment.Right,IsFormatInt =true)]
         public long FileSize => _ff;
         [DisplayStyle(Align = HorizontalAlignment.Center, SortPath="TimeInt")]
-        public string Time => (string)sys.IntToDate(TimeInt);
+        public string Time => sys.IntToDate(TimeInt);
         [DisplayStyle(IsHidden = true)]
         public int TimeInt => _t;
         [DisplayStyle(Align = HorizontalAlignment.Center)]

@@ -272,7 +272,7 @@ namespace LParser.Model
             if (type == InpType.zip)
                 return;
 
-            FCommonItem fcom = (FCommonItem)fitem.item;
+            FCommonItem fcom = fitem.item;
             // For plain files INSNO stays 0, and it also falls back to 0 when the archive cannot
             // be read or holds no matching entry.
             fcom.INSNO = 0;
@@ -364,7 +364,7 @@ namespace LParser.Model
                         {
                             foldername = foldername + "\\";
                         }
-                        sb.AppendLine(((FCommonItem)fitem.item).currentOutputInp(foldername));
+                        sb.AppendLine(fitem.item.currentOutputInp(foldername));
                         count++;
                     }
                     if (sb.Length > 0)

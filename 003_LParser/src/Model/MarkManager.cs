@@ -82,8 +82,8 @@ namespace LParser.Model
                     {
                         // Dots inside each date become underscores, so the single "." placed
                         // between From and To is the only dot in the name.
-                        string s1 = ((string)sys.IntToDate(time.From.Value)).Replace(".", "_");
-                        string s2 = ((string)sys.IntToDate(time.To.Value)).Replace(".", "_");
+                        string s1 = sys.IntToDate(time.From.Value).Replace(".", "_");
+                        string s2 = sys.IntToDate(time.To.Value).Replace(".", "_");
                         s = s + s1 + "." + s2;
                     }
                     else
@@ -93,8 +93,8 @@ namespace LParser.Model
                             // Only the first 7 characters of the date string are kept. A date
                             // string such as "2021.03.15" becomes "2021_03". Substring throws if
                             // the string is shorter than 7 characters.
-                            string s3 = ((string)sys.IntToDate(time.From.Value)).Substring(0, 7).Replace(".", "_");
-                            string s4 = ((string)sys.IntToDate(time.To.Value)).Substring(0, 7).Replace(".", "_");
+                            string s3 = sys.IntToDate(time.From.Value).Substring(0, 7).Replace(".", "_");
+                            string s4 = sys.IntToDate(time.To.Value).Substring(0, 7).Replace(".", "_");
                             s = s + s3 + "." + s4;
                         }
                     }
@@ -152,7 +152,7 @@ namespace LParser.Model
 
             set
             {
-                this.setting.Set("State", (object)(int)value);
+                this.setting.Set("State", (int)value);
                 // Notifies FolderName, Header and Path because all of them depend on the mode, so
                 // views bound to them refresh.
                 this.SetProperty(new string[] { "FolderName", "Header", "Path" });
@@ -216,48 +216,48 @@ namespace LParser.Model
         {
             get
             {
-                return (string)this.setting.getStr("suffixTime");
+                return this.setting.getStr("suffixTime");
             }
 
             set
             {
-                this.setting.Set("suffixTime", (object)(value));
+                this.setting.Set("suffixTime", value);
             }
         }
         public string suffixShortTime
         {
             get
             {
-                return (string)this.setting.getStr("suffixShortTime");
+                return this.setting.getStr("suffixShortTime");
             }
 
             set
             {
-                this.setting.Set("suffixShortTime", (object)(value));
+                this.setting.Set("suffixShortTime", value);
             }
         }
         public string prefix
         {
             get
             {
-                return (string)this.setting.getStr("prefix");
+                return this.setting.getStr("prefix");
             }
 
             set
             {
-                this.setting.Set("prefix", (object)(value));
+                this.setting.Set("prefix", value);
             }
         }
         public string id1
         {
             get
             {
-                return (string)this.setting.getStr("id1");
+                return this.setting.getStr("id1");
             }
 
             set
             {
-                this.setting.Set("id1", (object)(value));
+                this.setting.Set("id1", value);
                 // Among the string settings, only id1 and id2 raise change notifications.
                 this.SetProperty("id1");
             }
@@ -266,12 +266,12 @@ namespace LParser.Model
         {
             get
             {
-                return (string)this.setting.getStr("id2");
+                return this.setting.getStr("id2");
             }
 
             set
             {
-                this.setting.Set("id2", (object)(value));
+                this.setting.Set("id2", value);
                 this.SetProperty("id2");
             }
         }
@@ -279,24 +279,24 @@ namespace LParser.Model
         {
             get
             {
-                return (string)this.setting.getStr("separator");
+                return this.setting.getStr("separator");
             }
 
             set
             {
-                this.setting.Set("separator", (object)(value));
+                this.setting.Set("separator", value);
             }
         }
         public string suffix
         {
             get
             {
-                return (string)this.setting.getStr("suffix");
+                return this.setting.getStr("suffix");
             }
 
             set
             {
-                this.setting.Set("suffix", (object)(value));
+                this.setting.Set("suffix", value);
             }
         }
     }
@@ -322,7 +322,7 @@ namespace LParser.Model
             // those names get no update from here.
             set
             {
-                this.setting.Set("State", (object)(int)value);
+                this.setting.Set("State", (int)value);
                 this.SetProperty("AloneMark");
                 this.SetProperty("allOrFirst");
             }

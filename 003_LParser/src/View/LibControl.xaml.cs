@@ -133,7 +133,7 @@ namespace LParser.View
             {
                 // Columns are keyed by SortMemberPath, so a column without one is neither saved
                 // nor restored.
-                string s = c.SortMemberPath as string;
+                string s = c.SortMemberPath;
                 if (!string.IsNullOrWhiteSpace(s))
                 {
                     SectionSetting sectionPart = new SectionSetting(sectionView.section(s));
@@ -164,10 +164,10 @@ namespace LParser.View
                     {
                         case 0: break;
                         case 1:
-                            ((FCommon)flib.Common).changeFit(books);
+                            flib.Common.changeFit(books);
                             break;
                         default:
-                            ((FCommon)flib.Common).changeFit(books, true);
+                            flib.Common.changeFit(books, true);
                             break;
                     }
                     break;
@@ -175,13 +175,13 @@ namespace LParser.View
                     books = commonDG.SelectedItems.OfType<FCommonItem>().ToArray();
                     num = books.Count();
                     if (num > 0)
-                        ((FCommon)flib.Common).changeFit(books, true);
+                        flib.Common.changeFit(books, true);
                     break;
                 case Key.Delete: 
                     books = commonDG.SelectedItems.OfType<FCommonItem>().ToArray();
                     num = books.Count();
                     if (num > 0)
-                        ((FCommon)flib.Common).changeFit(books, false);
+                        flib.Common.changeFit(books, false);
                     break;
 
                 case Key.F1:
@@ -193,9 +193,9 @@ namespace LParser.View
         {
             var box = (CheckBox)sender;
             if (box.DataContext is FCommonItem book)
-                ((FCommon)flib.Common).changeFit(new[] { book });
+                flib.Common.changeFit(new[] { book });
             else
-                ((FCommon)flib.Common).changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
+                flib.Common.changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
         }
 
         private void urlClick()
@@ -215,12 +215,12 @@ namespace LParser.View
             // The dialog edits seqPriority in place. The grid refresh runs however the dialog was
             // closed.
             o.ShowDialog();
-            ((FCommon)flib.Common).PriorityChanged();
+            flib.Common.PriorityChanged();
             
         }
         void makeInp(object param)
         {
-            var p = ((LParser.Model.FCommon)flib.Common);
+            var p = flib.Common;
             // The parameter packs two choices: 0, 1, 4 and 6 select inp17 and any other value
             // selects inp15. 0 and 2 select Full, 4 and 5 working, 6 sourceVersion and the rest
             // Search. For example, 3 means inp15 with Search.
@@ -349,7 +349,7 @@ namespace LParser.View
             SectionSetting sectionView = new SectionSetting(flib.setting.section("view"));
             foreach (var c in commonDG.Columns)
             {
-                string s = c.SortMemberPath as string;
+                string s = c.SortMemberPath;
                 if (!string.IsNullOrWhiteSpace(s))
                 {
                     SectionSetting sectionPart = new SectionSetting(sectionView.section(s));
@@ -379,7 +379,7 @@ namespace LParser.View
             if (!dd.HasValue) d = ListSortDirection.Ascending;
             else if(dd.Value == ListSortDirection.Ascending) d = ListSortDirection.Descending;
             else d = ListSortDirection.Ascending;
-            vw.SortDescriptions.Add(new SortDescription((string)e.Column.SortMemberPath, d));
+            vw.SortDescriptions.Add(new SortDescription(e.Column.SortMemberPath, d));
             // BookId is a second key so that rows with equal values in the chosen column keep a
             // stable order, in the same direction.
             vw.SortDescriptions.Add(new SortDescription("BookId", d));
@@ -417,10 +417,9 @@ namespace LParser.View
             try
             {
                 // The book id range from the filter is copied into the mark fields. Any failure,
-                // such as a null filter or a different filter type, is ignored and the fields keep
-                // their values.
-                flib.Common.mark.folder.id1 = ((BookidFilter)flib.Common.filter.bookidFilter).From.ToString();
-                flib.Common.mark.folder.id2 = ((BookidFilter)flib.Common.filter.bookidFilter).To.ToString();
+                // such as a null filter, is ignored and the fields keep their values.
+                flib.Common.mark.folder.id1 = flib.Common.filter.bookidFilter.From.ToString();
+                flib.Common.mark.folder.id2 = flib.Common.filter.bookidFilter.To.ToString();
             }
             catch { }
         }
