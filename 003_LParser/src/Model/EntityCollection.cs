@@ -71,14 +71,14 @@ namespace LParser.Model
     [AttributeUsage(AttributeTargets.Property)]
     public class DisplayStyleAttribute : System.Attribute
     {
-        private string na;
-        private double nb;
-        private HorizontalAlignment nc;
-        private bool nd;
-        private string ne;
-        private bool nf;
-        private bool ng;
-        private string nh;
+        private string header;
+        private double width;
+        private HorizontalAlignment align;
+        private bool isFormatInt;
+        private string sortPath;
+        private bool isHidden;
+        private bool isComboBox;
+        private string itemsSource;
 
         /// <summary>
         /// Defaults mean no header text, zero width, centered, no integer format, no sort path,
@@ -100,40 +100,40 @@ namespace LParser.Model
         /// </summary>
         public string Header
         {
-            get { return na; }
-            set { na=value; }
+            get { return header; }
+            set { header=value; }
         }
         /// <summary>
         /// 幅
         /// </summary>
         public double Width
         {
-            get { return nb; }
-            set { nb=value; }
+            get { return width; }
+            set { width=value; }
         }
         /// <summary>
         /// 表示（寄せ方向）
         /// </summary>
         public HorizontalAlignment Align
         {
-            get { return nc; }
-            set { nc=value; }
+            get { return align; }
+            set { align=value; }
         }
         /// <summary>
         /// 整数フォーマットにする
         /// </summary>
         public bool IsFormatInt
         {
-            get { return nd; }
-            set { nd=value; }
+            get { return isFormatInt; }
+            set { isFormatInt=value; }
         }
         /// <summary>
         /// 非表示
         /// </summary>
         public bool IsHidden
         {
-            get { return nf; }
-            set { nf=value; }
+            get { return isHidden; }
+            set { isHidden=value; }
         }
 
         /// <summary>
@@ -141,24 +141,24 @@ namespace LParser.Model
         /// </summary>
         public bool IsComboBox
         {
-            get { return ng; }
-            set { ng=value; }
+            get { return isComboBox; }
+            set { isComboBox=value; }
         }
         /// <summary>
         /// ソースパス
         /// </summary>
         public string ItemsSource
         {
-            get { return nh; }
-            set { nh=value; }
+            get { return itemsSource; }
+            set { itemsSource=value; }
         }
         /// <summary>
         /// ソートパス
         /// </summary>
         public string SortPath
         {
-            get { return ne; }
-            set { ne=value; }
+            get { return sortPath; }
+            set { sortPath=value; }
         }
     }
 
