@@ -58,11 +58,11 @@ namespace LParser.Model
         }
 
         EntityCollection Parent;
-        private List<string> mz;
+        private List<string> _datalist;
         /// <summary>
         /// データリスト
         /// </summary>
-        public List<string> datalist { get { return this.mz; } set { this.mz = value; } }
+        public List<string> datalist { get { return this._datalist; } set { this._datalist = value; } }
     }
 
     /// <summary>

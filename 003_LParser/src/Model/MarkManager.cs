@@ -20,30 +20,30 @@ namespace LParser.Model
     {
         string Dir;
         SettingFile setting;
-        MarkFolder ki;
+        MarkFolder _folder;
         public MarkFolder folder
         {
             get
             {
-                return this.ki;
+                return this._folder;
             }
 
             set
             {
-                this.ki = value;
+                this._folder = value;
             }
         }
-        MarkSequence kj;
+        MarkSequence _sequence;
         public MarkSequence sequence
         {
             get
             {
-                return this.kj;
+                return this._sequence;
             }
 
             set
             {
-                this.kj = value;
+                this._sequence = value;
             }
         }
 
@@ -115,17 +115,17 @@ namespace LParser.Model
             }
         }
         protected MarkBase(XElement sect) { setting = new SectionSetting(sect); }
-        SectionSetting kk;
+        SectionSetting _setting;
         protected SectionSetting setting
         {
             get
             {
-                return this.kk;
+                return this._setting;
             }
 
             set
             {
-                this.kk = value;
+                this._setting = value;
             }
         }
     }

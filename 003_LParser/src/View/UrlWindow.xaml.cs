@@ -49,8 +49,8 @@ namespace LParser.View
             DialogResult = true;
         }
 
-        string fz;
-        internal string Url { get { return fz; } set { fz = value; } }
+        string _url;
+        internal string Url { get { return _url; } set { _url = value; } }
 
         private string curUrl
         {
