@@ -19,24 +19,24 @@ using System.Xml.Linq;
             xml = doc;
             savePath = file;
             root = doc.Root;
-            doc.Changed += cs;
+            doc.Changed += onChanged;
         }
 
         internal void save()
         {
             // Send runs the write synchronously on the captured user-interface context; any
             // failure is swallowed, so a failed save leaves the previous file in place.
-            try { config.context.Send(ct, null); }catch(Exception){ }
+            try { config.context.Send(write, null); }catch(Exception){ }
         }
         /// <summary>
         /// Every change to the XML tree triggers a full save.
         /// </summary>
-        void cs(object c, XObjectChangeEventArgs e)
+        void onChanged(object c, XObjectChangeEventArgs e)
         {
             this.save();
         }
 
-        void ct(object c)
+        void write(object c)
         {
             xml.Save(savePath);
         }
