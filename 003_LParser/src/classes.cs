@@ -17,33 +17,33 @@ namespace LParser
         static Dictionary<string,IValueConverter> convDict;
         public static IValueConverter NullToFalse { 
 			get { 
-				return getconv("xL1d0", delegate(object value){ return value != null; }); }}
+				return getconv(nameof(NullToFalse), delegate(object value){ return value != null; }); }}
         public static IValueConverter ZeroToFalse { 
 			get { 
 				// The value must be a boxed int; null or any other type throws in the cast.
-				return getconv("MLDW7", delegate(object value){ return (int)value != 0; }); }}
+				return getconv(nameof(ZeroToFalse), delegate(object value){ return (int)value != 0; }); }}
         public static IValueConverter NotFalse { 
 			get { 
-				return getconv("zlZCw", delegate(object value){ return !(bool)value; }); }}
+				return getconv(nameof(NotFalse), delegate(object value){ return !(bool)value; }); }}
         public static IValueConverter Index { 
 			get { 
 				// Turns a zero-based index into a one-based number, so 0 displays as 1.
-				return getconv("ywi84", delegate(object value){ return (int)value + 1; }); }}
+				return getconv(nameof(Index), delegate(object value){ return (int)value + 1; }); }}
         public static IValueConverter FalseToHidden { 
 			get { 
-				return getconv("A3vrO", delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Hidden; }); }}
+				return getconv(nameof(FalseToHidden), delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Hidden; }); }}
         public static IValueConverter FalseToCollapsed { 
 			get { 
-				return getconv("aIiAl", delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
+				return getconv(nameof(FalseToCollapsed), delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
         public static IValueConverter TrueToCollapsed { 
 			get { 
-				return getconv("h7qnQ", delegate(object value){ return !(bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
+				return getconv(nameof(TrueToCollapsed), delegate(object value){ return !(bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
         public static IValueConverter ZeroToCollapsed { 
 			get { 
-				return getconv("EN2OG", delegate(object value){ return (int)value == 0 ? Visibility.Collapsed : Visibility.Visible; }); }}
+				return getconv(nameof(ZeroToCollapsed), delegate(object value){ return (int)value == 0 ? Visibility.Collapsed : Visibility.Visible; }); }}
         public static IValueConverter ToLongDate { 
 			get { 
-				return getconv("PdNo7", delegate(object value){ 
+				return getconv(nameof(ToLongDate), delegate(object value){ 
                     DateTime dat;
                     // Text that does not parse as a date, and null, both give an empty string.
                     if(DateTime.TryParse(value?.ToString(), out dat))
@@ -52,10 +52,10 @@ namespace LParser
 	            }); }}
         public static IValueConverter IntToDate { 
 			get { 
-				return getconv("doCyE",typeof(IntToDateConverter)); }}
+				return getconv(nameof(IntToDate),typeof(IntToDateConverter)); }}
         public static IValueConverter SizeToString { 
 			get { 
-				return getconv("l1csz", delegate(object value)
+				return getconv(nameof(SizeToString), delegate(object value)
 					{
 						// Unboxing requires a boxed long; a boxed int throws InvalidCastException.
 						long n =(long)value;
