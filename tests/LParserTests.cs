@@ -182,7 +182,7 @@ public class LParserJobTests
         Assert.Equal("/3", b1.SeqNum);
         Assert.Equal(("4", "Beta's"), (Book(lib, 2).SeqNum, Book(lib, 2).Title));
         Assert.Equal("", Book(lib, 3).Seq);
-        Assert.Equal("неизв.о автор:", Book(lib, 3).makeInpDict()["ARRAY"]);
+        Assert.Equal("неизв.о автор:", Book(lib, 3).makeInpDict()["AUTHOR"]);
         Assert.Equal("epub", Book(lib, 4).FileType);
     }
 

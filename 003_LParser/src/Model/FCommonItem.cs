@@ -332,7 +332,7 @@ namespace LParser.Model
 
         /// <summary>
         /// Passing "inp" leaves extPath as it was. Any other path is stored and then replaces the
-        /// computed folder in FILE:STATUS, both for this call and for later ones.
+        /// computed FOLDER field, both for this call and for later ones.
         /// </summary>
         internal string currentOutputInp(string path)
         {
@@ -358,43 +358,43 @@ namespace LParser.Model
 
 		string inp17(char separ) {
 			return makeInp(separ,
-					"ARRAY", // 0//
-					"KEYWORDS", //1//
-					"NAME", // 2//
+					"AUTHOR", // 0//
+					"GENRE", //1//
+					"TITLE", // 2//
 					"SERIES", // 3//
 					"SERNO", // 4//
-					"FILE:LIB_ID", // 5//
-					"FILE:ID", // 6//
-					"FILE:SIZE", // 7//
-					"FILE:EXT", // 8//
-					"FILE:DEL", // 9//
-					"FILE:DATE",  // 10//
-					"FILE:UPDATE", //11//
-					"FILE:STATUS", //12//
-					"FILE:GENRE", //13//
-					"FILE:RATE", // 14//
-					"FILE:VOTE", // 15//
+					"FILE", // 5//
+					"SIZE", // 6//
+					"LIBID", // 7//
+					"DEL", // 8//
+					"EXT", // 9//
+					"DATE",  // 10//
+					"INSNO", //11//
+					"FOLDER", //12//
+					"LANG", //13//
+					"LIBRATE", // 14//
+					"KEYWORDS", // 15//
 					"FILE:REV" //16//
 					);
 		}
 
 		string inp15(char separ) {
 			return makeInp(separ,
-					"ARRAY", // 0//
-					"KEYWORDS", //1//
-					"NAME", // 2//
+					"AUTHOR", // 0//
+					"GENRE", //1//
+					"TITLE", // 2//
 					"SERIES", // 3//
 					"SERNO", // 4//
-					"FILE:LIB_ID", // 5//
-					"FILE:ID", // 6//
-					"FILE:SIZE", // 7//
-					"FILE:EXT", // 8//
-					"FILE:DEL", // 9//
-					"FILE:DATE",  // 10//
-					"FILE:GENRE", //11//
-					"FILE:RATE", // 12//
-					"FILE:VOTE", // 13//
-					"FILE:UPDATE" //14//
+					"FILE", // 5//
+					"SIZE", // 6//
+					"LIBID", // 7//
+					"DEL", // 8//
+					"EXT", // 9//
+					"DATE",  // 10//
+					"LANG", //11//
+					"LIBRATE", // 12//
+					"KEYWORDS", // 13//
+					"INSNO" //14//
 					);
 		}
 
@@ -442,7 +442,7 @@ namespace LParser.Model
                     au = "неизв.о автор:";
                 }
             }
-            ret.Add("ARRAY", au);
+            ret.Add("AUTHOR", au);
             string ge = "";
             List<FGenreItem> gedata;
             if (parent.genreDict.TryGetValue(book.bid, out gedata))
@@ -458,8 +458,8 @@ namespace LParser.Model
                 }
                 ge = sb.ToString();
             }
-            ret.Add("KEYWORDS", ge);
-            ret.Add("NAME", Title);
+            ret.Add("GENRE", ge);
+            ret.Add("TITLE", Title);
             string se = "";
             // In First mode only the head of the ordered list is exported. Otherwise all series
             // are joined.
@@ -509,23 +509,23 @@ namespace LParser.Model
             
             ret.Add("SERNO", sn);
             string libId = BookId.ToString();
-            ret.Add("FILE:LIB_ID", libId);
-            ret.Add("FILE:ID", FileSize.ToString());
-            ret.Add("FILE:SIZE", BookId.ToString());
-            ret.Add("FILE:EXT", book.Deleted.ToString());
+            ret.Add("FILE", libId);
+            ret.Add("SIZE", FileSize.ToString());
+            ret.Add("LIBID", BookId.ToString());
+            ret.Add("DEL", book.Deleted.ToString());
             string ext = FileType;
-            ret.Add("FILE:DEL", ext);
-            ret.Add("FILE:DATE", Time);
+            ret.Add("EXT", ext);
+            ret.Add("DATE", Time);
             int? insno = INSNO;
             if (insno != null)
             {
                 // When INSNO is null the field stays empty but is still emitted, so the number of
                 // fields in the line stays fixed.
-                ret.Add("FILE:UPDATE", INSNO.ToString());
+                ret.Add("INSNO", INSNO.ToString());
             }
             else
             {
-                ret.Add("FILE:UPDATE", "");
+                ret.Add("INSNO", "");
             }
             string uflderFile = "";
             // The folder is computed from the configured rule only for source-version rows with no
@@ -565,16 +565,16 @@ namespace LParser.Model
                     uflderFile = extPath;
                 }
             }
-            ret.Add("FILE:STATUS", uflderFile);
-            ret.Add("FILE:GENRE", Lang);
+            ret.Add("FOLDER", uflderFile);
+            ret.Add("LANG", Lang);
             string rate = "";
             FRateItem r;
             if (parent.rateDict.TryGetValue(book.bid, out r))
             {
                 rate = r.Inp.ToString();
             }
-            ret.Add("FILE:RATE", rate);
-            ret.Add("FILE:VOTE", Keywords);
+            ret.Add("LIBRATE", rate);
+            ret.Add("KEYWORDS", Keywords);
             // This key exists only so the inp17 layout has its last field. It is always empty.
             ret.Add("FILE:REV", "");
             return ret;
