@@ -101,16 +101,16 @@ namespace LParser.Model
         public long FitSize 
             {
             get { return this.fitsize; }
-            set { this.fitsize = value; this.SetProperty("FitSFH"); }
+            set { this.fitsize = value; this.SetProperty("FitSizeShown"); }
             }
         public long FitSizeZip 
             {
             get { return this.fitsizezip; }
-            set { this.fitsizezip = value; this.SetProperty("FitSFHT"); }
+            set { this.fitsizezip = value; this.SetProperty("FitSizeZipShown"); }
             }
         /// <summary>The chosen books' size and estimated zip size, announced once a count is done.</summary>
-        public long FitSFH => FitSize;
-        public long FitSFHT => FitSizeZip;
+        public long FitSizeShown => FitSize;
+        public long FitSizeZipShown => FitSizeZip;
         private void countFit()
             {
             Stopwatch stw = Stopwatch.StartNew();
@@ -164,8 +164,8 @@ namespace LParser.Model
                     }
                 }
             this.SetProperty("TabHeader");
-            this.SetProperty("FitSFH");
-            this.SetProperty("FitSFHT");
+            this.SetProperty("FitSizeShown");
+            this.SetProperty("FitSizeZipShown");
             stw.Stop();
             return ;
             }
