@@ -527,7 +527,7 @@ namespace LParser.Model
             {
                 ret.Add("INSNO", "");
             }
-            string uflderFile = "";
+            string folder = "";
             // The folder is computed from the configured rule only for source-version rows with no
             // path stored. Other rows get the stored path, or "undefined" if there is none.
             if (inpxStatus == InpxStatus.sourceVersion && extPath == null)
@@ -537,35 +537,35 @@ namespace LParser.Model
                 {
                     // With prefix "a", id1 1, separator "-", id2 2 and an empty suffix, the folder
                     // is "a1-2".
-                    uflderFile = fol.Path;
+                    folder = fol.Path;
                 }
                 else if (fol.State == MarkFolderState.time)
                 {
                     // Backslashes in the date are turned into forward slashes so the date reads as
                     // a folder path.
                     string path = Time.Replace(@"\", "/") + fol.suffixTime;
-                    uflderFile = path;
+                    folder = path;
                 }
                 else if (fol.State == MarkFolderState.shorttime)
                 {
                     // This keeps the first 7 characters of the date. A Time shorter than 7
                     // characters makes Substring throw.
                     string path = Time.Replace(@"\", "/").Substring(0, 7) + fol.suffixShortTime;
-                    uflderFile = path;
+                    folder = path;
                 }
             }
             else
             {
                 if (extPath == null)
                 {
-                    uflderFile = "undefined";
+                    folder = "undefined";
                 }
                 else
                 {
-                    uflderFile = extPath;
+                    folder = extPath;
                 }
             }
-            ret.Add("FOLDER", uflderFile);
+            ret.Add("FOLDER", folder);
             ret.Add("LANG", Lang);
             string rate = "";
             FRateItem r;

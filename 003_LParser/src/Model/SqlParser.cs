@@ -21,8 +21,8 @@ namespace LParser.Model {
                 if(fileName.EndsWith(".gz",StringComparison.OrdinalIgnoreCase)) {
                     var stream=new StreamReader(new GZipStream(File.OpenRead(fileName),CompressionMode.Decompress));
                     var list=new List<string>(300);
-                    string root;
-                    while((root=stream.ReadLine())!=null) list.Add(root);
+                    string line;
+                    while((line=stream.ReadLine())!=null) list.Add(line);
                     enumerable=list;
                 }else enumerable=File.ReadAllLines(fileName);                 
                 foreach(var curline in enumerable){

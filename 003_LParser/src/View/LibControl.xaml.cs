@@ -88,7 +88,7 @@ namespace LParser.View
         private Librusec flib;
         private DataGridColumn currentSortColumn;
         private Help help;
-        private TabBase selectetTab => tabs.SelectedItem is FrameworkElement fe ? fe.DataContext as TabBase : null;
+        private TabBase selectedTab => tabs.SelectedItem is FrameworkElement fe ? fe.DataContext as TabBase : null;
         public LibControl()
         {
             initCommand();
@@ -202,8 +202,8 @@ namespace LParser.View
         {
             UrlWindow o = new UrlWindow();
             o.Owner = Application.Current.MainWindow;
-            o.Url = selectetTab.Url;
-            if (o.ShowDialog().Value) selectetTab.Url = o.Url;
+            o.Url = selectedTab.Url;
+            if (o.ShowDialog().Value) selectedTab.Url = o.Url;
         }
         void sequence()
         {
