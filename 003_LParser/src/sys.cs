@@ -208,8 +208,7 @@ namespace LParser
         }
         public static string IntToDate(int dat)
         {
-            string s = "";
-            s = dat.ToString();
+            string s = dat.ToString();
             if (s.Length > 4)
             {
                 s = s.Insert(4, "-");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 
 namespace LParser.Model 
     {
@@ -60,8 +59,7 @@ namespace LParser.Model
             List<FCommonItem> list = new List<FCommonItem>(booksList.Count);
             foreach (var vitem in booksList)
                 {
-                FCommonItem itnew = new FCommonItem(this,vitem);
-                list.Add(itnew);
+                list.Add(new FCommonItem(this,vitem));
                 }
             Items=list;
             countFit();
@@ -113,7 +111,6 @@ namespace LParser.Model
         public long FitSizeZipShown => FitSizeZip;
         private void countFit()
             {
-            Stopwatch stw = Stopwatch.StartNew();
             // Totals are zeroed and published before the null check, so a cleared catalogue shows
             // zero chosen books.
             this.IsFit = 0;
@@ -166,7 +163,6 @@ namespace LParser.Model
             this.SetProperty("TabHeader");
             this.SetProperty("FitSizeShown");
             this.SetProperty("FitSizeZipShown");
-            stw.Stop();
             return ;
             }
         internal string saveInpFileName()
@@ -199,8 +195,7 @@ namespace LParser.Model
             for (int i = 0; i < list.Count; i++)
                 {
                 // Export indexes are 1-based and follow the BookId order, not catalogue order.
-                FInpItem itItemN = new FInpItem { item = list[i], index = i + 1 };
-                result.Add(itItemN);
+                result.Add(new FInpItem { item = list[i], index = i + 1 });
                 }
             return result;
             }

@@ -508,13 +508,11 @@ namespace LParser.Model
             }
             
             ret.Add("SERNO", sn);
-            string libId = BookId.ToString();
-            ret.Add("FILE", libId);
+            ret.Add("FILE", BookId.ToString());
             ret.Add("SIZE", FileSize.ToString());
             ret.Add("LIBID", BookId.ToString());
             ret.Add("DEL", book.Deleted.ToString());
-            string ext = FileType;
-            ret.Add("EXT", ext);
+            ret.Add("EXT", FileType);
             ret.Add("DATE", Time);
             int? insno = INSNO;
             if (insno != null)
@@ -543,15 +541,13 @@ namespace LParser.Model
                 {
                     // Backslashes in the date are turned into forward slashes so the date reads as
                     // a folder path.
-                    string path = Time.Replace(@"\", "/") + fol.suffixTime;
-                    folder = path;
+                    folder = Time.Replace(@"\", "/") + fol.suffixTime;
                 }
                 else if (fol.State == MarkFolderState.shorttime)
                 {
                     // This keeps the first 7 characters of the date. A Time shorter than 7
                     // characters makes Substring throw.
-                    string path = Time.Replace(@"\", "/").Substring(0, 7) + fol.suffixShortTime;
-                    folder = path;
+                    folder = Time.Replace(@"\", "/").Substring(0, 7) + fol.suffixShortTime;
                 }
             }
             else
@@ -596,8 +592,7 @@ namespace LParser.Model
             {
                 // The name is the book id plus its file type, so id 123 with type fb2 gives
                 // "123.fb2".
-                string ret = BookId.ToString() + "." + FileType;
-                return ret;
+                return BookId.ToString() + "." + FileType;
             }
         }
     }

@@ -78,8 +78,7 @@ namespace LParser.Model
 			for (index = 0; index < priorityList.Count; index++)
 			{
 				FSeqNameItem fSeqItem = priorityList[index];
-				int value = fSeqItem.Priority;
-				fSeqItem.Priority = value + 1;
+				fSeqItem.Priority = fSeqItem.Priority + 1;
 			}
 		}
 

@@ -209,9 +209,8 @@ namespace LParser.View
         {
             SeqManager o = new SeqManager();
             o.seq = flib.Common.seqPriority;
-            SeqManager w = o;
             FCommonItem x = this.commonDG?.SelectedItem as FCommonItem;
-            w.currentSelected = x?.SeqPriorList?.Select(i => i.SeqNameItem);
+            o.currentSelected = x?.SeqPriorList?.Select(i => i.SeqNameItem);
             // The dialog edits seqPriority in place. The grid refresh runs however the dialog was
             // closed.
             o.ShowDialog();

@@ -56,8 +56,7 @@ namespace LParser.View
         {
             get
             {
-                string hb = urlBox.Text?.TrimEnd(new char[] { '\\', '/' }).Trim();
-                return hb;
+                return urlBox.Text?.TrimEnd(new char[] { '\\', '/' }).Trim();
             }
         }
 
@@ -77,8 +76,7 @@ namespace LParser.View
                 if (String.Compare(url.Scheme, "http", true) != 0)
                     return false;
 
-                string filename = curUrl;
-                filename = System.IO.Path.GetFileName(filename);
+                string filename = System.IO.Path.GetFileName(curUrl);
                 if (string.IsNullOrWhiteSpace(filename)) return false;
                 else fileBox.Text = filename;
             }
