@@ -47,7 +47,7 @@ namespace LParser
                     DateTime dat;
                     // Text that does not parse as a date, and null, both give an empty string.
                     if(DateTime.TryParse(value?.ToString(), out dat))
-                        return "" +dat.ToLongDateString()+ "";
+                        return dat.ToLongDateString();
                     return "";
 	            }); }}
         public static IValueConverter IntToDate { 

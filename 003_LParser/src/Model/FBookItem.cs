@@ -55,7 +55,7 @@ namespace LParser.Model
             if (String.IsNullOrWhiteSpace(FileType)) _fileType = "epub";
             // An empty deleted field counts as '0', not deleted; only the first character of a
             // longer value is kept.
-            _deleted = System.Convert.ToChar(data[10] == "" ? '0' : data[10][0]);
+            _deleted = data[10] == "" ? '0' : data[10][0];
             _keywords = data[13];
             // The date is parsed last so a bad or short date leaves _timeInt at 0 without losing
             // the fields already set.
