@@ -213,9 +213,9 @@ public class LParserJobTests
         }
         Assert.Equal(new[] { 3, 4 }, run(() => { f.filetypeFilter.IsMarked = true; f.filetypeFilter.NonFb2 = true; }));
         Assert.Equal(new[] { 2 }, run(() => { f.langFilter.IsMarked = true; f.langFilter.En = true; }));
-        Assert.Equal((1, 2000L, 420L), (c.IsFit, c.FitSize, c.FitSizeZip));
+        Assert.Equal((1, 2000L, 420L), (c.FitCount, c.FitSize, c.FitSizeZip));
         c.cancelFilter();
-        Assert.Equal(4, c.IsFit);
+        Assert.Equal(4, c.FitCount);
         Assert.True(new FilterManager(lib.Common.Dir as string).langFilter.En);
     }
 
@@ -225,9 +225,9 @@ public class LParserJobTests
         var c = Build().Common;
         var items = c.Items.ToList();
         c.changeFit(items.Take(2));
-        Assert.Equal((2, 3000L, 630L), (c.IsFit, c.FitSize, c.FitSizeZip));
+        Assert.Equal((2, 3000L, 630L), (c.FitCount, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Skip(1), true);
-        Assert.Equal((4, 10000L, 6930L), (c.IsFit, c.FitSize, c.FitSizeZip));
+        Assert.Equal((4, 10000L, 6930L), (c.FitCount, c.FitSize, c.FitSizeZip));
         c.changeFit(items.Take(1));
         c.changeFit(items.Skip(3), false);
         Assert.Equal(new[] { 2, 3 }, items.Where(i => i.IsFit).Select(i => i.BookId));

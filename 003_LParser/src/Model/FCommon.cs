@@ -86,13 +86,13 @@ namespace LParser.Model
                 }
             countFit();
             }
-        int isfit;
-        public int IsFit 
+        int fitcount;
+        public int FitCount 
             {
-            get {return this.isfit;}
+            get {return this.fitcount;}
             // Changing the count raises TabHeader so the header binding refreshes with the new
             // total.
-            set { this.isfit= value; this.SetProperty("TabHeader"); }
+            set { this.fitcount= value; this.SetProperty("TabHeader"); }
             }
         long fitsize;
         long fitsizezip;
@@ -113,7 +113,7 @@ namespace LParser.Model
             {
             // Totals are zeroed and published before the null check, so a cleared catalogue shows
             // zero chosen books.
-            this.IsFit = 0;
+            this.FitCount = 0;
             this.FitSize = 0;
             this.FitSizeZip = 0;
             if (Items == null)
@@ -124,7 +124,7 @@ namespace LParser.Model
                     {
                     // Increments the backing fields directly, so each property raises its change
                     // notification once at the end rather than once per counted book.
-                    this.isfit++;
+                    this.fitcount++;
                     long size = item.FileSize;
                     this.fitsize += size;
                     int koef;

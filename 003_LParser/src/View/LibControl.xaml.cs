@@ -44,7 +44,7 @@ namespace LParser.View
             sequenceCommand = new RelayCommand(sequence, () => flib != null && !flib.IsParsing && flib.Common != null && flib.Common.seqPriority != null);
             // This overload takes the menu parameter, which makeInp decodes, and it is enabled
             // only while at least one book is marked.
-            inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.IsFit > 0);
+            inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.FitCount > 0);
         }
 
         private void parse()
