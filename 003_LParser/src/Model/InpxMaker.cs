@@ -168,12 +168,12 @@ namespace LParser.Model
             }
         }
 
-        private void addinp(bool isrootzip, string fullpatn, List<FInpItem> list)
+        private void addinp(bool isrootzip, string fullpath, List<FInpItem> list)
         {
             if (list == null || list.Count == 0)
                 return;
 
-            string entryname = sys.TrimSeparator(fullpatn.Substring(path.Length));
+            string entryname = sys.TrimSeparator(fullpath.Substring(path.Length));
 
             string InpFileName = null;
 
@@ -483,8 +483,8 @@ namespace LParser.Model
         public string SavePath { get { return savepath; } set { savepath = value; SetProperty(); } }
         private string savepath;
 
-        public bool IsUpdating { get { return isfinished; } set { isfinished = value; SetProperty(); } }
-        private bool isfinished;
+        public bool IsUpdating { get { return isupdating; } set { isupdating = value; SetProperty(); } }
+        private bool isupdating;
 
         public string Time { get { return time; } set { time = value; SetProperty(); } }
         private string time;
