@@ -6,8 +6,8 @@ using System.Xml.Linq;
 
     internal partial class SettingFile: SectionSetting
     {
-        object xml;
-        object savePath;
+        XDocument xml;
+        string savePath;
 
         /// <summary>
         /// Loads the settings file, or starts an empty one, and saves it on every change.
@@ -19,26 +19,26 @@ using System.Xml.Linq;
             xml = doc;
             savePath = file;
             root = doc.Root;
-            doc.Changed += cs;
+            doc.Changed += onChanged;
         }
 
         internal void save()
         {
             // Send runs the write synchronously on the captured user-interface context; any
             // failure is swallowed, so a failed save leaves the previous file in place.
-            try { config.context.Send(ct, null); }catch(Exception){ }
+            try { config.context.Send(write, null); }catch(Exception){ }
         }
         /// <summary>
         /// Every change to the XML tree triggers a full save.
         /// </summary>
-        void cs(object c, XObjectChangeEventArgs e)
+        void onChanged(object c, XObjectChangeEventArgs e)
         {
             this.save();
         }
 
-        void ct(object c)
+        void write(object c)
         {
-            ((XDocument)xml).Save((string)savePath);
+            xml.Save(savePath);
         }
     }
 }

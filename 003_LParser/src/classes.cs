@@ -17,45 +17,45 @@ namespace LParser
         static Dictionary<string,IValueConverter> convDict;
         public static IValueConverter NullToFalse { 
 			get { 
-				return getconv("xL1d0", delegate(object value){ return value != null; }); }}
+				return getconv(nameof(NullToFalse), delegate(object value){ return value != null; }); }}
         public static IValueConverter ZeroToFalse { 
 			get { 
 				// The value must be a boxed int; null or any other type throws in the cast.
-				return getconv("MLDW7", delegate(object value){ return (int)value != 0; }); }}
+				return getconv(nameof(ZeroToFalse), delegate(object value){ return (int)value != 0; }); }}
         public static IValueConverter NotFalse { 
 			get { 
-				return getconv("zlZCw", delegate(object value){ return !(bool)value; }); }}
+				return getconv(nameof(NotFalse), delegate(object value){ return !(bool)value; }); }}
         public static IValueConverter Index { 
 			get { 
 				// Turns a zero-based index into a one-based number, so 0 displays as 1.
-				return getconv("ywi84", delegate(object value){ return (int)value + 1; }); }}
+				return getconv(nameof(Index), delegate(object value){ return (int)value + 1; }); }}
         public static IValueConverter FalseToHidden { 
 			get { 
-				return getconv("A3vrO", delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Hidden; }); }}
+				return getconv(nameof(FalseToHidden), delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Hidden; }); }}
         public static IValueConverter FalseToCollapsed { 
 			get { 
-				return getconv("aIiAl", delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
+				return getconv(nameof(FalseToCollapsed), delegate(object value){ return (bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
         public static IValueConverter TrueToCollapsed { 
 			get { 
-				return getconv("h7qnQ", delegate(object value){ return !(bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
+				return getconv(nameof(TrueToCollapsed), delegate(object value){ return !(bool)value ? Visibility.Visible : Visibility.Collapsed; }); }}
         public static IValueConverter ZeroToCollapsed { 
 			get { 
-				return getconv("EN2OG", delegate(object value){ return (int)value == 0 ? Visibility.Collapsed : Visibility.Visible; }); }}
+				return getconv(nameof(ZeroToCollapsed), delegate(object value){ return (int)value == 0 ? Visibility.Collapsed : Visibility.Visible; }); }}
         public static IValueConverter ToLongDate { 
 			get { 
-				return getconv("PdNo7", delegate(object value){ 
+				return getconv(nameof(ToLongDate), delegate(object value){ 
                     DateTime dat;
                     // Text that does not parse as a date, and null, both give an empty string.
                     if(DateTime.TryParse(value?.ToString(), out dat))
-                        return "" +dat.ToLongDateString()+ "";
+                        return dat.ToLongDateString();
                     return "";
 	            }); }}
         public static IValueConverter IntToDate { 
 			get { 
-				return (IValueConverter)getconv("doCyE",typeof(IntToDateConverter)); }}
+				return getconv(nameof(IntToDate),typeof(IntToDateConverter)); }}
         public static IValueConverter SizeToString { 
 			get { 
-				return getconv("l1csz", delegate(object value)
+				return getconv(nameof(SizeToString), delegate(object value)
 					{
 						// Unboxing requires a boxed long; a boxed int throws InvalidCastException.
 						long n =(long)value;
@@ -83,27 +83,26 @@ namespace LParser
 	        /// </summary>
 	        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) { return null; }
 		}
-        static IValueConverter getconv(object name,Func<object,object> func)
+        static IValueConverter getconv(string name,Func<object,object> func)
         {
             IValueConverter conv;
-            // The key is cast to string, so a non-string name throws InvalidCastException; the
-            // first delegate registered under a key is kept and later ones are ignored.
-            if (!convDict.TryGetValue((string)name, out conv))
+            // The first delegate registered under a key is kept and later ones are ignored.
+            if (!convDict.TryGetValue(name, out conv))
             {
                 conv = new converter(func);
-                convDict.Add((string)name, conv);
+                convDict.Add(name, conv);
             }
             return conv;
         }
-        static IValueConverter getconv(object name,Type type)
+        static IValueConverter getconv(string name,Type type)
         {
             IValueConverter conv;
-            if (!convDict.TryGetValue((string)name, out conv))
+            if (!convDict.TryGetValue(name, out conv))
             {
                 // The type must have a public parameterless constructor; a type that is not an
                 // IValueConverter is cached as null.
                 conv = Activator.CreateInstance(type) as IValueConverter;
-                convDict.Add((string)name, conv);
+                convDict.Add(name, conv);
             }
             return conv;
         }
@@ -121,7 +120,7 @@ namespace LParser
 
     internal static class network
     {
-        static object timer;
+        static Timer timer;
         public static Nullable<bool> IsConnected;
         public static Action<bool> OnInternet;
         [System.Runtime.InteropServices.DllImport("wininet.dll")]
@@ -154,7 +153,7 @@ namespace LParser
         }
         public static void Close()
         {
-            ((Timer)timer).Dispose();
+            timer.Dispose();
         }
 
 	}

@@ -22,7 +22,7 @@ namespace LParser.Model
             // each call is a linear scan and returns -1 when the item is absent.
             return this.IndexOf(item);
         }
-        object Parent;
+        TabBase Parent;
         internal EntityCollection(TabBase parent) { Parent = parent; }
     }
 
@@ -51,18 +51,18 @@ namespace LParser.Model
         public override string ToString()
         {
             // Shown as the 1-based position in the parent list plus the first field, e.g. index 2
-            // with first field "abc" gives "3: abc ...". Needs at least one field, and Parent must
-            // be the EntityCollection that holds this item; otherwise the cast or the index access
-            // throws. An item not in its parent gives "0: ...".
-            return (((EntityCollection)Parent).getIndex(this) + 1).ToString() + ": " + (datalist[0].ToString()) + " ...";
+            // with first field "abc" gives "3: abc ...". Needs at least one field and a Parent;
+            // otherwise the index access or the lookup throws. An item not in its parent gives
+            // "0: ...".
+            return (Parent.getIndex(this) + 1).ToString() + ": " + (datalist[0].ToString()) + " ...";
         }
 
-        object Parent;
-        private List<string> mz;
+        EntityCollection Parent;
+        private List<string> _datalist;
         /// <summary>
         /// データリスト
         /// </summary>
-        public List<string> datalist { get { return this.mz; } set { this.mz = value; } }
+        public List<string> datalist { get { return this._datalist; } set { this._datalist = value; } }
     }
 
     /// <summary>
@@ -71,14 +71,14 @@ namespace LParser.Model
     [AttributeUsage(AttributeTargets.Property)]
     public class DisplayStyleAttribute : System.Attribute
     {
-        private string na;
-        private double nb;
-        private HorizontalAlignment nc;
-        private bool nd;
-        private string ne;
-        private bool nf;
-        private bool ng;
-        private string nh;
+        private string header;
+        private double width;
+        private HorizontalAlignment align;
+        private bool isFormatInt;
+        private string sortPath;
+        private bool isHidden;
+        private bool isComboBox;
+        private string itemsSource;
 
         /// <summary>
         /// Defaults mean no header text, zero width, centered, no integer format, no sort path,
@@ -100,40 +100,40 @@ namespace LParser.Model
         /// </summary>
         public string Header
         {
-            get { return na; }
-            set { na=value; }
+            get { return header; }
+            set { header=value; }
         }
         /// <summary>
         /// 幅
         /// </summary>
         public double Width
         {
-            get { return nb; }
-            set { nb=value; }
+            get { return width; }
+            set { width=value; }
         }
         /// <summary>
         /// 表示（寄せ方向）
         /// </summary>
         public HorizontalAlignment Align
         {
-            get { return nc; }
-            set { nc=value; }
+            get { return align; }
+            set { align=value; }
         }
         /// <summary>
         /// 整数フォーマットにする
         /// </summary>
         public bool IsFormatInt
         {
-            get { return nd; }
-            set { nd=value; }
+            get { return isFormatInt; }
+            set { isFormatInt=value; }
         }
         /// <summary>
         /// 非表示
         /// </summary>
         public bool IsHidden
         {
-            get { return nf; }
-            set { nf=value; }
+            get { return isHidden; }
+            set { isHidden=value; }
         }
 
         /// <summary>
@@ -141,24 +141,24 @@ namespace LParser.Model
         /// </summary>
         public bool IsComboBox
         {
-            get { return ng; }
-            set { ng=value; }
+            get { return isComboBox; }
+            set { isComboBox=value; }
         }
         /// <summary>
         /// ソースパス
         /// </summary>
         public string ItemsSource
         {
-            get { return nh; }
-            set { nh=value; }
+            get { return itemsSource; }
+            set { itemsSource=value; }
         }
         /// <summary>
         /// ソートパス
         /// </summary>
         public string SortPath
         {
-            get { return ne; }
-            set { ne=value; }
+            get { return sortPath; }
+            set { sortPath=value; }
         }
     }
 

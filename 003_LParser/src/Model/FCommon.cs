@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 
 namespace LParser.Model 
     {
@@ -27,7 +26,7 @@ namespace LParser.Model
                 }
             }
                 
-        internal object Dir = null;
+        internal string Dir = null;
         internal Action PriorityChanged=null;
         internal List<FBookItem> booksList=null;
         internal SortedDictionary<int,List<FAvtorItem> > avtorDict=null;
@@ -55,14 +54,12 @@ namespace LParser.Model
             }
         internal void endParse()
             {
-            // Needs seqNameDict and booksList to be filled by the parse before this runs, and Dir
-            // to hold a string or null.
-            seqPriority = new SequencePriority((string)Dir, seqNameDict.Values) { parent = this };
+            // Needs seqNameDict and booksList to be filled by the parse before this runs.
+            seqPriority = new SequencePriority(Dir, seqNameDict.Values) { parent = this };
             List<FCommonItem> list = new List<FCommonItem>(booksList.Count);
             foreach (var vitem in booksList)
                 {
-                FCommonItem itnew = new FCommonItem(this,vitem);
-                list.Add(itnew);
+                list.Add(new FCommonItem(this,vitem));
                 }
             Items=list;
             countFit();
@@ -89,35 +86,34 @@ namespace LParser.Model
                 }
             countFit();
             }
-        int isfit;
-        public int IsFit 
+        int fitcount;
+        public int FitCount 
             {
-            get {return this.isfit;}
+            get {return this.fitcount;}
             // Changing the count raises TabHeader so the header binding refreshes with the new
             // total.
-            set { this.isfit= value; this.SetProperty("TabHeader"); }
+            set { this.fitcount= value; this.SetProperty("TabHeader"); }
             }
         long fitsize;
         long fitsizezip;
         public long FitSize 
             {
             get { return this.fitsize; }
-            set { this.fitsize = value; this.SetProperty("FitSFH"); }
+            set { this.fitsize = value; this.SetProperty("FitSizeShown"); }
             }
         public long FitSizeZip 
             {
             get { return this.fitsizezip; }
-            set { this.fitsizezip = value; this.SetProperty("FitSFHT"); }
+            set { this.fitsizezip = value; this.SetProperty("FitSizeZipShown"); }
             }
         /// <summary>The chosen books' size and estimated zip size, announced once a count is done.</summary>
-        public long FitSFH => FitSize;
-        public long FitSFHT => FitSizeZip;
+        public long FitSizeShown => FitSize;
+        public long FitSizeZipShown => FitSizeZip;
         private void countFit()
             {
-            Stopwatch stw = Stopwatch.StartNew();
             // Totals are zeroed and published before the null check, so a cleared catalogue shows
             // zero chosen books.
-            this.IsFit = 0;
+            this.FitCount = 0;
             this.FitSize = 0;
             this.FitSizeZip = 0;
             if (Items == null)
@@ -128,7 +124,7 @@ namespace LParser.Model
                     {
                     // Increments the backing fields directly, so each property raises its change
                     // notification once at the end rather than once per counted book.
-                    this.isfit++;
+                    this.fitcount++;
                     long size = item.FileSize;
                     this.fitsize += size;
                     int koef;
@@ -165,9 +161,8 @@ namespace LParser.Model
                     }
                 }
             this.SetProperty("TabHeader");
-            this.SetProperty("FitSFH");
-            this.SetProperty("FitSFHT");
-            stw.Stop();
+            this.SetProperty("FitSizeShown");
+            this.SetProperty("FitSizeZipShown");
             return ;
             }
         internal string saveInpFileName()
@@ -200,8 +195,7 @@ namespace LParser.Model
             for (int i = 0; i < list.Count; i++)
                 {
                 // Export indexes are 1-based and follow the BookId order, not catalogue order.
-                FInpItem itItemN = new FInpItem { item = list[i], index = i + 1 };
-                result.Add(itItemN);
+                result.Add(new FInpItem { item = list[i], index = i + 1 });
                 }
             return result;
             }

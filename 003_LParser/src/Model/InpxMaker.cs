@@ -168,12 +168,12 @@ namespace LParser.Model
             }
         }
 
-        private void addinp(bool isrootzip, string fullpatn, List<FInpItem> list)
+        private void addinp(bool isrootzip, string fullpath, List<FInpItem> list)
         {
             if (list == null || list.Count == 0)
                 return;
 
-            string entryname = sys.TrimSeparator(fullpatn.Substring(path.Length));
+            string entryname = sys.TrimSeparator(fullpath.Substring(path.Length));
 
             string InpFileName = null;
 
@@ -272,7 +272,7 @@ namespace LParser.Model
             if (type == InpType.zip)
                 return;
 
-            FCommonItem fcom = (FCommonItem)fitem.item;
+            FCommonItem fcom = fitem.item;
             // For plain files INSNO stays 0, and it also falls back to 0 when the archive cannot
             // be read or holds no matching entry.
             fcom.INSNO = 0;
@@ -364,7 +364,7 @@ namespace LParser.Model
                         {
                             foldername = foldername + "\\";
                         }
-                        sb.AppendLine(((FCommonItem)fitem.item).currentOutputInp(foldername));
+                        sb.AppendLine(fitem.item.currentOutputInp(foldername));
                         count++;
                     }
                     if (sb.Length > 0)
@@ -483,8 +483,8 @@ namespace LParser.Model
         public string SavePath { get { return savepath; } set { savepath = value; SetProperty(); } }
         private string savepath;
 
-        public bool IsUpdating { get { return isfinished; } set { isfinished = value; SetProperty(); } }
-        private bool isfinished;
+        public bool IsUpdating { get { return isupdating; } set { isupdating = value; SetProperty(); } }
+        private bool isupdating;
 
         public string Time { get { return time; } set { time = value; SetProperty(); } }
         private string time;

@@ -10,7 +10,7 @@ namespace LParser.Model
         /// <summary>
         /// Родительский объект - FCommon
         /// </summary>
-        internal object parent;
+        internal FCommon parent;
         /// <summary>
         /// Файл директории со списком серий. Каждая строка в нём - имя серии
         /// </summary>
@@ -78,8 +78,7 @@ namespace LParser.Model
 			for (index = 0; index < priorityList.Count; index++)
 			{
 				FSeqNameItem fSeqItem = priorityList[index];
-				int value = fSeqItem.Priority;
-				fSeqItem.Priority = value + 1;
+				fSeqItem.Priority = fSeqItem.Priority + 1;
 			}
 		}
 
@@ -127,7 +126,7 @@ namespace LParser.Model
                 SeqNameManagerItem manager = new SeqNameManagerItem();
                 manager.nameitem = item;
                 // Series missing from bookInSeqDict keep a book count of 0.
-                if (((FCommon)parent).bookInSeqDict.TryGetValue(item.sid, out int b))
+                if (parent.bookInSeqDict.TryGetValue(item.sid, out int b))
                 {
                     manager.books = b;
                 }

@@ -44,7 +44,7 @@ namespace LParser.View
             sequenceCommand = new RelayCommand(sequence, () => flib != null && !flib.IsParsing && flib.Common != null && flib.Common.seqPriority != null);
             // This overload takes the menu parameter, which makeInp decodes, and it is enabled
             // only while at least one book is marked.
-            inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.IsFit > 0);
+            inpxCommand = new RelayCommand(makeInp, c => flib != null && !flib.IsParsing && !flib.IsUpdating && flib.Common != null && flib.Common.FitCount > 0);
         }
 
         private void parse()
@@ -88,7 +88,7 @@ namespace LParser.View
         private Librusec flib;
         private DataGridColumn currentSortColumn;
         private Help help;
-        private TabBase selectetTab => tabs.SelectedItem is FrameworkElement fe ? fe.DataContext as TabBase : null;
+        private TabBase selectedTab => tabs.SelectedItem is FrameworkElement fe ? fe.DataContext as TabBase : null;
         public LibControl()
         {
             initCommand();
@@ -133,7 +133,7 @@ namespace LParser.View
             {
                 // Columns are keyed by SortMemberPath, so a column without one is neither saved
                 // nor restored.
-                string s = c.SortMemberPath as string;
+                string s = c.SortMemberPath;
                 if (!string.IsNullOrWhiteSpace(s))
                 {
                     SectionSetting sectionPart = new SectionSetting(sectionView.section(s));
@@ -164,10 +164,10 @@ namespace LParser.View
                     {
                         case 0: break;
                         case 1:
-                            ((FCommon)flib.Common).changeFit(books);
+                            flib.Common.changeFit(books);
                             break;
                         default:
-                            ((FCommon)flib.Common).changeFit(books, true);
+                            flib.Common.changeFit(books, true);
                             break;
                     }
                     break;
@@ -175,13 +175,13 @@ namespace LParser.View
                     books = commonDG.SelectedItems.OfType<FCommonItem>().ToArray();
                     num = books.Count();
                     if (num > 0)
-                        ((FCommon)flib.Common).changeFit(books, true);
+                        flib.Common.changeFit(books, true);
                     break;
                 case Key.Delete: 
                     books = commonDG.SelectedItems.OfType<FCommonItem>().ToArray();
                     num = books.Count();
                     if (num > 0)
-                        ((FCommon)flib.Common).changeFit(books, false);
+                        flib.Common.changeFit(books, false);
                     break;
 
                 case Key.F1:
@@ -193,34 +193,33 @@ namespace LParser.View
         {
             var box = (CheckBox)sender;
             if (box.DataContext is FCommonItem book)
-                ((FCommon)flib.Common).changeFit(new[] { book });
+                flib.Common.changeFit(new[] { book });
             else
-                ((FCommon)flib.Common).changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
+                flib.Common.changeFit(commonDG.Items.OfType<FCommonItem>().ToArray(), box.IsChecked == true);
         }
 
         private void urlClick()
         {
             UrlWindow o = new UrlWindow();
             o.Owner = Application.Current.MainWindow;
-            o.Url = selectetTab.Url;
-            if (o.ShowDialog().Value) selectetTab.Url = o.Url;
+            o.Url = selectedTab.Url;
+            if (o.ShowDialog().Value) selectedTab.Url = o.Url;
         }
         void sequence()
         {
             SeqManager o = new SeqManager();
             o.seq = flib.Common.seqPriority;
-            SeqManager w = o;
             FCommonItem x = this.commonDG?.SelectedItem as FCommonItem;
-            w.currentSelected = x?.SeqPriorList?.Select(i => i.SeqNameItem);
+            o.currentSelected = x?.SeqPriorList?.Select(i => i.SeqNameItem);
             // The dialog edits seqPriority in place. The grid refresh runs however the dialog was
             // closed.
             o.ShowDialog();
-            ((FCommon)flib.Common).PriorityChanged();
+            flib.Common.PriorityChanged();
             
         }
         void makeInp(object param)
         {
-            var p = ((LParser.Model.FCommon)flib.Common);
+            var p = flib.Common;
             // The parameter packs two choices: 0, 1, 4 and 6 select inp17 and any other value
             // selects inp15. 0 and 2 select Full, 4 and 5 working, 6 sourceVersion and the rest
             // Search. For example, 3 means inp15 with Search.
@@ -349,7 +348,7 @@ namespace LParser.View
             SectionSetting sectionView = new SectionSetting(flib.setting.section("view"));
             foreach (var c in commonDG.Columns)
             {
-                string s = c.SortMemberPath as string;
+                string s = c.SortMemberPath;
                 if (!string.IsNullOrWhiteSpace(s))
                 {
                     SectionSetting sectionPart = new SectionSetting(sectionView.section(s));
@@ -379,7 +378,7 @@ namespace LParser.View
             if (!dd.HasValue) d = ListSortDirection.Ascending;
             else if(dd.Value == ListSortDirection.Ascending) d = ListSortDirection.Descending;
             else d = ListSortDirection.Ascending;
-            vw.SortDescriptions.Add(new SortDescription((string)e.Column.SortMemberPath, d));
+            vw.SortDescriptions.Add(new SortDescription(e.Column.SortMemberPath, d));
             // BookId is a second key so that rows with equal values in the chosen column keep a
             // stable order, in the same direction.
             vw.SortDescriptions.Add(new SortDescription("BookId", d));
@@ -417,10 +416,9 @@ namespace LParser.View
             try
             {
                 // The book id range from the filter is copied into the mark fields. Any failure,
-                // such as a null filter or a different filter type, is ignored and the fields keep
-                // their values.
-                flib.Common.mark.folder.id1 = ((BookidFilter)flib.Common.filter.bookidFilter).From.ToString();
-                flib.Common.mark.folder.id2 = ((BookidFilter)flib.Common.filter.bookidFilter).To.ToString();
+                // such as a null filter, is ignored and the fields keep their values.
+                flib.Common.mark.folder.id1 = flib.Common.filter.bookidFilter.From.ToString();
+                flib.Common.mark.folder.id2 = flib.Common.filter.bookidFilter.To.ToString();
             }
             catch { }
         }

@@ -49,15 +49,14 @@ namespace LParser.View
             DialogResult = true;
         }
 
-        string fz;
-        internal string Url { get { return fz; } set { fz = value; } }
+        string _url;
+        internal string Url { get { return _url; } set { _url = value; } }
 
         private string curUrl
         {
             get
             {
-                string hb = urlBox.Text?.TrimEnd(new char[] { '\\', '/' }).Trim();
-                return hb;
+                return urlBox.Text?.TrimEnd(new char[] { '\\', '/' }).Trim();
             }
         }
 
@@ -77,8 +76,7 @@ namespace LParser.View
                 if (String.Compare(url.Scheme, "http", true) != 0)
                     return false;
 
-                string filename = curUrl;
-                filename = System.IO.Path.GetFileName(filename);
+                string filename = System.IO.Path.GetFileName(curUrl);
                 if (string.IsNullOrWhiteSpace(filename)) return false;
                 else fileBox.Text = filename;
             }
