@@ -53,7 +53,7 @@ namespace LParser
                     if (dataGrid.ItemContainerGenerator.Status !=
                                         GeneratorStatus.ContainersGenerated)
                     {
-                        dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column]);
+                        dataGrid.ScrollIntoView(rowContainer.Item, dataGrid.Columns[column]);
                     }
 
                     return presenter.ItemContainerGenerator.ContainerFromIndex(column) as DataGridCell;
