@@ -74,7 +74,7 @@ namespace LightLib
                     if (msg.data == dataType.Focus)
                         msg.result = Activate();
                     break;
-                // A help command opens the About window (New.xaml).
+                // A help command opens the About window (About.xaml).
                 case actType.CanExecute:
                     if (msg.data == dataType.help)
                         msg.result = true;
