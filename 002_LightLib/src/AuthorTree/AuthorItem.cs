@@ -130,7 +130,7 @@ namespace AuthorTree
                 {
                     SeriesTree.SeriesGroupItem seria = i as SeriesTree.SeriesGroupItem;
                     if (seria != null)
-                        if (string.Compare(seria.Header, rec.qU7CfAQgkq(), true) == 0)
+                        if (string.Compare(seria.Header, rec.SeriaTitle, true) == 0)
                         {
                             presentSeria = seria;
                             break;
@@ -139,7 +139,7 @@ namespace AuthorTree
                 }
                 if (presentSeria == null)
                 {
-                    presentSeria = new SeriesTree.SeriesGroupItem() { Header = rec.qU7CfAQgkq(), parent = this, Model = this.Model, seriaCollection = rec.Seria };
+                    presentSeria = new SeriesTree.SeriesGroupItem() { Header = rec.SeriaTitle, parent = this, Model = this.Model, seriaCollection = rec.Seria };
                     childrenInner.Add(presentSeria);
                 }
                 book.parent = presentSeria;

@@ -476,8 +476,8 @@ namespace LightLib {
             }
         }
         public override string FileType => emptyOrstr(bookRecord?.fileExt);
-        public string Seria => seriaCollection == null ? null : RecordFieldHelper.VYQP3ufhv1(seriaCollection, RecordFieldHelper.Aw78FWZnf0);
-        public string SeriaNum => seriaCollection == null ? null : RecordFieldHelper.VYQP3ufhv1(seriaCollection, RecordFieldHelper.Vbh87n6Dny);
+        public string Seria => seriaCollection == null ? null : seriaCollection.title;
+        public string SeriaNum => seriaCollection == null ? null : seriaCollection.number;
         public int SeriaDigit => seriaCollection.digit;
         public override string Info => emptyOrstr(bookRecord?.Info);
         /// <summary>

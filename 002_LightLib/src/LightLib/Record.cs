@@ -50,9 +50,6 @@ namespace LightLib
 
         public int? SeriaNumber => Seria == null || Seria.digit == 0 ? (int?)null : Seria.digit;
 
-        /// <summary>The series title (the name the tree groups by).</summary>
-        public string qU7CfAQgkq() => SeriaTitle;
-
         public string Date => F(desc.date);
         public GenresCollection Genres => F(desc.genre) == "" ? null : new GenresCollection(F(desc.genre));
         public string Language => F(desc.lang);
@@ -130,14 +127,6 @@ namespace LightLib
 
         public IEnumerator<string> GetEnumerator() => GetNames().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    /// <summary>Field readers of a series, called through VYQP3ufhv1 with a selector.</summary>
-    internal static class RecordFieldHelper
-    {
-        internal static readonly Func<SeriaCollection, string> Aw78FWZnf0 = s => s.title;
-        internal static readonly Func<SeriaCollection, string> Vbh87n6Dny = s => s.number;
-        internal static string VYQP3ufhv1(SeriaCollection s, Func<SeriaCollection, string> f) => f(s);
     }
 
     public class RecordCollection
