@@ -219,7 +219,7 @@ namespace LightLib
         /// </summary>
         private void listbox_DependencyPropertyChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var val = CaptionGrid.GetValueSource(Grid.BackgroundProperty);
+            var val = DependencyPropertyHelper.GetValueSource(CaptionGrid, Grid.BackgroundProperty);
             switch (val.BaseValueSource)
             {
                 case BaseValueSource.Local:

@@ -74,7 +74,7 @@ namespace LightLib
             if (baseData is FavoriteData)
             {
                 removeMenu.Visibility = Visibility.Visible;
-                removeMenu.Header = Methods.FormatString(DataTemplateClass.Properties.TemplateDeleteFromFavorites,
+                removeMenu.Header = string.Format(DataTemplateClass.Properties.TemplateDeleteFromFavorites,
                     baseData.Caption);
             }
             else

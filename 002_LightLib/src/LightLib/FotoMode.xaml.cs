@@ -121,7 +121,7 @@ namespace LightLib
 							if (ImagesList != Ley)
 							{
 								ImagesList = Ley;
-								Stat.Refresh(lbox);
+								lbox.Items.Refresh();
 								AppSettings.GetChangedCallback().Invoke();
 
 								// Selects the first picture so arrow keys and the show-on-page

@@ -188,7 +188,7 @@ namespace LightLib
             MessageBus.MessageRouter.Register(this);
             // The initial IsChecked is applied later on the main dispatcher, after the derived
             // constructor has run and ConfigPath can be set by the creator.
-            Main.MainDispatcher.Post(new System.Threading.SendOrPostCallback(DispInvoke), null);
+            SettingsStore.AppSettings.UiContext.Post(DispInvoke, null);
         }
         public void MsgListener(Message msg)
         {

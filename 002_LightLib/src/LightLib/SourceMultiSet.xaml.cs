@@ -52,7 +52,7 @@ namespace LightLib
                     BaseData sd1 = msg.param as SourceData;
                     if (msg.data != dataType.sourceData || sd1.IsBind) return;
                     sourceData = msg.param as SourceData;
-                    this.headerText.Caption(sourceData.Caption);
+                    this.headerText.Text = sourceData.Caption;
                     this.newPanel.Visibility = this.propPanel.Visibility = Visibility.Collapsed;
                     if (sourceData.Mode == dataType.PropSource)
                         this.propPanel.Visibility = Visibility.Visible;

@@ -22,7 +22,7 @@ namespace LightLib
             var key = "lng_" + str;
             try
             {
-                return LL.r(key);
+                return (string)Application.Current.FindResource(key);
             }
             catch (Exception)
             {
@@ -54,7 +54,7 @@ namespace LightLib
             var item = value as LibItem;
             var tb = new TextBlock();
 
-            if (item.Tag is Record) tb.Add((item.Tag as Record).Title);
+            if (item.Tag is Record) tb.Inlines.Add((item.Tag as Record).Title);
             else if (item.Tag is WordMatching.WordMatch[])
             {
                 // Matches are assumed ordered by start index and non-overlapping; each loop pass
@@ -78,7 +78,7 @@ namespace LightLib
             }
             else if (value is LibItem)
             {
-                tb.Add((value as LibItem).Caption);
+                tb.Inlines.Add((value as LibItem).Caption);
                 // Plain captions return early and get no book tooltip.
                 return tb;
             }

@@ -3,12 +3,6 @@ using System.Windows;
 
 namespace LightLib
 {
-    /// <summary>Localised labels: the application's resource of that key.</summary>
-    public static class LL
-    {
-        public static string r(string key) => (string)Application.Current.FindResource(key);
-    }
-
     public static class Global
     {
         /// <summary>A line for the start screen; the program has none, so it goes to the trace.</summary>
@@ -48,18 +42,12 @@ namespace LightLib
 
         public static void Value(this TextBlock tb, object text) => tb.Text = text?.ToString() ?? "";
 
-        public static void Caption(this TextBox box, string text) => box.Text = text;
-
-        public static void Add(this TextBlock tb, string text) => tb.Inlines.Add(text);
-
         /// <summary>The entered text, trimmed.</summary>
         public static string Caption(this TextBox box) => box.Text?.Trim();
 
         /// <summary>The data item a list box entry shows.</summary>
         public static object ListBoxParent(this ListBoxItem item) =>
             ItemsControl.ItemsControlFromItemContainer(item)?.ItemContainerGenerator.ItemFromContainer(item) ?? item.DataContext;
-
-        public static ValueSource GetValueSource(this DependencyObject d, DependencyProperty p) => DependencyPropertyHelper.GetValueSource(d, p);
 
         /// <summary>Edits the current cell; selectAll selects the text of its editor.</summary>
         public static bool BeginEdit(this DataGrid grid, DataGridEditingUnit unit, bool selectAll)
@@ -87,12 +75,6 @@ namespace LightLib
         public static object Localize(this object key) => Application.Current?.TryFindResource(key) as string ?? key?.ToString();
     }
 
-    public static class Main
-    {
-        /// <summary>The UI thread's context.</summary>
-        public static SynchronizationContext MainDispatcher => SettingsStore.AppSettings.UiContext;
-    }
-
     public static class Stat
     {
         public static class MainLinker
@@ -100,9 +82,6 @@ namespace LightLib
             /// <summary>The program command of that name (an application resource).</summary>
             public static object GetCommand(string name) => Application.Current?.TryFindResource(name);
         }
-
-        /// <summary>Shows a list's items again.</summary>
-        public static void Refresh(ItemsControl list) => list.Items.Refresh();
     }
 
     /// <summary>Texts of application resources.</summary>
@@ -122,11 +101,6 @@ namespace LightLib
     public static class Caption
     {
         public const string _SelectFolder = "SelectFolder";
-    }
-
-    public static class Methods
-    {
-        public static string FormatString(string format, params object[] args) => string.Format(format, args);
     }
 
     public static class DataTemplateClass
