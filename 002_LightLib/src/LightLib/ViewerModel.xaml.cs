@@ -18,10 +18,8 @@ using System.Windows.Media;
 using Base;
 //
 using Microsoft.Win32;//SaveFileDialog
-using CommonSS = Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog;
-using CommonSFRes = Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult;
+using Microsoft.WindowsAPICodePack.Dialogs;
 //
-using BT = LightLib;
 using MessageBus;
 using SettingsStore;
 using GridHelpers;
@@ -31,7 +29,7 @@ namespace LightLib
     /// <summary>
     /// Логика взаимодействия для ViewerModel.xaml
     /// </summary>
-    public partial class ViewerModel : UserControl , BT.IModelAction, BT.ILinker
+    public partial class ViewerModel : UserControl , IModelAction, ILinker
     {
         public ObservableCollection<BaseItem> checkedBooksCollection { get; set; }
 
@@ -1192,7 +1190,7 @@ namespace LightLib
         /// <returns></returns>
         private bool SelectDataFolder(bool dest)
         {
-            CommonSS commonOpenFileDialog = new CommonSS();
+            CommonOpenFileDialog commonOpenFileDialog = new CommonOpenFileDialog();
             commonOpenFileDialog.Title = "Выберите папку для сохранения книг";
             commonOpenFileDialog.IsFolderPicker = true;
             commonOpenFileDialog.AddToMostRecentlyUsedList = true;
@@ -1202,7 +1200,7 @@ namespace LightLib
             // empty default.
             commonOpenFileDialog.InitialDirectory = dest ? AppSettings.GetValue(DestinationFolderKey) : sourceData.GetString("viewerPath", "");
 
-            if (CommonSFRes.Ok == commonOpenFileDialog.ShowDialog())
+            if (CommonFileDialogResult.Ok == commonOpenFileDialog.ShowDialog())
             {
                 AppSettings.SetValue(DestinationFolderKey, commonOpenFileDialog.FileName);
                 return true;
