@@ -306,11 +306,11 @@ namespace LightLib
             // Empty string keys are skipped, so records with no value never form a group.
             if ((k is string) && string.IsNullOrEmpty((string)k)) return;
             LibItem item;
-            if (!dict.TryGetValue((Object)k, out item))
+            if (!dict.TryGetValue(k, out item))
             {
                 // The first record seen for a key creates its item, and later records with that
                 // key are added to the same item.
-                item = new LibItem() { parent = this }; item.Key = (Object)k; dict.Add((Object)k, item);
+                item = new LibItem() { parent = this }; item.Key = k; dict.Add(k, item);
             }
             item.Records.Add(rec);
         }

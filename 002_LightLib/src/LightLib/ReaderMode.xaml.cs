@@ -108,7 +108,7 @@ namespace LightLib
                         }
                         if (msg.data == dataType.CloseProgram)
                         {
-                            ((IReader)BaseReader)?.Close();
+                            BaseReader?.Close();
                             // The flag is set before Close so the window can tell program shutdown
                             // apart from a user closing it. A control made with the settings
                             // disabled has no window.
@@ -258,7 +258,7 @@ namespace LightLib
                             if (selectedBook == loadedBook && BookInWindow.Content == BaseReader)
                             {
                                 BookInWindow.Activate();
-                                ((IReader)BaseReader)?.SetFocus();
+                                BaseReader?.SetFocus();
                                 return;
                             }
                             if (!hasReader(selectedBook))

@@ -133,7 +133,7 @@ namespace LightLib
             MessageRouter.SendMessage(actType.settingCompleted, dataType.sourceData, sourceData, null, null);
             // The selectedMarker message is posted to the UI context so it is sent after
             // settingCompleted has been handled.
-            AppSettings.UiContext.Post((SendOrPostCallback)((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null)), null);
+            AppSettings.UiContext.Post((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null), null);
             inpx.init(null);
             catalog.init(null);
         }

@@ -136,7 +136,7 @@ namespace LightLib
         /// </summary>
         protected void SetProperty(string name)
         {
-            PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(name));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         public void QueryModel(actType act, dataType data, params object[] param)

@@ -66,7 +66,7 @@ namespace LightLib
         /************* CHECKED BOOKS ***********************/
         public static readonly DependencyProperty checkedBooksListProperty =
          DependencyProperty.Register("checkedBooksList", typeof(List<BaseItem>),typeof(ViewerModel),
-             new PropertyMetadata((PropertyChangedCallback)null));
+             new PropertyMetadata(null));
 
         public List<BaseItem> checkedBooksList
         {
@@ -87,8 +87,8 @@ namespace LightLib
         public static readonly DependencyProperty AuthorsProperty =
          DependencyProperty.Register("Authors", typeof(AuthorsCollection),
              typeof(ViewerModel),
-             new PropertyMetadata((object)null,
-             new PropertyChangedCallback(AuthorsListChanged)));
+             new PropertyMetadata(null,
+             AuthorsListChanged));
 
         /// <summary>
         /// Свойство Authors - зарегестрированные объекты
@@ -120,7 +120,7 @@ namespace LightLib
         public static readonly DependencyProperty sourceDataProperty =
           DependencyProperty.Register("sourceData", typeof(LightLib.BaseData),
               typeof(ViewerModel),
-              new PropertyMetadata((PropertyChangedCallback)null));
+              new PropertyMetadata(null));
 
 
         /// <summary>
