@@ -211,8 +211,7 @@ namespace LightLib {
 					btn.Content = "...";
 					// The button does not take keyboard focus away from the grid when clicked.
 					btn.Focusable = false;
-					var hyperlink = btn;
-					hyperlink.Click += new RoutedEventHandler((a, b) => {
+					btn.Click += new RoutedEventHandler((a, b) => {
 						Process proc = new Process();
 						// The path is quoted so paths with spaces reach the /select switch as one
 						// argument.
@@ -220,7 +219,7 @@ namespace LightLib {
 						proc.Start();
 					});
 					list.Add(new TextFormat { Caption = "", fontWeight = FontWeights.Bold });
-					list.Add(new TextFormat { Caption = "", Inline = hyperlink, Content = info.fileRec.fullName });
+					list.Add(new TextFormat { Caption = "", Inline = btn, Content = info.fileRec.fullName });
 				}
 				List<object> all = new List<object>();
 				if (infoList != null)
@@ -433,14 +432,13 @@ namespace LightLib {
 				Button btn = new Button();
 				btn.Content = "...";
 				btn.Focusable = false;
-				var hyperlink = btn;
-				hyperlink.Click += new RoutedEventHandler((a, b) => {
+				btn.Click += new RoutedEventHandler((a, b) => {
 					Process proc = new Process();
 					proc.StartInfo = new ProcessStartInfo("Explorer.exe", $"/select,\"{fileRec.fullName.Trim()}\"");
 					proc.Start();
 				});
 				list.Add(new TextFormat { Caption = "", fontWeight = FontWeights.Bold });
-				list.Add(new TextFormat { Caption = "", Inline = hyperlink, Content = fileRec.fullName });
+				list.Add(new TextFormat { Caption = "", Inline = btn, Content = fileRec.fullName });
 			}
 
 			List<object> all = new List<object>();

@@ -30,10 +30,9 @@ namespace LightLib {
 			}
             if (AppSettings.IsEnabled) {
 				Loaded += OnLoaded;
-				DependencyPropertyChangedEventHandler onChanged = (_sender, e) => {
+				IsVisibleChanged += (_sender, e) => {
 					link_comm.IsChecked = Visibility == Visibility.Visible;
 				};
-				IsVisibleChanged += onChanged;
 			}
 		}
         /// <summary>

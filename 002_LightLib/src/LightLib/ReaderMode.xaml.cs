@@ -50,13 +50,12 @@ namespace LightLib
             InitializeComponent();
             this.DataContextChanged += OnDataContextChanged;
 
-            var bookInWindow = new Base.BookInWindow
+            BookInWindow = new Base.BookInWindow
             {
                 configFileData = new Base.ConfigFile(AppSettings.LayoutFile),
                 SetFocusBook = () => AppSettings.UiContext.Post(a =>
                     MessageRouter.SendMessage(actType.Request, dataType.Focus, null, null, null), null)
             };
-            BookInWindow = bookInWindow;
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -82,8 +81,7 @@ namespace LightLib
                 case actType.selected:
                     {
                         if (msg.data != dataType.Book) break;
-                        var ss = msg.param as BookItem;
-                        selectedBook = ss;
+                        selectedBook = msg.param as BookItem;
                         break;
                     }
                 
@@ -153,8 +151,7 @@ namespace LightLib
                             if (selectedBook == loadedBook && readerGrid.Children.Count > 0 && readerGrid.Children[0] == BaseReader)
                             {
                                 this.Visibility = Visibility.Visible;
-                                var bread = BaseReader;
-                                bread?.SetFocus();
+                                BaseReader?.SetFocus();
                                 return;
                             }
                             // Books without a reader are passed on as an open request instead of
@@ -167,15 +164,13 @@ namespace LightLib
                             // Clear the grid and close the old reader before creating the new one,
                             // so at most one reader instance is live.
                             readerGrid.Children.Clear();
-                            var bread1 = BaseReader;
-                            bread1?.Close();
+                            BaseReader?.Close();
                             var recInfo = selectedBook?.bookRecord?.getRecordBase();
                             // Only a HistoryItem answer allows building a reader; any other result
                             // falls through to the cleanup below and a switch back to the library
                             // view.
-                            var hI = MessageRouter.SendMessage(actType.Request, dataType.historyItemRec, recInfo, true, null);
-                            var hHI = hI as HistoryItem;
-                            if (hHI != null)
+                            var history = MessageRouter.SendMessage(actType.Request, dataType.historyItemRec, recInfo, true, null) as HistoryItem;
+                            if (history != null)
                             {
                                 // The reader type name is the record's file type followed by
                                 // "Reader"; a null result from the factory also ends in the
@@ -185,15 +180,13 @@ namespace LightLib
                                 {
                                     this.readerGrid.Children.Add(BaseReader as UIElement);
                                     this.Visibility = Visibility.Visible;
-                                    var topSwitch = AppSettings.GetChangedCallback();
-                                    topSwitch.Invoke();
-                                    var readerInfo = new ReaderInfo
+                                    AppSettings.GetChangedCallback().Invoke();
+                                    var reader = new ReaderInfo
                                     {
                                         configFileData = new ConfigFile(AppSettings.LayoutFile),
                                         descriptions = recInfo.Opisaie,
-                                        historyItem = hHI,
+                                        historyItem = history,
                                     };
-                                    var reader = readerInfo;
                                     // Load returning true is the only success path; it
                                     // captures the mouse and records the loaded book, which
                                     // broadcasts that record.
@@ -213,8 +206,7 @@ namespace LightLib
                             }
                             // Failure cleanup: close the half-built reader and clear BaseReader so
                             // a later reuse check cannot match it.
-                            var bread2 = BaseReader;
-                            bread2?.Close();
+                            BaseReader?.Close();
                             BaseReader = null;
                             MessageRouter.SendMessage(actType.Modes, dataType.LibraryMode, null, null, null);
                         }
@@ -268,14 +260,11 @@ namespace LightLib
                             }
                             BookInWindow.Content = null;
                             BookInWindow.Hide();
-                            var bread = BaseReader;
-
-                            bread?.Close();
+                            BaseReader?.Close();
 
                             var recInfo = selectedBook?.bookRecord?.getRecordBase();
-                            var hI = MessageRouter.SendMessage(actType.Request, dataType.historyItemRec, recInfo, true, null);
-                            var hHI = hI as HistoryItem;
-                            if (hHI != null)
+                            var history = MessageRouter.SendMessage(actType.Request, dataType.historyItemRec, recInfo, true, null) as HistoryItem;
+                            if (history != null)
                             {
                                 BaseReader = ReaderFactory.Create(string.Format("{0}Reader", recInfo.getDesc(desc.fileType)));
                                 if (BaseReader != null)
@@ -284,14 +273,12 @@ namespace LightLib
                                     BookInWindow.Title = "LightLib";
                                     BookInWindow.Show();
                                     AppSettings.GetChangedCallback().Invoke();
-                                    var readerInfo = new ReaderInfo
+                                    var reader = new ReaderInfo
                                     {
                                         configFileData = new ConfigFile(AppSettings.LayoutFile),
                                         descriptions = recInfo.Opisaie,
-                                        historyItem = hHI,
+                                        historyItem = history,
                                     };
-
-                                    var reader = readerInfo;
 
                                     // Function keys pressed inside the window reader are turned
                                     // into view switches after the main window is activated: F5
@@ -330,8 +317,7 @@ namespace LightLib
                                     }
                                 }
                             }
-                            var bread1 = BaseReader;
-                            bread1?.Close();
+                            BaseReader?.Close();
                             BaseReader = null;
                             // Unlike the embedded failure path, the window is also emptied and
                             // hidden here before falling back to the library view.

@@ -92,8 +92,7 @@ namespace LightLib
             var fLvl = sourceData.filterLevel;
             try
             {
-                var fb3 = (this.filterBox.Children[fLvl] as RadioButton);
-                fb3.IsChecked = true;
+                (this.filterBox.Children[fLvl] as RadioButton).IsChecked = true;
             }
             catch { }
             syncCheck.IsChecked = sourceData.IsSyncInpx;

@@ -446,12 +446,10 @@ namespace LightLib
                                 break;
 
                             case dataType.ConverterOne:
-                                var avt = (msg?.Owner as ConvertBase);
-                                SaveData(false, avt);
+                                SaveData(false, msg?.Owner as ConvertBase);
                                 break;
                             case dataType.ConverterAll:
-                                var avthor = (msg?.Owner as ConvertBase);
-                                SaveData(true, avthor);
+                                SaveData(true, msg?.Owner as ConvertBase);
                                 BeginUpdate(); //снимает отметки
                                 break;
 
