@@ -66,8 +66,6 @@ namespace LightLib
         public IEnumerable<object> _Items;
         private LinkCommand _parentCommand;
 
-        private PropertyChangedEventHandler _PropertyChanged = delegate { };
-
         public LinkCommand()
         {
             // The shortcut handler is hooked only when settings are enabled and a main window
@@ -147,45 +145,7 @@ namespace LightLib
             MessageRouter.Dispatch(msg);
         }
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                // Same lock-free retry as in BaseNotify.
-                var f1 = _PropertyChanged;
-                PropertyChangedEventHandler f2;
-
-                do
-                {
-                    f2 = f1;
-
-                    PropertyChangedEventHandler f3 =
-                            (PropertyChangedEventHandler)Delegate.Combine(f2, value);
-
-                    f1 = System.Threading.Interlocked
-                        .CompareExchange<PropertyChangedEventHandler>
-                            (ref _PropertyChanged, f3, f2);
-                }
-                while (f1 != f2);
-            }
-            remove
-            {
-                var f1 = _PropertyChanged;
-                PropertyChangedEventHandler f2;
-
-                do
-                {
-                    f2 = f1;
-                    PropertyChangedEventHandler f3 =
-                        (PropertyChangedEventHandler)Delegate.Remove(f2, value);
-
-                    f1 = System.Threading.Interlocked
-                        .CompareExchange<PropertyChangedEventHandler>
-                            (ref _PropertyChanged, f3, f2);
-                }
-                while (f1 != f2);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
         public bool SetProperty<T>(ref T field, T value, string propName)
         {
@@ -193,7 +153,7 @@ namespace LightLib
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                _PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
                 return true;
             }
 
