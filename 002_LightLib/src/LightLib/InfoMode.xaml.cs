@@ -340,7 +340,7 @@ namespace LightLib {
 					string s;
 					list.Add(new TextFormat { Caption = "", fontWeight = FontWeights.Bold });
 					ItemTitleInfo titleInfo = fb2File.srcTitleInfo;
-					int countb4 = list.Count;
+					int countBefore = list.Count;
 					InfoAdd("Authors", FormatAuthors(titleInfo.Authors));
 					s = titleInfo.BookTitle?.Text;
 					if (s != null)
@@ -349,24 +349,24 @@ namespace LightLib {
 					InfoAdd("Genres", FormatGenres(titleInfo.Genres));
 					InfoAdd("Keywords", titleInfo.Keywords?.Text);
 					InfoAdd("Date", titleInfo.Date?.Text);
-					string str1 = titleInfo.Annotation;
+					string desc = titleInfo.Annotation;
 					try {
-						str1 = XElement.Parse(str1).Value;
+						desc = XElement.Parse(desc).Value;
 					}
 					catch {
 					}
-					InfoAdd("Description", str1);
+					InfoAdd("Description", desc);
 					InfoAdd("Translators:", FormatAuthors(titleInfo.Translators));
-					string str2 = titleInfo.Language;
+					string lang = titleInfo.Language;
 					try {
-						str2 = XElement.Parse(str2).Value;
+						lang = XElement.Parse(lang).Value;
 					}
 					catch {
 					}
-					InfoAdd("Language", str2);
+					InfoAdd("Language", lang);
 					// If no row was added after the section header, that header is removed so no
 					// empty section is shown.
-					if (countb4 == list.Count)
+					if (countBefore == list.Count)
 						list.Remove(list.Last());
 				}
 				catch {
@@ -376,14 +376,14 @@ namespace LightLib {
 				try {
 					ItemPublishInfo publishInfo = fb2File.publishInfo;
 					list.Add(new TextFormat { Caption = "Publisher", fontWeight = FontWeights.Bold });
-					var before4 = list.Count;
+					var countBefore = list.Count;
 					InfoAdd("Title", publishInfo.BookTitle?.Text);
 					InfoAdd("Series", FormatSequences(publishInfo.Sequences));
 					InfoAdd("Publisher", publishInfo.Publisher?.Text);
 					InfoAdd("City", publishInfo.City?.Text);
 					InfoAdd("ISBN", publishInfo.ISBN?.Text);
 					InfoAdd("Year", publishInfo.Year?.ToString());
-					if (before4 == list.Count)
+					if (countBefore == list.Count)
 						list.Remove(list.Last());
 				}
 				catch {
@@ -392,14 +392,14 @@ namespace LightLib {
 			if (fb2File.customInfo != null) {
 				try {
 					list.Add(new TextFormat { Caption = "Cover", fontWeight = FontWeights.Bold });
-					int before5 = list.Count;
+					int countBefore = list.Count;
 					foreach (ItemCustomInfo custominfo in fb2File.customInfo) {
 						if (custominfo.InfoType != null) {
 							InfoAdd(custominfo.InfoType, custominfo.Text);
 						}
 					}
 
-					if (before5 == list.Count)
+					if (countBefore == list.Count)
 						list.Remove(list.Last());
 				}
 				catch {
@@ -409,7 +409,7 @@ namespace LightLib {
 				try {
 					ItemDocumentInfo documentInfo = fb2File.documentInfo;
 					list.Add(new TextFormat { Caption = "Document", fontWeight = FontWeights.Bold });
-					int before6 = list.Count;
+					int countBefore = list.Count;
 					InfoAdd("Author", FormatAuthors(documentInfo.Authors));
 					InfoAdd("Publisher", FormatAuthors(documentInfo.Publishers));
 					InfoAdd("Program", documentInfo.ProgramUsed?.Text?.Trim());
@@ -422,7 +422,7 @@ namespace LightLib {
 					InfoAdd("Version", documentInfo.Version?.ToString().Trim());
 					InfoAdd("History", documentInfo.History?.ToString().Trim());
 
-					if (before6 == list.Count)
+					if (countBefore == list.Count)
 						list.Remove(list.Last());
 				}
 				catch {
@@ -487,8 +487,8 @@ namespace LightLib {
 					// happen only once per row.
 					e.DetailsElement.Margin = new Thickness(0, -(e.Row.ActualHeight - e.DetailsElement.ActualHeight), 0, 0);
 
-					e.Row.Selected += new RoutedEventHandler(row1_Selected);
-					e.Row.Unselected += new RoutedEventHandler(row1_Unselected);
+					e.Row.Selected += new RoutedEventHandler(Row_Selected);
+					e.Row.Unselected += new RoutedEventHandler(Row_Unselected);
 				}
 			}
 		}
@@ -496,18 +496,18 @@ namespace LightLib {
 		private void datagrid_UnloadingRow(object sender, DataGridRowEventArgs e) {
 			// Removing with a new delegate still works, because delegates compare equal by target
 			// and method.
-			e.Row.Selected -= new RoutedEventHandler(row1_Selected);
-			e.Row.Unselected -= new RoutedEventHandler(row1_Unselected);
+			e.Row.Selected -= new RoutedEventHandler(Row_Selected);
+			e.Row.Unselected -= new RoutedEventHandler(Row_Unselected);
 			// Collapsing details on unload stops a reused row from showing the details of an
 			// earlier item.
 			e.Row.DetailsVisibility = Visibility.Collapsed;
 		}
-		private void row1_Unselected(object sender, RoutedEventArgs e) {
+		private void Row_Unselected(object sender, RoutedEventArgs e) {
 			(sender as DataGridRow).ClearValue(Control.ForegroundProperty);
 			(sender as DataGridRow).ClearValue(Control.BackgroundProperty);
 		}
 
-		private void row1_Selected(object sender, RoutedEventArgs e) {
+		private void Row_Selected(object sender, RoutedEventArgs e) {
 			DataGridRow row = sender as DataGridRow;
 			// The brushes are posted rather than set at once, so they are applied after the grid's
 			// own selection handling has run.
