@@ -101,7 +101,7 @@ namespace LightLib
 			{
 			// Previews stay off unless the setting exists and is true; a missing value counts as
 			// false.
-			bool b = AppSettings.ReadBool("IsShowPreview", null).GetValueOrDefault(false);
+			bool showPreview = AppSettings.ReadBool("IsShowPreview", null).GetValueOrDefault(false);
 			this.DataContext = null;
 			// The picture list is cleared synchronously before any early return, so a deselected
 			// or disabled preview never keeps the previous book's pages.
@@ -118,21 +118,21 @@ namespace LightLib
 			if(record == null)
 				return;
 			previewBase = null;
-			if(!b)
+			if(!showPreview)
 				return;
-			var fbName = record.getFileRec(false);
-			string error = fbName.XML;
-			var stream = fbName.BookStream;
+			var fileRec = record.getFileRec(false);
+			string error = fileRec.XML;
+			var stream = fileRec.BookStream;
 			// A record without a book stream is marked as not FB2, and the item's flag is
 			// refreshed from the file record before the notice is chosen. Its description is
 			// previewed; a book file without one gets no preview but the not-FB2 notice.
 			if(stream == null)
 				{
-				fbName.SetOption(Base.RecOpt.notFB2);
-				bookItem.HasFbd = fbName.HasFbd;
-				error = fbName.XML;
-				if(error != null || !fbName.exists)
-					previewBase = new Base.PreviewBase(ref fbName.previewMessage, fbName.XMLError);
+				fileRec.SetOption(Base.RecOpt.notFB2);
+				bookItem.HasFbd = fileRec.HasFbd;
+				error = fileRec.XML;
+				if(error != null || !fileRec.exists)
+					previewBase = new Base.PreviewBase(ref fileRec.previewMessage, fileRec.XMLError);
 				}
 			else
 				{
@@ -140,7 +140,7 @@ namespace LightLib
 				}
 			// A null XML without a book file means the record has no data, so the notice shows
 			// the entry and file names and hides the other two panels.
-			if(fbName.XML == null && !fbName.exists)
+			if(fileRec.XML == null && !fileRec.exists)
 				{
 				emptyBox.Visibility = Visibility.Visible;
 				emptyCatalogText.Text = record.entryName;
@@ -157,7 +157,7 @@ namespace LightLib
 					notFb2.Visibility = Visibility.Visible;
 					// The extension is upper-cased for display, and the button in this panel opens
 					// the book externally.
-					notFb2Text.Text = fbName.Extension.ToUpper();
+					notFb2Text.Text = fileRec.Extension.ToUpper();
 					return;
 					}
 				else
@@ -166,7 +166,7 @@ namespace LightLib
 					emptyBox.Visibility = Visibility.Visible;
 					loadError.Visibility = Visibility.Visible;
 					nullData.Visibility = notFb2.Visibility = Visibility.Collapsed;
-					errrorMessageBox.Text = previewBase.ErrorMessage;
+					errorMessageBox.Text = previewBase.ErrorMessage;
 					return;
 					}
 				}
