@@ -23,7 +23,7 @@ namespace LightLib
 		private bool genreRestoring;
 		private bool itemFocus;
 
-		private LibTabItem liTab_arg { get; set; }
+		private LibTabItem currentTab { get; set; }
 
 		private List<Control> SearchControls { get; set; }
 
@@ -140,7 +140,7 @@ namespace LightLib
 							// current tab with the new data.
 							Data.IsSilentInit = true;
 							MessageRouter.SendMessage(actType.load, dataType.FavBooksDeleted, Data, null, null);
-							LoadTab(actType.load, liTab_arg);
+							LoadTab(actType.load, currentTab);
 							break;
 
 						case dataType.history:
@@ -155,8 +155,8 @@ namespace LightLib
 							var currentAuthors = msg.Owner as Record;
 
 							// Selecting the tab loads its collection synchronously through
-							// LoadTab, so liTab_arg is already the author tab here.
-							liTab_arg.SelectedIndex = liTab_arg.collection.IndexByKey<string>(msg.InternalParameter.ToString());
+							// LoadTab, so currentTab is already the author tab here.
+							currentTab.SelectedIndex = currentTab.collection.IndexByKey<string>(msg.InternalParameter.ToString());
 
 							if (currentAuthors != null)
 								MessageRouter.SendMessage(actType.ShowRecord, dataType.currentData, currentAuthors, null, null);
@@ -171,7 +171,7 @@ namespace LightLib
 
 							var ser = msg.Owner as Record;
 
-							liTab_arg.SelectedIndex = liTab_arg.collection.IndexOfSeria(msg.InternalParameter.ToString());
+							currentTab.SelectedIndex = currentTab.collection.IndexOfSeria(msg.InternalParameter.ToString());
 
 							if (ser != null)
 								MessageRouter.SendMessage(actType.ShowRecord, dataType.currentData, ser, null, null);
@@ -400,7 +400,7 @@ namespace LightLib
 			genreBox.ItemContainerGenerator.StatusChanged -= GenreBox_StatusChanged;
 
 			TreeViewItem targetItem;
-			try { targetItem = genreBox.ItemContainerGenerator.ContainerFromIndex(liTab_arg.GroupIndex) as TreeViewItem; } catch { return; }
+			try { targetItem = genreBox.ItemContainerGenerator.ContainerFromIndex(currentTab.GroupIndex) as TreeViewItem; } catch { return; }
 			if (targetItem == null)
 				return;
 
@@ -414,14 +414,14 @@ namespace LightLib
 			bool selectRecord()
 			{
 				// -1 means no saved item; restoring ends with only the group selected.
-				if (liTab_arg.SelectedIndex == -1)
+				if (currentTab.SelectedIndex == -1)
 				{
 					AppSettings.UiContext.Post((a) => genreRestoring = false, null);
 					return true;
 				}
 				try
 				{
-					var subTarget = targetItem.ItemContainerGenerator.ContainerFromIndex(liTab_arg.SelectedIndex) as TreeViewItem;
+					var subTarget = targetItem.ItemContainerGenerator.ContainerFromIndex(currentTab.SelectedIndex) as TreeViewItem;
 					if (subTarget != null)
 					{
 						// Once the child is found, the child generator's handler is removed so
@@ -468,7 +468,7 @@ namespace LightLib
 		///<summary> search in lib list </summary>
 		private void SearchBookBox_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			if (liTab_arg == null || liTab_arg.collection == null) return;
+			if (currentTab == null || currentTab.collection == null) return;
 			if (sourceTab.SelectedItem == listTab)
 			{
 				// Search is routed only while the List tab is shown; the result replaces the found
@@ -483,11 +483,11 @@ namespace LightLib
 		{
 			// The container is taken now; focus is posted once more so it lands after the list has
 			// finished updating.
-			var a1 = findListBox.ItemContainerGenerator.ContainerFromItem(findListBox.SelectedItem) as IInputElement;
+			var container = findListBox.ItemContainerGenerator.ContainerFromItem(findListBox.SelectedItem) as IInputElement;
 			AppSettings.UiContext.Post((aa) =>
 			{
 				findListBox.Focus();
-				Keyboard.Focus(a1);
+				Keyboard.Focus(container);
 			}, null);
 		}
 
@@ -553,7 +553,7 @@ namespace LightLib
 
 			// Throws when the current tab has no collection; only the author and series boxes are
 			// wired here.
-			int index = liTab_arg.collection.searchIndex(text);
+			int index = currentTab.collection.searchIndex(text);
 
 			if (index >= 0)
 			{

@@ -36,7 +36,7 @@ namespace LightLib
 				// On the Authors tab with a single owning author, that author is bolded in the
 				// menu; the index comes from the record's author list, so the menu must have been
 				// built from the same list.
-				if (liTab_arg == authorTab && item is BookItem)
+				if (currentTab == authorTab && item is BookItem)
 				{
 					var book = item as BookItem;
 					if (book.IsSingleAuthor)
@@ -139,9 +139,9 @@ namespace LightLib
 			// stale books stay visible.
 			if (Data == null)
 			{
-				liTab_arg?.collection?.Clear();
-				if (liTab_arg != null)
-					liTab_arg.collection = null;
+				currentTab?.collection?.Clear();
+				if (currentTab != null)
+					currentTab.collection = null;
 				Authors?.Clear();
 				Authors = null;
 				return;
@@ -184,8 +184,8 @@ namespace LightLib
 				return;
 
 			Authors = null;
-			liTab_arg = b as LibTabItem;
-			if (liTab_arg == null) return;
+			currentTab = b as LibTabItem;
+			if (currentTab == null) return;
 
 			if (a == actType.load)
 			{
@@ -195,7 +195,7 @@ namespace LightLib
 
 			// A null result means the tab has no collection; the empty overlay is shown in its
 			// place.
-			var lib = MessageRouter.SendMessage(a, dataType.LibCollection, liTab_arg.myType, null, null);
+			var lib = MessageRouter.SendMessage(a, dataType.LibCollection, currentTab.myType, null, null);
 			ClearValue(CursorProperty);
 			if (lib == null)
 			{
@@ -203,21 +203,21 @@ namespace LightLib
 				return;
 			}
 			emptyGrid.Visibility = Visibility.Collapsed;
-			liTab_arg.collection = lib as LibCollection;
+			currentTab.collection = lib as LibCollection;
 			// Returns the stored positions for this collection: index 0 is the genre group, index
 			// 1 the item inside it.
-			var index = AppSettings.FindItemIndices(liTab_arg.collection);
+			var index = AppSettings.FindItemIndices(currentTab.collection);
 
 			if (a == actType.load)
 			{
 				// Positions are restored only while settings report they are not yet initialized;
 				// after that a reload keeps the current selection.
 				if (AppSettings.GetIsInitialized()) return;
-				liTab_arg.collection.setMaxWidth(new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize);
-				if (liTab_arg.myType == dataType.genre)
+				currentTab.collection.setMaxWidth(new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize);
+				if (currentTab.myType == dataType.genre)
 				{
-					liTab_arg.GroupIndex = index[ 0 ];
-					liTab_arg.SelectedIndex = index[ 1 ];
+					currentTab.GroupIndex = index[ 0 ];
+					currentTab.SelectedIndex = index[ 1 ];
 					// Genre containers may not exist yet; if so the restore waits for the
 					// generator to finish building them.
 					if (genreBox.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated)
@@ -227,7 +227,7 @@ namespace LightLib
 				}
 				else
 				{
-					liTab_arg.SelectedIndex = index[ 1 ];
+					currentTab.SelectedIndex = index[ 1 ];
 					genreSelected();
 					MessageRouter.SendMessage(actType.selected, dataType.LibCollection, null, null, null);
 					genreRestoring = false;
@@ -236,7 +236,7 @@ namespace LightLib
 				string txt = null;
 				TextBox tb = null;
 
-				switch (liTab_arg.myType)
+				switch (currentTab.myType)
 				{
 					case dataType.list:
 						tb = searchBookBox;
@@ -268,14 +268,14 @@ namespace LightLib
 		private void genreSelected()
 		{
 			// Only the List tab preloads its first item; other tabs wait for the user's selection.
-			if (liTab_arg.collection?.itemsList == null) return;
-			if (liTab_arg.myType != dataType.list) return;
-			if (liTab_arg.collection?.itemsList?.Count == 0) return;
+			if (currentTab.collection?.itemsList == null) return;
+			if (currentTab.myType != dataType.list) return;
+			if (currentTab.collection?.itemsList?.Count == 0) return;
 
-			var list = liTab_arg.collection.itemsList[ 0 ];
+			var list = currentTab.collection.itemsList[ 0 ];
 			MessageRouter.SendMessage(actType.load, dataType.LibItem, list, null, null);
 
-			list.Authors.configName = liTab_arg.collection.configName;
+			list.Authors.configName = currentTab.collection.configName;
 			Authors = list.Authors;
 		}
 
@@ -302,7 +302,7 @@ namespace LightLib
 					MessageRouter.SendMessage(actType.load, dataType.LibItem, item, null, null);
 					// The config name is set before Authors is assigned, since assigning triggers
 					// the book count update.
-					item.Authors.configName = liTab_arg.collection.configName;
+					item.Authors.configName = currentTab.collection.configName;
 					Authors = item.Authors;
 					if (sender is ListBox)
 					{
