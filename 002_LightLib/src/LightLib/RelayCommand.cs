@@ -308,7 +308,7 @@ namespace LightLib
     {
 
         private System.Action    _execute;
-        private System.Action<object>    _execute2;
+        private System.Action<object>    _executeWithParameter;
         private System.Predicate<object> _canExecute;
         private string _Caption;
         public string Caption {
@@ -336,7 +336,7 @@ namespace LightLib
             if (execute == null)
                 throw new System.ArgumentNullException("execute");
             _execute = null;
-            _execute2 = execute;
+            _executeWithParameter = execute;
             _canExecute = canExecute;
 
         }
@@ -350,7 +350,7 @@ namespace LightLib
         {
             if (execute == null)
                 throw new System.ArgumentNullException("execute");
-            _execute2 = null;
+            _executeWithParameter = null;
             _execute = execute;
             _canExecute = canExecute;
         }
@@ -369,7 +369,7 @@ namespace LightLib
         public void Execute(object parameter)
         {
             // Only one of the two delegates is set at a time, so just one of them ever runs.
-            _execute2?.Invoke(parameter);
+            _executeWithParameter?.Invoke(parameter);
             _execute?.Invoke();
         }
 
@@ -380,13 +380,13 @@ namespace LightLib
             if (exe is System.Action)
             {
                 _execute = (System.Action)exe;
-                _execute2 = null;
+                _executeWithParameter = null;
 
             }
             if (exe is System.Action<object>)
             {
                 _execute = null;
-                _execute2 = (System.Action<object>)exe;
+                _executeWithParameter = (System.Action<object>)exe;
             }
         }
         public void SetCanExecute(System.Predicate<object> can)
