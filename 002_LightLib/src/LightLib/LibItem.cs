@@ -271,11 +271,11 @@ namespace LightLib
             if (baseList == null || baseList.Count == 0) return;
             // The widest counts come from the largest numbers. For example, a maximum of 1234
             // books measures the text "1234" in the given font.
-            int content = baseList.Max(item => item.Books);
-            int content2 = baseList.Max(item => item.Copies);
-            booksWidth = (new FormattedText(content.ToString(), System.Globalization.CultureInfo.CurrentCulture,
+            int maxBooks = baseList.Max(item => item.Books);
+            int maxCopies = baseList.Max(item => item.Copies);
+            booksWidth = (new FormattedText(maxBooks.ToString(), System.Globalization.CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight, tf, fontsize, null).Width);
-            copiesWidth = (new FormattedText(content2.ToString(), System.Globalization.CultureInfo.CurrentCulture,
+            copiesWidth = (new FormattedText(maxCopies.ToString(), System.Globalization.CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight, tf, fontsize, null).Width);
         }
         #endregion
