@@ -821,7 +821,7 @@ namespace LightLib
         /// <summary>
         /// Сохранение выбранных книг в папку назначения (с конвертацией, если задан конвертер)
         /// </summary>
-        private void SaveData(bool select, ConvertBase avr = null) //save
+        private void SaveData(bool select, ConvertBase converter = null) //save
         {
             if (!TestDestination())
             {
@@ -872,7 +872,7 @@ namespace LightLib
 
                     // With a converter only .fb2 files can be converted, so every other format is
                     // reported as not converted and is not copied either.
-                    if (avr != null && tmp.fileExt.ToLower() != "fb2")
+                    if (converter != null && tmp.fileExt.ToLower() != "fb2")
                     {
                         notConverted.Add(tmp);
                         continue;
@@ -908,8 +908,8 @@ namespace LightLib
 
                     // The setting defaults to true, so books go into an author\series subfolder
                     // unless it is turned off.
-                    bool? Complete = AppSettings.ReadBool(SaveWithSeriesKey, true);
-                    if (Complete.Value)
+                    bool? withSeries = AppSettings.ReadBool(SaveWithSeriesKey, true);
+                    if (withSeries.Value)
                     {
                         var seria = tmp.SeriaTitle;
                         seria = DataGridHelper.TransformString(seria, false);
@@ -953,12 +953,12 @@ namespace LightLib
 
                     Stream lFl = rec.stFl;
 
-                    if (string.Compare(Ext, ".fb2", true) == 0 && avr != null)
+                    if (string.Compare(Ext, ".fb2", true) == 0 && converter != null)
                     {
                         // The converter may change ssRes (for example its extension), which is why
                         // it is passed by ref and the extension is read again from ssRes
                         // afterwards.
-                        lFl = avr.ConvertTo(rec.stFl, ref ssRes);
+                        lFl = converter.ConvertTo(rec.stFl, ref ssRes);
                     }
 
                     if (lFl == null)
