@@ -68,7 +68,7 @@ namespace LightLib
             InitializeComponent();
             
             // The subtext is drawn 1.5 units smaller than the main text. The subtext measurement
-            // at line 97 uses this size.
+            // in TextChanged uses this size.
             subtextbox.FontSize = textbox.FontSize-1.5;
             DataContextChanged += TextStroke_DataContextChanged;
         }
@@ -114,8 +114,8 @@ namespace LightLib
 
         void Drp_SizeChanged(object a, SizeChangedEventArgs b)
         {
-            // The marker starts collapsed and becomes visible only in an overflow branch. Line 186
-            // reads this state to decide on the tooltip.
+            // The marker starts collapsed and becomes visible only in an overflow branch. The
+            // tooltip check at the end reads this state.
             wrapborder.Visibility = Visibility.Collapsed;
 
             BaseItem parentItem = DataContext as BaseItem;
