@@ -888,7 +888,7 @@ namespace LightLib
                         continue;
                     }
 
-                    string fileName = null;
+                    string folder = null;
                     AppSettings.UiContext.Send(delegate
                     {
                         try
@@ -896,15 +896,15 @@ namespace LightLib
                             // Files are grouped under the first author of the root author item; if
                             // that fails or is blank, the book's own first author is used (a book
                             // with none lies in the destination folder itself).
-                            fileName = Authors.GetRootAuthor().AuthorsList[0];
+                            folder = Authors.GetRootAuthor().AuthorsList[0];
                         }
                         catch { }
                     }, null);
-                    if (string.IsNullOrWhiteSpace(fileName))
+                    if (string.IsNullOrWhiteSpace(folder))
                     {
-                        fileName = tmp.AuthorsList.FirstOrDefault();
+                        folder = tmp.AuthorsList.FirstOrDefault();
                     }
-                    fileName = DataGridHelper.TransformString(fileName, false);
+                    folder = DataGridHelper.TransformString(folder, false);
 
                     // The setting defaults to true, so books go into an author\series subfolder
                     // unless it is turned off.
@@ -915,15 +915,15 @@ namespace LightLib
                         seria = DataGridHelper.TransformString(seria, false);
                         if (!string.IsNullOrWhiteSpace(seria))
                         {
-                            fileName = fileName + "\\" + seria;
+                            folder = folder + "\\" + seria;
                         }
                     }
 
-                    if (!Directory.Exists(Dest + fileName))
+                    if (!Directory.Exists(Dest + folder))
                     {
                         try
                         {
-                            Directory.CreateDirectory(Dest + fileName);
+                            Directory.CreateDirectory(Dest + folder);
                         }
                         catch (Exception ex)
                         {
@@ -949,7 +949,7 @@ namespace LightLib
                     title = DataGridHelper.TransformString(title, false);
                     var Ext = rec.extFirstDot;
                     Ext = DataGridHelper.TransformString(Ext, false);
-                    string ssRes = Dest + fileName + "\\" + title + Ext;
+                    string ssRes = Dest + folder + "\\" + title + Ext;
 
                     Stream lFl = rec.stFl;
 
@@ -988,7 +988,7 @@ namespace LightLib
                                 int res = 1;
                                 while (true)
                                 {
-                                    var fn = Dest + fileName + "\\" + title + "(" + res + ")" + Ext;
+                                    var fn = Dest + folder + "\\" + title + "(" + res + ")" + Ext;
                                     if (File.Exists(fn) && sys.EqualsFiles(lFl, fn))
                                     {
                                         alreadySaved = true;
