@@ -47,10 +47,10 @@ namespace LightLib
             switch (msg.action)
             {
                 case actType.settingOpen:
-                    // The null check on sd1 is skipped when msg.data matches, so a settingOpen
+                    // The null check on source is skipped when msg.data matches, so a settingOpen
                     // message must carry a SourceData whenever its data is sourceData.
-                    BaseData sd1 = msg.param as SourceData;
-                    if (msg.data != dataType.sourceData || sd1.IsBind) return;
+                    BaseData source = msg.param as SourceData;
+                    if (msg.data != dataType.sourceData || source.IsBind) return;
                     sourceData = msg.param as SourceData;
                     this.headerText.Text = sourceData.Caption;
                     this.newPanel.Visibility = this.propPanel.Visibility = Visibility.Collapsed;
