@@ -2,7 +2,6 @@ using MessageBus;
 using SettingsStore;
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -30,7 +30,6 @@ namespace editor
 
 namespace LightLib
 {
-    using System.Threading;
     using System.Windows.Controls;
     using System.Windows.Input;
 
