@@ -442,7 +442,7 @@ namespace LightLib
                             case dataType.SaveChecked:
                                 SaveData(true);
                                 // Unchecking after a batch save empties checkedBooksCollection.
-                                BeginUpdate(); //снимает отметки
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.ConverterOne:
@@ -450,7 +450,7 @@ namespace LightLib
                                 break;
                             case dataType.ConverterAll:
                                 SaveData(true, msg?.Owner as ConvertBase);
-                                BeginUpdate(); //снимает отметки
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.SelectFolder:
@@ -462,7 +462,7 @@ namespace LightLib
                                 break;
 
                             case dataType.UncheckSelectedBooks:
-                                BeginUpdate(); //снимает отметки
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.Expand:
@@ -513,7 +513,7 @@ namespace LightLib
                                     var res = MessageRouter.SendMessage(actType.Execute, dataType.RemoveBooks, recordList, msg.param, null);
                                     if (res is bool && (bool)res == true)
                                     {
-                                        BeginUpdate();
+                                        UncheckAllBooks();
                                     }
                                 }
                                 break;
@@ -570,7 +570,7 @@ namespace LightLib
                                         }
 
                                         MessageRouter.SendMessage(actType.Execute, dataType.RemoveCheckedBooks, true, null, null);
-                                        BeginUpdate();
+                                        UncheckAllBooks();
                                     }
                                 }
 #endregion //одно  и несколько выделенных
@@ -614,12 +614,12 @@ namespace LightLib
                                 {
                                     checkedBooksCollection.Remove(item);
                                 }
-                                // When the last book is unchecked, BeginUpdate runs to send the
+                                // When the last book is unchecked, UncheckAllBooks runs to send the
                                 // begin/end update messages and to scroll back to the current
                                 // item.
                                 if (checkedBooksCollection.Count == 0)
                                 {
-                                    BeginUpdate();
+                                    UncheckAllBooks();
                                 }
 
                                 break;
@@ -1365,7 +1365,7 @@ namespace LightLib
         /// <summary>
         /// Снять отметки со всех выбранных книг
         /// </summary>
-        private void BeginUpdate()
+        private void UncheckAllBooks()
         {
             MessageRouter.SendMessage(actType.Checked, dataType.BeginUpdate, null, null, null);
             // Setting IsChecked to false takes the item out of the collection through the Checked
