@@ -218,7 +218,7 @@ namespace LightLib
         /// </summary>
         private void listbox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var val = CaptionGrid.GetValueSource(Grid.BackgroundProperty);
+            var val = DependencyPropertyHelper.GetValueSource(CaptionGrid, Grid.BackgroundProperty);
             switch (val.BaseValueSource)
             {
                 case BaseValueSource.Local:

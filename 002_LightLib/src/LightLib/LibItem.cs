@@ -271,11 +271,11 @@ namespace LightLib
             if (baseList == null || baseList.Count == 0) return;
             // The widest counts come from the largest numbers. For example, a maximum of 1234
             // books measures the text "1234" in the given font.
-            int content = baseList.Max(item => item.Books);
-            int content2 = baseList.Max(item => item.Copies);
-            booksWidth = (new FormattedText(content.ToString(), System.Globalization.CultureInfo.CurrentCulture,
+            int maxBooks = baseList.Max(item => item.Books);
+            int maxCopies = baseList.Max(item => item.Copies);
+            booksWidth = (new FormattedText(maxBooks.ToString(), System.Globalization.CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight, tf, fontsize, null).Width);
-            copiesWidth = (new FormattedText(content2.ToString(), System.Globalization.CultureInfo.CurrentCulture,
+            copiesWidth = (new FormattedText(maxCopies.ToString(), System.Globalization.CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight, tf, fontsize, null).Width);
         }
         #endregion
@@ -306,11 +306,11 @@ namespace LightLib
             // Empty string keys are skipped, so records with no value never form a group.
             if ((k is string) && string.IsNullOrEmpty((string)k)) return;
             LibItem item;
-            if (!dict.TryGetValue((Object)k, out item))
+            if (!dict.TryGetValue(k, out item))
             {
                 // The first record seen for a key creates its item, and later records with that
                 // key are added to the same item.
-                item = new LibItem() { parent = this }; item.Key = (Object)k; dict.Add((Object)k, item);
+                item = new LibItem() { parent = this }; item.Key = k; dict.Add(k, item);
             }
             item.Records.Add(rec);
         }

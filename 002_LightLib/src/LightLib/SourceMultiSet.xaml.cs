@@ -2,7 +2,6 @@ using MessageBus;
 using SettingsStore;
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -47,12 +46,12 @@ namespace LightLib
             switch (msg.action)
             {
                 case actType.settingOpen:
-                    // The null check on sd1 is skipped when msg.data matches, so a settingOpen
+                    // The null check on source is skipped when msg.data matches, so a settingOpen
                     // message must carry a SourceData whenever its data is sourceData.
-                    BaseData sd1 = msg.param as SourceData;
-                    if (msg.data != dataType.sourceData || sd1.IsBind) return;
+                    BaseData source = msg.param as SourceData;
+                    if (msg.data != dataType.sourceData || source.IsBind) return;
                     sourceData = msg.param as SourceData;
-                    this.headerText.Caption(sourceData.Caption);
+                    this.headerText.Text = sourceData.Caption;
                     this.newPanel.Visibility = this.propPanel.Visibility = Visibility.Collapsed;
                     if (sourceData.Mode == dataType.PropSource)
                         this.propPanel.Visibility = Visibility.Visible;
@@ -92,8 +91,7 @@ namespace LightLib
             var fLvl = sourceData.filterLevel;
             try
             {
-                var fb3 = (this.filterBox.Children[fLvl] as RadioButton);
-                fb3.IsChecked = true;
+                (this.filterBox.Children[fLvl] as RadioButton).IsChecked = true;
             }
             catch { }
             syncCheck.IsChecked = sourceData.IsSyncInpx;
@@ -133,7 +131,7 @@ namespace LightLib
             MessageRouter.SendMessage(actType.settingCompleted, dataType.sourceData, sourceData, null, null);
             // The selectedMarker message is posted to the UI context so it is sent after
             // settingCompleted has been handled.
-            AppSettings.UiContext.Post((SendOrPostCallback)((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null)), null);
+            AppSettings.UiContext.Post((a) => MessageRouter.SendMessage(actType.selectedMarker, dataType.sourceData, sourceData, null, null), null);
             inpx.init(null);
             catalog.init(null);
         }

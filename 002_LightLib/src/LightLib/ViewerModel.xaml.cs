@@ -18,10 +18,8 @@ using System.Windows.Media;
 using Base;
 //
 using Microsoft.Win32;//SaveFileDialog
-using CommonSS = Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog;
-using CommonSFRes = Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult;
+using Microsoft.WindowsAPICodePack.Dialogs;
 //
-using BT = LightLib;
 using MessageBus;
 using SettingsStore;
 using GridHelpers;
@@ -31,7 +29,7 @@ namespace LightLib
     /// <summary>
     /// Логика взаимодействия для ViewerModel.xaml
     /// </summary>
-    public partial class ViewerModel : UserControl , BT.IModelAction, BT.ILinker
+    public partial class ViewerModel : UserControl , IModelAction, ILinker
     {
         public ObservableCollection<BaseItem> checkedBooksCollection { get; set; }
 
@@ -68,7 +66,7 @@ namespace LightLib
         /************* CHECKED BOOKS ***********************/
         public static readonly DependencyProperty checkedBooksListProperty =
          DependencyProperty.Register("checkedBooksList", typeof(List<BaseItem>),typeof(ViewerModel),
-             new PropertyMetadata((PropertyChangedCallback)null));
+             new PropertyMetadata(null));
 
         public List<BaseItem> checkedBooksList
         {
@@ -89,8 +87,8 @@ namespace LightLib
         public static readonly DependencyProperty AuthorsProperty =
          DependencyProperty.Register("Authors", typeof(AuthorsCollection),
              typeof(ViewerModel),
-             new PropertyMetadata((object)null,
-             new PropertyChangedCallback(AuthorsListChanged)));
+             new PropertyMetadata(null,
+             AuthorsListChanged));
 
         /// <summary>
         /// Свойство Authors - зарегестрированные объекты
@@ -122,7 +120,7 @@ namespace LightLib
         public static readonly DependencyProperty sourceDataProperty =
           DependencyProperty.Register("sourceData", typeof(LightLib.BaseData),
               typeof(ViewerModel),
-              new PropertyMetadata((PropertyChangedCallback)null));
+              new PropertyMetadata(null));
 
 
         /// <summary>
@@ -444,17 +442,15 @@ namespace LightLib
                             case dataType.SaveChecked:
                                 SaveData(true);
                                 // Unchecking after a batch save empties checkedBooksCollection.
-                                BeginUpdate(); //снимает отметки
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.ConverterOne:
-                                var avt = (msg?.Owner as ConvertBase);
-                                SaveData(false, avt);
+                                SaveData(false, msg?.Owner as ConvertBase);
                                 break;
                             case dataType.ConverterAll:
-                                var avthor = (msg?.Owner as ConvertBase);
-                                SaveData(true, avthor);
-                                BeginUpdate(); //снимает отметки
+                                SaveData(true, msg?.Owner as ConvertBase);
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.SelectFolder:
@@ -466,7 +462,7 @@ namespace LightLib
                                 break;
 
                             case dataType.UncheckSelectedBooks:
-                                BeginUpdate(); //снимает отметки
+                                UncheckAllBooks(); //снимает отметки
                                 break;
 
                             case dataType.Expand:
@@ -517,7 +513,7 @@ namespace LightLib
                                     var res = MessageRouter.SendMessage(actType.Execute, dataType.RemoveBooks, recordList, msg.param, null);
                                     if (res is bool && (bool)res == true)
                                     {
-                                        BeginUpdate();
+                                        UncheckAllBooks();
                                     }
                                 }
                                 break;
@@ -574,7 +570,7 @@ namespace LightLib
                                         }
 
                                         MessageRouter.SendMessage(actType.Execute, dataType.RemoveCheckedBooks, true, null, null);
-                                        BeginUpdate();
+                                        UncheckAllBooks();
                                     }
                                 }
 #endregion //одно  и несколько выделенных
@@ -618,12 +614,12 @@ namespace LightLib
                                 {
                                     checkedBooksCollection.Remove(item);
                                 }
-                                // When the last book is unchecked, BeginUpdate runs to send the
+                                // When the last book is unchecked, UncheckAllBooks runs to send the
                                 // begin/end update messages and to scroll back to the current
                                 // item.
                                 if (checkedBooksCollection.Count == 0)
                                 {
-                                    BeginUpdate();
+                                    UncheckAllBooks();
                                 }
 
                                 break;
@@ -825,7 +821,7 @@ namespace LightLib
         /// <summary>
         /// Сохранение выбранных книг в папку назначения (с конвертацией, если задан конвертер)
         /// </summary>
-        private void SaveData(bool select, ConvertBase avr = null) //save
+        private void SaveData(bool select, ConvertBase converter = null) //save
         {
             if (!TestDestination())
             {
@@ -876,7 +872,7 @@ namespace LightLib
 
                     // With a converter only .fb2 files can be converted, so every other format is
                     // reported as not converted and is not copied either.
-                    if (avr != null && tmp.fileExt.ToLower() != "fb2")
+                    if (converter != null && tmp.fileExt.ToLower() != "fb2")
                     {
                         notConverted.Add(tmp);
                         continue;
@@ -892,7 +888,7 @@ namespace LightLib
                         continue;
                     }
 
-                    string fileName = null;
+                    string folder = null;
                     AppSettings.UiContext.Send(delegate
                     {
                         try
@@ -900,34 +896,34 @@ namespace LightLib
                             // Files are grouped under the first author of the root author item; if
                             // that fails or is blank, the book's own first author is used (a book
                             // with none lies in the destination folder itself).
-                            fileName = Authors.GetRootAuthor().AuthorsList[0];
+                            folder = Authors.GetRootAuthor().AuthorsList[0];
                         }
                         catch { }
                     }, null);
-                    if (string.IsNullOrWhiteSpace(fileName))
+                    if (string.IsNullOrWhiteSpace(folder))
                     {
-                        fileName = tmp.AuthorsList.FirstOrDefault();
+                        folder = tmp.AuthorsList.FirstOrDefault();
                     }
-                    fileName = DataGridHelper.TransformString(fileName, false);
+                    folder = DataGridHelper.TransformString(folder, false);
 
                     // The setting defaults to true, so books go into an author\series subfolder
                     // unless it is turned off.
-                    bool? Complete = AppSettings.ReadBool(SaveWithSeriesKey, true);
-                    if (Complete.Value)
+                    bool? withSeries = AppSettings.ReadBool(SaveWithSeriesKey, true);
+                    if (withSeries.Value)
                     {
                         var seria = tmp.SeriaTitle;
                         seria = DataGridHelper.TransformString(seria, false);
                         if (!string.IsNullOrWhiteSpace(seria))
                         {
-                            fileName = fileName + "\\" + seria;
+                            folder = folder + "\\" + seria;
                         }
                     }
 
-                    if (!Directory.Exists(Dest + fileName))
+                    if (!Directory.Exists(Dest + folder))
                     {
                         try
                         {
-                            Directory.CreateDirectory(Dest + fileName);
+                            Directory.CreateDirectory(Dest + folder);
                         }
                         catch (Exception ex)
                         {
@@ -953,16 +949,16 @@ namespace LightLib
                     title = DataGridHelper.TransformString(title, false);
                     var Ext = rec.extFirstDot;
                     Ext = DataGridHelper.TransformString(Ext, false);
-                    string ssRes = Dest + fileName + "\\" + title + Ext;
+                    string ssRes = Dest + folder + "\\" + title + Ext;
 
                     Stream lFl = rec.stFl;
 
-                    if (string.Compare(Ext, ".fb2", true) == 0 && avr != null)
+                    if (string.Compare(Ext, ".fb2", true) == 0 && converter != null)
                     {
                         // The converter may change ssRes (for example its extension), which is why
                         // it is passed by ref and the extension is read again from ssRes
                         // afterwards.
-                        lFl = avr.ConvertTo(rec.stFl, ref ssRes);
+                        lFl = converter.ConvertTo(rec.stFl, ref ssRes);
                     }
 
                     if (lFl == null)
@@ -992,7 +988,7 @@ namespace LightLib
                                 int res = 1;
                                 while (true)
                                 {
-                                    var fn = Dest + fileName + "\\" + title + "(" + res + ")" + Ext;
+                                    var fn = Dest + folder + "\\" + title + "(" + res + ")" + Ext;
                                     if (File.Exists(fn) && sys.EqualsFiles(lFl, fn))
                                     {
                                         alreadySaved = true;
@@ -1192,7 +1188,7 @@ namespace LightLib
         /// <returns></returns>
         private bool SelectDataFolder(bool dest)
         {
-            CommonSS commonOpenFileDialog = new CommonSS();
+            CommonOpenFileDialog commonOpenFileDialog = new CommonOpenFileDialog();
             commonOpenFileDialog.Title = "Выберите папку для сохранения книг";
             commonOpenFileDialog.IsFolderPicker = true;
             commonOpenFileDialog.AddToMostRecentlyUsedList = true;
@@ -1202,7 +1198,7 @@ namespace LightLib
             // empty default.
             commonOpenFileDialog.InitialDirectory = dest ? AppSettings.GetValue(DestinationFolderKey) : sourceData.GetString("viewerPath", "");
 
-            if (CommonSFRes.Ok == commonOpenFileDialog.ShowDialog())
+            if (CommonFileDialogResult.Ok == commonOpenFileDialog.ShowDialog())
             {
                 AppSettings.SetValue(DestinationFolderKey, commonOpenFileDialog.FileName);
                 return true;
@@ -1369,7 +1365,7 @@ namespace LightLib
         /// <summary>
         /// Снять отметки со всех выбранных книг
         /// </summary>
-        private void BeginUpdate()
+        private void UncheckAllBooks()
         {
             MessageRouter.SendMessage(actType.Checked, dataType.BeginUpdate, null, null, null);
             // Setting IsChecked to false takes the item out of the collection through the Checked
