@@ -50,8 +50,8 @@ namespace CaptureFolder
 		    this.Caption = StringDecoder.StringTable.Decode(-1227806368 ^ -1227814134);
 		    this.configName = StringDecoder.StringTable.Decode(1105332838 ^ 1105340440);
 		    this.myType = LightLib.dataType.sourceData;
-		    this.firstCaptionCommand = (CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(-562862351 ^ -562871185), CommandFactory.Item1) as LightLib.LinkCommand);
-		    this.secondCaptionCommand = (CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(-1937235365 ^ -1937244013), CommandFactory.Item1) as LightLib.LinkCommand);
+		    this.firstCaptionCommand = (this.TryFindResource(StringDecoder.StringTable.Decode(-562862351 ^ -562871185)) as LightLib.LinkCommand);
+		    this.secondCaptionCommand = (this.TryFindResource(StringDecoder.StringTable.Decode(-1937235365 ^ -1937244013)) as LightLib.LinkCommand);
 	    }
 	    
 	    protected override System.Collections.Generic.List<object> getCommandList(int existingCount)
@@ -62,12 +62,12 @@ namespace CaptureFolder
 		    {
 			    list.Add(new Separator());
 		    }
-		    list.Add(CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(-363812523 ^ -363820101), CommandFactory.Item1));
-		    list.Add(CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(-1937235365 ^ -1937243839), CommandFactory.Item1));
-		    list.Add(CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(-1035557311 ^ -283341746 ^ 760875153), CommandFactory.Item1));
-		    list.Add(CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(1195784052 ^ 1195775420), CommandFactory.Item1));
+		    list.Add(this.TryFindResource(StringDecoder.StringTable.Decode(-363812523 ^ -363820101)));
+		    list.Add(this.TryFindResource(StringDecoder.StringTable.Decode(-1937235365 ^ -1937243839)));
+		    list.Add(this.TryFindResource(StringDecoder.StringTable.Decode(-1035557311 ^ -283341746 ^ 760875153)));
+		    list.Add(this.TryFindResource(StringDecoder.StringTable.Decode(1195784052 ^ 1195775420)));
 		    list.Add(new Separator());
-		    list.Add(CommandFactory.Invoke(this, StringDecoder.StringTable.Decode(1132449093 ^ 1132457595), CommandFactory.Item1));
+		    list.Add(this.TryFindResource(StringDecoder.StringTable.Decode(1132449093 ^ 1132457595)));
 		    return list;
 	    }
 	    
@@ -171,11 +171,11 @@ namespace CaptureFolder
 			            {
 				            // These commands are enabled only while the list box has a current
 				            // item. The headers show the selected caption when there is one.
-				            mes.result = (this.lbox != null && EnumeratorCurrent.Invoke(this.lbox, EnumeratorCurrent.Item1) != null);
+				            mes.result = (this.lbox != null && this.lbox.SelectedItem != null);
 				            if (this.Selected != null)
 				            {
-					            this.secondCaptionCommand.Header = SingletonHolder042.Invoke(StringDecoder.StringTable.Decode(81194736 >> 2 ^ 20289748), this.Selected.Caption, StringDecoder.StringTable.Decode(-311662192 >> 1 ^ -155838648), SingletonHolder042.Instance1);
-					            this.firstCaptionCommand.Header = SingletonHolder042.Invoke(StringDecoder.StringTable.Decode(2085310159 ^ 2085317961), this.Selected.Caption, StringDecoder.StringTable.Decode(1262098729 ^ 1262107305), SingletonHolder042.Instance1);
+					            this.secondCaptionCommand.Header = StringDecoder.StringTable.Decode(81194736 >> 2 ^ 20289748) + this.Selected.Caption + StringDecoder.StringTable.Decode(-311662192 >> 1 ^ -155838648);
+					            this.firstCaptionCommand.Header = StringDecoder.StringTable.Decode(2085310159 ^ 2085317961) + this.Selected.Caption + StringDecoder.StringTable.Decode(1262098729 ^ 1262107305);
 					            return;
 				            }
 				            this.secondCaptionCommand.Header = StringDecoder.StringTable.Decode((-2095262960 - -85908463) ^ -2009363101);
@@ -272,7 +272,7 @@ namespace CaptureFolder
 		    this.Doc = new XmlDocument();
 		    try
 		    {
-			    SingletonHolder118.Invoke(this.Doc, SettingsStore.AppSettings.GetLocalConfigPath(), SingletonHolder118.Instance2);
+			    this.Doc.Load(SettingsStore.AppSettings.GetLocalConfigPath());
 		    }
 		    catch (XmlException)
 		    {
@@ -280,7 +280,7 @@ namespace CaptureFolder
 			    {
 				    using (System.IO.StreamReader @in = new StreamReader(SettingsStore.AppSettings.GetLocalConfigPath(), true))
 				    {
-					    XmlReaderLoader.Invoke(this.Doc, @in, XmlReaderLoader.Item1);
+					    this.Doc.Load(@in);
 				    }
 			    }
 			    catch
@@ -298,18 +298,18 @@ namespace CaptureFolder
 		    {
 			    this.Doc = new XmlDocument();
 			    XmlDocument doc2 = new XmlDocument();
-			    XmlElement documentElement = XmlNodeFactory.Invoke(doc2, StringDecoder.StringTable.Decode(-1424125808 >> 3 ^ -178023942), XmlNodeFactory.Item1);
-			    XmlNodeEditor.Invoke(doc2, documentElement, XmlNodeEditor.Item1);
-			    SingletonHolder118.Invoke(doc2, SettingsStore.AppSettings.GetLocalConfigPath(), SingletonHolder118.Instance4);
-			    SingletonHolder118.Invoke(this.Doc, SettingsStore.AppSettings.GetLocalConfigPath(), SingletonHolder118.Instance2);
+			    XmlElement documentElement = doc2.CreateElement(StringDecoder.StringTable.Decode(-1424125808 >> 3 ^ -178023942));
+			    doc2.AppendChild(documentElement);
+			    doc2.Save(SettingsStore.AppSettings.GetLocalConfigPath());
+			    this.Doc.Load(SettingsStore.AppSettings.GetLocalConfigPath());
 		    }
-		    this.Root = StateBox002.Invoke(this.Doc, StateBox002.Item1);
-		    System.Collections.IEnumerator enumerator = StateBox054.Invoke(StateBox111.Invoke(this.Root, LightLib.SourceData.SectionName, StateBox111.Item1), StateBox054.Item1);
+		    this.Root = this.Doc.DocumentElement;
+		    System.Collections.IEnumerator enumerator = this.Root.GetElementsByTagName(LightLib.SourceData.SectionName).GetEnumerator();
 		    try
 		    {
-			    while (StateBox077.Invoke(enumerator, StateBox077.Item4))
+			    while (enumerator.MoveNext())
 			    {
-				    XmlElement section = (XmlElement)EnumeratorCurrent.Invoke(enumerator, EnumeratorCurrent.Item2);
+				    XmlElement section = (XmlElement)enumerator.Current;
 				    // Each matching section becomes one SourceData bound to this document and this
 				    // file path.
 				    LightLib.SourceData item = new LightLib.SourceData(this.Doc, section, SettingsStore.AppSettings.GetLocalConfigPath());
@@ -321,7 +321,7 @@ namespace CaptureFolder
 			    System.IDisposable disposable = enumerator as System.IDisposable;
 			    if (disposable != null)
 			    {
-				    SingletonHolder120.Invoke(disposable, SingletonHolder120.Instance3);
+				    disposable.Dispose();
 			    }
 		    }
 		    // An empty list still gets ItemsUpdate, so the panel shows the empty state.
@@ -359,7 +359,7 @@ namespace CaptureFolder
 	    {
 		    // The default button is No. The source is removed from the file and the list only
 		    // after an explicit Yes.
-		    if (SingletonHolder126.Invoke(StateBox030.Invoke(this.Selected.Caption, StringDecoder.StringTable.Decode(-798637235 ^ -798629707), StateBox030.Item1), StringDecoder.StringTable.Decode(406859924 ^ 406852794), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No, SingletonHolder126.Instance) == System.Windows.MessageBoxResult.Yes)
+		    if (MessageBox.Show(this.Selected.Caption + StringDecoder.StringTable.Decode(-798637235 ^ -798629707), StringDecoder.StringTable.Decode(406859924 ^ 406852794), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
 		    {
 			    this.Selected.RemoveSelf();
 			    this.Items.Remove(this.Selected);
@@ -399,13 +399,13 @@ namespace CaptureFolder
 			    string bindFolder = (this.Selected as LightLib.SourceData).BindFolder;
 			    // When this check on the bound folder fails, the existing watchers are left as
 			    // they are.
-			    if (!StateBox078.Invoke(bindFolder, StateBox078.Item1))
+			    if (!Directory.Exists(bindFolder))
 			    {
 				    return;
 			    }
 			    // The same path, compared without regard to case, keeps the running watchers so
 			    // that reselecting a source does not recreate them.
-			    if (this.GetFolderWatcher() != null && StateBox110.Invoke(FileDialogReader.Invoke(this.GetFolderWatcher(), FileDialogReader.WatcherPath), bindFolder, true, StateBox110.Item1) == 0)
+			    if (this.GetFolderWatcher() != null && string.Compare(this.GetFolderWatcher().Path, bindFolder, true) == 0)
 			    {
 				    return;
 			    }
@@ -414,39 +414,47 @@ namespace CaptureFolder
 			    FileSystemWatcher oldFolderWatcher = this.GetFolderWatcher();
 			    if (oldFolderWatcher != null)
 			    {
-				    SingletonHolder120.Invoke(oldFolderWatcher, SingletonHolder120.WatcherRelease);
+				    oldFolderWatcher.EnableRaisingEvents = false;
+				    oldFolderWatcher.Dispose();
 			    }
 			    FileSystemWatcher oldFileWatcher = this.GetFileWatcher();
 			    if (oldFileWatcher != null)
 			    {
-				    SingletonHolder120.Invoke(oldFileWatcher, SingletonHolder120.WatcherRelease);
+				    oldFileWatcher.EnableRaisingEvents = false;
+				    oldFileWatcher.Dispose();
 			    }
 			    this.SetFolderWatcher(new FileSystemWatcher(bindFolder));
-			    WatcherEventBinder.Invoke(this.GetFolderWatcher(), new FileSystemEventHandler(this.OnFolderChanged), WatcherEventBinder.Item1);
+			    this.GetFolderWatcher().Changed += this.OnFolderChanged;
+			    this.GetFolderWatcher().Created += this.OnFolderChanged;
+			    this.GetFolderWatcher().Deleted += this.OnFolderChanged;
 			    // The folder watcher reports directory names and writes. The file watcher below
 			    // covers file names, sizes and writes.
-			    NotifyFilterSetter.Invoke(this.GetFolderWatcher(), NotifyFilters.DirectoryName | NotifyFilters.LastWrite, NotifyFilterSetter.Item1);
-			    EnabledSetter.Invoke(this.GetFolderWatcher(), true, EnabledSetter.Item1);
-			    EnabledSetter.Invoke(this.GetFolderWatcher(), true, EnabledSetter.Item2);
+			    this.GetFolderWatcher().NotifyFilter = NotifyFilters.DirectoryName | NotifyFilters.LastWrite;
+			    this.GetFolderWatcher().IncludeSubdirectories = true;
+			    this.GetFolderWatcher().EnableRaisingEvents = true;
 			    this.SetFileWatcher(new FileSystemWatcher(bindFolder));
-			    WatcherEventBinder.Invoke(this.GetFileWatcher(), new FileSystemEventHandler(this.OnFolderChanged), WatcherEventBinder.Item2);
-			    WatcherEventBinder.Invoke(this.GetFileWatcher(), new FileSystemEventHandler(this.OnFolderChanged), WatcherEventBinder.Item1);
-			    NotifyFilterSetter.Invoke(this.GetFileWatcher(), NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite, NotifyFilterSetter.Item1);
-			    SingletonHolder118.Invoke(this.GetFileWatcher(), StringDecoder.StringTable.Decode(649354905 ^ 254580550 ^ 697888181), SingletonHolder118.Instance6);
-			    EnabledSetter.Invoke(this.GetFileWatcher(), true, EnabledSetter.Item1);
-			    EnabledSetter.Invoke(this.GetFileWatcher(), true, EnabledSetter.Item2);
+			    this.GetFileWatcher().Renamed += this.OnFolderChanged;
+			    this.GetFileWatcher().Changed += this.OnFolderChanged;
+			    this.GetFileWatcher().Created += this.OnFolderChanged;
+			    this.GetFileWatcher().Deleted += this.OnFolderChanged;
+			    this.GetFileWatcher().NotifyFilter = NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite;
+			    this.GetFileWatcher().Filter = StringDecoder.StringTable.Decode(649354905 ^ 254580550 ^ 697888181);
+			    this.GetFileWatcher().IncludeSubdirectories = true;
+			    this.GetFileWatcher().EnableRaisingEvents = true;
 		    }
 		    else
 		    {
 			    FileSystemWatcher oldFolderWatcher = this.GetFolderWatcher();
 			    if (oldFolderWatcher != null)
 			    {
-				    SingletonHolder120.Invoke(oldFolderWatcher, SingletonHolder120.WatcherRelease);
+				    oldFolderWatcher.EnableRaisingEvents = false;
+				    oldFolderWatcher.Dispose();
 			    }
 			    FileSystemWatcher oldFileWatcher = this.GetFileWatcher();
 			    if (oldFileWatcher != null)
 			    {
-				    SingletonHolder120.Invoke(oldFileWatcher, SingletonHolder120.WatcherRelease);
+				    oldFileWatcher.EnableRaisingEvents = false;
+				    oldFileWatcher.Dispose();
 			    }
 			    FileSystemWatcher fileSystemWatcher = null;
 			    this.SetFileWatcher(null);
@@ -460,7 +468,7 @@ namespace CaptureFolder
 	    /// </summary>
 	    private void OnFolderChanged(object sender, FileSystemEventArgs e)
 	    {
-		    if (StateBox033.Invoke(FileDialogReader.Invoke(e, FileDialogReader.EventPath), StateBox040.Invoke(StateBox040.Item3), StateBox033.Item2))
+		    if (e.FullPath.StartsWith(SettingsStore.AppSettings.ConfigDir ?? "\0", StringComparison.OrdinalIgnoreCase))
 		    {
 			    return;
 		    }
@@ -474,9 +482,9 @@ namespace CaptureFolder
 		    // instead.
 		    if (this.refreshTask == null)
 		    {
-			    this.refreshTask = SingletonHolder030.Invoke(new Action(this.WaitForQuiet), SingletonHolder030.Instance);
-			    SingletonHolder120.Invoke(this.refreshTask, SingletonHolder120.Instance15);
-			    SingletonHolder092.Invoke(SettingsStore.AppSettings.UiContext, new System.Threading.SendOrPostCallback(this.ApplyFolderChange), null, SingletonHolder092.Instance1);
+			    this.refreshTask = new System.Threading.Tasks.Task(new Action(this.WaitForQuiet));
+			    this.refreshTask.Start();
+			    SettingsStore.AppSettings.UiContext.Post(new System.Threading.SendOrPostCallback(this.ApplyFolderChange), null);
 			    return;
 		    }
 		    SettingsStore.AppSettings.GetChangedCallback()();
@@ -496,10 +504,10 @@ namespace CaptureFolder
 			    // Reset before each query, so a pass whose callback did not set the flag counts as
 			    // not busy.
 			    busyState.isBusy = false;
-			    SingletonHolder092.Invoke(SettingsStore.AppSettings.UiContext, new System.Threading.SendOrPostCallback(busyState.QueryBusy), null, SingletonHolder092.Instance2);
+			    SettingsStore.AppSettings.UiContext.Send(new System.Threading.SendOrPostCallback(busyState.QueryBusy), null);
 			    if (busyState.isBusy)
 			    {
-				    DelayRunner.Invoke(1500, DelayRunner.Item1);
+				    System.Threading.Thread.Sleep(1500);
 				    // Changes seen while busy are dropped. Being busy alone keeps the loop going.
 				    this.changeCount = 0;
 			    }
@@ -509,7 +517,7 @@ namespace CaptureFolder
 				    {
 					    break;
 				    }
-				    DelayRunner.Invoke(1500, DelayRunner.Item1);
+				    System.Threading.Thread.Sleep(1500);
 				    this.changeCount = 0;
 			    }
 		    }
@@ -519,7 +527,7 @@ namespace CaptureFolder
 	    {
 		    // refreshTask is cleared on the UI context, so the next folder change starts a fresh
 		    // wait.
-		    SingletonHolder092.Invoke(SettingsStore.AppSettings.UiContext, new System.Threading.SendOrPostCallback(this.ClearRefreshTask), null, SingletonHolder092.Instance1);
+		    SettingsStore.AppSettings.UiContext.Post(new System.Threading.SendOrPostCallback(this.ClearRefreshTask), null);
 		    if (this.Selected != null)
 		    {
 			    // Marking the source as modified makes SelectionChanged reload it instead of
@@ -568,11 +576,11 @@ namespace CaptureFolder
 				    while (enumerator.MoveNext())
 				    {
 					    LightLib.BaseData baseData = enumerator.Current;
-					    if (StateBox110.Invoke(baseData.Caption, this.source.Caption, true, StateBox110.Item1) == 0)
+					    if (string.Compare(baseData.Caption, this.source.Caption, true) == 0)
 					    {
 						    if (this.mode != LightLib.dataType.PropSource || baseData != this.owner.Selected)
 						    {
-							    AlertService.Invoke(StateBox030.Invoke(this.source.Caption, StringDecoder.StringTable.Decode(-311662192 >> 1 ^ -155814076), StateBox030.Item1), StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776973280), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, AlertService.Item1);
+							    MessageBox.Show(this.source.Caption + StringDecoder.StringTable.Decode(-311662192 >> 1 ^ -155814076), StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776973280), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
 							    return false;
 						    }
 					    }
@@ -582,7 +590,7 @@ namespace CaptureFolder
 			    {
 				    if (enumerator != null)
 				    {
-					    SingletonHolder120.Invoke(enumerator, SingletonHolder120.Instance3);
+					    enumerator.Dispose();
 				    }
 			    }
 			    if (this.mode == LightLib.dataType.AddSource || this.mode == LightLib.dataType.AddBindFolder)
@@ -590,11 +598,11 @@ namespace CaptureFolder
 				    // The new section is appended to Root before the data is copied in, so it
 				    // becomes part of the settings document.
 				    LightLib.SourceData sourceData = new LightLib.SourceData(this.owner.Doc, (XmlElement)null, SettingsStore.AppSettings.GetLocalConfigPath());
-				    XmlNodeEditor.Invoke(this.owner.Root, sourceData.section, XmlNodeEditor.Item1);
+				    this.owner.Root.AppendChild(sourceData.section);
 				    sourceData.CopyFrom(this.source);
 				    this.owner.Items.Add(sourceData);
 				    // The new item is also pushed into the visible list box.
-				    ComponentLoader2.Invoke(this.owner.lbox, sourceData, ComponentLoader2.Item1);
+				    this.owner.lbox.ScrollIntoView(sourceData);
 			    }
 			    if (this.mode == LightLib.dataType.PropSource)
 			    {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
@@ -227,7 +228,7 @@ namespace SettingsStore
         {
             get
             {
-                if (!SingletonHolder055.Invoke(AccessMode, StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776990436), SingletonHolder055.Instance1))
+                if (!string.Equals(AccessMode, StringDecoder.StringTable.Decode(-1170865660 << 3 ^ -776990436)))
                 {
                     return StringDecoder.StringTable.Decode(1895002470 << 6 ^ 1021073602);
                 }
@@ -282,24 +283,24 @@ namespace SettingsStore
         {
             // Computed first, because the first attempt below resolves BaseDirectory from this
             // value.
-            BaseDirectoryLocator = StateBox119.Invoke(StateBox119.Invoke(StateBox087.Invoke(StateBox087.Item1), StateBox119.Item7), StateBox119.Item3);
+            BaseDirectoryLocator = Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
             // Three attempts at BaseDirectory, each tried only if the one before throws. If all
             // three fail, startup stops with an exception rather than running with no base folder.
             try
             {
-                BaseDirectory = ErrorTextHelper.Invoke(BaseDirectoryLocator, ErrorTextHelper.Instance);
+                BaseDirectory = Path.GetFullPath(BaseDirectoryLocator);
             }
             catch
             {
                 try
                 {
-                    BaseDirectory = ErrorTextHelper.Invoke(StateBox119.Invoke(ArgumentsProvider.Invoke(ArgumentsProvider.Instance)[0], StateBox119.Item3), ErrorTextHelper.Instance);
+                    BaseDirectory = Path.GetFullPath(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]));
                 }
                 catch
                 {
                     try
                     {
-                        BaseDirectory = ErrorTextHelper.Invoke(StateBox119.Invoke(PathResolver.Invoke(StateBox087.Invoke(StateBox087.Item1), PathResolver.Instance), StateBox119.Item4), ErrorTextHelper.Instance);
+                        BaseDirectory = Path.GetFullPath(AppContext.BaseDirectory);
                     }
                     catch
                     {
@@ -311,7 +312,7 @@ namespace SettingsStore
             // the method throws.
             if (!Directory.Exists(BaseDirectory))
             {
-                StringPairAction.Invoke(Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-426549981 ^ -426550045)), StringDecoder.StringTable.Decode(~-1603794856 ^ 1603794357), StringPairAction.Instance);
+                File.WriteAllText(Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-426549981 ^ -426550045)), StringDecoder.StringTable.Decode(~-1603794856 ^ 1603794357));
                 throw new Exception(StringDecoder.StringTable.Decode(1593992540 << 3 ^ -132962082));
             }
             ResourceDirectory = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(unchecked(1805532067 - -120563118) ^ 1926095871));
@@ -324,11 +325,11 @@ namespace SettingsStore
             {
                 string testFile = Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(1264646485 ^ 1264646723));
                 FileStream stream = new FileStream(testFile, FileMode.CreateNew);
-                StreamByteWriter.Invoke(stream, 55, StreamByteWriter.Instance);
-                SingletonHolder120.Invoke(stream, SingletonHolder120.Instance2);
+                stream.WriteByte(55);
+                stream.Dispose();
                 // The probe file is removed again. Only a successful create, write, close and
                 // delete keeps the config beside the program.
-                FileRemover.Invoke(testFile, FileRemover.Item1);
+                File.Delete(testFile);
                 // AccessMode records which branch was taken. Later code checks it to decide
                 // whether to seed templates and to build AccessModeString.
                 AccessMode = StringDecoder.StringTable.Decode(-1759011854 ^ -1759012146);
@@ -359,17 +360,17 @@ namespace SettingsStore
             ThemeConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
             LayoutFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
             SetSettingsFolder(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
-            ExtraConfigFile = StateBox030.Invoke(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345), StateBox030.Item2);
+            ExtraConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345));
             // Templates are copied from ResourceDirectory only in one access mode. Each copy is
             // skipped when its target already exists, so user edits are never overwritten. A
             // failed copy is ignored and leaves the target missing.
-            if (SingletonHolder055.Invoke(AccessMode, StringDecoder.StringTable.Decode(1039049470 ^ 1039049144), SingletonHolder055.Instance1))
+            if (string.Equals(AccessMode, StringDecoder.StringTable.Decode(1039049470 ^ 1039049144)))
             {
                 if (!File.Exists(configFile))
                 {
                     try
                     {
-                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1786875047 ^ -1786875883)), configFile, StateBox095.Item1);
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1786875047 ^ -1786875883)), configFile);
                     }
                     catch
                     {
@@ -379,7 +380,7 @@ namespace SettingsStore
                 {
                     try
                     {
-                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1772689222 ^ -1693005110 ^ 222306582)), GetLocalConfigPath(), StateBox095.Item1);
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1772689222 ^ -1693005110 ^ 222306582)), GetLocalConfigPath());
                     }
                     catch
                     {
@@ -389,7 +390,7 @@ namespace SettingsStore
                 {
                     try
                     {
-                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(1375337394 ^ 1375336498)), GetUserConfigPath(), StateBox095.Item1);
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(1375337394 ^ 1375336498)), GetUserConfigPath());
                     }
                     catch
                     {
@@ -401,7 +402,7 @@ namespace SettingsStore
                 {
                     if (!Directory.Exists(GetMachineConfigPath()))
                     {
-                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(658157362 ^ 658156712)), GetMachineConfigPath(), StateBox095.Item2);
+                        CopyFolder(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(658157362 ^ 658156712)), GetMachineConfigPath());
                     }
                 }
                 catch
@@ -411,7 +412,7 @@ namespace SettingsStore
                 {
                     try
                     {
-                        StateBox095.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(592823856 << 4 ^ 895246526)), ThemeConfigFile, StateBox095.Item1);
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(592823856 << 4 ^ 895246526)), ThemeConfigFile);
                     }
                     catch
                     {
@@ -437,7 +438,7 @@ namespace SettingsStore
                 {
                     if (!File.Exists(configFile))
                     {
-                        SingletonHolder120.Invoke(StateBox065.Invoke(configFile, StateBox065.Item1), SingletonHolder120.Instance2);
+                        File.Create(configFile).Dispose();
                     }
                 }
                 catch
@@ -468,11 +469,11 @@ namespace SettingsStore
             // element is created in memory. It is written back only when IsEnabled is true.
             try
             {
-                SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance2);
+                document.Load(configFile);
             }
             catch (Exception)
             {
-                XmlNodeEditor.Invoke(document, XmlNodeFactory.Invoke(document, StringDecoder.StringTable.Decode(82269834 >> 6 ^ 1284376), XmlNodeFactory.Item1), XmlNodeEditor.Instance);
+                document.AppendChild(document.CreateElement(StringDecoder.StringTable.Decode(82269834 >> 6 ^ 1284376)));
                 if (IsEnabled)
                 {
                     Save();
@@ -480,8 +481,21 @@ namespace SettingsStore
             }
             // rootElement is left null if the document has no usable root element. Every reader
             // and writer then quietly does nothing.
-            SetRootElement((object)SingletonHolder054.Invoke(document, SingletonHolder054.Instance) as XmlElement);
-            FileRemover.Invoke(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(9307 ^ 8201)), FileRemover.Item2);
+            SetRootElement(document.DocumentElement);
+            string staleFile = Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(9307 ^ 8201));
+            if (File.Exists(staleFile))
+            {
+                File.Delete(staleFile);
+            }
+        }
+        /// <summary>Copies a folder with all its files and subfolders.</summary>
+        static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
         /// <summary>
         /// Stamps the current time into an attribute on the root element and saves. It does nothing
@@ -497,20 +511,20 @@ namespace SettingsStore
             }
             try
             {
-                XmlAttribute found = (object)SingletonHolder053.Invoke(StateBox029.Invoke(GetRootElement(), StateBox029.Item1), attributeName, SingletonHolder053.Instance) as XmlAttribute;
+                XmlAttribute found = GetRootElement().Attributes.GetNamedItem(attributeName) as XmlAttribute;
                 // The attribute is created on first use, so the same name is reused on later
                 // calls.
                 if (found == null)
                 {
-                    found = StateBox084.Invoke(document, attributeName, StateBox084.Item1);
-                    SingletonHolder008.Invoke(StateBox029.Invoke(GetRootElement(), StateBox029.Item1), found, SingletonHolder008.Instance);
+                    found = document.CreateAttribute(attributeName);
+                    GetRootElement().Attributes.Append(found);
                 }
                 XmlAttribute attribute = found;
-                DateTime now = ClockProvider.Invoke(ClockProvider.Instance);
-                string datePart = SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance1);
+                DateTime now = DateTime.Now;
+                string datePart = now.ToShortDateString();
                 string separator = StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3761526);
                 // The time part comes from the same reading of the clock as the date part.
-                SingletonHolder118.Invoke(attribute, SingletonHolder042.Invoke(datePart, separator, SingletonHolder085.Invoke(ref now, SingletonHolder085.Instance2), SingletonHolder042.Instance1), SingletonHolder118.Instance3);
+                attribute.InnerText = datePart + separator + now.ToLongTimeString();
                 Save();
             }
             catch
@@ -531,11 +545,11 @@ namespace SettingsStore
         /// </summary>
         public static void Save()
         {
-            if (!StateBox078.Invoke(configFile, StateBox078.Item3) && StateBox078.Invoke(configFile, StateBox078.Item2))
+            if (!string.IsNullOrEmpty(configFile) && File.Exists(configFile))
             {
                 try
                 {
-                    SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance4);
+                    document.Save(configFile);
                 }
                 catch
                 {
@@ -552,8 +566,8 @@ namespace SettingsStore
         {
             try
             {
-                SingletonHolder118.Invoke(document, configFile, SingletonHolder118.Instance2);
-                SetRootElement((object)SingletonHolder054.Invoke(document, SingletonHolder054.Instance) as XmlElement);
+                document.Load(configFile);
+                SetRootElement(document.DocumentElement);
                 if (GetRootElement() == null)
                 {
                     return null;
@@ -567,7 +581,7 @@ namespace SettingsStore
             {
                 return null;
             }
-            if (StateBox078.Invoke(key, StateBox078.Item3))
+            if (string.IsNullOrEmpty(key))
             {
                 return null;
             }
@@ -575,17 +589,17 @@ namespace SettingsStore
             // "a//b" walks to a then b. Each missing segment is appended as a child of the
             // previous one. The separators are the string table's one and those Path.Combine puts
             // between the callers' parts.
-            List<string> parts = Enumerable.ToList<string>(SingletonHolder121.Invoke(key, new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953), Path.DirectorySeparatorChar.ToString(), Path.AltDirectorySeparatorChar.ToString() }, StringSplitOptions.RemoveEmptyEntries, SingletonHolder121.Instance));
+            List<string> parts = Enumerable.ToList<string>(key.Split(new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953), Path.DirectorySeparatorChar.ToString(), Path.AltDirectorySeparatorChar.ToString() }, StringSplitOptions.RemoveEmptyEntries));
             XmlElement parent = GetRootElement();
             XmlElement element = null;
             bool created = false;
             foreach (string part in parts)
             {
-                element = XmlNodeFactory.Invoke(parent, part, XmlNodeFactory.Item2) as XmlElement;
+                element = parent[part] as XmlElement;
                 if (element == null)
                 {
-                    element = XmlNodeFactory.Invoke(document, part, XmlNodeFactory.Item1);
-                    XmlNodeEditor.Invoke(parent, element, XmlNodeEditor.Instance);
+                    element = document.CreateElement(part);
+                    parent.AppendChild(element);
                     created = true;
                 }
                 parent = element;
@@ -613,7 +627,7 @@ namespace SettingsStore
             {
                 return;
             }
-            SingletonHolder118.Invoke(element, value != null ? StateBox119.Invoke(value, StateBox119.Item5) : null, SingletonHolder118.Instance3);
+            element.InnerText = value != null ? value.ToString() : null;
             Save();
         }
         /// <summary>
@@ -632,7 +646,7 @@ namespace SettingsStore
             {
                 return null;
             }
-            return StateBox119.Invoke(element, StateBox119.Item6);
+            return element.InnerText;
         }
         /// <summary>
         /// Falls back to defaultValue (NaN unless one is given) whenever the stored text is missing
@@ -643,7 +657,7 @@ namespace SettingsStore
         defaultValue = double.NaN)
         {
             double result = 0;
-            if (SingletonHolder110.Invoke(GetValue(key), ref result, SingletonHolder110.Instance))
+            if (double.TryParse(GetValue(key), out result))
             {
                 return result;
             }
@@ -654,7 +668,7 @@ namespace SettingsStore
         defaultValue = 0)
         {
             int result = 0;
-            if (SingletonHolder091.Invoke(GetValue(key), ref result, SingletonHolder091.Instance))
+            if (int.TryParse(GetValue(key), out result))
             {
                 return result;
             }
@@ -669,7 +683,7 @@ namespace SettingsStore
         defaultValue = default)
         {
             bool result = false;
-            if (SingletonHolder115.Invoke(GetValue(key), ref result, SingletonHolder115.Instance))
+            if (bool.TryParse(GetValue(key), out result))
             {
                 return result;
             }
@@ -686,7 +700,7 @@ namespace SettingsStore
             point = default(Point);
             try
             {
-                point = PointParser.Invoke(text, PointParser.Instance);
+                point = Point.Parse(text);
             }
             catch
             {
@@ -700,9 +714,9 @@ namespace SettingsStore
         public static string ExpandBasePath(string
         path)
         {
-            if (!StateBox078.Invoke(path, StateBox078.Item4) && StateBox033.Invoke(path, StringDecoder.StringTable.Decode(unchecked(374262335 + 511662884) ^ 885924347), StateBox033.Item1))
+            if (!string.IsNullOrEmpty(path) && path.StartsWith(StringDecoder.StringTable.Decode(unchecked(374262335 + 511662884) ^ 885924347), StringComparison.OrdinalIgnoreCase))
             {
-                path = SingletonHolder066.Invoke(path, StringDecoder.StringTable.Decode(-1759011854 ^ -1759010966), Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(2126540264 ^ 2126539130)), SingletonHolder066.Instance1);
+                path = path.Replace(StringDecoder.StringTable.Decode(-1759011854 ^ -1759010966), Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(2126540264 ^ 2126539130)));
             }
             return path;
         }
@@ -721,9 +735,9 @@ namespace SettingsStore
         public static string CollapseBasePath(string
         path)
         {
-            if (!StateBox078.Invoke(path, StateBox078.Item4) && StateBox033.Invoke(path, BaseDirectory, StateBox033.Item1))
+            if (!string.IsNullOrEmpty(path) && path.StartsWith(BaseDirectory, StringComparison.OrdinalIgnoreCase))
             {
-                path = SingletonHolder066.Invoke(path, Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-1322483669 ^ -1322482503)), StringDecoder.StringTable.Decode(1781470142 ^ 1781471014), SingletonHolder066.Instance1);
+                path = path.Replace(Path.Combine(BaseDirectory, StringDecoder.StringTable.Decode(-1322483669 ^ -1322482503)), StringDecoder.StringTable.Decode(1781470142 ^ 1781471014));
             }
             return path;
         }
@@ -810,7 +824,7 @@ namespace SettingsStore
         public static void SaveWindowLayout(string
         key, string[] values)
         {
-            if (StateBox078.Invoke(key, StateBox078.Item3))
+            if (string.IsNullOrEmpty(key))
             {
                 return;
             }
@@ -844,7 +858,7 @@ namespace SettingsStore
         key)
         {
             string[] values = new string[3];
-            if (StateBox078.Invoke(key, StateBox078.Item3))
+            if (string.IsNullOrEmpty(key))
             {
                 return values;
             }
@@ -868,17 +882,17 @@ namespace SettingsStore
             internal bool MatchGroup(LightLib.LibCollection
             item)
             {
-                return StateBox110.Invoke(item.Caption, genreCaption, true, StateBox110.Item1) == 0;
+                return string.Compare(item.Caption, genreCaption, true) == 0;
             }
             internal bool MatchItemInGenre(LightLib.LibItem
             item)
             {
-                return StateBox110.Invoke(item.Caption, caption, true, StateBox110.Item1) == 0;
+                return string.Compare(item.Caption, caption, true) == 0;
             }
             internal bool MatchItem(LightLib.LibItem
             item)
             {
-                return StateBox110.Invoke(item.Caption, caption, true, StateBox110.Item1) == 0;
+                return string.Compare(item.Caption, caption, true) == 0;
             }
         }
     }
