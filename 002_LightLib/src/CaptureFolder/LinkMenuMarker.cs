@@ -50,8 +50,8 @@ namespace CaptureFolder
 		    this.Caption = StringDecoder.StringTable.Decode(-1227806368 ^ -1227814134);
 		    this.configName = StringDecoder.StringTable.Decode(1105332838 ^ 1105340440);
 		    this.myType = LightLib.dataType.sourceData;
-		    this.firstCaptionCommand = (this.TryFindResource(StringDecoder.StringTable.Decode(-562862351 ^ -562871185)) as LightLib.LinkCommand);
-		    this.secondCaptionCommand = (this.TryFindResource(StringDecoder.StringTable.Decode(-1937235365 ^ -1937244013)) as LightLib.LinkCommand);
+		    this.firstCaptionCommand = this.TryFindResource(StringDecoder.StringTable.Decode(-562862351 ^ -562871185)) as LightLib.LinkCommand;
+		    this.secondCaptionCommand = this.TryFindResource(StringDecoder.StringTable.Decode(-1937235365 ^ -1937244013)) as LightLib.LinkCommand;
 	    }
 	    
 	    protected override System.Collections.Generic.List<object> getCommandList(int existingCount)
@@ -103,7 +103,7 @@ namespace CaptureFolder
 				            this.Status = ((param == null) ? LightLib.MarkerStatus.active : LightLib.MarkerStatus.selected);
 				            if (this.Selected != null)
 				            {
-					            MessageBus.MessageRouter.SendMessage(LightLib.actType.load, LightLib.dataType.sourceData, (object)this.Selected, (object)this.CanLoadFilter, null);
+					            MessageBus.MessageRouter.SendMessage(LightLib.actType.load, LightLib.dataType.sourceData, this.Selected, this.CanLoadFilter, null);
 				            }
 				            break;
 			            }
@@ -352,7 +352,7 @@ namespace CaptureFolder
 		    // The settings dialog calls this when the user confirms, and its result decides
 		    // whether the input is accepted.
 		    context.source.TryCompleted = new Func<bool>(context.ValidateAndAdd);
-		    MessageBus.MessageRouter.SendMessage(LightLib.actType.settingOpen, LightLib.dataType.sourceData, (object)context.source, null, null);
+		    MessageBus.MessageRouter.SendMessage(LightLib.actType.settingOpen, LightLib.dataType.sourceData, context.source, null, null);
 	    }
 	    
 	    protected override void Remove()
@@ -456,9 +456,8 @@ namespace CaptureFolder
 				    oldFileWatcher.EnableRaisingEvents = false;
 				    oldFileWatcher.Dispose();
 			    }
-			    FileSystemWatcher fileSystemWatcher = null;
 			    this.SetFileWatcher(null);
-			    this.SetFolderWatcher(fileSystemWatcher);
+			    this.SetFolderWatcher(null);
 		    }
 	    }
 	    
@@ -597,7 +596,7 @@ namespace CaptureFolder
 			    {
 				    // The new section is appended to Root before the data is copied in, so it
 				    // becomes part of the settings document.
-				    LightLib.SourceData sourceData = new LightLib.SourceData(this.owner.Doc, (XmlElement)null, SettingsStore.AppSettings.GetLocalConfigPath());
+				    LightLib.SourceData sourceData = new LightLib.SourceData(this.owner.Doc, null, SettingsStore.AppSettings.GetLocalConfigPath());
 				    this.owner.Root.AppendChild(sourceData.section);
 				    sourceData.CopyFrom(this.source);
 				    this.owner.Items.Add(sourceData);

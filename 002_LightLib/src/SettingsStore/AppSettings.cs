@@ -519,12 +519,11 @@ namespace SettingsStore
                     found = document.CreateAttribute(attributeName);
                     GetRootElement().Attributes.Append(found);
                 }
-                XmlAttribute attribute = found;
                 DateTime now = DateTime.Now;
                 string datePart = now.ToShortDateString();
                 string separator = StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3761526);
                 // The time part comes from the same reading of the clock as the date part.
-                attribute.InnerText = datePart + separator + now.ToLongTimeString();
+                found.InnerText = datePart + separator + now.ToLongTimeString();
                 Save();
             }
             catch
@@ -589,7 +588,7 @@ namespace SettingsStore
             // "a//b" walks to a then b. Each missing segment is appended as a child of the
             // previous one. The separators are the string table's one and those Path.Combine puts
             // between the callers' parts.
-            List<string> parts = Enumerable.ToList<string>(key.Split(new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953), Path.DirectorySeparatorChar.ToString(), Path.AltDirectorySeparatorChar.ToString() }, StringSplitOptions.RemoveEmptyEntries));
+            List<string> parts = key.Split(new string[] { StringDecoder.StringTable.Decode(~1809150786 ^ -1809151953), Path.DirectorySeparatorChar.ToString(), Path.AltDirectorySeparatorChar.ToString() }, StringSplitOptions.RemoveEmptyEntries).ToList();
             XmlElement parent = GetRootElement();
             XmlElement element = null;
             bool created = false;
@@ -696,8 +695,7 @@ namespace SettingsStore
         key)
         {
             string text = GetValue(key);
-            Point point;
-            point = default(Point);
+            Point point = default(Point);
             try
             {
                 point = Point.Parse(text);
@@ -831,7 +829,7 @@ namespace SettingsStore
             key = Path.Combine(key, StringDecoder.StringTable.Decode(-1602754747 ^ -1602755671));
             // Case 2 breaks out of the switch to the shared SetValue after it. Cases 0 and 1 use
             // continue, so each value is written exactly once.
-            for (int index = 0; index < Enumerable.Count<string>(values); index++)
+            for (int index = 0; index < values.Count(); index++)
             {
                 string value = values[index];
                 switch (index)
