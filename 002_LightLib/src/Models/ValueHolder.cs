@@ -1,5 +1,4 @@
 using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using LightLib;
@@ -11,17 +10,13 @@ namespace Models
 /// </summary>
 class ValueHolder
 	{
-		// Field
 		private string value;
 
-		// Methods
-		[SpecialName]
 		public string GetValue()
 		{
 			return this.value;
 		}
 
-		[SpecialName]
 		public void SetValue(string value)
 		{
 			this.value = value;

@@ -1,5 +1,4 @@
 using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using Models;
@@ -16,13 +15,11 @@ namespace Parsing
 		{
 		}
 
-		[SpecialName]
 		public string GetMatchedText()
 		{
 			return this.matchedText;
 		}
 
-		[SpecialName]
 		public void SetMatchedText(string text)
 		{
 			this.matchedText = text;

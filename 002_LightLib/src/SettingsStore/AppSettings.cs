@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Xml;
@@ -53,56 +52,46 @@ namespace SettingsStore
                 space = value;
             }
         }
-        [SpecialName]
         public static Action GetChangedCallback()
         {
             return changedCallback;
         }
-        [SpecialName]
         public static void SetChangedCallback(Action
         callback)
         {
             changedCallback = callback;
         }
-        [SpecialName]
         public static string GetLocalConfigPath()
         {
             return localConfigPath;
         }
-        [SpecialName]
         public static void SetLocalConfigPath(string
         path)
         {
             localConfigPath = path;
         }
-        [SpecialName]
         public static string GetUserConfigPath()
         {
             return userConfigPath;
         }
-        [SpecialName]
         public static void SetUserConfigPath(string
         path)
         {
             userConfigPath = path;
         }
-        [SpecialName]
         public static string GetMachineConfigPath()
         {
             return machineConfigPath;
         }
-        [SpecialName]
         public static void SetMachineConfigPath(string
         path)
         {
             machineConfigPath = path;
         }
-        [SpecialName]
         public static string GetBackupConfigPath()
         {
             return backupConfigPath;
         }
-        [SpecialName]
         public static void SetBackupConfigPath(string
         path)
         {
@@ -119,12 +108,10 @@ namespace SettingsStore
                 SetValue(StringDecoder.StringTable.Decode(-1172038139 ^ -1172037883), value);
             }
         }
-        [SpecialName]
         public static int GetRevision()
         {
             return revision;
         }
-        [SpecialName]
         public static void SetRevision(int
         value)
         {
@@ -141,7 +128,6 @@ namespace SettingsStore
                 configFilePath = value;
             }
         }
-        [SpecialName]
         public static string ResolveConfigFile()
         {
             string path = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(~-441133307 ^ 441133524));
@@ -158,12 +144,10 @@ namespace SettingsStore
             }
             return path;
         }
-        [SpecialName]
         public static string GetProfilePath()
         {
             return profilePath;
         }
-        [SpecialName]
         public static void SetProfilePath(string
         path)
         {
@@ -180,34 +164,28 @@ namespace SettingsStore
                 configDir = value;
             }
         }
-        [SpecialName]
         public static string GetSettingsFolder()
         {
             return settingsFolder;
         }
-        [SpecialName]
         public static void SetSettingsFolder(string
         path)
         {
             settingsFolder = path;
         }
-        [SpecialName]
         public static bool GetIsInitialized()
         {
             return isInitialized;
         }
-        [SpecialName]
         public static void SetIsInitialized(bool
         value)
         {
             isInitialized = value;
         }
-        [SpecialName]
         public static bool GetIsUnsaved()
         {
             return isUnsaved;
         }
-        [SpecialName]
         public static void SetIsUnsaved(bool
         value)
         {
@@ -235,12 +213,10 @@ namespace SettingsStore
                 return StringDecoder.StringTable.Decode(680576775 ^ 25235327 ^ 689031464);
             }
         }
-        [SpecialName]
         private static XmlElement GetRootElement()
         {
             return rootElement;
         }
-        [SpecialName]
         private static void SetRootElement(XmlElement
         element)
         {
@@ -257,12 +233,10 @@ namespace SettingsStore
                 converters = value;
             }
         }
-        [SpecialName]
         public static ObservableCollection<object> GetConverterCache()
         {
             return converterCache;
         }
-        [SpecialName]
         public static void SetConverterCache(ObservableCollection<object>
         cache)
         {
