@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 
-namespace Converters2 {
+namespace Converters {
 	class ZeroToPlaceholderConverter : IValueConverter {
 		public object Convert (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			// Values whose text parses as zero show a placeholder; everything else passes through
