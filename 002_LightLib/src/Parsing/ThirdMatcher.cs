@@ -2,10 +2,9 @@ using System;
 using System.Reflection.Emit;
 using System.Windows;
 using System.Windows.Controls;
-using Parsing;
 using LightLib;
 
-namespace Parsing.ThirdSteps
+namespace Parsing
 {
 	internal class ThirdMatcher : Matcher
 	{

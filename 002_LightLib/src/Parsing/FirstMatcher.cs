@@ -2,17 +2,16 @@ using System;
 using System.Reflection.Emit;
 using System.Windows;
 using System.Windows.Controls;
-using Parsing;
 using LightLib;
 
-namespace Parsing.SecondSteps
+namespace Parsing
 {
-	internal class SecondMatcher : Matcher
+	internal class FirstMatcher : Matcher
 	{
 		public override Matcher TryMatch(string text)
 		{
-			// Ordinal, exact comparison; null or any other text returns null.
-			if (string.Equals(text, "لي"))
+			// Ordinal, exact comparison; null or differently cased input returns null.
+			if (string.Equals(text, "هائي"))
 			{
 				SetMatchedText(text);
 				return this;

@@ -2,17 +2,16 @@ using System;
 using System.Reflection.Emit;
 using System.Windows;
 using System.Windows.Controls;
-using Parsing;
 using LightLib;
 
-namespace Parsing.FirstSteps
+namespace Parsing
 {
-	internal class FirstMatcher : Matcher
+	internal class SecondMatcher : Matcher
 	{
 		public override Matcher TryMatch(string text)
 		{
-			// Ordinal, exact comparison; null or differently cased input returns null.
-			if (string.Equals(text, "هائي"))
+			// Ordinal, exact comparison; null or any other text returns null.
+			if (string.Equals(text, "لي"))
 			{
 				SetMatchedText(text);
 				return this;
