@@ -30,10 +30,10 @@ public class StartTests
                 rec.seen.Select(m => m.action + " " + m.data));
             Assert.Equal(new[] { "a.fb2" }, (List<string>)rec.seen.Last().param);
             // A second instance leaves its arguments in this file (App) and ends; the first reads and removes it.
-            File.WriteAllLines(AppSettings.GetSettingsFolder(), new[] { "LightLib.exe", "b.epub" });
+            File.WriteAllLines(AppSettings.GetArgsFile(), new[] { "LightLib.exe", "b.epub" });
             Start.ReadArgsFile();
             Assert.Equal(new[] { "b.epub" }, (List<string>)rec.seen.Last().param);
-            Assert.False(File.Exists(AppSettings.GetSettingsFolder()));
+            Assert.False(File.Exists(AppSettings.GetArgsFile()));
             Start.Close();
             Assert.Equal(dataType.CloseProgram, rec.seen.Last().data);
             Assert.True(MainModel.IsClosing);

@@ -41,7 +41,7 @@ namespace LightLib {
                     // Write failures are swallowed because this process is ending anyway.
                     try {
                         AppSettings.Initialize();
-                        File.WriteAllLines(AppSettings.GetSettingsFolder(), args);
+                        File.WriteAllLines(AppSettings.GetArgsFile(), args);
                     } catch(Exception) {
 
                     }

@@ -78,8 +78,8 @@ namespace LightLib
             string[] lines;
             try
             {
-                lines = File.ReadAllLines(AppSettings.GetSettingsFolder());
-                File.Delete(AppSettings.GetSettingsFolder());
+                lines = File.ReadAllLines(AppSettings.GetArgsFile());
+                File.Delete(AppSettings.GetArgsFile());
             }
             catch (Exception)
             {
@@ -91,7 +91,7 @@ namespace LightLib
         /// <summary>Reads each arguments file on the UI context as it comes.</summary>
         public static FileSystemWatcher WatchArgs()
         {
-            var path = AppSettings.GetSettingsFolder();
+            var path = AppSettings.GetArgsFile();
             var watcher = new FileSystemWatcher(Path.GetDirectoryName(path), Path.GetFileName(path));
             FileSystemEventHandler read = (s, e) => AppSettings.UiContext.Post(o => ReadArgsFile(), null);
             watcher.Created += read;

@@ -31,7 +31,7 @@ namespace SettingsStore
         private static string configDir;
         public static string PathSeparator;
         public static string FileExtension;
-        private static string settingsFolder;
+        private static string argsFile;
         public static bool IsEnabled;
         private static bool isInitialized;
         private static bool isUnsaved;
@@ -164,14 +164,14 @@ namespace SettingsStore
                 configDir = value;
             }
         }
-        public static string GetSettingsFolder()
+        public static string GetArgsFile()
         {
-            return settingsFolder;
+            return argsFile;
         }
-        public static void SetSettingsFolder(string
+        public static void SetArgsFile(string
         path)
         {
-            settingsFolder = path;
+            argsFile = path;
         }
         public static bool GetIsInitialized()
         {
@@ -333,7 +333,7 @@ namespace SettingsStore
             SetBackupConfigPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
             ThemeConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
             LayoutFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
-            SetSettingsFolder(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
+            SetArgsFile(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
             ExtraConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345));
             // Templates are copied from ResourceDirectory only in one access mode. Each copy is
             // skipped when its target already exists, so user edits are never overwritten. A
