@@ -75,11 +75,11 @@ namespace ExternalTools
                     return null;
 
                 // Random names keep concurrent conversions from sharing input or output files.
-                var TmpName = SettingsStore.AppSettings.ResolveConfigFile() + @"\" + System.IO.Path.GetRandomFileName() + ".cb7";
+                var TmpName = SettingsStore.AppSettings.GetTempFolder() + @"\" + System.IO.Path.GetRandomFileName() + ".cb7";
                 rawdata.Position = 0;
                 System.IO.File.WriteAllBytes(TmpName, rawdata.ToArray());
 
-                var TmpName2 = SettingsStore.AppSettings.ResolveConfigFile() + "\\" + System.IO.Path.GetRandomFileName() + "." + Ext;
+                var TmpName2 = SettingsStore.AppSettings.GetTempFolder() + "\\" + System.IO.Path.GetRandomFileName() + "." + Ext;
                 System.IO.Directory.SetCurrentDirectory(Dir);
                 var td = new ArgumentBuilder(Dir);
                 ProcessStartInfo MyPSI = new ProcessStartInfo();

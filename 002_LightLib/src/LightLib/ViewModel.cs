@@ -55,7 +55,7 @@ namespace LightLib
             // with whatever state the model already has.
             try
             {
-                MainModel.LoadJsonData(AppSettings.ResolveConfigFile(), startLib: true);
+                MainModel.LoadJsonData(AppSettings.GetTempFolder(), startLib: true);
             }
             catch (Exception)
             {

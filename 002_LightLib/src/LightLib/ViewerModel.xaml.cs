@@ -1268,7 +1268,7 @@ namespace LightLib
             // "name(2).ext" and so on until a free or identical name turns up.
             while (true)
             {
-                path = AppSettings.ResolveConfigFile() + "\\" + name;
+                path = AppSettings.GetTempFolder() + "\\" + name;
                 path = DataGridHelper.TransformString(path, true);
                 try
                 {

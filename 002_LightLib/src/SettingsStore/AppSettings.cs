@@ -128,7 +128,7 @@ namespace SettingsStore
                 configFilePath = value;
             }
         }
-        public static string ResolveConfigFile()
+        public static string GetTempFolder()
         {
             string path = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(~-441133307 ^ 441133524));
             if (!Directory.Exists(path))
