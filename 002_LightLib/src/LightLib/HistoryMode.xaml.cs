@@ -331,7 +331,7 @@ namespace LightLib
 
         void HistoryMode_Loaded(object sender, RoutedEventArgs e)
         {
-            history = new History(AppSettings.ThemeConfigFile);
+            history = new History(AppSettings.HistoryFile);
             history.Verify();
             history.OnChanged = AppSettings.GetChangedCallback();
             var HistoryTo = AppSettings.ReadInt("historyTo", 0);

@@ -24,7 +24,7 @@ namespace SettingsStore
         public static string ResourceDirectory;
         public static string BaseDirectoryLocator;
         public static string BackupDirectory;
-        public static string ThemeConfigFile;
+        public static string HistoryFile;
         public static string LayoutFile;
         public static string ExtraConfigFile;
         private static string profilePath;
@@ -331,7 +331,7 @@ namespace SettingsStore
             // This path is built from the machine config path, not directly from ConfigDir, so it
             // has to be set after it.
             SetBackupConfigPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
-            ThemeConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
+            HistoryFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
             LayoutFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
             SetArgsFile(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
             ExtraConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345));
@@ -382,11 +382,11 @@ namespace SettingsStore
                 catch
                 {
                 }
-                if (!File.Exists(ThemeConfigFile))
+                if (!File.Exists(HistoryFile))
                 {
                     try
                     {
-                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(592823856 << 4 ^ 895246526)), ThemeConfigFile);
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(592823856 << 4 ^ 895246526)), HistoryFile);
                     }
                     catch
                     {
