@@ -52,7 +52,7 @@ namespace LightLib
 
             var bookInWindow = new Base.BookInWindow
             {
-                configFileData = new Base.ConfigFile(AppSettings.LayoutFile),
+                configFileData = new Base.ConfigFile(AppSettings.ReadersConfigFile),
                 SetFocusBook = () => AppSettings.UiContext.Post(a =>
                     MessageRouter.SendMessage(actType.Request, dataType.Focus, null, null, null), null)
             };
@@ -189,7 +189,7 @@ namespace LightLib
                                     topSwitch.Invoke();
                                     var readerInfo = new ReaderInfo
                                     {
-                                        configFileData = new ConfigFile(AppSettings.LayoutFile),
+                                        configFileData = new ConfigFile(AppSettings.ReadersConfigFile),
                                         descriptions = recInfo.Opisaie,
                                         historyItem = hHI,
                                     };
@@ -286,7 +286,7 @@ namespace LightLib
                                     AppSettings.GetChangedCallback().Invoke();
                                     var readerInfo = new ReaderInfo
                                     {
-                                        configFileData = new ConfigFile(AppSettings.LayoutFile),
+                                        configFileData = new ConfigFile(AppSettings.ReadersConfigFile),
                                         descriptions = recInfo.Opisaie,
                                         historyItem = hHI,
                                     };

@@ -25,7 +25,7 @@ namespace SettingsStore
         public static string BaseDirectoryLocator;
         public static string BackupDirectory;
         public static string HistoryFile;
-        public static string LayoutFile;
+        public static string ReadersConfigFile;
         public static string ExtraConfigFile;
         private static string profilePath;
         private static string configDir;
@@ -332,7 +332,7 @@ namespace SettingsStore
             // has to be set after it.
             SetBackupConfigPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
             HistoryFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
-            LayoutFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
+            ReadersConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
             SetArgsFile(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
             ExtraConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-1603689337 ^ -1603690345));
             // Templates are copied from ResourceDirectory only in one access mode. Each copy is
