@@ -658,7 +658,7 @@ namespace LightLib
                             {
                                 // With no item given, the saved selection path for this
                                 // collection's configName is restored.
-                                var obj = AppSettings.ParseWindowLayout(Authors?.configName);
+                                var obj = AppSettings.ReadSelections(Authors?.configName);
                                 auth = Authors?.SelectionSet(obj);
                             }
 
@@ -793,10 +793,10 @@ namespace LightLib
                     selitem.IsSelected = true;
 
                     // Three slots hold the selection path that SelectionsGet fills in; it is saved
-                    // per configName and read back by ParseWindowLayout.
+                    // per configName and read back by ReadSelections.
                     string[] selections = new string[3];
                     selitem.SelectionsGet(ref selections);
-                    AppSettings.SaveWindowLayout(Authors.configName, selections);
+                    AppSettings.SaveSelections(Authors.configName, selections);
 
                     AppSettings.UiContext.Post(delegate
                     {

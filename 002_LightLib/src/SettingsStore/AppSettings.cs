@@ -793,7 +793,7 @@ namespace SettingsStore
         /// Only the first three values are stored, each under its own child key. Extra entries are
         /// ignored, and an empty key stores nothing.
         /// </summary>
-        public static void SaveWindowLayout(string
+        public static void SaveSelections(string
         key, string[] values)
         {
             if (string.IsNullOrEmpty(key))
@@ -826,7 +826,7 @@ namespace SettingsStore
         /// Always returns three entries. Any entry is null when the key is empty, the store is
         /// disabled, or the value was never saved.
         /// </summary>
-        public static string[] ParseWindowLayout(string
+        public static string[] ReadSelections(string
         key)
         {
             string[] values = new string[3];
