@@ -395,7 +395,7 @@ namespace Favorites
                         {
                             // The index is saved before the favourite file. A failed index save is
                             // ignored, and initMarkers adopts the unlisted file on the next start.
-                            Doc.Save(AppSettings.GetBackupConfigPath());
+                            Doc.Save(AppSettings.GetFavoritesIndexPath());
                         }
                         catch { }
                         FavoriteNote.Save();
@@ -449,7 +449,7 @@ namespace Favorites
                         }
                     }
                     if (new_root_child != null) Root.RemoveChild(new_root_child);
-                    Doc.Save(AppSettings.GetBackupConfigPath());
+                    Doc.Save(AppSettings.GetFavoritesIndexPath());
                     Items.Remove(Selected);
                     // Listeners are told to unload before Selected is cleared.
                     MessageRouter.SendMessage(actType.unload, dataType.favoriteData, null, null, null);
@@ -467,7 +467,7 @@ namespace Favorites
             Doc = new XmlDocument();
             try
             {
-                Doc.Load(AppSettings.GetBackupConfigPath());
+                Doc.Load(AppSettings.GetFavoritesIndexPath());
             }
             catch (XmlException)
             {
@@ -476,7 +476,7 @@ namespace Favorites
                     // Second attempt after an XmlException. The StreamReader detects the encoding
                     // from the byte order mark, which lets an index written in another encoding
                     // still load.
-                    using (System.IO.StreamReader backup = new System.IO.StreamReader(AppSettings.GetBackupConfigPath(), true))
+                    using (System.IO.StreamReader backup = new System.IO.StreamReader(AppSettings.GetFavoritesIndexPath(), true))
                     {
                         Doc.Load(backup);
                     }
@@ -497,7 +497,7 @@ namespace Favorites
             {
                 try
                 {
-                    File.Delete(AppSettings.GetBackupConfigPath());
+                    File.Delete(AppSettings.GetFavoritesIndexPath());
                 }
                 catch
                 { }
@@ -507,8 +507,8 @@ namespace Favorites
                 documentNew.AppendChild(creator);
                 try
                 {
-                    documentNew.Save(AppSettings.GetBackupConfigPath());       
-                    Doc.Load(AppSettings.GetBackupConfigPath());       
+                    documentNew.Save(AppSettings.GetFavoritesIndexPath());       
+                    Doc.Load(AppSettings.GetFavoritesIndexPath());       
                 }
                 catch { }
             }
@@ -540,7 +540,7 @@ namespace Favorites
                     xml.ID != null &&
                     !import_names.Contains(rel))
                 {
-                    FavoriteData FavoriteNote = new FavoriteData(Doc, node, AppSettings.GetBackupConfigPath(), xml);
+                    FavoriteData FavoriteNote = new FavoriteData(Doc, node, AppSettings.GetFavoritesIndexPath(), xml);
                     if (xml.Type == AppSettings.FileExtension)
                     {
                         setFavoriteData(FavoriteNote);
@@ -573,7 +573,7 @@ namespace Favorites
                     // case-insensitively.
                     new_root_child.InnerText = Path.GetFileName(fname).ToLower();
                     Root.AppendChild(new_root_child);
-                    FavoriteData FavoriteNote = new FavoriteData(Doc, new_root_child, AppSettings.GetBackupConfigPath(), xml);
+                    FavoriteData FavoriteNote = new FavoriteData(Doc, new_root_child, AppSettings.GetFavoritesIndexPath(), xml);
                     list.Add(FavoriteNote);
                     if (xml.Type == AppSettings.FileExtension)
                     {
@@ -596,7 +596,7 @@ namespace Favorites
                 var new_root_child = Doc.CreateElement(Command_MenuItemAdd);
                 new_root_child.InnerText = Path.GetFileName(versionBase);
                 Root.AppendChild(new_root_child);
-                setFavoriteData(new FavoriteData(Doc, new_root_child, AppSettings.GetBackupConfigPath(), cfgDocument));
+                setFavoriteData(new FavoriteData(Doc, new_root_child, AppSettings.GetFavoritesIndexPath(), cfgDocument));
                 Items.Add(getFavoriteData());
             }
 
@@ -612,7 +612,7 @@ namespace Favorites
 
             try
             {
-                Doc.Save(AppSettings.GetBackupConfigPath());
+                Doc.Save(AppSettings.GetFavoritesIndexPath());
             }
             catch { }
 

@@ -17,7 +17,7 @@ namespace SettingsStore
         private static string localConfigPath;
         private static string userConfigPath;
         private static string machineConfigPath;
-        private static string backupConfigPath;
+        private static string favoritesIndexPath;
         private static int revision;
         private static string configFilePath;
         public static string BaseDirectory;
@@ -88,14 +88,14 @@ namespace SettingsStore
         {
             machineConfigPath = path;
         }
-        public static string GetBackupConfigPath()
+        public static string GetFavoritesIndexPath()
         {
-            return backupConfigPath;
+            return favoritesIndexPath;
         }
-        public static void SetBackupConfigPath(string
+        public static void SetFavoritesIndexPath(string
         path)
         {
-            backupConfigPath = path;
+            favoritesIndexPath = path;
         }
         public static bool IsShowCopies
         {
@@ -330,7 +330,7 @@ namespace SettingsStore
             SetMachineConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(787956813 ^ 573239215 ^ 215853176)));
             // This path is built from the machine config path, not directly from ConfigDir, so it
             // has to be set after it.
-            SetBackupConfigPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
+            SetFavoritesIndexPath(Path.Combine(GetMachineConfigPath(), StringDecoder.StringTable.Decode(-1172038139 ^ -1172038219)));
             HistoryFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(276557605 ^ 276556955));
             ReadersConfigFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-701211825 ^ -701212523));
             SetArgsFile(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(-332500826 ^ -332500144)));
