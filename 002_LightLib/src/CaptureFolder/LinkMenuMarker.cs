@@ -272,13 +272,13 @@ namespace CaptureFolder
 		    this.Doc = new XmlDocument();
 		    try
 		    {
-			    this.Doc.Load(SettingsStore.AppSettings.GetLocalConfigPath());
+			    this.Doc.Load(SettingsStore.AppSettings.GetSourcesConfigPath());
 		    }
 		    catch (XmlException)
 		    {
 			    try
 			    {
-				    using (System.IO.StreamReader @in = new StreamReader(SettingsStore.AppSettings.GetLocalConfigPath(), true))
+				    using (System.IO.StreamReader @in = new StreamReader(SettingsStore.AppSettings.GetSourcesConfigPath(), true))
 				    {
 					    this.Doc.Load(@in);
 				    }
@@ -300,8 +300,8 @@ namespace CaptureFolder
 			    XmlDocument doc2 = new XmlDocument();
 			    XmlElement documentElement = doc2.CreateElement(StringDecoder.StringTable.Decode(-1424125808 >> 3 ^ -178023942));
 			    doc2.AppendChild(documentElement);
-			    doc2.Save(SettingsStore.AppSettings.GetLocalConfigPath());
-			    this.Doc.Load(SettingsStore.AppSettings.GetLocalConfigPath());
+			    doc2.Save(SettingsStore.AppSettings.GetSourcesConfigPath());
+			    this.Doc.Load(SettingsStore.AppSettings.GetSourcesConfigPath());
 		    }
 		    this.Root = this.Doc.DocumentElement;
 		    System.Collections.IEnumerator enumerator = this.Root.GetElementsByTagName(LightLib.SourceData.SectionName).GetEnumerator();
@@ -312,7 +312,7 @@ namespace CaptureFolder
 				    XmlElement section = (XmlElement)enumerator.Current;
 				    // Each matching section becomes one SourceData bound to this document and this
 				    // file path.
-				    LightLib.SourceData item = new LightLib.SourceData(this.Doc, section, SettingsStore.AppSettings.GetLocalConfigPath());
+				    LightLib.SourceData item = new LightLib.SourceData(this.Doc, section, SettingsStore.AppSettings.GetSourcesConfigPath());
 				    this.Items.Add(item);
 			    }
 		    }
@@ -596,7 +596,7 @@ namespace CaptureFolder
 			    {
 				    // The new section is appended to Root before the data is copied in, so it
 				    // becomes part of the settings document.
-				    LightLib.SourceData sourceData = new LightLib.SourceData(this.owner.Doc, null, SettingsStore.AppSettings.GetLocalConfigPath());
+				    LightLib.SourceData sourceData = new LightLib.SourceData(this.owner.Doc, null, SettingsStore.AppSettings.GetSourcesConfigPath());
 				    this.owner.Root.AppendChild(sourceData.section);
 				    sourceData.CopyFrom(this.source);
 				    this.owner.Items.Add(sourceData);

@@ -143,7 +143,7 @@ namespace FilterMarkers
 			Doc = new XmlDocument();
 			try
 			{
-				Doc.Load(AppSettings.GetUserConfigPath());
+				Doc.Load(AppSettings.GetFiltersConfigPath());
 			}
 			catch (XmlException)
 			{
@@ -151,7 +151,7 @@ namespace FilterMarkers
 				{
 					// A retry through a StreamReader that detects the encoding from a byte order
 					// mark, for files the plain load rejects as malformed XML.
-					using (StreamReader inp = new StreamReader(AppSettings.GetUserConfigPath(), true))
+					using (StreamReader inp = new StreamReader(AppSettings.GetFiltersConfigPath(), true))
 					{
 						Doc.Load(inp);
 					}
@@ -173,8 +173,8 @@ namespace FilterMarkers
 				XmlDocument emptyDoc = new XmlDocument();
 				XmlElement rootDummy = emptyDoc.CreateElement(Languages.GetString("FilterData"));
 				emptyDoc.AppendChild(rootDummy);
-				emptyDoc.Save(AppSettings.GetUserConfigPath());
-				Doc.Load(AppSettings.GetUserConfigPath());
+				emptyDoc.Save(AppSettings.GetFiltersConfigPath());
+				Doc.Load(AppSettings.GetFiltersConfigPath());
 			}
 
 			Root = Doc.DocumentElement;
@@ -182,7 +182,7 @@ namespace FilterMarkers
 			while (_child.MoveNext())
 			{
 				XmlElement _node = (XmlElement)_child.Current;
-				FilterData section = new FilterData(Doc, _node, AppSettings.GetUserConfigPath());
+				FilterData section = new FilterData(Doc, _node, AppSettings.GetFiltersConfigPath());
 				Items.Add(section);
 			}
 			// A file with no sections still gets the mandatory section through ItemsUpdate.
@@ -218,7 +218,7 @@ namespace FilterMarkers
 				}
 				if (data == dataType.AddFilter)
 				{
-					FilterData newItem = new FilterData(Doc, null, AppSettings.GetUserConfigPath());
+					FilterData newItem = new FilterData(Doc, null, AppSettings.GetFiltersConfigPath());
 					// The new section is attached to the root before copying, so its data lands in
 					// the loaded document.
 					Root.AppendChild(newItem.section);

@@ -89,7 +89,7 @@ namespace LightLib
 
 		public override BaseData GetCopy()
 		{
-			var res = new FilterData(Doc, null!, AppSettings.GetUserConfigPath());
+			var res = new FilterData(Doc, null!, AppSettings.GetFiltersConfigPath());
 			res.CopyFrom(this);
 			return res;
 		}

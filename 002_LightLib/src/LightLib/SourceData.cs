@@ -243,7 +243,7 @@ namespace LightLib
 
 		public override BaseData GetCopy()
 		{
-			var res = new SourceData(Doc, null!, AppSettings.GetUserConfigPath());
+			var res = new SourceData(Doc, null!, AppSettings.GetFiltersConfigPath());
 			res.CopyFrom(this);
 			return res;
 		}

@@ -14,8 +14,8 @@ namespace SettingsStore
     {
         private static double space;
         private static Action changedCallback;
-        private static string localConfigPath;
-        private static string userConfigPath;
+        private static string sourcesConfigPath;
+        private static string filtersConfigPath;
         private static string machineConfigPath;
         private static string favoritesIndexPath;
         private static int revision;
@@ -61,23 +61,23 @@ namespace SettingsStore
         {
             changedCallback = callback;
         }
-        public static string GetLocalConfigPath()
+        public static string GetSourcesConfigPath()
         {
-            return localConfigPath;
+            return sourcesConfigPath;
         }
-        public static void SetLocalConfigPath(string
+        public static void SetSourcesConfigPath(string
         path)
         {
-            localConfigPath = path;
+            sourcesConfigPath = path;
         }
-        public static string GetUserConfigPath()
+        public static string GetFiltersConfigPath()
         {
-            return userConfigPath;
+            return filtersConfigPath;
         }
-        public static void SetUserConfigPath(string
+        public static void SetFiltersConfigPath(string
         path)
         {
-            userConfigPath = path;
+            filtersConfigPath = path;
         }
         public static string GetMachineConfigPath()
         {
@@ -325,8 +325,8 @@ namespace SettingsStore
             // Every config path below is built from ConfigDir, so these lines must follow the
             // access probe.
             configFile = Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(127278220 ^ 392434325 ^ 284298581));
-            SetLocalConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(1863313440 ^ 1863314246)));
-            SetUserConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3760772)));
+            SetSourcesConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(1863313440 ^ 1863314246)));
+            SetFiltersConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(unchecked(-(-3760388)) ^ 3760772)));
             SetMachineConfigPath(Path.Combine(ConfigDir, StringDecoder.StringTable.Decode(787956813 ^ 573239215 ^ 215853176)));
             // This path is built from the machine config path, not directly from ConfigDir, so it
             // has to be set after it.
@@ -350,21 +350,21 @@ namespace SettingsStore
                     {
                     }
                 }
-                if (!File.Exists(GetLocalConfigPath()))
+                if (!File.Exists(GetSourcesConfigPath()))
                 {
                     try
                     {
-                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1772689222 ^ -1693005110 ^ 222306582)), GetLocalConfigPath());
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(-1772689222 ^ -1693005110 ^ 222306582)), GetSourcesConfigPath());
                     }
                     catch
                     {
                     }
                 }
-                if (!File.Exists(GetUserConfigPath()))
+                if (!File.Exists(GetFiltersConfigPath()))
                 {
                     try
                     {
-                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(1375337394 ^ 1375336498)), GetUserConfigPath());
+                        File.Copy(Path.Combine(ResourceDirectory, StringDecoder.StringTable.Decode(1375337394 ^ 1375336498)), GetFiltersConfigPath());
                     }
                     catch
                     {
