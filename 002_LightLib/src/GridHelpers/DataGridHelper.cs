@@ -165,13 +165,13 @@ namespace GridHelpers
             // Removes only trailing backslashes and spaces; leading ones stay.
             return a.TrimEnd(new char[] { '\\', ' ' });
         }
-        public static string SplitOnDots(this string a)
+        public static string TrimLeadingDots(this string a)
         {
             return a.TrimStart(new char[] { '.' });
         }
-        internal static string TransformString(string a, bool b)
+        internal static string RemoveInvalidChars(string name, bool isPath)
         {
-            return Base.sys.removeInvalidChars(a, b);
+            return Base.sys.removeInvalidChars(name, isPath);
         }
     }
 }

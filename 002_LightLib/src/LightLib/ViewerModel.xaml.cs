@@ -908,7 +908,7 @@ namespace LightLib
                     {
                         fileName = tmp.AuthorsList.FirstOrDefault();
                     }
-                    fileName = DataGridHelper.TransformString(fileName, false);
+                    fileName = DataGridHelper.RemoveInvalidChars(fileName, false);
 
                     // The setting defaults to true, so books go into an author\series subfolder
                     // unless it is turned off.
@@ -916,7 +916,7 @@ namespace LightLib
                     if (Complete.Value)
                     {
                         var seria = tmp.SeriaTitle;
-                        seria = DataGridHelper.TransformString(seria, false);
+                        seria = DataGridHelper.RemoveInvalidChars(seria, false);
                         if (!string.IsNullOrWhiteSpace(seria))
                         {
                             fileName = fileName + "\\" + seria;
@@ -950,9 +950,9 @@ namespace LightLib
                         // give "3. X".
                         title = tmp.SeriaNumber.ToString() + ". " + title;
                     }
-                    title = DataGridHelper.TransformString(title, false);
+                    title = DataGridHelper.RemoveInvalidChars(title, false);
                     var Ext = rec.extFirstDot;
-                    Ext = DataGridHelper.TransformString(Ext, false);
+                    Ext = DataGridHelper.RemoveInvalidChars(Ext, false);
                     string ssRes = Dest + fileName + "\\" + title + Ext;
 
                     Stream lFl = rec.stFl;
@@ -971,7 +971,7 @@ namespace LightLib
                         continue;
                     }
 
-                    ssRes = DataGridHelper.TransformString(ssRes, true);
+                    ssRes = DataGridHelper.RemoveInvalidChars(ssRes, true);
                     Ext = Path.GetExtension(ssRes);
                     try
                     {
@@ -1103,7 +1103,7 @@ namespace LightLib
                 return;
             }
 
-            var s = DataGridHelper.TransformString(Path.GetFileName(rec.filePath), false);
+            var s = DataGridHelper.RemoveInvalidChars(Path.GetFileName(rec.filePath), false);
             SaveFileDialog d = new SaveFileDialog();
             d.Title = "Сохранить как";
             d.InitialDirectory = AppSettings.GetValue(SaveAsFolderKey);
@@ -1260,7 +1260,7 @@ namespace LightLib
             }
 
             int num = 1;
-            string name = DataGridHelper.TransformString(Path.GetFileName(rec.filePath), false);
+            string name = DataGridHelper.RemoveInvalidChars(Path.GetFileName(rec.filePath), false);
             string ext = rec.extFirstDot;
             string baseName = Path.GetFileNameWithoutExtension(name);
             // The file is unpacked into the config folder. An identical file already there is
@@ -1269,7 +1269,7 @@ namespace LightLib
             while (true)
             {
                 path = AppSettings.GetTempFolder() + "\\" + name;
-                path = DataGridHelper.TransformString(path, true);
+                path = DataGridHelper.RemoveInvalidChars(path, true);
                 try
                 {
                     if (File.Exists(path))
