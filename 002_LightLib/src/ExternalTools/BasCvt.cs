@@ -4,10 +4,10 @@ namespace ExternalTools
     static class BasCvt
     {
         /// <summary>The kit folder.</summary>
-        public const string kit3 = "kit";
+        public const string KitFolder = "kit";
         /// <summary>A text file in the kit naming the tool to run.</summary>
-        public const string a7zxa = "tool.txt";
+        public const string ToolNameFile = "tool.txt";
         /// <summary>The tool's file in a per-format folder.</summary>
-        public const string a7zdll = "convert.exe";
+        public const string ToolFile = "convert.exe";
     }
 }

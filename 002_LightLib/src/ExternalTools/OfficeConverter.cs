@@ -17,7 +17,7 @@ namespace ExternalTools
             {
                 // First choice: a file inside the kit folder names the tool binary; any read
                 // failure falls through to the fixed fallback paths.
-                path = Dir + $@"\{BasCvt.kit3}\" + System.IO.File.ReadAllText(Dir + $@"\{BasCvt.kit3}\{BasCvt.a7zxa}").Trim();
+                path = Dir + $@"\{BasCvt.KitFolder}\" + System.IO.File.ReadAllText(Dir + $@"\{BasCvt.KitFolder}\{BasCvt.ToolNameFile}").Trim();
             }
             catch
             {
@@ -26,10 +26,10 @@ namespace ExternalTools
             {
                 // This candidate has no separator between Dir and the kit folder, unlike the next
                 // one.
-                path = Dir + BasCvt.kit3 + $@"\" + Ext + $@".7z\" + BasCvt.a7zdll;
+                path = Dir + BasCvt.KitFolder + $@"\" + Ext + $@".7z\" + BasCvt.ToolFile;
                 if (!System.IO.File.Exists(path))
                 {
-                    path = Dir + $@"\" + Ext + $@".7z\" + BasCvt.a7zdll;
+                    path = Dir + $@"\" + Ext + $@".7z\" + BasCvt.ToolFile;
                 }
                 if (!System.IO.File.Exists(path))
                     return null;
@@ -141,7 +141,7 @@ namespace ExternalTools
                 string args;
                 try
                 {
-                    args = System.IO.File.ReadAllText(exeFilePath + $@"\{BasCvt.kit3}\argsList.txt");
+                    args = System.IO.File.ReadAllText(exeFilePath + $@"\{BasCvt.KitFolder}\argsList.txt");
                 }
                 catch
                 {
