@@ -136,12 +136,12 @@ namespace ExternalTools
 
         private class ArgumentBuilder
         {
-            public ArgumentBuilder(string exeFilePath)
+            public ArgumentBuilder(string folder)
             {
                 string args;
                 try
                 {
-                    args = System.IO.File.ReadAllText(exeFilePath + $@"\{BasCvt.KitFolder}\argsList.txt");
+                    args = System.IO.File.ReadAllText(folder + $@"\{BasCvt.KitFolder}\argsList.txt");
                 }
                 catch
                 {
@@ -154,7 +154,7 @@ namespace ExternalTools
 
             private System.Collections.Generic.List<string> ArgsList { get; set; }
 
-            public string BuildArguments(string aaa, string bbb)
+            public string BuildArguments(string inputPath, string outputPath)
             {
                 var o = new System.Text.StringBuilder();
                 // Two or more entries are needed to use the template; a line containing $1 or $2
@@ -163,16 +163,16 @@ namespace ExternalTools
                 {
                     foreach (var t in ArgsList)
                         if (t.IndexOf("$1") != -1)
-                            o.Append(" \"" + aaa + "\"");
+                            o.Append(" \"" + inputPath + "\"");
                         else if (t.IndexOf("$2") != -1)
-                            o.Append(" \"" + bbb + "\"");
+                            o.Append(" \"" + outputPath + "\"");
                         else
                             o.Append(" " + t);
                 }
                 else
                 {
                     // Default form when no usable template exists: x "in" "out" -y.
-                    o.Append(" x \"" + aaa + "\" \"" + bbb + "\" -y");
+                    o.Append(" x \"" + inputPath + "\" \"" + outputPath + "\" -y");
                 }
 
                 return o.ToString();
