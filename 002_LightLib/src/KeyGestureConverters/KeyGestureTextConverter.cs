@@ -14,9 +14,9 @@ namespace KeyGestureConverters
     /// </summary>
     internal class KeyGestureTextConverter : IValueConverter
     {
-        public object Convert(object a, Type b, object c, CultureInfo e)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var lc = a as LightLib.LinkCommand;
+            var lc = value as LightLib.LinkCommand;
             if (lc == null)
             {
                 return null;
@@ -86,7 +86,7 @@ namespace KeyGestureConverters
             return cs;
         }
 
-        public object ConvertBack(object a, Type b, object c, CultureInfo e)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();
         }

@@ -14,19 +14,19 @@ namespace VisibilityConverters
     /// </summary>
     internal class BoolToVisibilityConverter : IValueConverter
     {
-        public object Convert(object a, Type b, object c, CultureInfo e)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The value must be a boolean; null or another type throws.
-            var prev = (bool)a;
+            var prev = (bool)value;
             var param = 0;
-            if (c != null)
+            if (parameter != null)
             {
-                param = System.Convert.ToInt32(c.f());
+                param = System.Convert.ToInt32(parameter.f());
             }
             return prev ? Visibility.Visible : param == 0 ? Visibility.Collapsed : Visibility.Hidden;
         }
 
-        public object ConvertBack(object a, Type b, object c, CultureInfo e)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();
         }
@@ -41,40 +41,40 @@ namespace LightLib
     /// </summary>
     internal class AnyConverter : IValueConverter
     {
-        public object Convert(object a, Type b, object c, CultureInfo e)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string p = c == null ? "" : c.f() as string;
+            string p = parameter == null ? "" : parameter.f() as string;
             switch (p)
             {
                 case "isfalse":
-                    return !System.Convert.ToBoolean(a.f());
+                    return !System.Convert.ToBoolean(value.f());
                 case "isnonzero":
-                    return System.Convert.ToInt32(a.f()) != 0;
+                    return System.Convert.ToInt32(value.f()) != 0;
                 case "issingle0":
-                    return a == null ? Visibility.Collapsed : Visibility.Visible;
+                    return value == null ? Visibility.Collapsed : Visibility.Visible;
                 case "nonzerovis":
-                    return System.Convert.ToInt32(a.f()) == 0 ? Visibility.Hidden : Visibility.Visible;
+                    return System.Convert.ToInt32(value.f()) == 0 ? Visibility.Hidden : Visibility.Visible;
                 case "issingleinv":
-                    return a == null ? Visibility.Visible : Visibility.Collapsed;
+                    return value == null ? Visibility.Visible : Visibility.Collapsed;
                 case "isitemshow":
-                    return System.Convert.ToBoolean(a.f()) ? 1 : 0;
+                    return System.Convert.ToBoolean(value.f()) ? 1 : 0;
 
                 case "isitemishere":
-                    return a != null;
+                    return value != null;
                 case "nonzerocol":
-                    return System.Convert.ToInt32(a.f()) == 0 ? Visibility.Collapsed : Visibility.Visible;
+                    return System.Convert.ToInt32(value.f()) == 0 ? Visibility.Collapsed : Visibility.Visible;
                 case "isfalsevis":
-                    return System.Convert.ToBoolean(a.f()) ? Visibility.Collapsed : Visibility.Visible;
+                    return System.Convert.ToBoolean(value.f()) ? Visibility.Collapsed : Visibility.Visible;
                 case "isMargin":
                     return new Thickness(-SettingsStore.AppSettings.Space, 0, 0, 0);
                 case "isTn":
-                    var tb = a as TextBlock;
+                    var tb = value as TextBlock;
                     // Adds 2 to the measured width; if the value is not a TextBlock, the result is
                     // null.
                     return tb != null ? (double?)(tb.ActualWidth) + 2 : null;
                 case "libmode":
                     // The cast throws when the value is not a dataType.
-                    return (dataType)a == dataType.LibraryMode;
+                    return (dataType)value == dataType.LibraryMode;
 
                 case null:
                 default:
@@ -82,11 +82,11 @@ namespace LightLib
             }
         }
 
-        public object ConvertBack(object a, Type b, object c, CultureInfo e)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // ConvertBack applies the same mapping, which only round-trips for self-inverse cases
             // such as "isfalse".
-            return Convert(a, b, c, e);
+            return Convert(value, targetType, parameter, culture);
         }
     }
 }
