@@ -24,16 +24,16 @@ namespace KeyGestureConverters
 
             var cs = "";
             string mk = null;
-            // ModKey's Control, Alt and Shift bits (2, 1, 4) are named in that order, joined by "+".
-            if (((int)lc.ModKey & 2) > 0)
+            // ModKey's Control, Alt and Shift bits are named in that order, joined by "+".
+            if ((lc.ModKey & ModifierKeys.Control) > 0)
             {
                 mk = "ctrl";
             }
-            if (((int)lc.ModKey & 1) > 0)
+            if ((lc.ModKey & ModifierKeys.Alt) > 0)
             {
                 mk += mk == null ? "alt" : "+alt";
             }
-            if (((int)lc.ModKey & 4) > 0)
+            if ((lc.ModKey & ModifierKeys.Shift) > 0)
             {
                 mk += mk == null ? "shift" : "+shift";
             }
@@ -51,15 +51,15 @@ namespace KeyGestureConverters
             }
 
             string mk2 = null;
-            if (((int)lc.ModKey2 & 2) > 0)
+            if ((lc.ModKey2 & ModifierKeys.Control) > 0)
             {
                 mk2 = "ctrl";
             }
-            if (((int)lc.ModKey2 & 1) > 0)
+            if ((lc.ModKey2 & ModifierKeys.Alt) > 0)
             {
                 mk2 += mk2 == null ? "alt" : "+alt";
             }
-            if (((int)lc.ModKey2 & 4) > 0)
+            if ((lc.ModKey2 & ModifierKeys.Shift) > 0)
             {
                 mk2 += mk2 == null ? "shift" : "+shift";
             }
