@@ -13,38 +13,38 @@ namespace MessageBus
     {
         private static List<ILinker> list = new List<ILinker>();
 
-        public static void Register(ILinker a)
+        public static void Register(ILinker listener)
         {
             // Duplicate registration is ignored, so one receiver gets each message at most once.
-            if (list.Contains(a))
+            if (list.Contains(listener))
             {
                 return;
             }
 
-            list.Add(a);
+            list.Add(listener);
         }
 
-        public static void Unregister(ILinker a)
+        public static void Unregister(ILinker listener)
         {
-            list.Remove(a);
+            list.Remove(listener);
         }
 
         /// <summary>
         /// Queues delivery on the UI context and returns at once, so no result reaches the caller.
         /// </summary>
-        public static void PostMessage(actType a, dataType b = dataType.none, object c = null)
+        public static void PostMessage(actType action, dataType data = dataType.none, object param = null)
         {
             SettingsStore.AppSettings.UiContext.Post((object d) =>
             {
-                SendMessage(a, b, param: c);
+                SendMessage(action, data, param);
             }, null);
         }
 
-        public static object Dispatch(Message a)
+        public static object Dispatch(Message message)
         {
             // A ReaderMode switch is first offered as a Request; any receiver answering false
             // vetoes it and no receiver sees the Modes message.
-            if (a.action == actType.Modes && a.data == dataType.ReaderMode)
+            if (message.action == actType.Modes && message.data == dataType.ReaderMode)
             {
                 //Запрос на создание/разрешение ридерного режима.
                 var param = SendMessage(actType.Request, dataType.ReaderMode);
@@ -61,28 +61,28 @@ namespace MessageBus
             {
                 if (list.Contains(item))
                 {
-                    item.MsgListener(a);
+                    item.MsgListener(message);
 
                     // First receiver that sets Handled stops delivery; later ones never see the
                     // message.
-                    if (a.Handled)
+                    if (message.Handled)
                     {
                         break;
                     }
                 }
             }
             // Null when no receiver set a result.
-            return a.result;
+            return message.result;
         }
 
-        public static object SendMessage(actType a, dataType b = dataType.none, object param = null, object param1 = null, object param2 = null)
+        public static object SendMessage(actType action, dataType data = dataType.none, object param = null, object param1 = null, object param2 = null)
         {
-            return Dispatch(new Message { action = a, data = b, param = param, param1 = param1, param2 = param2 });
+            return Dispatch(new Message { action = action, data = data, param = param, param1 = param1, param2 = param2 });
         }
 
-        public static object SendWithParam(actType a, object b = null)
+        public static object SendWithParam(actType action, object param = null)
         {
-            return Dispatch(new Message() { action = a, data = dataType.none, param = b });
+            return Dispatch(new Message() { action = action, data = dataType.none, param = param });
         }
     }
 }
