@@ -32,7 +32,7 @@ namespace Fb2Text
 		{
 			try
 			{
-				SetExtractedText(SetContent_SC(stream));
+				SetExtractedText(BuildText(stream));
 			}
 			catch
 			{
@@ -42,7 +42,7 @@ namespace Fb2Text
 			}
 		}
 
-		private string SetContent_SC(Stream stream)
+		private string BuildText(Stream stream)
 		{
 			// Rewinds so a stream that has already been read, for example to detect the format, is
 			// parsed from the start.
@@ -61,12 +61,12 @@ namespace Fb2Text
 			{
 				return null;
 			}
-			BodyItem idmBody = fb2book.MainBody;
+			BodyItem mainBody = fb2book.MainBody;
 			var sb = new StringBuilder();
-			var titlePage = GetTitlePage_SC(fb2book.TitleInfo);
+			var titlePage = GetTitlePage(fb2book.TitleInfo);
 			AppendInSB(sb, titlePage);
-			var idmBody_title = GetTitle_SC(idmBody.Title);
-			AppendInSB(sb, idmBody_title);
+			var mainBody_title = GetTitle(mainBody.Title);
+			AppendInSB(sb, mainBody_title);
 			TextBuffer temp;
 			temp.Text = new StringBuilder();
 			foreach (var o in fb2book.MainBody.Sections)
@@ -85,19 +85,19 @@ namespace Fb2Text
 				sb.AppendLine("</div>");
 				sb.AppendLine();
 			}
-			var epigraph = GetEpigraphs_SC(idmBody.Epigraphs);
+			var epigraph = GetEpigraphs(mainBody.Epigraphs);
 			AppendInSB(sb, epigraph);
-			var idmBody_section_text = GetText_SC(idmBody.Sections.ToList<IFb2TextItem>());
-			AppendInSB(sb, idmBody_section_text);
+			var mainBody_section_text = GetText(mainBody.Sections.ToList<IFb2TextItem>());
+			AppendInSB(sb, mainBody_section_text);
 			// Index zero is the main body handled above; every further body, such as notes, is
 			// appended after it with its own title and sections.
 			for (int i = 1; i < fb2book.Bodies.Count; i++)
 			{
 				sb.AppendLine();
 				var body = fb2book.Bodies[i];
-				var body_title = GetTitle_SC(body.Title);
+				var body_title = GetTitle(body.Title);
 				AppendInSB(sb, body_title);
-				var body_section_text = GetText_SC(body.Sections.ToList<IFb2TextItem>());
+				var body_section_text = GetText(body.Sections.ToList<IFb2TextItem>());
 				AppendInSB(sb, body_section_text);
 			}
 			string Retval;
@@ -126,7 +126,7 @@ namespace Fb2Text
 			sb.AppendLine(text);
 			return true;
 		}
-		private string GetTitlePage_SC(ItemTitleInfo titleInfo)
+		private string GetTitlePage(ItemTitleInfo titleInfo)
 		{
 			if (titleInfo == null)
 				return null;
@@ -138,12 +138,12 @@ namespace Fb2Text
 			if (!string.IsNullOrEmpty(title_to_add))
 				sb.Append("<div class=\"TITLE_PAGE\" />");
 			AppendLineInSB(sb, title_to_add);
-			string text_to_add = GetText_SC(titleInfo?.Annotation?.Items);
+			string text_to_add = GetText(titleInfo?.Annotation?.Items);
 			AppendLineInSB(sb, text_to_add);
 			return sb.ToString();
 		}
 
-		private string GetText_SC(System.Collections.Generic.List<IFb2TextItem> items_var)
+		private string GetText(System.Collections.Generic.List<IFb2TextItem> items_var)
 		{
 			if (items_var == null || items_var.Count == 0)
 				return null;
@@ -155,7 +155,7 @@ namespace Fb2Text
 					// The flag is set only for the duration of this call and cleared right after,
 					// so it marks subtitle paragraphs without leaking into later items.
 					m_isSubtitle = true;
-					string text_to_add = GetParagraph_SC(item as ParagraphItem);
+					string text_to_add = GetParagraph(item as ParagraphItem);
 					m_isSubtitle = false;
 					AppendLineInSB(sb, text_to_add);
 					sb.AppendLine();
@@ -165,22 +165,22 @@ namespace Fb2Text
 				}
 				else if (item is ParagraphItem)
 				{
-					string text_to_add = GetParagraph_SC(item as ParagraphItem);
+					string text_to_add = GetParagraph(item as ParagraphItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 				if (item is StanzaItem)
 				{
-					string text_to_add = GetStanza_SC(item as StanzaItem);
+					string text_to_add = GetStanza(item as StanzaItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 				if (item is SectionItem)
 				{
-					string text_to_add = GetSection_SC(item as SectionItem);
+					string text_to_add = GetSection(item as SectionItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 				if (item is PoemItem)
 				{
-					string text_to_add = GetPoem_SC(item as PoemItem);
+					string text_to_add = GetPoem(item as PoemItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 				if (item is EmptyLineItem)
@@ -189,53 +189,53 @@ namespace Fb2Text
 				}
 				if (item is TableItem)
 				{
-					string text_to_add = GetTable_SC(item as TableItem);
+					string text_to_add = GetTable(item as TableItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 				if (item is CiteItem)
 				{
-					string text_to_add = GetCite_SC(item as CiteItem);
+					string text_to_add = GetCite(item as CiteItem);
 					AppendLineInSB(sb, text_to_add);
 				}
 			}
 			return sb.ToString();
 		}
 
-		private string GetCite_SC(CiteItem citeItem)
+		private string GetCite(CiteItem citeItem)
 		{
 			var sb = new StringBuilder();
 			if (citeItem == null)
 				return null;
-			string text_to_add = GetText_SC(citeItem.Items);
+			string text_to_add = GetText(citeItem.Items);
 			AppendLineInSB(sb, text_to_add);
-			string text_to_add2 = GetParagraphs_SC(citeItem.Subtitles);
+			string text_to_add2 = GetParagraphs(citeItem.Subtitles);
 			if (!string.IsNullOrEmpty(text_to_add2))
 				sb.Append(Environment.NewLine);
 			AppendLineInSB(sb, text_to_add2);
 			return sb.ToString();
 		}
-		private string GetPoem_SC(PoemItem poemItem)
+		private string GetPoem(PoemItem poemItem)
 		{
 			if (poemItem == null)
 				return null;
 			var sb = new StringBuilder();
-			var textToAddWithTag = GetTitle_SC(poemItem.Title);
+			var textToAddWithTag = GetTitle(poemItem.Title);
 			if (textToAddWithTag != null)
 			{
 				sb.AppendLine();
 				sb.AppendLine(string.Format("<strong>{0}</strong>", textToAddWithTag));
 			}
-			string textTitle = GetEpigraphs_SC(poemItem.Epigraphs);
+			string textTitle = GetEpigraphs(poemItem.Epigraphs);
 			if (!string.IsNullOrEmpty(textTitle))
 			{
 				sb.AppendLine(textTitle);
 			}
-			string textText = GetText_SC(poemItem.Items);
+			string textText = GetText(poemItem.Items);
 			if (!string.IsNullOrEmpty(textText))
 			{
 				sb.AppendLine(textText);
 			}
-			string text_to_add1 = GetParagraphs_SC(poemItem.Subtitles.ToList());
+			string text_to_add1 = GetParagraphs(poemItem.Subtitles.ToList());
 			if (!string.IsNullOrEmpty(text_to_add1))
 			{
 				sb.AppendLine(text_to_add1);
@@ -243,43 +243,43 @@ namespace Fb2Text
 			return sb.ToString();
 		}
 
-		private string GetParagraphs_SC(System.Collections.Generic.List<ParagraphItem> paragraphsItem)
+		private string GetParagraphs(System.Collections.Generic.List<ParagraphItem> paragraphsItem)
 		{
 			if (paragraphsItem == null || paragraphsItem.Count == 0)
 				return null;
 			var sb = new StringBuilder();
 			foreach (var paragraphItem in paragraphsItem)
 			{
-				sb.AppendLine(GetParagraph_SC(paragraphItem));
+				sb.AppendLine(GetParagraph(paragraphItem));
 			}
 			return sb.ToString();
 		}
 
-		private string GetSection_SC(SectionItem sectionItem)
+		private string GetSection(SectionItem sectionItem)
 		{
 			var sb = new StringBuilder();
 			if (sectionItem == null)
 				return null;
 
-			string text_to_add = GetTitle_SC(sectionItem.Title);
+			string text_to_add = GetTitle(sectionItem.Title);
 			AppendLineInSB(sb, text_to_add);
 
-			string text_to_add2 = GetEpigraphs_SC(sectionItem.Epigraphs);
+			string text_to_add2 = GetEpigraphs(sectionItem.Epigraphs);
 			AppendLineInSB(sb, text_to_add2);
 
-			string text_to_add3 = GetText_SC(sectionItem.Items);
+			string text_to_add3 = GetText(sectionItem.Items);
 			AppendLineInSB(sb, text_to_add3);
 			return sb.ToString();
 		}
 
-		private string GetTitle_SC(TitleItem titleItem, bool usenewline = true)
+		private string GetTitle(TitleItem titleItem, bool usenewline = true)
 		{
 			if (titleItem == null || titleItem.Items == null || titleItem.Items.Count == 0)
 			{
 				return null;
 			}
 
-			string strText = GetText_SC(titleItem.Items);
+			string strText = GetText(titleItem.Items);
 
 			if (usenewline && !string.IsNullOrEmpty(strText))
 			{
@@ -287,12 +287,12 @@ namespace Fb2Text
 			}
 			return strText;
 		}
-		private string GetStanza_SC(StanzaItem stanzaItem)
+		private string GetStanza(StanzaItem stanzaItem)
 		{
 			var sb = new StringBuilder();
 			if (stanzaItem == null)
 				return null;
-			string text_to_add = GetParagraph_SC(stanzaItem.SubTitle);
+			string text_to_add = GetParagraph(stanzaItem.SubTitle);
 			if (text_to_add != null)
 			{
 				sb.AppendLine(text_to_add);
@@ -307,7 +307,7 @@ namespace Fb2Text
 			return sb.ToString();
 		}
 
-		private string GetEpigraphs_SC(System.Collections.Generic.IEnumerable<EpigraphItem> epigraphItems)
+		private string GetEpigraphs(System.Collections.Generic.IEnumerable<EpigraphItem> epigraphItems)
 		{
 			if (epigraphItems == null)
 				return null;
@@ -315,13 +315,13 @@ namespace Fb2Text
 			var sb = new StringBuilder();
 			foreach (var e in epigraphItems)
 			{
-				sb.AppendLine(GetText_SC(e.Items));
-				sb.AppendLine(GetText_SC(e.TextAuthors));
+				sb.AppendLine(GetText(e.Items));
+				sb.AppendLine(GetText(e.TextAuthors));
 			}
 			return sb.ToString();
 		}
 
-		private string GetParagraph_SC(ParagraphItem paragraph)
+		private string GetParagraph(ParagraphItem paragraph)
 		{
 			if (paragraph == null || paragraph.Items == null || paragraph.Items.Count == 0)
 				return null;
@@ -345,7 +345,7 @@ namespace Fb2Text
 			public StringBuilder Text;
 		}
 
-		private string GetTable_SC(TableItem table)
+		private string GetTable(TableItem table)
 		{
 			var sb = new StringBuilder();
 			if (table == null)
@@ -392,7 +392,7 @@ namespace Fb2Text
 					string celltype = tableCell.IsHeaderCell ? "th" : "td";
 					// Vertical and horizontal alignment are joined with a space, so a cell with
 					// neither still receives a single space as its attribute text.
-					sb.Append(Utils.TagToTag(celltype, GetText_SC(tableCell.Items), aligntype + " " + alignmenttype));
+					sb.Append(Utils.TagToTag(celltype, GetText(tableCell.Items), aligntype + " " + alignmenttype));
 				}
 				sb.Append("</tr>");
 			}
