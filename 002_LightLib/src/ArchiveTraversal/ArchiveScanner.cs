@@ -27,7 +27,7 @@ namespace ArchiveTraversal {
 				}
 			}
 			else {
-				var folders = new System.Collections.Generic.List<string>();
+				var archives = new System.Collections.Generic.List<string>();
 				var files = new System.Collections.Generic.List<string>();
 				System.Collections.Generic.IEnumerable<string> entries = null;
 				try {
@@ -38,11 +38,11 @@ namespace ArchiveTraversal {
 				}
 				// Files with the archive extension are recursed into as archives; every other file
 				// counts. Subfolders are walked below.
-				foreach (var entrie in entries) {
-					if (Path.GetExtension(entrie).ToLower() == LightLib.Param.ArchiveExtension)
-						folders.Add(entrie);
+				foreach (var entry in entries) {
+					if (Path.GetExtension(entry).ToLower() == LightLib.Param.ArchiveExtension)
+						archives.Add(entry);
 					else
-						files.Add(entrie);
+						files.Add(entry);
 				}
 
 				if (files.Count > 0) {
@@ -55,8 +55,8 @@ namespace ArchiveTraversal {
 					}
 				}
 
-				foreach (var folder in folders) {
-					new ArchiveScanner(lib, folder, update);
+				foreach (var archive in archives) {
+					new ArchiveScanner(lib, archive, update);
 				}
 				try {
 					foreach (var folder in Directory.GetDirectories(path)) {
