@@ -31,11 +31,11 @@ namespace FilterMarkers
 			if (index > 0) toolData.Add(new Separator());
 			try
 			{
-				toolData.Add(sendCommand(dataType.AddFilter));
-				toolData.Add(sendCommand(dataType.PropFilter));
-				toolData.Add(sendCommand(dataType.RemoveFilter));
+				toolData.Add(findCommand(dataType.AddFilter));
+				toolData.Add(findCommand(dataType.PropFilter));
+				toolData.Add(findCommand(dataType.RemoveFilter));
 				toolData.Add(new Separator());
-				toolData.Add(sendCommand(dataType.CancelFilter));
+				toolData.Add(findCommand(dataType.CancelFilter));
 			}
 			catch { } // окно ToolsBarG (или текущего фрейма) закрыли во время формирования кнопок, так бывает, ничего страшного
 			return toolData;
@@ -136,7 +136,7 @@ namespace FilterMarkers
 
 		#region protected functions
 		/// <summary>The menu command of that name among the resources (as the other markers take theirs).</summary>
-		LinkCommand sendCommand(dataType data) => FindResource(data.ToString()) as LinkCommand;
+		LinkCommand findCommand(dataType data) => FindResource(data.ToString()) as LinkCommand;
 
 		protected override bool initMarkers()
 		{
@@ -243,12 +243,12 @@ namespace FilterMarkers
 			if (answer == MessageBoxResult.Yes) // ответ - "Да"
 			{
 				// Selected is captured first because the cancel message sets it to null.
-				BaseData answer0 = Selected;
+				BaseData removed = Selected;
 				// The cancel command is routed before removal so the filter is unloaded and the
 				// saved selection cleared while Selected still refers to it.
 				MessageRouter.SendMessage(actType.Execute, dataType.CancelFilter, null, null, null);
-				answer0.RemoveSelf();
-				Items.Remove(answer0);
+				removed.RemoveSelf();
+				Items.Remove(removed);
 			}
 		}
 		#endregion
