@@ -78,15 +78,15 @@ namespace Favorites
             var export_command = FindResource(Command_Export) as LinkCommand;
             export_command.Items = wrap_command(
                 export_command, false, false, ref list);
-            LinkCommand example_command = (FindResource(Command_Favorites) as LinkCommand);
+            LinkCommand favorites_command = FindResource(Command_Favorites) as LinkCommand;
             list = wrap_command(
-                example_command, true, true, ref list);
+                favorites_command, true, true, ref list);
             // The popup menu gets its own copy, so both menus receive their own instances of the
             // shared commands.
             List<object> prop_list = new List<object>(list);
             list.AddRange(getCommandList(list.Count));
             prop_list.AddRange(getCommandList(list.Count));
-            example_command.Items = list;
+            favorites_command.Items = list;
             PopupMenu.ItemsSource = prop_list;
             // Posted so command states are queried again after the new menu items are in place.
             AppSettings.UiContext.Post(o => CommandManager.InvalidateRequerySuggested(), null);
