@@ -6,7 +6,7 @@ namespace Converters {
 		public object Convert (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			// Values whose text parses as zero show a placeholder; everything else passes through
 			// unchanged.
-			if (double.TryParse(System.Convert.ToString(value), out double heightOne) && heightOne == (double)0.0000000000000000)
+			if (double.TryParse(System.Convert.ToString(value), out double number) && number == 0.0)
 				return StringDecoder.StringTable.Get(-798637235 ^ -798626879);
 			return value;
 		}
