@@ -371,7 +371,7 @@ namespace SettingsStore
                     }
                 }
                 // The machine config is a folder, so existence is checked with Directory.Exists.
-                // It is seeded through a different option than the single files above.
+                // It is seeded by copying the whole folder, unlike the single files above.
                 try
                 {
                     if (!Directory.Exists(GetMachineConfigPath()))
