@@ -397,7 +397,7 @@ namespace CaptureFolder
 		    if (this.Selected != null && this.Selected.IsBind)
 		    {
 			    string bindFolder = (this.Selected as LightLib.SourceData).BindFolder;
-			    // When this check on the bound folder fails, the existing watchers are left as
+			    // When the bound folder does not exist, the existing watchers are left as
 			    // they are.
 			    if (!Directory.Exists(bindFolder))
 			    {

@@ -513,7 +513,7 @@ namespace SettingsStore
             WriteTimestamp(StringDecoder.StringTable.Decode(-647845059 >> 1 ^ -323923688));
         }
         /// <summary>
-        /// Writes the document only when both checks on configFile pass. Write errors are
+        /// Writes the document only when configFile is set and exists. Write errors are
         /// swallowed, so callers cannot tell whether a save succeeded.
         /// </summary>
         public static void Save()
@@ -841,8 +841,8 @@ namespace SettingsStore
             return values;
         }
         /// <summary>
-        /// Holds the captions for the FindIndex predicates. Each match counts only when the
-        /// comparison, called with true as its third argument, returns 0.
+        /// Holds the captions for the FindIndex predicates. A caption matches when it equals the
+        /// stored one, ignoring case.
         /// </summary>
         private sealed class CaptionMatcher
         {
