@@ -17,7 +17,7 @@ namespace ExternalTools
             {
                 // First choice: a file inside the kit folder names the tool binary; any read
                 // failure falls through to the fixed fallback paths.
-                path = Dir + $@"\{BasCvt.kit3}\" + System.IO.File.ReadAllText(Dir + $@"\{BasCvt.kit3}\{BasCvt.a7zxa}").Trim();
+                path = Dir + $@"\{BasCvt.KitFolder}\" + System.IO.File.ReadAllText(Dir + $@"\{BasCvt.KitFolder}\{BasCvt.ToolNameFile}").Trim();
             }
             catch
             {
@@ -26,10 +26,10 @@ namespace ExternalTools
             {
                 // This candidate has no separator between Dir and the kit folder, unlike the next
                 // one.
-                path = Dir + BasCvt.kit3 + $@"\" + Ext + $@".7z\" + BasCvt.a7zdll;
+                path = Dir + BasCvt.KitFolder + $@"\" + Ext + $@".7z\" + BasCvt.ToolFile;
                 if (!System.IO.File.Exists(path))
                 {
-                    path = Dir + $@"\" + Ext + $@".7z\" + BasCvt.a7zdll;
+                    path = Dir + $@"\" + Ext + $@".7z\" + BasCvt.ToolFile;
                 }
                 if (!System.IO.File.Exists(path))
                     return null;
@@ -75,11 +75,11 @@ namespace ExternalTools
                     return null;
 
                 // Random names keep concurrent conversions from sharing input or output files.
-                var TmpName = SettingsStore.AppSettings.ResolveConfigFile() + @"\" + System.IO.Path.GetRandomFileName() + ".cb7";
+                var TmpName = SettingsStore.AppSettings.GetTempFolder() + @"\" + System.IO.Path.GetRandomFileName() + ".cb7";
                 rawdata.Position = 0;
                 System.IO.File.WriteAllBytes(TmpName, rawdata.ToArray());
 
-                var TmpName2 = SettingsStore.AppSettings.ResolveConfigFile() + "\\" + System.IO.Path.GetRandomFileName() + "." + Ext;
+                var TmpName2 = SettingsStore.AppSettings.GetTempFolder() + "\\" + System.IO.Path.GetRandomFileName() + "." + Ext;
                 System.IO.Directory.SetCurrentDirectory(Dir);
                 var td = new ArgumentBuilder(Dir);
                 ProcessStartInfo MyPSI = new ProcessStartInfo();
@@ -136,12 +136,12 @@ namespace ExternalTools
 
         private class ArgumentBuilder
         {
-            public ArgumentBuilder(string exeFilePath)
+            public ArgumentBuilder(string folder)
             {
                 string args;
                 try
                 {
-                    args = System.IO.File.ReadAllText(exeFilePath + $@"\{BasCvt.kit3}\argsList.txt");
+                    args = System.IO.File.ReadAllText(folder + $@"\{BasCvt.KitFolder}\argsList.txt");
                 }
                 catch
                 {
@@ -154,7 +154,7 @@ namespace ExternalTools
 
             private System.Collections.Generic.List<string> ArgsList { get; set; }
 
-            public string BuildArguments(string aaa, string bbb)
+            public string BuildArguments(string inputPath, string outputPath)
             {
                 var o = new System.Text.StringBuilder();
                 // Two or more entries are needed to use the template; a line containing $1 or $2
@@ -163,16 +163,16 @@ namespace ExternalTools
                 {
                     foreach (var t in ArgsList)
                         if (t.IndexOf("$1") != -1)
-                            o.Append(" \"" + aaa + "\"");
+                            o.Append(" \"" + inputPath + "\"");
                         else if (t.IndexOf("$2") != -1)
-                            o.Append(" \"" + bbb + "\"");
+                            o.Append(" \"" + outputPath + "\"");
                         else
                             o.Append(" " + t);
                 }
                 else
                 {
                     // Default form when no usable template exists: x "in" "out" -y.
-                    o.Append(" x \"" + aaa + "\" \"" + bbb + "\" -y");
+                    o.Append(" x \"" + inputPath + "\" \"" + outputPath + "\" -y");
                 }
 
                 return o.ToString();

@@ -52,7 +52,7 @@ namespace LightLib
 
             BookInWindow = new Base.BookInWindow
             {
-                configFileData = new Base.ConfigFile(AppSettings.LayoutFile),
+                configFileData = new Base.ConfigFile(AppSettings.ReadersConfigFile),
                 SetFocusBook = () => AppSettings.UiContext.Post(a =>
                     MessageRouter.SendMessage(actType.Request, dataType.Focus, null, null, null), null)
             };
@@ -183,7 +183,7 @@ namespace LightLib
                                     AppSettings.GetChangedCallback().Invoke();
                                     var reader = new ReaderInfo
                                     {
-                                        configFileData = new ConfigFile(AppSettings.LayoutFile),
+                                        configFileData = new ConfigFile(AppSettings.ReadersConfigFile),
                                         descriptions = recInfo.Opisaie,
                                         historyItem = history,
                                     };
@@ -275,7 +275,7 @@ namespace LightLib
                                     AppSettings.GetChangedCallback().Invoke();
                                     var reader = new ReaderInfo
                                     {
-                                        configFileData = new ConfigFile(AppSettings.LayoutFile),
+                                        configFileData = new ConfigFile(AppSettings.ReadersConfigFile),
                                         descriptions = recInfo.Opisaie,
                                         historyItem = history,
                                     };

@@ -654,7 +654,7 @@ namespace LightLib
                             {
                                 // With no item given, the saved selection path for this
                                 // collection's configName is restored.
-                                var obj = AppSettings.ParseWindowLayout(Authors?.configName);
+                                var obj = AppSettings.ReadSelections(Authors?.configName);
                                 auth = Authors?.SelectionSet(obj);
                             }
 
@@ -789,10 +789,10 @@ namespace LightLib
                     selitem.IsSelected = true;
 
                     // Three slots hold the selection path that SelectionsGet fills in; it is saved
-                    // per configName and read back by ParseWindowLayout.
+                    // per configName and read back by ReadSelections.
                     string[] selections = new string[3];
                     selitem.SelectionsGet(ref selections);
-                    AppSettings.SaveWindowLayout(Authors.configName, selections);
+                    AppSettings.SaveSelections(Authors.configName, selections);
 
                     AppSettings.UiContext.Post(delegate
                     {
@@ -904,7 +904,7 @@ namespace LightLib
                     {
                         folder = tmp.AuthorsList.FirstOrDefault();
                     }
-                    folder = DataGridHelper.TransformString(folder, false);
+                    folder = DataGridHelper.RemoveInvalidChars(folder, false);
 
                     // The setting defaults to true, so books go into an author\series subfolder
                     // unless it is turned off.
@@ -912,7 +912,7 @@ namespace LightLib
                     if (withSeries.Value)
                     {
                         var seria = tmp.SeriaTitle;
-                        seria = DataGridHelper.TransformString(seria, false);
+                        seria = DataGridHelper.RemoveInvalidChars(seria, false);
                         if (!string.IsNullOrWhiteSpace(seria))
                         {
                             folder = folder + "\\" + seria;
@@ -946,9 +946,9 @@ namespace LightLib
                         // give "3. X".
                         title = tmp.SeriaNumber.ToString() + ". " + title;
                     }
-                    title = DataGridHelper.TransformString(title, false);
+                    title = DataGridHelper.RemoveInvalidChars(title, false);
                     var Ext = rec.extFirstDot;
-                    Ext = DataGridHelper.TransformString(Ext, false);
+                    Ext = DataGridHelper.RemoveInvalidChars(Ext, false);
                     string ssRes = Dest + folder + "\\" + title + Ext;
 
                     Stream lFl = rec.stFl;
@@ -967,7 +967,7 @@ namespace LightLib
                         continue;
                     }
 
-                    ssRes = DataGridHelper.TransformString(ssRes, true);
+                    ssRes = DataGridHelper.RemoveInvalidChars(ssRes, true);
                     Ext = Path.GetExtension(ssRes);
                     try
                     {
@@ -1099,7 +1099,7 @@ namespace LightLib
                 return;
             }
 
-            var s = DataGridHelper.TransformString(Path.GetFileName(rec.filePath), false);
+            var s = DataGridHelper.RemoveInvalidChars(Path.GetFileName(rec.filePath), false);
             SaveFileDialog d = new SaveFileDialog();
             d.Title = "Сохранить как";
             d.InitialDirectory = AppSettings.GetValue(SaveAsFolderKey);
@@ -1256,7 +1256,7 @@ namespace LightLib
             }
 
             int num = 1;
-            string name = DataGridHelper.TransformString(Path.GetFileName(rec.filePath), false);
+            string name = DataGridHelper.RemoveInvalidChars(Path.GetFileName(rec.filePath), false);
             string ext = rec.extFirstDot;
             string baseName = Path.GetFileNameWithoutExtension(name);
             // The file is unpacked into the config folder. An identical file already there is
@@ -1264,8 +1264,8 @@ namespace LightLib
             // "name(2).ext" and so on until a free or identical name turns up.
             while (true)
             {
-                path = AppSettings.ResolveConfigFile() + "\\" + name;
-                path = DataGridHelper.TransformString(path, true);
+                path = AppSettings.GetTempFolder() + "\\" + name;
+                path = DataGridHelper.RemoveInvalidChars(path, true);
                 try
                 {
                     if (File.Exists(path))

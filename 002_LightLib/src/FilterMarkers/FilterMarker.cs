@@ -31,11 +31,11 @@ namespace FilterMarkers
 			if (index > 0) toolData.Add(new Separator());
 			try
 			{
-				toolData.Add(sendCommand(dataType.AddFilter));
-				toolData.Add(sendCommand(dataType.PropFilter));
-				toolData.Add(sendCommand(dataType.RemoveFilter));
+				toolData.Add(findCommand(dataType.AddFilter));
+				toolData.Add(findCommand(dataType.PropFilter));
+				toolData.Add(findCommand(dataType.RemoveFilter));
 				toolData.Add(new Separator());
-				toolData.Add(sendCommand(dataType.CancelFilter));
+				toolData.Add(findCommand(dataType.CancelFilter));
 			}
 			catch { } // окно ToolsBarG (или текущего фрейма) закрыли во время формирования кнопок, так бывает, ничего страшного
 			return toolData;
@@ -136,14 +136,14 @@ namespace FilterMarkers
 
 		#region protected functions
 		/// <summary>The menu command of that name among the resources (as the other markers take theirs).</summary>
-		LinkCommand sendCommand(dataType data) => FindResource(data.ToString()) as LinkCommand;
+		LinkCommand findCommand(dataType data) => FindResource(data.ToString()) as LinkCommand;
 
 		protected override bool initMarkers()
 		{
 			Doc = new XmlDocument();
 			try
 			{
-				Doc.Load(AppSettings.GetUserConfigPath());
+				Doc.Load(AppSettings.GetFiltersConfigPath());
 			}
 			catch (XmlException)
 			{
@@ -151,7 +151,7 @@ namespace FilterMarkers
 				{
 					// A retry through a StreamReader that detects the encoding from a byte order
 					// mark, for files the plain load rejects as malformed XML.
-					using (StreamReader inp = new StreamReader(AppSettings.GetUserConfigPath(), true))
+					using (StreamReader inp = new StreamReader(AppSettings.GetFiltersConfigPath(), true))
 					{
 						Doc.Load(inp);
 					}
@@ -173,8 +173,8 @@ namespace FilterMarkers
 				XmlDocument emptyDoc = new XmlDocument();
 				XmlElement rootDummy = emptyDoc.CreateElement(Languages.GetString("FilterData"));
 				emptyDoc.AppendChild(rootDummy);
-				emptyDoc.Save(AppSettings.GetUserConfigPath());
-				Doc.Load(AppSettings.GetUserConfigPath());
+				emptyDoc.Save(AppSettings.GetFiltersConfigPath());
+				Doc.Load(AppSettings.GetFiltersConfigPath());
 			}
 
 			Root = Doc.DocumentElement;
@@ -182,7 +182,7 @@ namespace FilterMarkers
 			while (_child.MoveNext())
 			{
 				XmlElement _node = (XmlElement)_child.Current;
-				FilterData section = new FilterData(Doc, _node, AppSettings.GetUserConfigPath());
+				FilterData section = new FilterData(Doc, _node, AppSettings.GetFiltersConfigPath());
 				Items.Add(section);
 			}
 			// A file with no sections still gets the mandatory section through ItemsUpdate.
@@ -218,7 +218,7 @@ namespace FilterMarkers
 				}
 				if (data == dataType.AddFilter)
 				{
-					FilterData newItem = new FilterData(Doc, null, AppSettings.GetUserConfigPath());
+					FilterData newItem = new FilterData(Doc, null, AppSettings.GetFiltersConfigPath());
 					// The new section is attached to the root before copying, so its data lands in
 					// the loaded document.
 					Root.AppendChild(newItem.section);
@@ -243,12 +243,12 @@ namespace FilterMarkers
 			if (answer == MessageBoxResult.Yes) // ответ - "Да"
 			{
 				// Selected is captured first because the cancel message sets it to null.
-				BaseData answer0 = Selected;
+				BaseData removed = Selected;
 				// The cancel command is routed before removal so the filter is unloaded and the
 				// saved selection cleared while Selected still refers to it.
 				MessageRouter.SendMessage(actType.Execute, dataType.CancelFilter, null, null, null);
-				answer0.RemoveSelf();
-				Items.Remove(answer0);
+				removed.RemoveSelf();
+				Items.Remove(removed);
 			}
 		}
 		#endregion
