@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using System.Diagnostics;
-using System.Threading;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
@@ -87,7 +86,7 @@ namespace LightLib
         internal void SetRootAuthor(AuthorTree.AuthorItem? author) { this.rootAuthor = author; }
 
         AuthorTree.AuthorItem? rootAuthor;
-        PropertyChangedEventHandler propertyChanged = delegate { };
+        public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
         public AuthorsCollection()
         {
@@ -100,7 +99,7 @@ namespace LightLib
         /// </summary>
         public AuthorsCollection(RecordCollection rc, string? owner = null)
         {
-            this.propertyChanged = delegate (object a, PropertyChangedEventArgs b) { };
+            this.PropertyChanged = delegate (object a, PropertyChangedEventArgs b) { };
             this.SetAuthorMap(new SortedDictionary<string, AuthorTree.AuthorItem>());
             SettingsStore.AppSettings.SetRevision(0);
             this.SetRootAuthor(null);
@@ -320,41 +319,6 @@ namespace LightLib
             return null;
         }
         /// <summary>
-        /// Lock-free subscribe: retries the compare-exchange until no other thread changed the
-        /// handler between read and write.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler expected;
-                var current = this.propertyChanged;
-                do
-                {
-                    expected = current;
-                    PropertyChangedEventHandler combined =
-                        (PropertyChangedEventHandler)Delegate.Combine(expected, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, combined, expected);
-                }
-                while ((object)current != (object)expected);
-
-            }
-            remove
-            {
-                PropertyChangedEventHandler expected;
-                var current = this.propertyChanged;
-                do
-                {
-                    expected = current;
-                    PropertyChangedEventHandler reduced = 
-                        (PropertyChangedEventHandler)Delegate.Remove(expected, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, reduced, expected);
-                }
-                while ((object)current != (object)expected);
-            }
-        }
-
-        /// <summary>
         /// Returns true only when the value changed and a notification was raised.
         /// </summary>
         public bool SetProperty<T>(ref T field, T value, string propName)
@@ -362,8 +326,8 @@ namespace LightLib
             if (!(global::System.Collections.Generic.EqualityComparer<T>.Default).Equals(field, value))
             {
                 field = value;
-                if (this.propertyChanged != null)
-                    this.propertyChanged(this, new PropertyChangedEventArgs(propName));
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
                 else
                     return false;
                 return true;

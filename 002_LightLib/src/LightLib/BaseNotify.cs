@@ -18,51 +18,9 @@ namespace LightLib
     public class BaseNotify : INotifyPropertyChanged
     {
         /// <summary>
-        /// Starts with an empty delegate so the field is not null until every handler is removed.
+        /// Starts with an empty delegate so the event is not null until every handler is removed.
         /// </summary>
-        private PropertyChangedEventHandler _PropertyChanged = delegate { };
-
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                // Lock-free subscribe: retries until no other thread replaced the delegate between
-                // read and swap.
-                var f1 = _PropertyChanged;
-                PropertyChangedEventHandler f2;
-
-                do
-                {
-                    f2 = f1;
-
-                    PropertyChangedEventHandler f3 =
-                            (PropertyChangedEventHandler)Delegate.Combine(f2, value);
-
-                    f1 = System.Threading.Interlocked
-                        .CompareExchange<PropertyChangedEventHandler>
-                            (ref _PropertyChanged, f3, f2);
-                }
-                while (f1 != f2);
-            }
-            remove
-            {
-                // Same retry loop as add, removing instead of combining.
-                var f1 = _PropertyChanged;
-                PropertyChangedEventHandler f2;
-
-                do
-                {
-                    f2 = f1;
-                    PropertyChangedEventHandler f3 =
-                        (PropertyChangedEventHandler)Delegate.Remove(f2, value);
-
-                    f1 = System.Threading.Interlocked
-                        .CompareExchange<PropertyChangedEventHandler>
-                            (ref _PropertyChanged, f3, f2);
-                }
-                while (f1 != f2);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
         /// <summary>
         /// Returns true only when the value changed and someone was notified; a change with no
@@ -74,8 +32,8 @@ namespace LightLib
             {
                 field = value;
 
-                if (_PropertyChanged != null)
-                    _PropertyChanged(this, new PropertyChangedEventArgs(propName));
+                if (PropertyChanged != null)
+                    PropertyChanged(this, new PropertyChangedEventArgs(propName));
                 else
                     return false;
 
@@ -90,8 +48,8 @@ namespace LightLib
         /// </summary>
         public void SetProperty([CallerMemberName]string propName = null)
         {
-            if (_PropertyChanged != null)
-                _PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+            if (PropertyChanged != null)
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
         }
     }
 }
