@@ -235,9 +235,12 @@ namespace Editor
 
 			Folder = first.Substring(0, idx);
 
+			// The folder itself and the paths under it, not a sibling whose name starts the same.
+			bool inFolder(string f) => f == Folder || f.StartsWith(Folder + "\\");
+
 			// Paths under this folder are made relative to it; empty paths and index-folder paths
 			// are dropped.
-			List<string> sub = folders.Where(f => f == Folder || f.StartsWith(Folder + "\\")).Select(f => sys.TrimSeparator(f.Substring(idx))).Where(f => f != "" && !f.StartsWith(config.IndexDirName)).ToList();
+			List<string> sub = folders.Where(inFolder).Select(f => sys.TrimSeparator(f.Substring(idx))).Where(f => f != "" && !f.StartsWith(config.IndexDirName)).ToList();
 			while (sub.Count > 0)
 			{
 				FoldersList.Add(new ZipSubFolder(this, sub));
@@ -254,7 +257,7 @@ namespace Editor
 			}
 
 			// Removes every path under this folder so the caller's loop advances.
-			folders.RemoveAll(f => f == Folder || f.StartsWith(Folder + "\\"));
+			folders.RemoveAll(inFolder);
 		}
 
 		public override Stream getStream(string file)

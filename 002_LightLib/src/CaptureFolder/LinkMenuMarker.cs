@@ -414,14 +414,12 @@ namespace CaptureFolder
 			    FileSystemWatcher oldFolderWatcher = this.GetFolderWatcher();
 			    if (oldFolderWatcher != null)
 			    {
-				    oldFolderWatcher.EnableRaisingEvents = false;
-				    oldFolderWatcher.Dispose();
+				    releaseWatcher(oldFolderWatcher);
 			    }
 			    FileSystemWatcher oldFileWatcher = this.GetFileWatcher();
 			    if (oldFileWatcher != null)
 			    {
-				    oldFileWatcher.EnableRaisingEvents = false;
-				    oldFileWatcher.Dispose();
+				    releaseWatcher(oldFileWatcher);
 			    }
 			    this.SetFolderWatcher(new FileSystemWatcher(bindFolder));
 			    this.GetFolderWatcher().Changed += this.OnFolderChanged;
@@ -447,20 +445,25 @@ namespace CaptureFolder
 			    FileSystemWatcher oldFolderWatcher = this.GetFolderWatcher();
 			    if (oldFolderWatcher != null)
 			    {
-				    oldFolderWatcher.EnableRaisingEvents = false;
-				    oldFolderWatcher.Dispose();
+				    releaseWatcher(oldFolderWatcher);
 			    }
 			    FileSystemWatcher oldFileWatcher = this.GetFileWatcher();
 			    if (oldFileWatcher != null)
 			    {
-				    oldFileWatcher.EnableRaisingEvents = false;
-				    oldFileWatcher.Dispose();
+				    releaseWatcher(oldFileWatcher);
 			    }
 			    this.SetFileWatcher(null);
 			    this.SetFolderWatcher(null);
 		    }
 	    }
 	    
+	    /// <summary>Stops a watcher's events and releases it.</summary>
+	    static void releaseWatcher(FileSystemWatcher watcher)
+	    {
+		    watcher.EnableRaisingEvents = false;
+		    watcher.Dispose();
+	    }
+
 	    /// <summary>
 	    /// Runs on a watcher thread. Events on this path are ignored, as is any change made while
 	    /// settings are open.

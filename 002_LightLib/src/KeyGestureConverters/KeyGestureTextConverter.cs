@@ -23,20 +23,7 @@ namespace KeyGestureConverters
             }
 
             var cs = "";
-            string mk = null;
-            // ModKey's Control, Alt and Shift bits are named in that order, joined by "+".
-            if ((lc.ModKey & ModifierKeys.Control) > 0)
-            {
-                mk = "ctrl";
-            }
-            if ((lc.ModKey & ModifierKeys.Alt) > 0)
-            {
-                mk += mk == null ? "alt" : "+alt";
-            }
-            if ((lc.ModKey & ModifierKeys.Shift) > 0)
-            {
-                mk += mk == null ? "shift" : "+shift";
-            }
+            string mk = modifierText(lc.ModKey);
 
             if (mk != null)
             {
@@ -50,19 +37,7 @@ namespace KeyGestureConverters
                 mk += lc.Key.ToString();
             }
 
-            string mk2 = null;
-            if ((lc.ModKey2 & ModifierKeys.Control) > 0)
-            {
-                mk2 = "ctrl";
-            }
-            if ((lc.ModKey2 & ModifierKeys.Alt) > 0)
-            {
-                mk2 += mk2 == null ? "alt" : "+alt";
-            }
-            if ((lc.ModKey2 & ModifierKeys.Shift) > 0)
-            {
-                mk2 += mk2 == null ? "shift" : "+shift";
-            }
+            string mk2 = modifierText(lc.ModKey2);
 
             if (mk2 != null)
             {
@@ -84,6 +59,25 @@ namespace KeyGestureConverters
             }
 
             return cs;
+        }
+
+        /// <summary>The Control, Alt and Shift bits named in that order, joined by "+"; null when none is set.</summary>
+        static string modifierText(ModifierKeys keys)
+        {
+            string mk = null;
+            if ((keys & ModifierKeys.Control) > 0)
+            {
+                mk = "ctrl";
+            }
+            if ((keys & ModifierKeys.Alt) > 0)
+            {
+                mk += mk == null ? "alt" : "+alt";
+            }
+            if ((keys & ModifierKeys.Shift) > 0)
+            {
+                mk += mk == null ? "shift" : "+shift";
+            }
+            return mk;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
